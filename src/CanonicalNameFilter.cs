@@ -1,0 +1,20 @@
+using System;
+using ADCRLib.ADUtils;
+using ADCRLib.Exchange2010;
+using NetWrixLib;
+using ADUtils = ADCRLib.ADUtils;
+
+/// <summary>
+/// Returns true if ADsPath is not canonical
+/// </summary>
+internal sealed class CanonicalNameFilter : ADCRLib.Exchange2010.ICmdletFilter
+{
+	/// <summary>
+	/// Returns true when the modified object's path is not canonical, so that record is dropped
+	/// from the mailbox-change results.
+	/// </summary>
+	public bool Predicate(AALResult._Event as_)
+	{
+		return !ADsPathDetector.IsCanonicalName(as_.ObjectModified);
+	}
+}

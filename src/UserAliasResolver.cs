@@ -1,0 +1,122 @@
+using ADCRLib;
+using ADCRLib.Exchange2010;
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+
+public sealed class UserAliasResolver
+{
+    /// <summary>
+    /// Replaces each address with its NT4 value; an address with no match keeps its original text,
+    /// so the output never loses entries.
+    /// </summary>
+    public static string ResolveNt4Aliases(string value, AALResult._Event _result)
+    {
+        var oldval = value;
+
+        var lst = new List<string>(SplitAddresses(value));
+
+        for (int i = 0; i < lst.Count; i++)
+        {
+            var item = lst[i];
+            item = ResolveNt4Alias(_result, item);
+            if (!String.IsNullOrEmpty(item))
+                lst[i] = item;
+        }
+
+        // Rejoins with the same separator SplitAddresses splits on, so empty entries from the
+        // input are dropped here.
+        value = string.Join(StringTable.bzt(638458072), lst.ToArray());
+
+        Trace.TraceInformation(StringTable.bzt(638521590), oldval, value);
+        return value;
+    }
+
+    /// <summary>
+    /// Same as ResolveNt4Aliases but looks up UserDN.
+    /// </summary>
+    public static string ResolveDnAliases(string value, AALResult._Event _result)
+    {
+        var oldval = value;
+
+        var lst = new List<string>(SplitAddresses(value));
+
+        for (int i = 0; i < lst.Count; i++)
+        {
+            var item = lst[i];
+            item = ResolveDnAlias(_result, item);
+            if (!String.IsNullOrEmpty(item))
+                lst[i] = item;
+        }
+
+        value = string.Join(StringTable.bzt(638458072), lst.ToArray());
+
+        Trace.TraceInformation(StringTable.bzt(638521533), oldval, value);
+        return value;
+    }
+
+    /// <summary>
+    /// Returns the value of the first user whose name matches ignoring case, or an empty string
+    /// when UserNT4 is null or nothing matches; callers treat empty as "keep the input".
+    /// </summary>
+    private static string ResolveNt4Alias(AALResult._Event _result, string value)
+    {
+        var oldval = value;
+        bool fnd = false;
+        if (_result.UserNT4 != null)
+        foreach (var item in _result.UserNT4.Users)
+        {
+            if (item.Name.ToLower() == value.ToLower())
+            {
+                value = item.Value;
+                fnd = true;
+                break;
+            }
+        }
+        if (!fnd)
+        {
+            value = string.Empty;
+            // value is already empty here, so only the fixed text is traced.
+            Trace.TraceInformation(StringTable.bzt(638521451) + value);
+        }
+
+        return value;
+    }
+
+    /// <summary>
+    /// Same contract as ResolveNt4Alias against UserDN.
+    /// </summary>
+    private static string ResolveDnAlias(AALResult._Event _result, string value)
+    {
+        var oldval = value;
+        bool fnd = false;
+        if (_result.UserDN != null)
+            foreach (var item in _result.UserDN.Users)
+            {
+                if (item.Name.ToLower() == value.ToLower())
+                {
+                    value = item.Value;
+                    fnd = true;
+                    break;
+                }
+            }
+
+        if (!fnd)
+        {
+            value = string.Empty;
+            Trace.TraceInformation(StringTable.bzt(638521433) + value);
+        }
+
+        return value;
+    }
+
+    /// <summary>
+    /// Throws on a null value; empty pieces are removed, so "a;;b"-style input gives two items.
+    /// </summary>
+    public static string[] SplitAddresses(string value)
+    {
+        string[] _delim = new string[] { StringTable.bzt(638458072) };
+        var res = (value.Split(_delim, StringSplitOptions.RemoveEmptyEntries));
+        return res;
+    }
+}
