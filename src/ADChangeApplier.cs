@@ -1,6 +1,6 @@
 using ADCRLib;
-using NetWrixLib;
-using NetWrixLib.DistinguishedNameParsing;
+using EllaVanLib;
+using EllaVanLib.DistinguishedNameParsing;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -128,7 +128,7 @@ internal sealed class ADChangeApplier
     {
         string PDC = string.Empty;
         string ConfigurationDN = string.Empty;
-        NetWrixLib.AD_Utils.GetDomainParameters(mTaskInfo.strDomainName, ref ConfigurationDN, ref PDC);
+        EllaVanLib.AD_Utils.GetDomainParameters(mTaskInfo.strDomainName, ref ConfigurationDN, ref PDC);
         SearchResult sr = FindDeletedObject(PDC, filter, tombstone);
         return sr;
     }
@@ -147,7 +147,7 @@ internal sealed class ADChangeApplier
     /// The domain, configuration and schema partitions are searched in that order. Null means none
     /// holds the GUID.
     /// </summary>
-    private static SearchResult FindWithSystemDeletedObject(NetWrixLib.DataBase.AD.ADChangeElem change, bool tombstone)
+    private static SearchResult FindWithSystemDeletedObject(EllaVanLib.DataBase.AD.ADChangeElem change, bool tombstone)
     {
         Trace.TraceInformation(String.Format("FindWithSystemDeletedObject from ADObjectPath: {0}", change.strObjectPath));
         string sGUID = GuidToBinaryString(change.strObjectGuid);
@@ -172,7 +172,7 @@ internal sealed class ADChangeApplier
     /// The live object found by GUID is removed together with its subtree. ProcessChanges uses this
     /// method for added objects.
     /// </summary>
-    private static void RollbackRenameOperation(NetWrixLib.DataBase.AD.ADChangeElem change)
+    private static void RollbackRenameOperation(EllaVanLib.DataBase.AD.ADChangeElem change)
     {
         Trace.TraceInformation("RollbackRenameOperation");
         Trace.TraceInformation(String.Format("change.strObjectPath {0} ; change.strObjectPath_New {1}", change.strObjectPath, change.strObjectPath_New));
@@ -229,7 +229,7 @@ internal sealed class ADChangeApplier
         mOnRollbackCompleteDelegate -= newOnRollback;
     }
 
-    private static SearchResult RollbeckObjectAddingOperation(NetWrixLib.DataBase.AD.ADChangeElem change, int iTimerCounter)
+    private static SearchResult RollbeckObjectAddingOperation(EllaVanLib.DataBase.AD.ADChangeElem change, int iTimerCounter)
     {
         Trace.TraceInformation(String.Concat("RollbeckObjectAddingOperation at Timer ", iTimerCounter));
         SearchResult sr = null;
@@ -276,14 +276,14 @@ internal sealed class ADChangeApplier
     {
         string ConfigurationDN = String.Empty;
         string PDC = string.Empty;
-        NetWrixLib.AD_Utils.GetDomainParameters(mTaskInfo.strDomainName, ref ConfigurationDN, ref PDC);
+        EllaVanLib.AD_Utils.GetDomainParameters(mTaskInfo.strDomainName, ref ConfigurationDN, ref PDC);
         DirectoryEntry rootDSE = GetDirectoryEntry(PDC);
         Trace.TraceInformation("Domain Name:" + mTaskInfo.strDomainName);
         Trace.TraceInformation("PDC:" + PDC);
         return rootDSE;
     }
 
-    private static string GetSchemaAttributeValues(NetWrixLib.DataBase.AD.ADChangeElem change, string attributeName, string propertyName)
+    private static string GetSchemaAttributeValues(EllaVanLib.DataBase.AD.ADChangeElem change, string attributeName, string propertyName)
     {
         DirectoryEntry schemaEntry = GetDirectoryEntry(change.m_RepHeader.schemaDN);
         DirectorySearcher searcher = new DirectorySearcher(schemaEntry, string.Format(StringTable.bzt(638458063), attributeName));
@@ -300,7 +300,7 @@ internal sealed class ADChangeApplier
         return values;
     }
 
-    private static SearchResult RollbackDeleteOperation(NetWrixLib.DataBase.AD.ADChangeElem change)
+    private static SearchResult RollbackDeleteOperation(EllaVanLib.DataBase.AD.ADChangeElem change)
     {
         SearchResult sr = null;
         try
@@ -398,7 +398,7 @@ internal sealed class ADChangeApplier
                         throw new Exception(MessageText.bmr());
                     }
                     Trace.TraceInformation(string.Concat(StringTable.bzt(638453389), result));
-                    throw new Exception(NetWrixLib.LdapErrToString.GetError((long)result));
+                    throw new Exception(EllaVanLib.LdapErrToString.GetError((long)result));
                 }
             }
             else
@@ -423,7 +423,7 @@ internal sealed class ADChangeApplier
         return sr;
     }
 
-    private static void RestoreObjectProperties(NetWrixLib.DataBase.AD.ADChangeElem change)
+    private static void RestoreObjectProperties(EllaVanLib.DataBase.AD.ADChangeElem change)
     {
         try
         {
@@ -600,7 +600,7 @@ internal sealed class ADChangeApplier
         }
     }
 
-    private static void RaiseErrorEvent(NetWrixLib.DataBase.AD.ADChangeElem change)
+    private static void RaiseErrorEvent(EllaVanLib.DataBase.AD.ADChangeElem change)
     {
         Trace.TraceInformation(MessageText.bka());
         if (mOnRollbackCompleteDelegate != null)
@@ -616,17 +616,17 @@ internal sealed class ADChangeApplier
         ArrayList arrModified = new ArrayList();
         ArrayList arrDeleted = new ArrayList();
 
-        foreach (NetWrixLib.DataBase.AD.ADChangeElem change in (ArrayList)oParams)
+        foreach (EllaVanLib.DataBase.AD.ADChangeElem change in (ArrayList)oParams)
         {
             switch (change.ctChangeType)
             {
-                case NetWrixLib.DataBase.ChangeType.ctAddObject:
+                case EllaVanLib.DataBase.ChangeType.ctAddObject:
                     arrAdded.Add(change);
                     break;
-                case NetWrixLib.DataBase.ChangeType.ctModObject:
+                case EllaVanLib.DataBase.ChangeType.ctModObject:
                     arrModified.Add(change);
                     break;
-                case NetWrixLib.DataBase.ChangeType.ctDelObject:
+                case EllaVanLib.DataBase.ChangeType.ctDelObject:
                     arrDeleted.Add(change);
                     break;
             }
@@ -646,13 +646,13 @@ internal sealed class ADChangeApplier
         // handled before the objects under it.
         arrModified.Sort(new PathDepthComparer());
 
-        foreach (NetWrixLib.DataBase.AD.ADChangeElem change in arrAdded)
+        foreach (EllaVanLib.DataBase.AD.ADChangeElem change in arrAdded)
         {
             RollbackRenameOperation(change);
         }
 
-        Dictionary<NetWrixLib.DataBase.AD.ADChangeElem, SearchResult> found = new Dictionary<NetWrixLib.DataBase.AD.ADChangeElem, SearchResult>();
-        foreach (NetWrixLib.DataBase.AD.ADChangeElem change in arrDeleted)
+        Dictionary<EllaVanLib.DataBase.AD.ADChangeElem, SearchResult> found = new Dictionary<EllaVanLib.DataBase.AD.ADChangeElem, SearchResult>();
+        foreach (EllaVanLib.DataBase.AD.ADChangeElem change in arrDeleted)
         {
             SearchResult sr = RollbackDeleteOperation(change);
             if (sr != null)
@@ -663,7 +663,7 @@ internal sealed class ADChangeApplier
         // Attributes are restored only after every deleted object in the batch has been
         // reanimated. Restoring inside the loop above would write attributes while later objects
         // are still deleted. Only non-null results are stored, so the check below always passes.
-        foreach (NetWrixLib.DataBase.AD.ADChangeElem change in found.Keys)
+        foreach (EllaVanLib.DataBase.AD.ADChangeElem change in found.Keys)
         {
             if (found[change] != null)
             {
@@ -671,11 +671,11 @@ internal sealed class ADChangeApplier
             }
         }
 
-        found = new Dictionary<NetWrixLib.DataBase.AD.ADChangeElem, SearchResult>();
+        found = new Dictionary<EllaVanLib.DataBase.AD.ADChangeElem, SearchResult>();
         // Phase 1 runs first, and phase 2 runs only if phase 1 found the object. Phase 3 waits
         // until every modified object has passed phases 1 and 2, so moves and renames are all done
         // before other attribute values are written back.
-        foreach (NetWrixLib.DataBase.AD.ADChangeElem change in arrModified)
+        foreach (EllaVanLib.DataBase.AD.ADChangeElem change in arrModified)
         {
             // Success is reported to the audit session only while this flag is true, which is only
             // in the phase 3 loop. Failures are reported in every phase.
@@ -690,7 +690,7 @@ internal sealed class ADChangeApplier
                 found[change] = sr;
             }
         }
-        foreach (NetWrixLib.DataBase.AD.ADChangeElem change in found.Keys)
+        foreach (EllaVanLib.DataBase.AD.ADChangeElem change in found.Keys)
         {
             bObjAddingPhaze = true;
             RollbeckObjectAddingOperation(change, 3);
@@ -722,7 +722,7 @@ internal sealed class ADChangeApplier
         try
         {
             Trace.TraceInformation(StringTable.bzt(638452532) + memberDN + StringTable.bzt(638452487) + groupDN);
-            memberDN = NetWrixLib.AD_Utils.UnescapeString(memberDN);
+            memberDN = EllaVanLib.AD_Utils.UnescapeString(memberDN);
             DirectoryEntry group = GetDirectoryEntry(groupDN);
             AttributeValues members = new AttributeValues();
             members.ReadAttribute(group, StringTable.bzt(638453238));
@@ -753,7 +753,7 @@ internal sealed class ADChangeApplier
     {
         AttributeValues members = new AttributeValues();
         members.ReadAttribute(de, StringTable.bzt(638453238));
-        member = NetWrixLib.AD_Utils.UnescapeString(member);
+        member = EllaVanLib.AD_Utils.UnescapeString(member);
         if (members.ContainsValue(member))
         {
             de.Properties[StringTable.bzt(638453238)].Remove(member);
@@ -773,7 +773,7 @@ internal sealed class ADChangeApplier
     {
         if (isSingleValued)
         {
-            de.Properties[propName].Value = NetWrixLib.AD_Utils.UnescapeString(value);
+            de.Properties[propName].Value = EllaVanLib.AD_Utils.UnescapeString(value);
             return;
         }
         if (string.Compare(propName, StringTable.bzt(638453238), StringComparison.OrdinalIgnoreCase) == 0)
@@ -787,7 +787,7 @@ internal sealed class ADChangeApplier
         string[] values = value.Split(';');
         for (int i = 0; i < values.Length; i++)
         {
-            values[i] = NetWrixLib.AD_Utils.UnescapeString(values[i]);
+            values[i] = EllaVanLib.AD_Utils.UnescapeString(values[i]);
         }
         ArrayList newValues = new ArrayList(values);
         for (int i = 0; i < values.Length; i++)
@@ -877,7 +877,7 @@ internal sealed class ADChangeApplier
             string[] groups = value.Split(';');
             for (int i = 0; i < groups.Length; i++)
             {
-                groups[i] = NetWrixLib.AD_Utils.UnescapeString(groups[i]);
+                groups[i] = EllaVanLib.AD_Utils.UnescapeString(groups[i]);
             }
             Trace.TraceInformation(StringTable.bzt(638451888));
             foreach (string group in groups)
@@ -1036,7 +1036,7 @@ internal sealed class ADChangeApplier
                 string[] parts = value.Split(';');
                 for (int i = 0; i < parts.Length; i++)
                 {
-                    parts[i] = NetWrixLib.AD_Utils.UnescapeString(parts[i]);
+                    parts[i] = EllaVanLib.AD_Utils.UnescapeString(parts[i]);
                 }
                 for (int i = 0; i < parts.Length; i++)
                 {
@@ -1134,12 +1134,12 @@ internal sealed class ADChangeApplier
         }));
     }
 
-    private static void ApplyChange(DirectoryEntry de, NetWrixLib.DataBase.AD.ADChangeElem change, int phase)
+    private static void ApplyChange(DirectoryEntry de, EllaVanLib.DataBase.AD.ADChangeElem change, int phase)
     {
         ApplyChangeDetails(de, change, true, phase);
     }
 
-    private static void ApplyChangeDetails(DirectoryEntry de, NetWrixLib.DataBase.AD.ADChangeElem change, bool bReport, int phase)
+    private static void ApplyChangeDetails(DirectoryEntry de, EllaVanLib.DataBase.AD.ADChangeElem change, bool bReport, int phase)
     {
         try
         {
@@ -1191,7 +1191,7 @@ internal sealed class ADChangeApplier
                         detail.bDeleted = false;
                         ADChangeDetails mappedDetail = new ADChangeDetails(detail);
                         mappedDetail.strPropName_Full = mAttributeMapper.aom(detail.strPropName_Full);
-                        NetWrixLib.DataBase.AD.ADChangeElem mappedChange = new NetWrixLib.DataBase.AD.ADChangeElem();
+                        EllaVanLib.DataBase.AD.ADChangeElem mappedChange = new EllaVanLib.DataBase.AD.ADChangeElem();
                         mappedChange.arrDetails.Add(mappedDetail);
                         ApplyChangeDetails(de, mappedChange, false, phase);
                     }
@@ -1271,8 +1271,8 @@ internal sealed class ADChangeApplier
     {
         public int Compare(object x, object y)
         {
-            NetWrixLib.DataBase.AD.ADChangeElem first = (NetWrixLib.DataBase.AD.ADChangeElem)x;
-            NetWrixLib.DataBase.AD.ADChangeElem second = (NetWrixLib.DataBase.AD.ADChangeElem)y;
+            EllaVanLib.DataBase.AD.ADChangeElem first = (EllaVanLib.DataBase.AD.ADChangeElem)x;
+            EllaVanLib.DataBase.AD.ADChangeElem second = (EllaVanLib.DataBase.AD.ADChangeElem)y;
             int firstDepth = CountOccurrences(@"\", first.strObjectPath);
             int secondDepth = CountOccurrences(@"\", second.strObjectPath);
             // Container objects sort before all others, and shallower paths come first within each
@@ -1301,8 +1301,8 @@ internal sealed class ADChangeApplier
     {
         public int Compare(object x, object y)
         {
-            NetWrixLib.DataBase.AD.ADChangeElem first = (NetWrixLib.DataBase.AD.ADChangeElem)x;
-            NetWrixLib.DataBase.AD.ADChangeElem second = (NetWrixLib.DataBase.AD.ADChangeElem)y;
+            EllaVanLib.DataBase.AD.ADChangeElem first = (EllaVanLib.DataBase.AD.ADChangeElem)x;
+            EllaVanLib.DataBase.AD.ADChangeElem second = (EllaVanLib.DataBase.AD.ADChangeElem)y;
             // Depth is the number of backslashes in strObjectPath.
             int firstDepth = CountOccurrences(@"\", first.strObjectPath);
             int secondDepth = CountOccurrences(@"\", second.strObjectPath);
@@ -1328,5 +1328,5 @@ internal sealed class ADChangeApplier
         }
     }
 
-    public delegate void ChangeCallback(NetWrixLib.DataBase.AD.ADChangeElem change, bool success, string errorMessage);
+    public delegate void ChangeCallback(EllaVanLib.DataBase.AD.ADChangeElem change, bool success, string errorMessage);
 }

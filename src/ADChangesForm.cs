@@ -1,7 +1,7 @@
 using System;
 using System.Windows.Forms;
-using NetWrixLib.DataBase;
-using NetWrixLib.DataBase.AD;
+using EllaVanLib.DataBase;
+using EllaVanLib.DataBase.AD;
 using System.Collections;
 using sessioninterfaces;
 
@@ -24,7 +24,7 @@ public sealed class ADChangesForm : BaseForm
 	private string rootDomainDName = string.Empty;
 	private string rootDomainCName = string.Empty;
 	private ChangeTreeBuilder treeBuilder = new ChangeTreeBuilder();
-	private NetWrixLib.DataBase.AD.ADChanges selectedChanges = new ADChanges();
+	private EllaVanLib.DataBase.AD.ADChanges selectedChanges = new ADChanges();
 
 	public ADChangesForm()
 	{
@@ -85,7 +85,7 @@ public sealed class ADChangesForm : BaseForm
 				{
 					this.labelDetails.Text = StringTable.GetString( 638467745 );
 					this.ShowDetails( true );
-					if( ((NetWrixLib.DataBase.AD.ADChangeDetails)e.Node.Tag).bMulti )
+					if( ((EllaVanLib.DataBase.AD.ADChangeDetails)e.Node.Tag).bMulti )
 					{
 						this.labelOldCaption.Text = StringTable.GetString( 638469669 );
 						this.labelNewCaption.Text = StringTable.GetString( 638469682 );
@@ -95,17 +95,17 @@ public sealed class ADChangesForm : BaseForm
 						this.labelOldCaption.Text = StringTable.GetString( 638474268 );
 						this.labelNewCaption.Text = StringTable.GetString( 638474735 );
 					}
-					if( ((NetWrixLib.DataBase.AD.ADChangeDetails)e.Node.Tag).bOldEmpty )
+					if( ((EllaVanLib.DataBase.AD.ADChangeDetails)e.Node.Tag).bOldEmpty )
 						this.labelOldValue.Text = StringTable.GetString( 638464327 );
 					else
-						this.labelOldValue.Text = NetWrixLib.AD_Utils.UnescapeString( ( (NetWrixLib.DataBase.AD.ADChangeDetails)e.Node.Tag ).strOldVal );
+						this.labelOldValue.Text = EllaVanLib.AD_Utils.UnescapeString( ( (EllaVanLib.DataBase.AD.ADChangeDetails)e.Node.Tag ).strOldVal );
 
-					if( ((NetWrixLib.DataBase.AD.ADChangeDetails)e.Node.Tag).bNewEmpty )
+					if( ((EllaVanLib.DataBase.AD.ADChangeDetails)e.Node.Tag).bNewEmpty )
 						this.labelNewValue.Text = StringTable.GetString( 638464327 );
 					else
-						this.labelNewValue.Text = NetWrixLib.AD_Utils.UnescapeString( ( (NetWrixLib.DataBase.AD.ADChangeDetails)e.Node.Tag ).strNewVal );
+						this.labelNewValue.Text = EllaVanLib.AD_Utils.UnescapeString( ( (EllaVanLib.DataBase.AD.ADChangeDetails)e.Node.Tag ).strNewVal );
 
-					if( ((NetWrixLib.DataBase.AD.ADChangeDetails)e.Node.Tag).bMulti )
+					if( ((EllaVanLib.DataBase.AD.ADChangeDetails)e.Node.Tag).bMulti )
 					{
 						if( string.IsNullOrEmpty( this.labelOldValue.Text ) )
 							this.labelOldValue.Text = StringTable.GetString( 638464327 );
@@ -120,7 +120,7 @@ public sealed class ADChangesForm : BaseForm
 						this.ShowDetails( false );
 						this.labelDetails.Visible = true;
 						this.labelNoSelection.Visible = false;
-						elem = (NetWrixLib.DataBase.AD.ADChangeElem)e.Node.Tag;
+						elem = (EllaVanLib.DataBase.AD.ADChangeElem)e.Node.Tag;
 						if( ChangeType.Added == elem.ctChangeType )
 						{
 							this.labelDetails.Text = StringTable.GetString( 638470116 ) + MessageText.GetAddedObjectText();
@@ -267,10 +267,10 @@ public sealed class ADChangesForm : BaseForm
 				System.Diagnostics.Trace.TraceInformation( StringTable.GetString( 638514349 ) );
 				string domainName = this.GetWizard().GetTaskInfo().strDomainName;//Get current domain name
 				ADDUMPLib.IADDumper dumper = ADCRLib.ADSnapshot.CreateADDumper();
-				dumper.ConvertName( NetWrixLib.ADChangeSecure.GetRootDomainDName( domainName ) , out this.rootDomainDName ); //get root domain DName
+				dumper.ConvertName( EllaVanLib.ADChangeSecure.GetRootDomainDName( domainName ) , out this.rootDomainDName ); //get root domain DName
 				this.rootDomainDName = this.rootDomainDName + StringTable.GetString( 638514311 );
 
-				this.rootDomainCName = NetWrixLib.ADChangeSecure.GetRootDomainCName( domainName );
+				this.rootDomainCName = EllaVanLib.ADChangeSecure.GetRootDomainCName( domainName );
 
 				bool hasChanges = !( this.GetWizard().GetSelectedItems().Count == 0 ); //array with changes is not empty
 
@@ -445,7 +445,7 @@ public sealed class ADChangesForm : BaseForm
 		// Segments are unescaped before lookup, so the node keys hold the displayed form.
 		string[] arrA = objectPath.Split( '\\' );
 		for( int i = 0; i < arrA.Length; i++ )
-			arrA[i] = NetWrixLib.AD_Utils.UnescapeString( arrA[i] ); //Unescape the path, to properly display it
+			arrA[i] = EllaVanLib.AD_Utils.UnescapeString( arrA[i] ); //Unescape the path, to properly display it
 
 		for( int i = 0; i < arrA.Length; i++ )
 		{
@@ -531,7 +531,7 @@ public sealed class ADChangesForm : BaseForm
 	{
 		foreach( TreeNode node in tree.Nodes )
 		{
-			bool notDetails = node.Tag == null || node.Tag.GetType() != typeof( NetWrixLib.DataBase.AD.ADChangeDetails );
+			bool notDetails = node.Tag == null || node.Tag.GetType() != typeof( EllaVanLib.DataBase.AD.ADChangeDetails );
 			if( !notDetails )
 			{
 				bool skip = node.StateImageIndex != 2 || parent == null;
@@ -543,7 +543,7 @@ public sealed class ADChangesForm : BaseForm
 			}
 			else
 			{
-				bool notElem = node.Tag == null || node.Tag.GetType() != typeof( NetWrixLib.DataBase.AD.ADChangeElem );
+				bool notElem = node.Tag == null || node.Tag.GetType() != typeof( EllaVanLib.DataBase.AD.ADChangeElem );
 				if( !notElem )
 				{
 					if( node.StateImageIndex > 0 )

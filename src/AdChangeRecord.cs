@@ -1,13 +1,13 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using NetWrixLib.DataBase;
-using NetWrixLib.DataBase.AD;
+using EllaVanLib.DataBase;
+using EllaVanLib.DataBase.AD;
 using System.Globalization;
 using System.DirectoryServices;
 
 using ADCRLib.LDAPOperations;
-using NetWrixLib;
+using EllaVanLib;
 
 using System.Management;
 using ADDUMPLib;

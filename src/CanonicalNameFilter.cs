@@ -1,7 +1,7 @@
 using System;
 using ADCRLib.ADUtils;
 using ADCRLib.Exchange2010;
-using NetWrixLib;
+using EllaVanLib;
 using ADUtils = ADCRLib.ADUtils;
 
 /// <summary>

@@ -2,13 +2,13 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Diagnostics;
-using NetWrixLib;
-using NetWrixLib.DataBase;
-using NetWrixLib.DataBase.AD;
+using EllaVanLib;
+using EllaVanLib.DataBase;
+using EllaVanLib.DataBase.AD;
 
 using ADCRLib;
 using ADCRLib.ADUtils;
-using ADCRLib.NetWrixLists;
+using ADCRLib.EllaVanLists;
 using ADCRLib.Exchange2010;
 using ADCRLib.Exchange2010.CmdletProcessors.ProcessorFactories;
 using ADCRLib.Exchange2010.CmdletProcessors;

@@ -4,15 +4,15 @@ using System.Text;
 using System;
 using System.DirectoryServices;
 using System.IO;
-using NetWrixLib;
-using NetWrixLib.DataBase;
-using NetWrixLib.DataBase.AD;
-using NetWrixLib.DataBase.GP;
-using NetWrixLib.NameTranslate;
-using NetWrixLib.IO;
+using EllaVanLib;
+using EllaVanLib.DataBase;
+using EllaVanLib.DataBase.AD;
+using EllaVanLib.DataBase.GP;
+using EllaVanLib.NameTranslate;
+using EllaVanLib.IO;
 using System.Diagnostics;
 using ADCRLib;
-using ADCRLib.NetWrixRegistry;
+using ADCRLib.EllaVanRegistry;
 using sessioninterfaces;
 using ADCRLib.EventFileEngine;
 using ADCRLib.LDAPOperations;
@@ -23,7 +23,7 @@ using ADCRLib.RealTime;
 internal sealed class ChangeImporter
 {
   public static SchemaResolver ActiveResolver;
-  public NetWrixLib.ProgressBarF Progress;
+  public EllaVanLib.ProgressBarF Progress;
   DateTime windowStart;
   DateTime windowEnd;
   ADChangeSecure sidResolver;
@@ -316,7 +316,7 @@ internal sealed class ChangeImporter
               ADChangeDetails displayNameDetail = (ADChangeDetails)element.arrDetails[displayNameIndex];
               ADChangeDetails dnDetail = (ADChangeDetails)element.arrDetails[dnIndex];
 
-              if (NetWrixLib.AD_Utils.HastableCompare(dnDetail.hWhoChanged, displayNameDetail.hWhoChanged))
+              if (EllaVanLib.AD_Utils.HastableCompare(dnDetail.hWhoChanged, displayNameDetail.hWhoChanged))
               {
 
                 string oldName = displayNameDetail.strOldVal;
@@ -334,8 +334,8 @@ internal sealed class ChangeImporter
 
                 // Old and new values are compared both raw and against the escaped form of the new
                 // value, so a difference in escaping alone still counts as unchanged.
-                if (string.Equals(dnDetail.strOldVal, dnDetail.strNewVal) || string.Equals(dnDetail.strOldVal, NetWrixLib.AD_Utils.EscapeString(dnDetail.strNewVal)))
-                  if (string.Equals(oldName, newName) || string.Equals(oldName, NetWrixLib.AD_Utils.EscapeString(newName)))
+                if (string.Equals(dnDetail.strOldVal, dnDetail.strNewVal) || string.Equals(dnDetail.strOldVal, EllaVanLib.AD_Utils.EscapeString(dnDetail.strNewVal)))
+                  if (string.Equals(oldName, newName) || string.Equals(oldName, EllaVanLib.AD_Utils.EscapeString(newName)))
                   {
 
                     // The copy is made before the RemoveAt calls, so it still holds both details
@@ -376,7 +376,7 @@ internal sealed class ChangeImporter
                   }
                 else
                 {
-                  if (string.Equals(oldName, newName) || string.Equals(oldName, NetWrixLib.AD_Utils.EscapeString(newName)))
+                  if (string.Equals(oldName, newName) || string.Equals(oldName, EllaVanLib.AD_Utils.EscapeString(newName)))
                   {
 
                     element.hWhoChanged = (Hashtable)dnDetail.hWhoChanged.Clone();
@@ -566,18 +566,18 @@ internal sealed class ChangeImporter
   /// Converters are cached per domain in the given table. A failing constructor leaves nothing in
   /// the cache, so the next call tries again.
   /// </summary>
-  NetWrixLib.NameTranslate.DsConvertNames GetNameConverter(Hashtable converters, string domain)
+  EllaVanLib.NameTranslate.DsConvertNames GetNameConverter(Hashtable converters, string domain)
   {
 
-    NetWrixLib.NameTranslate.DsConvertNames converter = null;
+    EllaVanLib.NameTranslate.DsConvertNames converter = null;
 
     if (!(converters.ContainsKey(domain)))
     {
-      converter = new NetWrixLib.NameTranslate.DsConvertNames(domain);
+      converter = new EllaVanLib.NameTranslate.DsConvertNames(domain);
       converters[(domain)] = converter;
     }
     else
-      converter = (NetWrixLib.NameTranslate.DsConvertNames)converters[(domain)];
+      converter = (EllaVanLib.NameTranslate.DsConvertNames)converters[(domain)];
 
     return converter;
 
@@ -814,7 +814,7 @@ internal sealed class ChangeImporter
 
 
     string user = record.DomainName + StringTable.Get(638457612) + record.ServerName;
-    user = NetWrixLib.AD_Utils.UnescapeString(user);
+    user = EllaVanLib.AD_Utils.UnescapeString(user);
     user = sessioninterfaces.Shared_Methods.GetNetWrixCapitalizedUserName(user);
     // These two event ids only record the last time seen for the user and are not matched to any
     // change.
@@ -995,7 +995,7 @@ internal sealed class ChangeImporter
               foreach (GPChangeElem gpElement in gpChanges.changes)
               {
 
-                if (NetWrixLib.AD_Utils.UnescapeString(oldValue).Contains(StringTable.Get(638482231) + gpElement.strGPOGuid + StringTable.Get(638482176)) ^ NetWrixLib.AD_Utils.UnescapeString(newValue).Contains(StringTable.Get(638482231) + gpElement.strGPOGuid + StringTable.Get(638482176)))
+                if (EllaVanLib.AD_Utils.UnescapeString(oldValue).Contains(StringTable.Get(638482231) + gpElement.strGPOGuid + StringTable.Get(638482176)) ^ EllaVanLib.AD_Utils.UnescapeString(newValue).Contains(StringTable.Get(638482231) + gpElement.strGPOGuid + StringTable.Get(638482176)))
                 {
                   AddToGPOElem(gpElement, record, user, server);
                 }
@@ -1070,7 +1070,7 @@ internal sealed class ChangeImporter
       return;
 
     string user = record.DomainName + StringTable.Get(638457612) + record.ServerName;
-    user = NetWrixLib.AD_Utils.UnescapeString(user);
+    user = EllaVanLib.AD_Utils.UnescapeString(user);
     user = sessioninterfaces.Shared_Methods.GetNetWrixCapitalizedUserName(user);
 
     if (record.ChangeKind == ChangeType.ctNoChange)
@@ -1156,7 +1156,7 @@ internal sealed class ChangeImporter
       {
         try
         {
-          NetWrixLib.NameTranslate.DsConvertNames converter = GetNameConverter(nameConverters, record.ObjectClass);
+          EllaVanLib.NameTranslate.DsConvertNames converter = GetNameConverter(nameConverters, record.ObjectClass);
           memberName = converter.ConvertDistinguishedToCanonical(record.AttributeName);
           if (string.IsNullOrEmpty(memberName))
           {
@@ -1207,11 +1207,11 @@ internal sealed class ChangeImporter
       {
         Trace.TraceInformation(StringTable.Get(638481453), record.AttributeName);
         Trace.TraceInformation(StringTable.Get(638481467), memberName);
-        Trace.TraceInformation(StringTable.Get(638481433), NetWrixLib.AD_Utils.DNToObjectPathLikeCrackNames(record.AttributeName));
+        Trace.TraceInformation(StringTable.Get(638481433), EllaVanLib.AD_Utils.DNToObjectPathLikeCrackNames(record.AttributeName));
       }
 
       if (string.IsNullOrEmpty(memberName) && record.AttributeName.Contains(StringTable.Get(638460886)))
-        memberName = NetWrixLib.AD_Utils.DNToObjectPathLikeCrackNames(record.AttributeName);
+        memberName = EllaVanLib.AD_Utils.DNToObjectPathLikeCrackNames(record.AttributeName);
 
       if (eventId == 632 || eventId == 4728)
         SetMemberValues(memberDetail, memberName, string.Empty, StringTable.Get(638481904));
@@ -1872,7 +1872,7 @@ internal sealed class ChangeImporter
 
       try
       {
-        NetWrixLib.AD_Utils.GetDomainParameters(domain, ref dnsName, ref ldapName);
+        EllaVanLib.AD_Utils.GetDomainParameters(domain, ref dnsName, ref ldapName);
       }
       catch (System.Exception ex)
       {

@@ -1,6 +1,6 @@
 using System.Linq;
 using ADCRLib;
-using NetWrixLib.DataBase.AD;
+using EllaVanLib.DataBase.AD;
 
 
 /// <summary>

@@ -12,16 +12,16 @@ using ADCRLib.Configurations.Exchange;
 using ADCRLib.Configurations.Exchange.ExchangeFilters;
 using ADCRLib.EventFileEngine;
 using ADCRLib.Exchange2010;
-using ADCRLib.Exchange2010.AALResult;
+using static ADCRLib.Exchange2010.AALResult;
 using ADCRLib.Exchange2010.CmdletProcessors;
 using ADCRLib.Exchange2010.CmdletProcessors.ProcessorFactories;
 using ADCRLib.Filter;
 using ADCRLib.LDAPOperations;
-using ADCRLib.NetWrixLists;
-using NetWrixLib;
-using NetWrixLib.DataBase;
-using NetWrixLib.DataBase.AD;
-using NetWrixLib.DataBase.GP;
+using ADCRLib.EllaVanLists;
+using EllaVanLib;
+using EllaVanLib.DataBase;
+using EllaVanLib.DataBase.AD;
+using EllaVanLib.DataBase.GP;
 using sessioninterfaces;
 using sessioninterfaces.Common;
 
@@ -2405,7 +2405,7 @@ internal sealed class ChangeReportGenerator
         return true;
     }
 
-    public static string GetLicenseErrorHtml(NetWrixLib.LicenseHelper license, string productCode)
+    public static string GetLicenseErrorHtml(EllaVanLib.LicenseHelper license, string productCode)
     {
         StringBuilder result = new StringBuilder();
         UserFriendlyLicense ufLicense = new UserFriendlyLicense();
@@ -2425,7 +2425,7 @@ internal sealed class ChangeReportGenerator
         return result.ToString();
     }
 
-    public static string GetLicenseWarningHtml(NetWrixLib.LicenseHelper license)
+    public static string GetLicenseWarningHtml(EllaVanLib.LicenseHelper license)
     {
         StringBuilder result = new StringBuilder();
 

@@ -5,11 +5,11 @@ using ADCRLib.Configurations.Exchange;
 using ADCRLib.Configurations.Exchange.ExchangeFilters;
 using ADCRLib.ErrorHandlers;
 using ADCRLib.EventFileEngine;
-using ADCRLib.EventFileEngine.NetWrixFileConverters;
+using ADCRLib.EventFileEngine.EllaVanFileConverters;
 using ADCRLib.Exchange2010;
 using ADCRLib.Filter;
 using ADCRLib.RealTime;
-using NetWrixLib.Synchronization;
+using EllaVanLib.Synchronization;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -160,7 +160,7 @@ public sealed class ExchangeSnapshotManager : IDisposable
 		}
 	}
 
-	public static List<string> GetFilesInDateRange(CTaskInfo task, DateTime start, DateTime stop, List<NetWrixFileByServer> servers, bool eldest)
+	public static List<string> GetFilesInDateRange(CTaskInfo task, DateTime start, DateTime stop, List<EllaVanFileByServer> servers, bool eldest)
 	{
 		string[] periodInfo = new[]
 		{

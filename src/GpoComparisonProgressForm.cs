@@ -4,8 +4,8 @@ using System.ComponentModel;
 using System.Drawing;
 using System.Windows.Forms;
 using System.Threading;
-using NetWrixLib;
-using NetWrixLib.DataBase.Shared;
+using EllaVanLib;
+using EllaVanLib.DataBase.Shared;
 using ADCRLib.ADUtils;
 
 /// <summary>
@@ -79,7 +79,7 @@ public sealed class GpoComparisonProgressForm : dr
 			ADCRLib.GPChangeBuilder changeBuilder = new ADCRLib.GPChangeBuilder(Program.CurrentTaskInfo);
 			// The previous snapshot is the base of the comparison and the current one the target,
 			// so swapping the arguments would reverse the changes.
-			NetWrixLib.DataBase.GP.GPChanges changes = changeBuilder.Compare(GetSettings().GetPreviousSnapshotName(), curTime);
+			EllaVanLib.DataBase.GP.GPChanges changes = changeBuilder.Compare(GetSettings().GetPreviousSnapshotName(), curTime);
 			ArrayList outChanges = new ArrayList();
 			outChanges.AddRange(changes.changes);
 			this.gpoTitles = outChanges;

@@ -8,18 +8,18 @@ using System.Diagnostics;
 using System.Threading;
 using System.Globalization;
 
-using NetWrixLib;
-using NetWrixLib.EndConfigurationHelpInfo;
-using NetWrixLib.Controls;
-using NetWrixLib.TaskScheduler;
+using EllaVanLib;
+using EllaVanLib.EndConfigurationHelpInfo;
+using EllaVanLib.Controls;
+using EllaVanLib.TaskScheduler;
 using ADCRLib;
 using ADCRLib.ConfigFileEngine;
 using ADCRLib.Configurations.Exchange;
 using ADCRLib.LDAPOperations;
 using ADCRLib.RealTime.RealTimeAlerts;
-using ADCRLib.NetWrixRegistry;
-using ADCRLib.NetWrixRegistry.RegistryClasses;
-using NetWrix.NMCSynchronizationClass;
+using ADCRLib.EllaVanRegistry;
+using ADCRLib.EllaVanRegistry.RegistryClasses;
+using EllaVan.NMCSynchronizationClass;
 using sessioninterfaces;
 using sessioninterfaces.Common;
 
@@ -41,7 +41,7 @@ public sealed class MainForm : Form
 	private Label label4;
 	private Label lblSaveTo2;
 	private SmtpPortTextBox cbSMTPPort;
-	private NetWrixLib.HLine m_Hline;
+	private EllaVanLib.HLine m_Hline;
 	private Label lblMail;
 	private Label lblSMTPPort;
 	private Label lblWarnAddSnap;
@@ -69,10 +69,10 @@ public sealed class MainForm : Form
 	private Button btnInstallAgentsOptions;
 	private Label lblSafety;
 	private HelpIcon ctrlHelpIcon;
-	private NetWrixLib.MailTextBox m_tbAdminEmail;
-	private NetWrixLib.MailTextBox txtPolicy;
-	private NetWrixLib.MailTextBox txtExchange;
-	private NetWrixLib.MailTextBox txtSmtpUser;
+	private EllaVanLib.MailTextBox m_tbAdminEmail;
+	private EllaVanLib.MailTextBox txtPolicy;
+	private EllaVanLib.MailTextBox txtExchange;
+	private EllaVanLib.MailTextBox txtSmtpUser;
 
 	#endregion
 
@@ -106,7 +106,7 @@ public sealed class MainForm : Form
 		//
 		InitializeComponent();
 
-		NetWrixLib.About.AppendSystemMenu(this.Handle.ToInt32());
+		EllaVanLib.About.AppendSystemMenu(this.Handle.ToInt32());
 
 		this.ctrlHelpIcon.ToolTipText = MessageText.GetStr_Hint_FNClick();
 
@@ -383,7 +383,7 @@ public sealed class MainForm : Form
 	{
 		if (ShowHideNextStepsCaption())
 		{
-			this.ShowNextStepsLinkLablel(NetWrixLib.TaskScheduler.CScheduledTaskMaster.GetJobName());
+			this.ShowNextStepsLinkLablel(EllaVanLib.TaskScheduler.CScheduledTaskMaster.GetJobName());
 		}				
 		else
 		{
@@ -454,7 +454,7 @@ public sealed class MainForm : Form
 
 	bool ShowHideNextStepsCaption()
 	{
-		ADCRLib.NetWrixRegistry.RegistryClasses.ADChangeReporterKeys keys = new ADChangeReporterKeys();
+		ADCRLib.EllaVanRegistry.RegistryClasses.ADChangeReporterKeys keys = new ADChangeReporterKeys();
 
 		return (keys.ShowNextStepsDialog == 0) ? false : true;
 	}
@@ -545,7 +545,7 @@ public sealed class MainForm : Form
 				// months gives 93, which is then compared with the value read from the domain.
 				Int32 recordsToSave = m_TaskInfo.iMonthsToSave * 31;
 
-				strDomainCName = NetWrixLib.ADChangeSecure.GetRootDomainCName(this.m_TaskInfo.strDomainName);
+				strDomainCName = EllaVanLib.ADChangeSecure.GetRootDomainCName(this.m_TaskInfo.strDomainName);
 				int NumberOfRecords = m_ADSnapshotDelMonth.GetTombstoneLifeTime(strDomainCName);
 				// A result of -1 means no value could be read. Both that case and a value below
 				// the requested count lead to a Yes/No prompt, and only Yes changes the domain
@@ -683,7 +683,7 @@ public sealed class MainForm : Form
 			//get scheduler's interval
 			if (CScheduledTaskMaster.IsCreated && CScheduledTaskMaster.GetTaskSheduledStatus())
 			{
-				NetWrixLib.TaskScheduler.Trigger[] triggers = CScheduledTaskMaster.GetTaskTriggersList();
+				EllaVanLib.TaskScheduler.Trigger[] triggers = CScheduledTaskMaster.GetTaskTriggersList();
 				if(triggers.Length == 1)
 					interval = triggers[0].IntervalMinutes;
 			}
@@ -696,7 +696,7 @@ public sealed class MainForm : Form
 				{
 					//alert ncr server task path
 					string task_path_for_alert = sessioninterfaces.Shared_Methods.GetDataFolderForManagedObject(eSessionProvider.NETWRIXAUDITOR_NCRM,
-						NetWrixFolders.Root, this.m_TaskInfo.strDomainName, true);
+						EllaVanFolders.Root, this.m_TaskInfo.strDomainName, true);
 					//copy default policies
 					ADRulesManagerStub.CopyDefaultRules(task_path_for_alert,
 						m_TaskInfo.lstAdminAddrs);
@@ -741,7 +741,7 @@ public sealed class MainForm : Form
 				{
 					Test_AnotherForm_OpenOnDemand();
 
-					NetWrixLib.TaskScheduler.ScheduledTasks st = new NetWrixLib.TaskScheduler.ScheduledTasks();
+					EllaVanLib.TaskScheduler.ScheduledTasks st = new EllaVanLib.TaskScheduler.ScheduledTasks();
 					st.DeleteTask(Program.AppProductName);
 
 					try
@@ -839,9 +839,9 @@ public sealed class MainForm : Form
 
 	private void btnWebConsolePath_Click(object sender, EventArgs e)
 	{
-		NetWrixLib.FolderBrowser FB = new NetWrixLib.FolderBrowser();
+		EllaVanLib.FolderBrowser FB = new EllaVanLib.FolderBrowser();
 		FB.Title = MessageText.GetStr_FN_save_browse_1();
-		FB.Flags = NetWrixLib.BrowseFlags.BIF_EDITBOX | NetWrixLib.BrowseFlags.BIF_NEWDIALOGSTYLE | NetWrixLib.BrowseFlags.BIF_STATUSTEXT;
+		FB.Flags = EllaVanLib.BrowseFlags.BIF_EDITBOX | EllaVanLib.BrowseFlags.BIF_NEWDIALOGSTYLE | EllaVanLib.BrowseFlags.BIF_STATUSTEXT;
 
 		DialogResult res = FB.ShowDialog(this);
 
@@ -926,24 +926,24 @@ public sealed class MainForm : Form
 			if (m_TaskInfo.bUseSSL)
 			{
 				if (m_TaskInfo.bUseSSLImplicit)
-					NetWrixLib.VerifyMail.MailVerify(address, m_tbSMTPServer.Text, cbSMTPPort.Text, txtSmtpUser.Text, subject, m_TaskInfo.strUserName, m_TaskInfo.strUserPassword, m_TaskInfo.bUseSSL, m_TaskInfo.bUseSSLImplicit);
+					EllaVanLib.VerifyMail.MailVerify(address, m_tbSMTPServer.Text, cbSMTPPort.Text, txtSmtpUser.Text, subject, m_TaskInfo.strUserName, m_TaskInfo.strUserPassword, m_TaskInfo.bUseSSL, m_TaskInfo.bUseSSLImplicit);
 				else
-					NetWrixLib.VerifyMail.MailVerify(address, m_tbSMTPServer.Text, cbSMTPPort.Text, txtSmtpUser.Text, subject, m_TaskInfo.strUserName, m_TaskInfo.strUserPassword, m_TaskInfo.bUseSSL);
+					EllaVanLib.VerifyMail.MailVerify(address, m_tbSMTPServer.Text, cbSMTPPort.Text, txtSmtpUser.Text, subject, m_TaskInfo.strUserName, m_TaskInfo.strUserPassword, m_TaskInfo.bUseSSL);
 			}
 			else
-				NetWrixLib.VerifyMail.MailVerify(address, m_tbSMTPServer.Text, cbSMTPPort.Text, txtSmtpUser.Text, subject, m_TaskInfo.strUserName, m_TaskInfo.strUserPassword);
+				EllaVanLib.VerifyMail.MailVerify(address, m_tbSMTPServer.Text, cbSMTPPort.Text, txtSmtpUser.Text, subject, m_TaskInfo.strUserName, m_TaskInfo.strUserPassword);
 		}
 		else
 		{
 			if (m_TaskInfo.bUseSSL)
 			{
 				if (m_TaskInfo.bUseSSLImplicit)
-					NetWrixLib.VerifyMail.MailVerify(address, m_tbSMTPServer.Text, cbSMTPPort.Text, txtSmtpUser.Text, subject, m_TaskInfo.bUseSSL, m_TaskInfo.bUseSSLImplicit);
+					EllaVanLib.VerifyMail.MailVerify(address, m_tbSMTPServer.Text, cbSMTPPort.Text, txtSmtpUser.Text, subject, m_TaskInfo.bUseSSL, m_TaskInfo.bUseSSLImplicit);
 				else
-					NetWrixLib.VerifyMail.MailVerify(address, m_tbSMTPServer.Text, cbSMTPPort.Text, txtSmtpUser.Text, subject, m_TaskInfo.bUseSSL);
+					EllaVanLib.VerifyMail.MailVerify(address, m_tbSMTPServer.Text, cbSMTPPort.Text, txtSmtpUser.Text, subject, m_TaskInfo.bUseSSL);
 			}
 			else
-				NetWrixLib.VerifyMail.MailVerify(address, m_tbSMTPServer.Text, cbSMTPPort.Text, txtSmtpUser.Text, subject);
+				EllaVanLib.VerifyMail.MailVerify(address, m_tbSMTPServer.Text, cbSMTPPort.Text, txtSmtpUser.Text, subject);
 		}
 	}
 
@@ -1034,7 +1034,7 @@ public sealed class MainForm : Form
 
 				if (SenderID.ToInt32() == AboutMenuId)
 				{
-					NetWrixLib.About.Show();
+					EllaVanLib.About.Show();
 				}
 			}
 		}
@@ -1067,11 +1067,11 @@ public sealed class MainForm : Form
 			// used.
 			if (this.TopMost)
 			{
-				NetWrixLib.DB_Utils.ConfigureDB_Wizard(MessageText.InternalDBName, taskPath, this.m_TaskInfo.bTopmost, Program.FirstIntervalValue, Program.FourthIntervalValue, this, false);
+				EllaVanLib.DB_Utils.ConfigureDB_Wizard(MessageText.InternalDBName, taskPath, this.m_TaskInfo.bTopmost, Program.FirstIntervalValue, Program.FourthIntervalValue, this, false);
 			}
 			else
 			{
-				NetWrixLib.DB_Utils.ConfigureDB(MessageText.InternalDBName, taskPath, this.m_TaskInfo.bTopmost, Program.FirstIntervalValue, Program.FourthIntervalValue, this, false);
+				EllaVanLib.DB_Utils.ConfigureDB(MessageText.InternalDBName, taskPath, this.m_TaskInfo.bTopmost, Program.FirstIntervalValue, Program.FourthIntervalValue, this, false);
 			}
 		}
 		else
@@ -1096,7 +1096,7 @@ public sealed class MainForm : Form
 			// return value of 0 disables the button, and -1 closes the form.
 			BtnOK_Click(sender, e);
 		}
-		int retTask = NetWrix.ChangeReporterProviderLib.Shared_Methods.Run_NCRM(eSessionProvider.NETWRIXAUDITOR_NCRM);
+		int retTask = EllaVan.ChangeReporterProviderLib.Shared_Methods.Run_NCRM(eSessionProvider.NETWRIXAUDITOR_NCRM);
 
 		if (retTask == 0)
 			btnRunNow.Enabled = false;
@@ -1197,13 +1197,13 @@ public sealed class MainForm : Form
 		this.lblWrixECS = new System.Windows.Forms.Label();
 		this.btnInstallAgentsOptions = new System.Windows.Forms.Button();
 		this.lblSafety = new System.Windows.Forms.Label();
-		this.ctrlHelpIcon = new NetWrixLib.Controls.HelpIcon();
-		this.tbMonthsToSave = new NetWrixLib.CNumericTextBox();
-		this.m_Hline = new NetWrixLib.HLine();
-		this.m_tbAdminEmail = new NetWrixLib.MailTextBox();
-		this.txtPolicy = new NetWrixLib.MailTextBox();
-		this.txtExchange = new NetWrixLib.MailTextBox();
-		this.txtSmtpUser = new NetWrixLib.MailTextBox();
+		this.ctrlHelpIcon = new EllaVanLib.Controls.HelpIcon();
+		this.tbMonthsToSave = new EllaVanLib.CNumericTextBox();
+		this.m_Hline = new EllaVanLib.HLine();
+		this.m_tbAdminEmail = new EllaVanLib.MailTextBox();
+		this.txtPolicy = new EllaVanLib.MailTextBox();
+		this.txtExchange = new EllaVanLib.MailTextBox();
+		this.txtSmtpUser = new EllaVanLib.MailTextBox();
 		this.cbSMTPPort = new SmtpPortTextBox();
 		((System.ComponentModel.ISupportInitialize)(this.m_picIcon)).BeginInit();
 		this.SuspendLayout();

@@ -6,9 +6,9 @@ using System.Drawing;
 using System.IO;
 using System.DirectoryServices;
 
-using SessionInterfaces;
-using NetWrixLib;
-using NetWrixLib.TaskScheduler;
+using sessioninterfaces;
+using EllaVanLib;
+using EllaVanLib.TaskScheduler;
 
 using ADCRLib;
 
@@ -56,7 +56,7 @@ public sealed class SchedulerForm : System.Windows.Forms.Form
         InitializeComponent();
         // Must come after InitializeComponent, since the handle is needed for the added
         // system-menu item that WndProc answers.
-        NetWrixLib.About.AppendSystemMenu(this.Handle.ToInt32());
+        EllaVanLib.About.AppendSystemMenu(this.Handle.ToInt32());
 
         this.AcceptButton = btnOk;
         this.CancelButton = btnCancel;
@@ -563,7 +563,7 @@ public sealed class SchedulerForm : System.Windows.Forms.Form
     private void m_btnBrows_Click(object sender, System.EventArgs e)
     {
 
-        NetWrixLib.FolderBrowser aDirectoryDlg = new NetWrixLib.FolderBrowser();
+        EllaVanLib.FolderBrowser aDirectoryDlg = new EllaVanLib.FolderBrowser();
         aDirectoryDlg.Title = StringTable.bzt(638464543);
         aDirectoryDlg.Flags = BrowseFlags.BIF_USENEWUI | BrowseFlags.BIF_STATUSTEXT | BrowseFlags.BIF_EDITBOX;
 
@@ -608,7 +608,7 @@ public sealed class SchedulerForm : System.Windows.Forms.Form
             {
                 IntPtr firstParam = m.WParam;
                 if (firstParam.ToInt32() == 775)
-                    NetWrixLib.About.Show();
+                    EllaVanLib.About.Show();
                 return;
             }
 

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using ADCRLib.Exchange2010;
-using ADCRLib.Exchange2010.AALResult;
+using static ADCRLib.Exchange2010.AALResult;
 
 internal sealed class TaskFilter
 {

@@ -6,7 +6,7 @@ using System.ComponentModel;
 using System.Drawing;
 using System.Runtime.InteropServices;
 
-using NetWrixLib;
+using EllaVanLib;
 using ADCRLib;
 
 /////////////////////////////////////////////////////////////////
@@ -382,7 +382,7 @@ public sealed class WizardForm : System.Windows.Forms.Form
         this.cancelButton = new System.Windows.Forms.Button();
         this.pagePanel = new System.Windows.Forms.Panel();
         this.logoPicture = new System.Windows.Forms.PictureBox();
-        this.separatorLine = new NetWrixLib.HLine();
+        this.separatorLine = new EllaVanLib.HLine();
         this.buttonPanel.SuspendLayout();
         this.pagePanel.SuspendLayout();
         ((System.ComponentModel.ISupportInitialize)(this.logoPicture)).BeginInit();

@@ -6,7 +6,7 @@ using System.Diagnostics;
 using System.Management;
 using System.Windows.Forms;
 
-using NetWrixLib.GPO;
+using EllaVanLib.GPO;
 
 /// <summary>
 /// Question about the policy locations.
