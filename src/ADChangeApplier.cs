@@ -1,5 +1,6 @@
 using ADCRLib;
 using EllaVanLib;
+using EllaVanLib.DataBase.AD;
 using EllaVanLib.DistinguishedNameParsing;
 using System;
 using System.Collections;
@@ -620,13 +621,13 @@ internal sealed class ADChangeApplier
         {
             switch (change.ctChangeType)
             {
-                case EllaVanLib.DataBase.ChangeType.ctAddObject:
+                case EllaVanLib.DataBase.ChangeType.Added:
                     arrAdded.Add(change);
                     break;
-                case EllaVanLib.DataBase.ChangeType.ctModObject:
+                case EllaVanLib.DataBase.ChangeType.Modified:
                     arrModified.Add(change);
                     break;
-                case EllaVanLib.DataBase.ChangeType.ctDelObject:
+                case EllaVanLib.DataBase.ChangeType.Deleted:
                     arrDeleted.Add(change);
                     break;
             }

@@ -125,7 +125,7 @@ public sealed class ADChangesForm : BaseForm
 						{
 							this.labelDetails.Text = StringTable.GetString( 638470116 ) + MessageText.GetAddedObjectText();
 						}
-						else if( ChangeType.Removed == elem.ctChangeType )
+						else if( ChangeType.Deleted == elem.ctChangeType )
 						{
 							this.labelDetails.Text = StringTable.GetString( 638470116 ) + string.Format( MessageText.GetRemovedObjectFormat() , elem.strObjectType );
 						}
@@ -372,7 +372,7 @@ public sealed class ADChangesForm : BaseForm
 		string objectPath = change.strObjectPath;
 		switch( change.ctChangeType )
 		{
-			case ChangeType.Removed:
+			case ChangeType.Deleted:
 				{
 					action = StringTable.GetString( 638467690 );
 					break;
@@ -708,7 +708,7 @@ public sealed class ADChangesForm : BaseForm
 			if( node.Tag != null && node.Tag.GetType() == typeof( ADChangeElem ) )
 			{
 				ADChangeElem elem = (ADChangeElem)node.Tag;
-				if( elem.ctChangeType != ChangeType.Removed )
+				if( elem.ctChangeType != ChangeType.Deleted )
 				{
 					this.UpdateParentState( node );
 				}

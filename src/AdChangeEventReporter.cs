@@ -305,7 +305,7 @@ public sealed class AdChangeEventReporter
         }
         if (strCmdlet.StartsWith(StringTable.bzt(638494871)))
         {
-            return ChangeType.Created.ToString();
+            return ChangeType.Added.ToString();
         }
         return StringTable.bzt(638469835);
     }
@@ -413,7 +413,7 @@ public sealed class AdChangeEventReporter
     /// </summary>
     private void ProcessAnnotateElement(ADChangeElem oADChange, Dictionary<string, List<AALResult._Event>> dicEventsByADEventPath)
     {
-        if ((oADChange.ctChangeType == ChangeType.Deleted) || (oADChange.ctChangeType == ChangeType.Created))
+        if ((oADChange.ctChangeType == ChangeType.Deleted) || (oADChange.ctChangeType == ChangeType.Added))
         {
             this.ProcessAnnotateCreateDeleteChanges(oADChange, dicEventsByADEventPath);
         }

@@ -103,7 +103,7 @@ internal sealed class ChangeEventProcessor
         string strType = oReplica.strObjectType.ToLower();
         // Creating or deleting a user, group or contact always counts as having extra details,
         // whatever the details list holds.
-        bool bUserOrGroup = (oReplica.ctChangeType == ChangeType.Create || oReplica.ctChangeType == ChangeType.Delete) && (strType == "user" || strType == "group" || strType == "contact");
+        bool bUserOrGroup = (oReplica.ctChangeType == ChangeType.Added || oReplica.ctChangeType == ChangeType.Deleted) && (strType == "user" || strType == "group" || strType == "contact");
 
         if (bUserOrGroup)
             return true;
@@ -257,7 +257,7 @@ internal sealed class ChangeEventProcessor
             System.Diagnostics.Trace.TraceInformation("{0} modification found. Try to get info from the event property {1}...", _curAALEvent.Cmdlet, _strObjectPath);
             bool bExchangePropertiesMatch = false;
             foreach (ADChangeElem rep in _presetRepsToCheck) {
-                if (rep.ctChangeType != ChangeType.Modify)
+                if (rep.ctChangeType != ChangeType.Modified)
                     continue;
                 if (rep.strObjectPath.ToLower() != _strObjectPath)
                     continue;
@@ -293,7 +293,7 @@ internal sealed class ChangeEventProcessor
                 string strObjectPath = AD_Utils.CNToObjectPath(_curAALEvent.ObjectModified).ToLower();
                 ADChanges changes = oBackEnd.GetAdChanges();
                 foreach (ADChangeElem rep in (ArrayList)changes.changes) {
-                    if ((rep.ctChangeType == ChangeType.Create || rep.ctChangeType == ChangeType.Delete) && rep.strObjectPath.ToLower() == strObjectPath) {
+                    if ((rep.ctChangeType == ChangeType.Added || rep.ctChangeType == ChangeType.Deleted) && rep.strObjectPath.ToLower() == strObjectPath) {
                         bExchangePropertiesMatch = true;
                         break;
                     }
@@ -315,9 +315,9 @@ internal sealed class ChangeEventProcessor
         List<ADChangeElem> listOfFoundReplicas = FindReplicaByObjectPath(_curAALEvent, _presetRepsToCheck);
         bool bAttached = false;
         foreach (ADChangeElem rep in listOfFoundReplicas) {
-            if (bIsCreation && rep.ctChangeType != ChangeType.Create)
+            if (bIsCreation && rep.ctChangeType != ChangeType.Added)
                 continue;
-            if (!bIsCreation && rep.ctChangeType != ChangeType.Delete)
+            if (!bIsCreation && rep.ctChangeType != ChangeType.Deleted)
                 continue;
             // Only a replica still waiting for its author takes the event. The first such replica
             // wins, so one event is never attached twice.

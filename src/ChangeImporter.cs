@@ -203,7 +203,7 @@ internal sealed class ChangeImporter
       DateTime changed = ADSnapshot.ParseDateTime(element.WhenChanged);
       // The element time is replaced by the parsed WhenChanged when it is still unset. It is also
       // replaced when it is later than WhenChanged, unless the element is a deletion.
-      if (!string.IsNullOrEmpty(element.WhenChanged) && (element.@when == DateTime.MinValue || (element.@when > changed && element.ctChangeType != ChangeType.ctDeleted)))
+      if (!string.IsNullOrEmpty(element.WhenChanged) && (element.@when == DateTime.MinValue || (element.@when > changed && element.ctChangeType != ChangeType.Deleted)))
         element.@when = changed;
 
 
@@ -475,7 +475,7 @@ internal sealed class ChangeImporter
 
       // A deleted or moved element is kept as a possible parent only if its path is a substring of
       // more than one collected path, which counts the element's own path as one.
-      if ((element.ctChangeType == ChangeType.ctDeleted || element.ctChangeType == ChangeType.ctMovedAndRenamed) && objectPaths.FindAll(ContainsCurrentPath).Count > 1)
+      if ((element.ctChangeType == ChangeType.Deleted || element.ctChangeType == ChangeType.ctMovedAndRenamed) && objectPaths.FindAll(ContainsCurrentPath).Count > 1)
       {
         PathEntry entry;
 
@@ -515,7 +515,7 @@ internal sealed class ChangeImporter
   void InheritParentAuthor(ADChangeElem element)
   {
 
-    if (element.ctChangeType != ChangeType.ctDeleted && element.ctChangeType != ChangeType.ctMovedAndRenamed)
+    if (element.ctChangeType != ChangeType.Deleted && element.ctChangeType != ChangeType.ctMovedAndRenamed)
       return;
 
 
@@ -827,7 +827,7 @@ internal sealed class ChangeImporter
     }
 
 
-    if (record.ChangeKind == ChangeType.ctNoChange)
+    if (record.ChangeKind == ChangeType.NoData)
       return;
 
 
@@ -836,7 +836,7 @@ internal sealed class ChangeImporter
 
     bool deleted = false;
 
-    if ((record.ChangeKind == ChangeType.ctDeleted))
+    if ((record.ChangeKind == ChangeType.Deleted))
 
       deleted = true;
 
@@ -912,7 +912,7 @@ internal sealed class ChangeImporter
       {
         if (record.EventId == 565)
         {
-          if (record.Matches(element) != 0 || element.ctChangeType != ChangeType.ctCreated)
+          if (record.Matches(element) != 0 || element.ctChangeType != ChangeType.Added)
           {
             if (record.ChangeKind == element.ctChangeType && record.ResourceName != Guid.Empty.ToString() && element.strObjectType == ActiveResolver.ResolveClassName(record.ResourceName) && record.ObjectName != Guid.Empty.ToString())
               skip = GetParentGuid(record.ObjectName, deleted) != elementPath;
@@ -949,7 +949,7 @@ internal sealed class ChangeImporter
       }
 
 
-      if (element.ctChangeType == ChangeType.ctModified)
+      if (element.ctChangeType == ChangeType.Modified)
       {
         foreach (ADChangeDetails detail in element.arrDetails)
         {
@@ -1073,7 +1073,7 @@ internal sealed class ChangeImporter
     user = EllaVanLib.AD_Utils.UnescapeString(user);
     user = sessioninterfaces.Shared_Methods.GetNetWrixCapitalizedUserName(user);
 
-    if (record.ChangeKind == ChangeType.ctNoChange)
+    if (record.ChangeKind == ChangeType.NoData)
       return;
 
     long eventId = record.EventId;
@@ -1100,7 +1100,7 @@ internal sealed class ChangeImporter
       bool found = false;
       foreach (ADChangeElem element in changes.changes)
       {
-        if (string.Compare(element.ObjectSid, record.ObjectName) != 0 || element.ctChangeType != ChangeType.ctModified)
+        if (string.Compare(element.ObjectSid, record.ObjectName) != 0 || element.ctChangeType != ChangeType.Modified)
           continue;
 
         found = true;
@@ -1257,67 +1257,67 @@ internal sealed class ChangeImporter
         Trace.TraceInformation(StringTable.Get(638481095), eventId.ToString());
       }
 
-      ChangeType kind = ChangeType.ctNoChange;
+      ChangeType kind = ChangeType.NoData;
       string groupType = string.Empty;
       if (eventId == 631 || eventId == 4727)
       {
         groupType = StringTable.Get(638481061);
-        kind = ChangeType.ctCreated;
+        kind = ChangeType.Added;
       }
       else if (eventId == 634 || eventId == 4730)
       {
         groupType = StringTable.Get(638481061);
-        kind = ChangeType.ctDeleted;
+        kind = ChangeType.Deleted;
       }
       else if (eventId == 635 || eventId == 4731)
       {
         groupType = StringTable.Get(638481079);
-        kind = ChangeType.ctCreated;
+        kind = ChangeType.Added;
       }
       else if (eventId == 638 || eventId == 4734)
       {
         groupType = StringTable.Get(638481079);
-        kind = ChangeType.ctDeleted;
+        kind = ChangeType.Deleted;
       }
       else if (eventId == 648 || eventId == 4744)
       {
         groupType = StringTable.Get(638481025);
-        kind = ChangeType.ctCreated;
+        kind = ChangeType.Added;
       }
       else if (eventId == 652 || eventId == 4748)
       {
         groupType = StringTable.Get(638481025);
-        kind = ChangeType.ctDeleted;
+        kind = ChangeType.Deleted;
       }
       else if (eventId == 653 || eventId == 4749)
       {
         groupType = StringTable.Get(638460653);
-        kind = ChangeType.ctCreated;
+        kind = ChangeType.Added;
       }
       else if (eventId == 657 || eventId == 4753)
       {
         groupType = StringTable.Get(638460653);
-        kind = ChangeType.ctDeleted;
+        kind = ChangeType.Deleted;
       }
       else if (eventId == 658 || eventId == 4754)
       {
         groupType = StringTable.Get(638481049);
-        kind = ChangeType.ctCreated;
+        kind = ChangeType.Added;
       }
       else if (eventId == 662 || eventId == 4758)
       {
         groupType = StringTable.Get(638481049);
-        kind = ChangeType.ctDeleted;
+        kind = ChangeType.Deleted;
       }
       else if (eventId == 663 || eventId == 4759)
       {
         groupType = StringTable.Get(638452409);
-        kind = ChangeType.ctCreated;
+        kind = ChangeType.Added;
       }
       else if (eventId == 667 || eventId == 4763)
       {
         groupType = StringTable.Get(638452409);
-        kind = ChangeType.ctDeleted;
+        kind = ChangeType.Deleted;
       }
 
       bool found = false;
@@ -1378,15 +1378,15 @@ internal sealed class ChangeImporter
         Trace.TraceInformation(StringTable.Get(638481095), eventId.ToString());
       }
 
-      ChangeType kind = ChangeType.ctNoChange;
+      ChangeType kind = ChangeType.NoData;
       if (eventId == 624 || eventId == 4720)
-        kind = ChangeType.ctCreated;
+        kind = ChangeType.Added;
       else if (eventId == 630 || eventId == 4726)
-        kind = ChangeType.ctDeleted;
+        kind = ChangeType.Deleted;
       else if (eventId == 645 || eventId == 4741)
-        kind = ChangeType.ctCreated;
+        kind = ChangeType.Added;
       else if (eventId == 647 || eventId == 4743)
-        kind = ChangeType.ctDeleted;
+        kind = ChangeType.Deleted;
 
       bool found = false;
       bool recreated = false;
@@ -1408,7 +1408,7 @@ internal sealed class ChangeImporter
 
         // A deletion event that is earlier than a matching created change means the object was
         // deleted and then created again, so a separate deletion element is added.
-        if (kind == ChangeType.ctDeleted && element.ctChangeType == ChangeType.ctCreated && record.ChangeTime < element.@when)
+        if (kind == ChangeType.Deleted && element.ctChangeType == ChangeType.Added && record.ChangeTime < element.@when)
         {
           recreated = true;
           deletedElement = new ADChangeElem(element);
@@ -1447,7 +1447,7 @@ internal sealed class ChangeImporter
 
       if (recreated)
       {
-        deletedElement.ctChangeType = ChangeType.ctDeleted;
+        deletedElement.ctChangeType = ChangeType.Deleted;
         deletedElement.hWhoChanged.Clear();
         deletedElement.hWhoChanged[user] = record.ChangeTime;
         deletedElement.hWhereChanged.Clear();
@@ -1587,7 +1587,7 @@ internal sealed class ChangeImporter
     bool found = false;
     foreach (ADChangeElem element in changes.changes)
     {
-      if (string.Compare(element.ObjectSid, record.ObjectName) != 0 || element.ctChangeType != ChangeType.ctModified)
+      if (string.Compare(element.ObjectSid, record.ObjectName) != 0 || element.ctChangeType != ChangeType.Modified)
         continue;
 
       found = true;
@@ -1697,12 +1697,12 @@ internal sealed class ChangeImporter
       if (string.Compare(element.ObjectSid, record.ObjectName) != 0)
         continue;
 
-      if (element.ctChangeType == ChangeType.ctCreated || element.ctChangeType == ChangeType.ctDeleted)
+      if (element.ctChangeType == ChangeType.Added || element.ctChangeType == ChangeType.Deleted)
       {
         bool added = false;
         foreach (ADChangeElem modified in changes.changes)
         {
-          if (string.Compare(modified.ObjectSid, record.ObjectName) != 0 || modified.ctChangeType != ChangeType.ctModified)
+          if (string.Compare(modified.ObjectSid, record.ObjectName) != 0 || modified.ctChangeType != ChangeType.Modified)
             continue;
 
           modified.arrDetails.Add(detail);
@@ -1719,7 +1719,7 @@ internal sealed class ChangeImporter
         if (!added && allowNewElements)
         {
           ADChangeElem modifiedElement = new ADChangeElem(element);
-          modifiedElement.ctChangeType = ChangeType.ctModified;
+          modifiedElement.ctChangeType = ChangeType.Modified;
           modifiedElement.arrDetails.Add(detail);
           if (modifiedElement.ww_timespamp < record.HexTimestamp)
           {
@@ -1732,7 +1732,7 @@ internal sealed class ChangeImporter
         return;
       }
 
-      if (element.ctChangeType == ChangeType.ctModified)
+      if (element.ctChangeType == ChangeType.Modified)
       {
         element.arrDetails.Add(detail);
         if (element.ww_timespamp < record.HexTimestamp)

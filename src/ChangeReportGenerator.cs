@@ -230,11 +230,11 @@ internal sealed class ChangeReportGenerator
         {
             gpChanges.changes.Remove(change);
 
-            if (change.ctChangeType == ChangeType.modified)
+            if (change.ctChangeType == ChangeType.Modified)
                 gpChanges.modified--;
-            else if (change.ctChangeType == ChangeType.create)
+            else if (change.ctChangeType == ChangeType.Added)
                 gpChanges.added--;
-            else if (change.ctChangeType == ChangeType.delete)
+            else if (change.ctChangeType == ChangeType.Deleted)
                 gpChanges.removed--;
         }
     }
@@ -1087,7 +1087,7 @@ internal sealed class ChangeReportGenerator
             ADChangeElem ch = (ADChangeElem)chgs.changes[i];
 
             if ((ch.objectstring == StringTable.bzt(638517232)) && (ch.strObjectType == StringTable.bzt(638517187)))
-                if (ch.ctChangeType == ChangeType.create || ch.ctChangeType == ChangeType.delete)
+                if (ch.ctChangeType == ChangeType.Added || ch.ctChangeType == ChangeType.Deleted)
                     chgs.changes.RemoveAt(i);
         }
     }
@@ -1145,7 +1145,7 @@ internal sealed class ChangeReportGenerator
                 string suffix = string.Empty;
                 if (markIncomplete)
                 {
-                    if (change.ctChangeType == ChangeType.modified && !eaAssert_GEN_OnlyMailBoxPermissionChanges(change))
+                    if (change.ctChangeType == ChangeType.Modified && !eaAssert_GEN_OnlyMailBoxPermissionChanges(change))
                     {
                         suffix = StringTable.bzt(638517088);
                     }
@@ -1280,7 +1280,7 @@ internal sealed class ChangeReportGenerator
                         }
                     }
 
-                    if (removeAllDetailes && change.arrDetails.Count == 0 && change.ctChangeType == ChangeType.modified)
+                    if (removeAllDetailes && change.arrDetails.Count == 0 && change.ctChangeType == ChangeType.Modified)
                     {
                         changeList.RemoveAt(i);
                     }
@@ -1455,7 +1455,7 @@ internal sealed class ChangeReportGenerator
                     }
                 }
 
-                if (removedDetails && change.arrDetails.Count == 0 && change.ctChangeType == ChangeType.modified)
+                if (removedDetails && change.arrDetails.Count == 0 && change.ctChangeType == ChangeType.Modified)
                 {
                     changeList.RemoveAt(i);
                 }
@@ -1851,13 +1851,13 @@ internal sealed class ChangeReportGenerator
 
         switch (change.ctChangeType)
         {
-            case ChangeType.create:
+            case ChangeType.Added:
                 report.Append(StringTable.bzt(638510904));
                 break;
-            case ChangeType.delete:
+            case ChangeType.Deleted:
                 report.Append(StringTable.bzt(638510869));
                 break;
-            case ChangeType.modified:
+            case ChangeType.Modified:
                 report.Append(StringTable.bzt(638510322));
                 break;
         }
@@ -2152,13 +2152,13 @@ internal sealed class ChangeReportGenerator
 
             switch (change.ctChangeType)
             {
-                case ChangeType.create:
+                case ChangeType.Added:
                     report.Append(StringTable.bzt(638510904));
                     break;
-                case ChangeType.modified:
+                case ChangeType.Modified:
                     report.Append(StringTable.bzt(638510322));
                     break;
-                case ChangeType.delete:
+                case ChangeType.Deleted:
                     report.Append(StringTable.bzt(638510869));
                     break;
             }
@@ -2215,13 +2215,13 @@ internal sealed class ChangeReportGenerator
 
                     switch (container.ctChangeType)
                     {
-                        case ChangeType.create:
+                        case ChangeType.Added:
                             report.Append(StringTable.bzt(638510904));
                             break;
-                        case ChangeType.modified:
+                        case ChangeType.Modified:
                             report.Append(StringTable.bzt(638510322));
                             break;
-                        case ChangeType.delete:
+                        case ChangeType.Deleted:
                             report.Append(StringTable.bzt(638510869));
                             break;
                     }
@@ -2277,13 +2277,13 @@ internal sealed class ChangeReportGenerator
 
                                 switch (detail.ctChangeType)
                                 {
-                                    case ChangeType.create:
+                                    case ChangeType.Added:
                                         report.Append(StringTable.bzt(638510904));
                                         break;
-                                    case ChangeType.modified:
+                                    case ChangeType.Modified:
                                         report.Append(StringTable.bzt(638510322));
                                         break;
-                                    case ChangeType.delete:
+                                    case ChangeType.Deleted:
                                         report.Append(StringTable.bzt(638510869));
                                         break;
                                 }
@@ -2295,7 +2295,7 @@ internal sealed class ChangeReportGenerator
 
                                 List<string> changedValues = new List<string>();
 
-                                if (detail.ctChangeType == ChangeType.modified)
+                                if (detail.ctChangeType == ChangeType.Modified)
                                 {
                                     List<string> oldValues = new List<string>();
                                     List<string> newValues = new List<string>();
@@ -2316,7 +2316,7 @@ internal sealed class ChangeReportGenerator
                                     report.Append(StringTable.bzt(638509965) + detailClass + StringTable.bzt(638515465));
                                     report.Append(StringTable.bzt(638509061));
 
-                                    if (detail.ctChangeType == ChangeType.modified)
+                                    if (detail.ctChangeType == ChangeType.Modified)
                                     {
                                         if (detail.OldValue.Count > 0)
                                         {

@@ -1178,7 +1178,7 @@ internal sealed class ReportCoordinator
 										List<string> updatedGpos = new List<string>();
 										foreach (EllaVanLib.DataBase.GP.GPChangeElem change in gpReportChanges.changes)
 										{
-											if (change.ctChangeType == EllaVanLib.DataBase.ChangeType.eModified || change.ctChangeType == EllaVanLib.DataBase.ChangeType.eCreated)
+											if (change.ctChangeType == EllaVanLib.DataBase.ChangeType.Modified || change.ctChangeType == EllaVanLib.DataBase.ChangeType.Added)
 											{
 												updatedGpos.Add(change.strGPOGuid);
 											}
@@ -1189,7 +1189,7 @@ internal sealed class ReportCoordinator
 											// A modified policy appears in both lists, so its old
 											// rows are removed and then written again from the new
 											// dump.
-											if (change.ctChangeType == EllaVanLib.DataBase.ChangeType.eModified || change.ctChangeType == EllaVanLib.DataBase.ChangeType.eDeleted)
+											if (change.ctChangeType == EllaVanLib.DataBase.ChangeType.Modified || change.ctChangeType == EllaVanLib.DataBase.ChangeType.Deleted)
 											{
 												removedGpos.Add(change.strGPOGuid);
 											}
