@@ -189,4 +189,6 @@ public static class MessageText
 	public static string bmr() { return "bmr"; }
 	public static string bms() { return "bms"; }
 	public static string bmu() { return "bmu"; }
+	public static string GetStr_InvalidPathChars() { return "The path holds a character that is not allowed: {0}"; }
+	public static string GetStr_PathNotFull() { return "Enter a full path: {0}"; }
 }

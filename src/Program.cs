@@ -1,5 +1,11 @@
 using System;
+using System.Collections.Generic;
+using System.Configuration;
+using System.Diagnostics;
 using System.Windows.Forms;
+
+using ADCRLib;
+using ADCRLib.ConfigFileEngine;
 
 /// <summary>
 /// The program's start. With no argument it opens the configuration dialog on the stored task;
@@ -7,11 +13,104 @@ using System.Windows.Forms;
 /// </summary>
 public static class Program
 {
+	/// <summary>Names of the three reports (directory, group policy, mail server); also their database folders.</summary>
+	public static readonly string AppProductName = "Directory Changes";
+	public static readonly string LogFileName = "Group Policy Changes";
+	public static readonly string ProductCompanyName = "Mail Server Changes";
+
+	/// <summary>Name of the scheduled task of a domain; {0} is the encoded domain name.</summary>
+	public static readonly string TaskNameSuffix = "Security change collection {0}";
+
+	/// <summary>Database ids of the three reports and the database version they need.</summary>
+	public const int FirstIntervalValue = 1;
+	public const int SecondIntervalValue = 2;
+	public const int ThirdIntervalValue = 3;
+	public const int FourthIntervalValue = 1;
+
+	private static EllaVanLib.LicenseHelper license;
+
+	/// <summary>The licence read from the licence store (stubs/License: no key is installed, so it refuses).</summary>
+	public static EllaVanLib.LicenseHelper License
+	{
+		get
+		{
+			if (license == null)
+				license = new EllaVanLib.LicenseHelper();
+			return license;
+		}
+	}
+
+	/// <summary>The full edition runs only under a valid licence.</summary>
+	public static bool IsFullVersion
+	{
+		get { return License.IsValid; }
+	}
+
+	/// <summary>Module flags: the directory, mail-server and group-policy reports each need the licence.</summary>
+	public static bool IsAdcrEnabled
+	{
+		get { return License.IsValid; }
+	}
+
+	public static bool IsEcrEnabled
+	{
+		get { return License.IsValid; }
+	}
+
+	/// <summary>More detail in the trace: the appSetting HighTraceLevel of the program's .config.</summary>
+	public static bool HighTraceLevel
+	{
+		get
+		{
+			bool value;
+			return bool.TryParse(ConfigurationManager.AppSettings["HighTraceLevel"], out value) && value;
+		}
+	}
+
+	/// <summary>The task in use: the one the dialog edits or the scheduled run collects.</summary>
+	public static CTaskInfo CurrentTaskInfo;
+
+	/// <summary>The domains that have a stored task.</summary>
+	public static List<string> TaskNames
+	{
+		get { return TaskInfoXMLManager.GetTaskNames(); }
+	}
+
+	/// <summary>The stored task of a domain; a new task for that domain when none is stored.</summary>
+	public static CTaskInfo GetTaskInfo(string taskName)
+	{
+		return TaskInfoUpgradeManager.LoadTask(taskName);
+	}
+
 	[STAThread]
 	public static int Main(string[] args)
 	{
+		if (args.Length > 0 && CmdLineParser.GetTaskFile(args[0]) != null)
+		{
+			// ---- The scheduled task's command line (CmdLineParser.GenerateCmdLine): the collection run.
+			// It needs no display. ReportCoordinator.RunCollection(args), then CloseConnections, go here.
+			Trace.TraceInformation("Collection run for " + CmdLineParser.GetTaskFile(args[0]));
+			return 0;
+		}
+
 		Application.EnableVisualStyles();
 		Application.SetCompatibleTextRenderingDefault(false);
-		return 0;
+
+		if (args.Length == 0)
+		{
+			// The configuration dialog on the stored task (defaults on the first start).
+			CurrentTaskInfo = TaskInfoUpgradeManager.LoadCurrentTask();
+			// MainForm joins the build with its missing pieces: Application.Run(new MainForm(CurrentTaskInfo));
+			return 0;
+		}
+
+		// ---- One-word arguments: each mode or window that nothing else opens adds its case here
+		// (and a row in the README).
+		switch (args[0].ToLowerInvariant())
+		{
+			default:
+				Console.Error.WriteLine("Unknown argument: " + args[0]);
+				return 1;
+		}
 	}
 }

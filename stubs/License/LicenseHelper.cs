@@ -1,0 +1,69 @@
+// Stand-in for the licence store. No licence key is installed on these machines and none can be
+// installed here: every licence read from this store refuses, so the free edition runs.
+using System;
+
+namespace EllaVanLib
+{
+	/// <summary>The licence of a product as the licence store gives it. The stand-in store holds no key.</summary>
+	public class LicenseHelper
+	{
+		private readonly string productName;
+
+		public LicenseHelper() : this(string.Empty)
+		{
+		}
+
+		public LicenseHelper(string productName)
+		{
+			this.productName = productName ?? string.Empty;
+		}
+
+		public string ProductName
+		{
+			get { return productName; }
+		}
+
+		/// <summary>A licence key is installed and allows the full edition: never in the stand-in store.</summary>
+		public bool IsValid
+		{
+			get { return false; }
+		}
+
+		/// <summary>No valid licence stands: counted as expired.</summary>
+		public bool IsLicenseExpired
+		{
+			get { return !IsValid; }
+		}
+
+		public bool isCommercial
+		{
+			get { return IsValid; }
+		}
+
+		public bool isEnterprise
+		{
+			get { return IsValid; }
+		}
+
+		public bool IsOldLicenseGeneration
+		{
+			get { return false; }
+		}
+
+		public bool licenseSupportExpired
+		{
+			get { return !IsValid; }
+		}
+
+		public bool IsEval()
+		{
+			return false;
+		}
+
+		/// <summary>Days the licence has left: none without a licence.</summary>
+		public int GetDaysLeft()
+		{
+			return 0;
+		}
+	}
+}
