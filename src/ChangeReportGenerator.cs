@@ -147,7 +147,7 @@ internal sealed class ChangeReportGenerator
 
     internal void ApplySessionFilters(ADChanges changes, GPChanges colGpoChanges, ADChanges sysvolChanges)
     {
-        if (SnapshotReportForm.currentProvider == eSessionProvider.eSessionProviderAD)
+        if (SnapshotReportForm.currentProvider == eSessionProvider.spAdcr)
         {
             for (int i = changes.changes.Count - 1; i > -1; i--)
             {
@@ -165,7 +165,7 @@ internal sealed class ChangeReportGenerator
             }
         }
 
-        if (SnapshotReportForm.currentProvider == eSessionProvider.eSessionProviderGP)
+        if (SnapshotReportForm.currentProvider == eSessionProvider.spGpcr)
         {
             for (int i = colGpoChanges.changes.Count - 1; i > -1; i--)
             {
@@ -182,7 +182,7 @@ internal sealed class ChangeReportGenerator
         }
 
 
-        if (SnapshotReportForm.currentProvider == eSessionProvider.eSessionProviderECR)
+        if (SnapshotReportForm.currentProvider == eSessionProvider.spECR)
         {
             for (int i = sysvolChanges.changes.Count - 1; i > -1; i--)
             {
@@ -360,7 +360,7 @@ internal sealed class ChangeReportGenerator
             {
                 ProgressBarF.ExportToSharedMemory_Progress = true;
                 ProgressBar = new ProgressBarF();
-                ProgressBar.pbar_Export_Data_Variable_Name = Shared_Methods.GetProviderVariable(eSessionProvider.eSessionProviderAD);
+                ProgressBar.pbar_Export_Data_Variable_Name = Shared_Methods.GetProviderVariable(eSessionProvider.spAdcr);
             }
 
             string gpDataPath = string.Empty;
@@ -479,6 +479,7 @@ internal sealed class ChangeReportGenerator
                         eventFileManager.DeleteRootDomainFiles();
 
                         events = eventProvider.caa(fromDate, toDate, null);
+                        aalEvents = events;
                         List<_Event> domainEvents = TaskFilter.FilterEvents(events, new DomainEventFilter(Program.CurrentTaskInfo.strDomainName));
                         ExchangeChangesWriter.btt(adChanges, domainEvents, Program.CurrentTaskInfo, true);
                         ExchangeAccountRemover.RemoveExchange2010ComputerAccountsADCR(adChanges, domainName);
@@ -1040,7 +1041,7 @@ internal sealed class ChangeReportGenerator
 
     private static bool IsAalReportEnabled()
     {
-        string productCode = Shared_Methods.GetProviderProductCode(eSessionProvider.eSessionProviderAD);
+        string productCode = Shared_Methods.GetProviderProductCode(eSessionProvider.spAdcr);
         string value = Shared_Methods.GetProviderRegistryValue(productCode, StringTable.bzt(638516920), StringTable.bzt(638452344));
         bool enabled = Convert.ToInt32(value) == 1;
         return enabled;
@@ -1048,7 +1049,7 @@ internal sealed class ChangeReportGenerator
 
     private static bool IsParameterPrefixEnabled()
     {
-        string productCode = Shared_Methods.GetProviderProductCode(eSessionProvider.eSessionProviderAD);
+        string productCode = Shared_Methods.GetProviderProductCode(eSessionProvider.spAdcr);
         string value = Shared_Methods.GetProviderRegistryValue(productCode, StringTable.bzt(638516755), StringTable.bzt(638452344));
         bool enabled = Convert.ToInt32(value) == 1;
         return enabled;

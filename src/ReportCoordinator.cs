@@ -1343,7 +1343,7 @@ internal sealed class ReportCoordinator
 				ReportWriter reportWriter = new ReportWriter();
 				// The report is sent after every error source, including database and session save
 				// failures, has been added to the three reports.
-				reportWriter.bvw(taskInfo, adDumpFile, adErrorFile, adReport.ToString(), reportAttachment, gpAttachment, ecrErrorFile, gpReport.ToString(), ecrReport.ToString());
+				reportWriter.SendReportsMail(taskInfo, adDumpFile, adErrorFile, adReport.ToString(), reportAttachment, gpAttachment, ecrErrorFile, gpReport.ToString(), ecrReport.ToString());
 				Trace.TraceInformation(StringTable.bzt(638504447));
 			}
 			if (Program.IsFullVersion && taskInfo.bSCOMIntegrationADCR)
@@ -1583,7 +1583,7 @@ internal sealed class ReportCoordinator
 			try
 			{
 				logPaths = null;
-				reportWriter.bwa(taskInfo, out logPaths);
+				reportWriter.SendAdSubscription(taskInfo, out logPaths);
 				if (logPaths != null && logPaths.Length > 0)
 				{
 					foreach (string logPath in logPaths)
@@ -1615,7 +1615,7 @@ internal sealed class ReportCoordinator
 				logPaths = null;
 				if (taskInfo.bCollectExchange)
 				{
-					reportWriter.bwb(taskInfo, out logPaths);
+					reportWriter.SendAdfsSubscription(taskInfo, out logPaths);
 				}
 				if (logPaths != null && logPaths.Length > 0)
 				{
@@ -1638,7 +1638,7 @@ internal sealed class ReportCoordinator
 				logPaths = null;
 				if (taskInfo.bCollectGP)
 				{
-					reportWriter.bwc(taskInfo, out logPaths);
+					reportWriter.SendLogonSubscription(taskInfo, out logPaths);
 				}
 				if (logPaths != null && logPaths.Length > 0)
 				{
@@ -1865,7 +1865,7 @@ internal sealed class ReportCoordinator
 		body += string.Format(MessageText.bia(), ChangeReportGenerator.ResolveHostAndDomain());
 		body += MessageText.bkt();
 		body += MessageText.bkr();
-		objEmailReporter.bvw(taskInfo, string.Empty, string.Empty, body, string.Empty, string.Empty, string.Empty, body, body);
+		objEmailReporter.SendReportsMail(taskInfo, string.Empty, string.Empty, body, string.Empty, string.Empty, string.Empty, body, body);
 	}
 
 	public void RunLicenseCheck(string[] args)

@@ -243,7 +243,7 @@ sealed class ReportWriter
     public void SendAdSubscription(ADCRLib.CTaskInfo  taskInfo, out string[]  results)
     {
         SI.SubscriptionMailParameters    parameters = new SI.SubscriptionMailParameters();
-        parameters.Provider = SI.eSessionProvider.ADProvider;
+        parameters.Provider = SI.eSessionProvider.spAdcr;
         parameters.ManagedObjectName = taskInfo.strDomainName;
         bool    customSubject = false;
 
@@ -265,7 +265,7 @@ sealed class ReportWriter
         // name becomes a full address. This applies the same way in the two methods below.
         parameters.Sender = taskInfo.strSmtpUser.Contains(StringTable.bzt(638472982)) ? taskInfo.strSmtpUser : taskInfo.strSmtpUser + StringTable.bzt(638472982) +
                                                                                       taskInfo.strDomainName;
-        parameters.SubscriptionFilePath = SI.Shared_Methods.GetProviderSubscriptionFilePath(SI.Shared_Methods.ConvertNormalToEncodedManObjName(taskInfo.strDomainName), SI.eSessionProvider.ADProvider);
+        parameters.SubscriptionFilePath = SI.Shared_Methods.GetProviderSubscriptionFilePath(SI.Shared_Methods.ConvertNormalToEncodedManObjName(taskInfo.strDomainName), SI.eSessionProvider.spAdcr);
         SubscriptionUtils.SendSubscription(taskInfo.GetSMTPSettings(), parameters, out results);
     }
 
@@ -276,7 +276,7 @@ sealed class ReportWriter
     public void SendAdfsSubscription(CTaskInfo  taskInfo, out string[]  results)
     {
         SI.SubscriptionMailParameters    parameters = new SI.SubscriptionMailParameters();
-        parameters.Provider = SI.eSessionProvider.ADFSProvider;
+        parameters.Provider = SI.eSessionProvider.spECR;
         parameters.ManagedObjectName = taskInfo.strDomainName;
         parameters.ProductName = Program.ProductCompanyName;
         parameters.Header = String.Format(ChangeReportGenerator.GetLicenseWarningHtml(Program.License),
@@ -284,14 +284,14 @@ sealed class ReportWriter
         parameters.Footer = String.Format(MessageText.bia(), ChangeReportGenerator.ResolveHostAndDomain());
         parameters.Sender = taskInfo.strSmtpUser.Contains(StringTable.bzt(638472982)) ? taskInfo.strSmtpUser : taskInfo.strSmtpUser + StringTable.bzt(638472982) +
                                                                                       taskInfo.strDomainName;
-        parameters.SubscriptionFilePath = SI.Shared_Methods.GetProviderSubscriptionFilePath(SI.Shared_Methods.ConvertNormalToEncodedManObjName(taskInfo.strDomainName), SI.eSessionProvider.ADFSProvider);
+        parameters.SubscriptionFilePath = SI.Shared_Methods.GetProviderSubscriptionFilePath(SI.Shared_Methods.ConvertNormalToEncodedManObjName(taskInfo.strDomainName), SI.eSessionProvider.spECR);
         SubscriptionUtils.SendSubscription(taskInfo.GetSMTPSettings(), parameters, out results);
     }
 
     public void SendLogonSubscription(CTaskInfo  taskInfo, out string[]  results)
     {
         SI.SubscriptionMailParameters    parameters = new SI.SubscriptionMailParameters();
-        parameters.Provider = SI.eSessionProvider.EventLogProvider;
+        parameters.Provider = SI.eSessionProvider.spGpcr;
         parameters.ManagedObjectName = taskInfo.strDomainName;
         parameters.ProductName = Program.LogFileName;
         parameters.Header = String.Format(ChangeReportGenerator.GetLicenseWarningHtml(Program.License),
@@ -299,7 +299,7 @@ sealed class ReportWriter
         parameters.Footer = String.Format(MessageText.bia(), ChangeReportGenerator.ResolveHostAndDomain());
         parameters.Sender = taskInfo.strSmtpUser.Contains(StringTable.bzt(638472982)) ? taskInfo.strSmtpUser : taskInfo.strSmtpUser + StringTable.bzt(638472982) +
                                                                                       taskInfo.strDomainName;
-        parameters.SubscriptionFilePath = SI.Shared_Methods.GetProviderSubscriptionFilePath(SI.Shared_Methods.ConvertNormalToEncodedManObjName(taskInfo.strDomainName), SI.eSessionProvider.EventLogProvider);
+        parameters.SubscriptionFilePath = SI.Shared_Methods.GetProviderSubscriptionFilePath(SI.Shared_Methods.ConvertNormalToEncodedManObjName(taskInfo.strDomainName), SI.eSessionProvider.spGpcr);
         SubscriptionUtils.SendSubscription(taskInfo.GetSMTPSettings(), parameters, out results);
 
     }
