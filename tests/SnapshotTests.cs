@@ -1,0 +1,60 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using ADCRLib;
+using Xunit;
+
+public class SnapshotTests
+{
+	static string NewFolder()
+	{
+		string folder = Path.Combine(Path.GetTempPath(), "snaptest-" + Guid.NewGuid().ToString("N"));
+		Directory.CreateDirectory(folder);
+		return folder;
+	}
+
+	[Fact]
+	public void FileNameRoundTripsThroughParseAsUtc()
+	{
+		DateTime local = new DateTime(2026, 3, 29, 1, 30, 15, DateTimeKind.Local);
+		string name = ADSnapshot.ConstructFileName(local);
+		DateTime parsed = ADSnapshot.ParseFileName(Path.Combine("x", name));
+		Assert.Equal(DateTimeKind.Utc, parsed.Kind);
+		Assert.Equal(local.ToUniversalTime(), parsed);
+		Assert.Equal(parsed, ADSnapshot.ParseFileName(ADSnapshot.GetErrorFileName(name)));
+		Assert.Throws<FormatException>(() => ADSnapshot.ParseFileName("report.xml"));
+	}
+
+	[Fact]
+	public void SnapshotsAreListedOldestFirstAndPreviousIsTheOneBefore()
+	{
+		string save = NewFolder();
+		string folder = ADSnapshot.GetDataPath(save, "test.local");
+		Directory.CreateDirectory(folder);
+		DateTime[] times = { new DateTime(2026, 5, 2, 0, 0, 0, DateTimeKind.Utc), new DateTime(2026, 1, 9, 23, 0, 0, DateTimeKind.Utc), new DateTime(2026, 5, 1, 12, 0, 0, DateTimeKind.Utc) };
+		foreach (DateTime t in times)
+			File.WriteAllText(Path.Combine(folder, ADSnapshot.ConstructFileName(t)), "<ADSnapshot />");
+		File.WriteAllText(Path.Combine(folder, "notes.xml"), "x");
+		File.WriteAllText(Path.Combine(folder, ADSnapshot.GetErrorFileName(ADSnapshot.ConstructFileName(times[0]))), "");
+
+		List<DateTime> list = ADSnapshot.GetAvailableSnapshots(save, "test.local");
+		Assert.Equal(new[] { times[1], times[2], times[0] }, list.ToArray());
+		string newest = Path.Combine(folder, ADSnapshot.ConstructFileName(times[0]));
+		Assert.Equal(newest, ADSnapshot.GetSnapshotFileName(save, "test.local"));
+		Assert.Equal(Path.Combine(folder, ADSnapshot.ConstructFileName(times[2])), ADSnapshot.GetPreviousDump(newest));
+		Assert.Equal(string.Empty, ADSnapshot.GetPreviousDump(Path.Combine(folder, ADSnapshot.ConstructFileName(times[1]))));
+
+		// One day kept: the January snapshot goes, the one before the newest stays anyway.
+		ADSnapshot.ManageOldDumps(newest, 0);
+		Assert.Equal(new[] { times[2], times[0] }, ADSnapshot.GetAvailableSnapshots(save, "test.local").ToArray());
+		Directory.Delete(save, true);
+	}
+
+	[Fact]
+	public void DirectoryTimesParseAsUtc()
+	{
+		Assert.Equal(new DateTime(2026, 12, 13, 10, 45, 0, DateTimeKind.Utc), ADSnapshot.ParseDateTime("20261213104500.0Z"));
+		Assert.Equal(new DateTime(2026, 12, 13, 10, 45, 0, DateTimeKind.Utc), ADSnapshot.ParseDateTime("20261213104500Z"));
+		Assert.Equal(DateTime.MinValue, ADSnapshot.ParseDateTime(""));
+	}
+}
