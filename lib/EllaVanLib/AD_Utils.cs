@@ -1,46 +1,65 @@
 using System;
 using System.Configuration;
 using System.DirectoryServices;
-using System.IO;
-using System.Windows.Forms;
+using System.Text;
 
 namespace EllaVanLib
 {
 	/// <summary>
-	/// Directory helpers. A domain's directory is reached through the program's .config:
-	/// appSettings LdapServer.&lt;domain&gt; (host:port), LdapUser.&lt;domain&gt; and LdapPassword.&lt;domain&gt;,
-	/// the domain in lower case; an unmapped domain is reached by its own name.
+	/// Helpers for reaching a domain's directory. A domain's controller, and the account to bind
+	/// with, can be set in the program's .config (appSettings, domain name in lower case):
+	/// LdapServer.&lt;domain&gt; (host:port), LdapUser.&lt;domain&gt;, LdapPassword.&lt;domain&gt;.
+	/// A domain without these keys is reached by its own name with the caller's credentials.
 	/// </summary>
-	public static class AD_Utils
+	public static partial class AD_Utils
 	{
-		/// <summary>The server (host or host:port) that answers for the domain.</summary>
+		/// <summary>The controller set for the domain in the .config (host:port), else the domain name itself.</summary>
 		public static string GetLdapServer(string domain)
 		{
-			string server = ConfigurationManager.AppSettings["LdapServer." + (domain ?? string.Empty).Trim().ToLowerInvariant()];
-			return string.IsNullOrEmpty(server) ? (domain ?? string.Empty).Trim() : server;
-		}
-
-		/// <summary>The domain's own DN: dc= parts of its name (test.local gives dc=test,dc=local).</summary>
-		public static string GetDomainDN(string domain)
-		{
-			string[] parts = (domain ?? string.Empty).Trim().Split(new char[] { '.' }, StringSplitOptions.RemoveEmptyEntries);
-			for (int i = 0; i < parts.Length; i++)
-				parts[i] = "dc=" + parts[i];
-			return string.Join(",", parts);
+			string server = GetDomainSetting("LdapServer", domain);
+			return string.IsNullOrEmpty(server) ? domain : server;
 		}
 
 		/// <summary>
-		/// An entry on LDAP://server/dn of the domain, bound with the mapped account (anonymous
-		/// when none is mapped); dn null or empty means the domain's own DN.
+		/// A DirectoryEntry on LDAP://server/dn, bound with the account set for the domain in the
+		/// .config (none set: the caller's own credentials). A null or empty dn is the domain's
+		/// own DN made from its name, so "test.local" gives "dc=test,dc=local".
 		/// </summary>
 		public static DirectoryEntry GetDomainEntry(string domain, string dn)
 		{
-			string key = (domain ?? string.Empty).Trim().ToLowerInvariant();
-			string path = "LDAP://" + GetLdapServer(domain) + "/" + (string.IsNullOrEmpty(dn) ? GetDomainDN(domain) : dn);
-			string user = ConfigurationManager.AppSettings["LdapUser." + key];
+			if (string.IsNullOrEmpty(dn))
+				dn = DomainNameToDN(domain);
+			string path = "LDAP://" + GetLdapServer(domain) + (dn.Length > 0 ? "/" + dn : string.Empty);
+			string user = GetDomainSetting("LdapUser", domain);
 			if (string.IsNullOrEmpty(user))
 				return new DirectoryEntry(path);
-			return new DirectoryEntry(path, user, ConfigurationManager.AppSettings["LdapPassword." + key], AuthenticationTypes.None);
+			return new DirectoryEntry(path, user, GetDomainSetting("LdapPassword", domain), AuthenticationTypes.None);
+		}
+
+		static string DomainNameToDN(string domain)
+		{
+			StringBuilder dn = new StringBuilder();
+			foreach (string part in (domain ?? string.Empty).Split(new char[] { '.' }, StringSplitOptions.RemoveEmptyEntries))
+			{
+				if (dn.Length > 0)
+					dn.Append(',');
+				dn.Append("dc=").Append(part);
+			}
+			return dn.ToString();
+		}
+
+		static string GetDomainSetting(string name, string domain)
+		{
+			if (string.IsNullOrEmpty(domain))
+				return null;
+			try
+			{
+				return ConfigurationManager.AppSettings[name + "." + domain.ToLowerInvariant()];
+			}
+			catch (ConfigurationErrorsException)
+			{
+				return null;
+			}
 		}
 
 		/// <summary>
@@ -51,21 +70,24 @@ namespace EllaVanLib
 		public static bool ChechForInvalidPathChars(string path, bool bShowMessage, bool bIsFileName, string caption, ref string errorText)
 		{
 			errorText = string.Empty;
-			int bad = (path ?? string.Empty).IndexOfAny(Path.GetInvalidPathChars());
+			path = path ?? string.Empty;
+			int bad = path.IndexOfAny(System.IO.Path.GetInvalidPathChars());
 			if (bad < 0 && bIsFileName)
 			{
-				int nameBad = Path.GetFileName(path).IndexOfAny(Path.GetInvalidFileNameChars());
+				string name = System.IO.Path.GetFileName(path);
+				int nameBad = name.IndexOfAny(System.IO.Path.GetInvalidFileNameChars());
 				if (nameBad >= 0)
-					bad = path.Length - Path.GetFileName(path).Length + nameBad;
+					bad = path.Length - name.Length + nameBad;
 			}
 			if (bad >= 0)
 				errorText = string.Format(MessageText.GetStr_InvalidPathChars(), path[bad]);
-			else if (!Path.IsPathRooted(path ?? string.Empty))
+			else if (!System.IO.Path.IsPathRooted(path))
 				errorText = string.Format(MessageText.GetStr_PathNotFull(), path);
 			if (errorText.Length == 0)
 				return true;
 			if (bShowMessage)
-				MessageBox.Show(errorText, string.IsNullOrEmpty(caption) ? MessageText.GetStr_Mes_Title() : caption, MessageBoxButtons.OK, MessageBoxIcon.Error);
+				System.Windows.Forms.MessageBox.Show(errorText, string.IsNullOrEmpty(caption) ? MessageText.GetStr_Mes_Title() : caption,
+					System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Error);
 			return false;
 		}
 
