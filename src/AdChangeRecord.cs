@@ -391,8 +391,8 @@ public sealed class AdChangeRecord
 
     private void ParseModifiedWithDnJob()
     {
-        // Every character of the separator string splits lines. Empty pieces are skipped below.
-        string[] strLNArray = this.RawText.Split(StringTable.bzt(638471089).ToCharArray());
+        // The separator string splits lines. Empty pieces are skipped below.
+        string[] strLNArray = this.RawText.Split(new[] { StringTable.bzt(638471089) }, StringSplitOptions.None);
         this.ChangeKind = ChangeType.Modified;
 
         foreach (string strLN in strLNArray)
@@ -400,8 +400,8 @@ public sealed class AdChangeRecord
             if (strLN.Length > 0)
             {
                 // A line is used only if it splits into exactly two parts. A value that itself
-                // contains a separator character makes the whole line be ignored.
-                string[] elms = strLN.Split(StringTable.bzt(638471049).ToCharArray());
+                // contains the separator makes the whole line be ignored.
+                string[] elms = strLN.Split(new[] { StringTable.bzt(638471049) }, StringSplitOptions.None);
                 if (elms.Length == 2)
                 {
                     if (elms[0].CompareTo(StringTable.bzt(638471041)) == 0)
@@ -470,14 +470,14 @@ public sealed class AdChangeRecord
     /// </summary>
     private void ParseModifiedWithDn2008Job()
     {
-        string[] strLNArray = this.RawText.Split(StringTable.bzt(638471089).ToCharArray());
+        string[] strLNArray = this.RawText.Split(new[] { StringTable.bzt(638471089) }, StringSplitOptions.None);
         this.ChangeKind = ChangeType.Modified;
 
         foreach (string strLN in strLNArray)
         {
             if (strLN.Length > 0)
             {
-                string[] elms = strLN.Split(StringTable.bzt(638471049).ToCharArray());
+                string[] elms = strLN.Split(new[] { StringTable.bzt(638471049) }, StringSplitOptions.None);
                 if (elms.Length == 2)
                 {
                     if (elms[0].CompareTo(StringTable.bzt(638471041)) == 0)
@@ -536,13 +536,13 @@ public sealed class AdChangeRecord
     /// </summary>
     private void ParseServerDomainJob()
     {
-        string[] strLNArray = this.RawText.Split(StringTable.bzt(638471089).ToCharArray());
+        string[] strLNArray = this.RawText.Split(new[] { StringTable.bzt(638471089) }, StringSplitOptions.None);
 
         foreach (string strLN in strLNArray)
         {
             if (strLN.Length > 0)
             {
-                string[] elms = strLN.Split(StringTable.bzt(638471049).ToCharArray());
+                string[] elms = strLN.Split(new[] { StringTable.bzt(638471049) }, StringSplitOptions.None);
                 if (elms.Length == 2)
                 {
                     if (elms[0].CompareTo(StringTable.bzt(638471041)) == 0)
@@ -578,13 +578,13 @@ public sealed class AdChangeRecord
     /// </summary>
     private void ParseServerDomainExtJob()
     {
-        string[] strLNArray = this.RawText.Split(StringTable.bzt(638471089).ToCharArray());
+        string[] strLNArray = this.RawText.Split(new[] { StringTable.bzt(638471089) }, StringSplitOptions.None);
 
         foreach (string strLN in strLNArray)
         {
             if (strLN.Length > 0)
             {
-                string[] elms = strLN.Split(StringTable.bzt(638471049).ToCharArray());
+                string[] elms = strLN.Split(new[] { StringTable.bzt(638471049) }, StringSplitOptions.None);
                 if (elms.Length == 2)
                 {
                     if (elms[0].CompareTo(StringTable.bzt(638471041)) == 0)
@@ -620,13 +620,13 @@ public sealed class AdChangeRecord
     /// </summary>
     private void ParseDirectoryChangeJob()
     {
-        string[] strLNArray = this.RawText.Split(StringTable.bzt(638471089).ToCharArray());
+        string[] strLNArray = this.RawText.Split(new[] { StringTable.bzt(638471089) }, StringSplitOptions.None);
 
         foreach (string strLN in strLNArray)
         {
             if (strLN.Length > 0)
             {
-                string[] elms = strLN.Split(StringTable.bzt(638471049).ToCharArray());
+                string[] elms = strLN.Split(new[] { StringTable.bzt(638471049) }, StringSplitOptions.None);
                 if (elms.Length == 2)
                 {
                     if (elms[0].CompareTo(StringTable.bzt(638471041)) == 0)
@@ -715,7 +715,7 @@ public sealed class AdChangeRecord
                     {
                         // The message to test is taken from the second part, up to the end marker.
                         // At least three parts are required.
-                        string[] parts = elms[1].Split(StringTable.bzt(638470292).ToCharArray());
+                        string[] parts = elms[1].Split(new[] { StringTable.bzt(638470292) }, StringSplitOptions.None);
                         if (parts.Length >= 3)
                         {
                             if (parts[1].IndexOf(StringTable.bzt(638470982)) >= 0)
@@ -734,7 +734,7 @@ public sealed class AdChangeRecord
                         valuesKey = StringTable.bzt(638470252);
                     if (elms[0].CompareTo(valuesKey) == 0 && this.ChangeKind == ChangeType.Modified)
                     {
-                        string[] parts = elms[1].Split(StringTable.bzt(638470292).ToCharArray());
+                        string[] parts = elms[1].Split(new[] { StringTable.bzt(638470292) }, StringSplitOptions.None);
                         if (parts.Length >= 3)
                         {
                             // The first two parts are skipped. Each later part up to its end
@@ -745,7 +745,7 @@ public sealed class AdChangeRecord
                                 if (parts[index].IndexOf(StringTable.bzt(638470982)) >= 0)
                                 {
                                     string name = parts[index].Substring(0, parts[index].IndexOf(StringTable.bzt(638470982)));
-                                    string resolved = ChangeImporter.ActiveResolver.anw(name);
+                                    string resolved = ChangeImporter.ActiveResolver.ResolveClassName(name);
                                     if (!string.IsNullOrEmpty(resolved))
                                         this.Values.Add(resolved);
                                 }
@@ -808,13 +808,13 @@ public sealed class AdChangeRecord
     /// </summary>
     private void ParseObjectAccess4662Job()
     {
-        string[] strLNArray = this.RawText.Split(StringTable.bzt(638471089).ToCharArray());
+        string[] strLNArray = this.RawText.Split(new[] { StringTable.bzt(638471089) }, StringSplitOptions.None);
 
         foreach (string strLN in strLNArray)
         {
             if (strLN.Length > 0)
             {
-                string[] elms = strLN.Split(StringTable.bzt(638471049).ToCharArray());
+                string[] elms = strLN.Split(new[] { StringTable.bzt(638471049) }, StringSplitOptions.None);
                 if (elms.Length == 2)
                 {
                     if (elms[0].CompareTo(StringTable.bzt(638471041)) == 0)
@@ -890,13 +890,13 @@ public sealed class AdChangeRecord
     /// </summary>
     private void ParseSecurityDescriptorJob(string cfgPath)
     {
-        string[] strLNArray = this.RawText.Split(StringTable.bzt(638471089).ToCharArray());
+        string[] strLNArray = this.RawText.Split(new[] { StringTable.bzt(638471089) }, StringSplitOptions.None);
 
         foreach (string strLN in strLNArray)
         {
             if (strLN.Length > 0)
             {
-                string[] elms = strLN.Split(StringTable.bzt(638471049).ToCharArray());
+                string[] elms = strLN.Split(new[] { StringTable.bzt(638471049) }, StringSplitOptions.None);
                 if (elms.Length == 2)
                 {
                     if (elms[0].CompareTo(StringTable.bzt(638471041)) == 0)
@@ -996,13 +996,13 @@ public sealed class AdChangeRecord
     /// </summary>
     private void ParseDirectoryChangeWithDnJob()
     {
-        string[] strLNArray = this.RawText.Split(StringTable.bzt(638471089).ToCharArray());
+        string[] strLNArray = this.RawText.Split(new[] { StringTable.bzt(638471089) }, StringSplitOptions.None);
 
         foreach (string strLN in strLNArray)
         {
             if (strLN.Length > 0)
             {
-                string[] elms = strLN.Split(StringTable.bzt(638471049).ToCharArray());
+                string[] elms = strLN.Split(new[] { StringTable.bzt(638471049) }, StringSplitOptions.None);
                 if (elms.Length == 2)
                 {
                     // The DN is read before the other keys on the same line, but each line holds
@@ -1086,7 +1086,7 @@ public sealed class AdChangeRecord
                     string valuesKey = StringTable.bzt(638470373);
                     if (elms[0].CompareTo(valuesKey) == 0 && this.ChangeKind == ChangeType.ModifiedInternal)
                     {
-                        string[] parts = elms[1].Split(StringTable.bzt(638470292).ToCharArray());
+                        string[] parts = elms[1].Split(new[] { StringTable.bzt(638470292) }, StringSplitOptions.None);
                         if (parts.Length >= 3)
                         {
                             if (parts[1].IndexOf(StringTable.bzt(638470982)) >= 0)
@@ -1102,7 +1102,7 @@ public sealed class AdChangeRecord
                     }
                     if (elms[0].CompareTo(valuesKey) == 0 && this.ChangeKind == ChangeType.Modified)
                     {
-                        string[] parts = elms[1].Split(StringTable.bzt(638470292).ToCharArray());
+                        string[] parts = elms[1].Split(new[] { StringTable.bzt(638470292) }, StringSplitOptions.None);
                         if (parts.Length >= 3)
                         {
                             for (int index = 2; index < parts.Length; index++)
@@ -1110,7 +1110,7 @@ public sealed class AdChangeRecord
                                 if (parts[index].IndexOf(StringTable.bzt(638470982)) >= 0)
                                 {
                                     string name = parts[index].Substring(0, parts[index].IndexOf(StringTable.bzt(638470982)));
-                                    string resolved = ChangeImporter.ActiveResolver.anw(name);
+                                    string resolved = ChangeImporter.ActiveResolver.ResolveClassName(name);
                                     if (!string.IsNullOrEmpty(resolved))
                                         this.Values.Add(resolved);
                                 }
@@ -1137,13 +1137,13 @@ public sealed class AdChangeRecord
     private void ParseModified2003Job()
     {
         this.ChangeKind = ChangeType.Modified;
-        string[] strLNArray = this.RawText.Split(StringTable.bzt(638471089).ToCharArray());
+        string[] strLNArray = this.RawText.Split(new[] { StringTable.bzt(638471089) }, StringSplitOptions.None);
 
         foreach (string strLN in strLNArray)
         {
             if (strLN.Length > 0)
             {
-                string[] elms = strLN.Split(StringTable.bzt(638471049).ToCharArray());
+                string[] elms = strLN.Split(new[] { StringTable.bzt(638471049) }, StringSplitOptions.None);
                 if (elms.Length == 2)
                 {
                     if (elms[0].CompareTo(StringTable.bzt(638471041)) == 0)
@@ -1194,13 +1194,13 @@ public sealed class AdChangeRecord
     private void ParseModified2008Job()
     {
         this.ChangeKind = ChangeType.Modified;
-        string[] strLNArray = this.RawText.Split(StringTable.bzt(638471089).ToCharArray());
+        string[] strLNArray = this.RawText.Split(new[] { StringTable.bzt(638471089) }, StringSplitOptions.None);
 
         foreach (string strLN in strLNArray)
         {
             if (strLN.Length > 0)
             {
-                string[] elms = strLN.Split(StringTable.bzt(638471049).ToCharArray());
+                string[] elms = strLN.Split(new[] { StringTable.bzt(638471049) }, StringSplitOptions.None);
                 if (elms.Length == 2)
                 {
                     if (elms[0].CompareTo(StringTable.bzt(638471041)) == 0)
@@ -1249,13 +1249,13 @@ public sealed class AdChangeRecord
     /// </summary>
     private void ParseObjectChangeJob()
     {
-        string[] strLNArray = this.RawText.Split(StringTable.bzt(638471089).ToCharArray());
+        string[] strLNArray = this.RawText.Split(new[] { StringTable.bzt(638471089) }, StringSplitOptions.None);
 
         foreach (string strLN in strLNArray)
         {
             if (strLN.Length > 0)
             {
-                string[] elms = strLN.Split(StringTable.bzt(638471049).ToCharArray());
+                string[] elms = strLN.Split(new[] { StringTable.bzt(638471049) }, StringSplitOptions.None);
                 if (elms.Length == 2)
                 {
                     if (elms[0].CompareTo(StringTable.bzt(638471041)) == 0)
@@ -1325,7 +1325,7 @@ public sealed class AdChangeRecord
                     }
                     if (elms[0].CompareTo(StringTable.bzt(638470252)) == 0 && this.ChangeKind == ChangeType.Modified)
                     {
-                        string[] parts = elms[1].Split(StringTable.bzt(638470292).ToCharArray());
+                        string[] parts = elms[1].Split(new[] { StringTable.bzt(638470292) }, StringSplitOptions.None);
                         if (parts.Length >= 3)
                         {
                             for (int index = 2; index < parts.Length; index++)
@@ -1333,7 +1333,7 @@ public sealed class AdChangeRecord
                                 if (parts[index].IndexOf(StringTable.bzt(638470982)) >= 0)
                                 {
                                     string name = parts[index].Substring(0, parts[index].IndexOf(StringTable.bzt(638470982)));
-                                    string resolved = ChangeImporter.ActiveResolver.anw(name);
+                                    string resolved = ChangeImporter.ActiveResolver.ResolveClassName(name);
                                     if (!string.IsNullOrEmpty(resolved))
                                         this.Values.Add(resolved);
                                 }
@@ -1352,13 +1352,13 @@ public sealed class AdChangeRecord
     /// </summary>
     private void ParseObjectAccess565Job()
     {
-        string[] strLNArray = this.RawText.Split(StringTable.bzt(638471089).ToCharArray());
+        string[] strLNArray = this.RawText.Split(new[] { StringTable.bzt(638471089) }, StringSplitOptions.None);
 
         foreach (string strLN in strLNArray)
         {
             if (strLN.Length > 0)
             {
-                string[] elms = strLN.Split(StringTable.bzt(638471049).ToCharArray());
+                string[] elms = strLN.Split(new[] { StringTable.bzt(638471049) }, StringSplitOptions.None);
                 if (elms.Length == 2)
                 {
                     if (elms[0].CompareTo(StringTable.bzt(638471041)) == 0)
@@ -1437,13 +1437,13 @@ public sealed class AdChangeRecord
     /// </summary>
     private void ParseObjectAccess566Job()
     {
-        string[] strLNArray = this.RawText.Split(StringTable.bzt(638471089).ToCharArray());
+        string[] strLNArray = this.RawText.Split(new[] { StringTable.bzt(638471089) }, StringSplitOptions.None);
 
         foreach (string strLN in strLNArray)
         {
             if (strLN.Length > 0)
             {
-                string[] elms = strLN.Split(StringTable.bzt(638471049).ToCharArray());
+                string[] elms = strLN.Split(new[] { StringTable.bzt(638471049) }, StringSplitOptions.None);
                 if (elms.Length == 2)
                 {
                     if (elms[0].CompareTo(StringTable.bzt(638471041)) == 0)
@@ -1511,7 +1511,7 @@ public sealed class AdChangeRecord
                     }
                     if (elms[0].CompareTo(StringTable.bzt(638470252)) == 0 && this.ChangeKind == ChangeType.Modified)
                     {
-                        string[] parts = elms[1].Split(StringTable.bzt(638470292).ToCharArray());
+                        string[] parts = elms[1].Split(new[] { StringTable.bzt(638470292) }, StringSplitOptions.None);
                         if (parts.Length >= 3)
                         {
                             for (int index = 2; index < parts.Length; index++)
@@ -1519,7 +1519,7 @@ public sealed class AdChangeRecord
                                 if (parts[index].IndexOf(StringTable.bzt(638470982)) >= 0)
                                 {
                                     string name = parts[index].Substring(0, parts[index].IndexOf(StringTable.bzt(638470982)));
-                                    string resolved = ChangeImporter.ActiveResolver.anw(name);
+                                    string resolved = ChangeImporter.ActiveResolver.ResolveClassName(name);
                                     if (!string.IsNullOrEmpty(resolved))
                                         this.Values.Add(resolved);
                                 }
@@ -1539,13 +1539,13 @@ public sealed class AdChangeRecord
     private void ParseAttributeChange2003Job()
     {
         this.ChangeKind = ChangeType.Modified;
-        string[] strLNArray = this.RawText.Split(StringTable.bzt(638471089).ToCharArray());
+        string[] strLNArray = this.RawText.Split(new[] { StringTable.bzt(638471089) }, StringSplitOptions.None);
 
         foreach (string strLN in strLNArray)
         {
             if (strLN.Length > 0)
             {
-                string[] elms = strLN.Split(StringTable.bzt(638471049).ToCharArray());
+                string[] elms = strLN.Split(new[] { StringTable.bzt(638471049) }, StringSplitOptions.None);
                 if (elms.Length == 2)
                 {
                     if (elms[0].CompareTo(StringTable.bzt(638471041)) == 0)
@@ -1615,13 +1615,13 @@ public sealed class AdChangeRecord
     private void ParseAttributeChange2008Job()
     {
         this.ChangeKind = ChangeType.Modified;
-        string[] strLNArray = this.RawText.Split(StringTable.bzt(638471089).ToCharArray());
+        string[] strLNArray = this.RawText.Split(new[] { StringTable.bzt(638471089) }, StringSplitOptions.None);
 
         foreach (string strLN in strLNArray)
         {
             if (strLN.Length > 0)
             {
-                string[] elms = strLN.Split(StringTable.bzt(638471049).ToCharArray());
+                string[] elms = strLN.Split(new[] { StringTable.bzt(638471049) }, StringSplitOptions.None);
                 if (elms.Length == 2)
                 {
                     if (elms[0].CompareTo(StringTable.bzt(638471041)) == 0)
@@ -1680,13 +1680,13 @@ public sealed class AdChangeRecord
     private void ParseAccountAdded2003Job()
     {
         this.ChangeKind = ChangeType.Added;
-        string[] strLNArray = this.RawText.Split(StringTable.bzt(638471089).ToCharArray());
+        string[] strLNArray = this.RawText.Split(new[] { StringTable.bzt(638471089) }, StringSplitOptions.None);
 
         foreach (string strLN in strLNArray)
         {
             if (strLN.Length > 0)
             {
-                string[] elms = strLN.Split(StringTable.bzt(638471049).ToCharArray());
+                string[] elms = strLN.Split(new[] { StringTable.bzt(638471049) }, StringSplitOptions.None);
                 if (elms.Length == 2)
                 {
                     if (elms[0].CompareTo(StringTable.bzt(638471041)) == 0)
@@ -1740,13 +1740,13 @@ public sealed class AdChangeRecord
     private void ParseAccountAdded2008Job()
     {
         this.ChangeKind = ChangeType.Added;
-        string[] strLNArray = this.RawText.Split(StringTable.bzt(638471089).ToCharArray());
+        string[] strLNArray = this.RawText.Split(new[] { StringTable.bzt(638471089) }, StringSplitOptions.None);
 
         foreach (string strLN in strLNArray)
         {
             if (strLN.Length > 0)
             {
-                string[] elms = strLN.Split(StringTable.bzt(638471049).ToCharArray());
+                string[] elms = strLN.Split(new[] { StringTable.bzt(638471049) }, StringSplitOptions.None);
                 if (elms.Length == 2)
                 {
                     if (elms[0].CompareTo(StringTable.bzt(638471041)) == 0)
@@ -1801,13 +1801,13 @@ public sealed class AdChangeRecord
     private void ParseAccountDeleted2003Job()
     {
         this.ChangeKind = ChangeType.Deleted;
-        string[] strLNArray = this.RawText.Split(StringTable.bzt(638471089).ToCharArray());
+        string[] strLNArray = this.RawText.Split(new[] { StringTable.bzt(638471089) }, StringSplitOptions.None);
 
         foreach (string strLN in strLNArray)
         {
             if (strLN.Length > 0)
             {
-                string[] elms = strLN.Split(StringTable.bzt(638471049).ToCharArray());
+                string[] elms = strLN.Split(new[] { StringTable.bzt(638471049) }, StringSplitOptions.None);
                 if (elms.Length == 2)
                 {
                     if (elms[0].CompareTo(StringTable.bzt(638471041)) == 0)
@@ -1855,13 +1855,13 @@ public sealed class AdChangeRecord
     private void ParseAccountDeleted2008Job()
     {
         this.ChangeKind = ChangeType.Deleted;
-        string[] strLNArray = this.RawText.Split(StringTable.bzt(638471089).ToCharArray());
+        string[] strLNArray = this.RawText.Split(new[] { StringTable.bzt(638471089) }, StringSplitOptions.None);
 
         foreach (string strLN in strLNArray)
         {
             if (strLN.Length > 0)
             {
-                string[] elms = strLN.Split(StringTable.bzt(638471049).ToCharArray());
+                string[] elms = strLN.Split(new[] { StringTable.bzt(638471049) }, StringSplitOptions.None);
                 if (elms.Length == 2)
                 {
                     if (elms[0].CompareTo(StringTable.bzt(638471041)) == 0)
@@ -1910,13 +1910,13 @@ public sealed class AdChangeRecord
     private void ParseObjectModified2003Job()
     {
         this.ChangeKind = ChangeType.Modified;
-        string[] strLNArray = this.RawText.Split(StringTable.bzt(638471089).ToCharArray());
+        string[] strLNArray = this.RawText.Split(new[] { StringTable.bzt(638471089) }, StringSplitOptions.None);
 
         foreach (string strLN in strLNArray)
         {
             if (strLN.Length > 0)
             {
-                string[] elms = strLN.Split(StringTable.bzt(638471049).ToCharArray());
+                string[] elms = strLN.Split(new[] { StringTable.bzt(638471049) }, StringSplitOptions.None);
                 if (elms.Length == 2)
                 {
                     if (elms[0].CompareTo(StringTable.bzt(638471041)) == 0)
@@ -1968,13 +1968,13 @@ public sealed class AdChangeRecord
     private void ParseObjectModified2008Job()
     {
         this.ChangeKind = ChangeType.Modified;
-        string[] strLNArray = this.RawText.Split(StringTable.bzt(638471089).ToCharArray());
+        string[] strLNArray = this.RawText.Split(new[] { StringTable.bzt(638471089) }, StringSplitOptions.None);
 
         foreach (string strLN in strLNArray)
         {
             if (strLN.Length > 0)
             {
-                string[] elms = strLN.Split(StringTable.bzt(638471049).ToCharArray());
+                string[] elms = strLN.Split(new[] { StringTable.bzt(638471049) }, StringSplitOptions.None);
                 if (elms.Length == 2)
                 {
                     if (elms[0].CompareTo(StringTable.bzt(638471041)) == 0)
@@ -2019,13 +2019,13 @@ public sealed class AdChangeRecord
     private void ParseClassModified2003Job()
     {
         this.ChangeKind = ChangeType.Modified;
-        string[] strLNArray = this.RawText.Split(StringTable.bzt(638471089).ToCharArray());
+        string[] strLNArray = this.RawText.Split(new[] { StringTable.bzt(638471089) }, StringSplitOptions.None);
 
         foreach (string strLN in strLNArray)
         {
             if (strLN.Length > 0)
             {
-                string[] elms = strLN.Split(StringTable.bzt(638471049).ToCharArray());
+                string[] elms = strLN.Split(new[] { StringTable.bzt(638471049) }, StringSplitOptions.None);
                 if (elms.Length == 2)
                 {
                     if (elms[0].CompareTo(StringTable.bzt(638471041)) == 0)
@@ -2073,13 +2073,13 @@ public sealed class AdChangeRecord
     private void ParseClassModified2008Job()
     {
         this.ChangeKind = ChangeType.Modified;
-        string[] strLNArray = this.RawText.Split(StringTable.bzt(638471089).ToCharArray());
+        string[] strLNArray = this.RawText.Split(new[] { StringTable.bzt(638471089) }, StringSplitOptions.None);
 
         foreach (string strLN in strLNArray)
         {
             if (strLN.Length > 0)
             {
-                string[] elms = strLN.Split(StringTable.bzt(638471049).ToCharArray());
+                string[] elms = strLN.Split(new[] { StringTable.bzt(638471049) }, StringSplitOptions.None);
                 if (elms.Length == 2)
                 {
                     if (elms[0].CompareTo(StringTable.bzt(638471041)) == 0)
@@ -2126,13 +2126,13 @@ public sealed class AdChangeRecord
     /// </summary>
     private void ParseSourceKind()
     {
-        string[] strLNArray = this.RawText.Split(StringTable.bzt(638471089).ToCharArray());
+        string[] strLNArray = this.RawText.Split(new[] { StringTable.bzt(638471089) }, StringSplitOptions.None);
 
         foreach (string strLN in strLNArray)
         {
             if (strLN.Length > 0)
             {
-                string[] elms = strLN.Split(StringTable.bzt(638471049).ToCharArray());
+                string[] elms = strLN.Split(new[] { StringTable.bzt(638471049) }, StringSplitOptions.None);
                 if (elms.Length == 2)
                 {
                     if (elms[0].CompareTo(StringTable.bzt(638470500)) == 0)
@@ -2177,13 +2177,13 @@ public sealed class AdChangeRecord
                     (this.EventId == 4662 && this.Source.Code == 2008) ||
                     (this.EventId == 565 && this.Source.Code == 2000))
                 {
-                    lResult = adChangeElem.strObjectType.ToLower().CompareTo(ChangeImporter.ActiveResolver.anw(this.ResourceName).ToLower());
+                    lResult = adChangeElem.strObjectType.ToLower().CompareTo(ChangeImporter.ActiveResolver.ResolveClassName(this.ResourceName).ToLower());
                 }
                 else
                 {
                     // Other id and source pairs do not look at the change at all. They only test
                     // whether the resolved resource name equals a fixed value.
-                    lResult = ChangeImporter.ActiveResolver.anw(this.ResourceName).ToLower().CompareTo(StringTable.bzt(638470520).ToLower());
+                    lResult = ChangeImporter.ActiveResolver.ResolveClassName(this.ResourceName).ToLower().CompareTo(StringTable.bzt(638470520).ToLower());
                 }
             }
             else

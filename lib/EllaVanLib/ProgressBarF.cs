@@ -1,0 +1,66 @@
+using System;
+using System.Drawing;
+using System.Windows.Forms;
+
+namespace EllaVanLib
+{
+	/// <summary>
+	/// Progress window of a long run: a bar from min to max at current, a status line and a Cancel
+	/// button. Cancel only sets doCancel; the worker checks it and stops itself. ShowProgress may be
+	/// called from the worker thread; the window is updated on its own thread when it is shown.
+	/// </summary>
+	public class ProgressBarF : Form
+	{
+		public int current;
+		public int min;
+		public int max = 100;
+		public bool doCancel;
+
+		private readonly ProgressBar m_bar = new ProgressBar();
+		private readonly Label m_status = new Label();
+		private readonly Button m_cancel = new Button();
+
+		public ProgressBarF()
+		{
+			FormBorderStyle = FormBorderStyle.FixedDialog;
+			StartPosition = FormStartPosition.CenterScreen;
+			MaximizeBox = MinimizeBox = false;
+			ClientSize = new Size(400, 110);
+			m_status.SetBounds(12, 10, 376, 20);
+			m_bar.SetBounds(12, 35, 376, 22);
+			m_cancel.SetBounds(313, 70, 75, 25);
+			m_cancel.Text = "Cancel";
+			m_cancel.Click += delegate { doCancel = true; m_cancel.Enabled = false; };
+			Controls.AddRange(new Control[] { m_status, m_bar, m_cancel });
+		}
+
+		/// <summary>Sets current to value and shows it with the status text.</summary>
+		public void ShowProgress(int value, string text)
+		{
+			current = value;
+			ApplyProgress(text);
+		}
+
+		/// <summary>Shows the status text; the bar stays where it is.</summary>
+		public void ShowProgress(string text)
+		{
+			ApplyProgress(text);
+		}
+
+		private void ApplyProgress(string text)
+		{
+			if (!IsHandleCreated || IsDisposed)
+				return;
+			if (InvokeRequired)
+			{
+				BeginInvoke((MethodInvoker)delegate { ApplyProgress(text); });
+				return;
+			}
+			m_bar.Minimum = Math.Min(min, max);
+			m_bar.Maximum = Math.Max(min, max);
+			m_bar.Value = Math.Max(m_bar.Minimum, Math.Min(m_bar.Maximum, current));
+			if (text != null)
+				m_status.Text = text;
+		}
+	}
+}
