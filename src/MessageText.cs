@@ -191,4 +191,11 @@ public static class MessageText
 	public static string bmu() { return "bmu"; }
 	public static string GetStr_InvalidPathChars() { return "The path holds a character that is not allowed: {0}"; }
 	public static string GetStr_PathNotFull() { return "Enter a full path: {0}"; }
+	public static string GetStr_InvalidMailAddress() { return "Not a mail address: {0}"; }
+	public static string GetStr_MailAddressMissing() { return "Enter a mail address."; }
+	public static string GetStr_ImplicitSslNotSupported() { return "Implicit SSL is not supported; use SSL without it."; }
+	public static string GetStr_TestMailBody() { return "Test mail of {0}, sent through {1}:{2} at {3}."; }
+	public static string GetStr_TestMailSent() { return "Test mail sent to {0}."; }
+	public static string GetStr_TestMailFailed() { return "The test mail to {0} was not sent: {1}"; }
+	public static string GetStr_TaskAccountHint() { return "The scheduled task runs under this account."; }
 }
