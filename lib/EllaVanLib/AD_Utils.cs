@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Configuration;
 using System.DirectoryServices;
 using System.Text;
@@ -60,6 +61,97 @@ namespace EllaVanLib
 			{
 				return null;
 			}
+		}
+
+		/// <summary>
+		/// Escapes a name for an object path: "\" becomes "\\" and "/" becomes "\/", so a '/'
+		/// inside a name is not read as a path separator. UnescapeString undoes it.
+		/// </summary>
+		public static string EscapeString(string text)
+		{
+			if (string.IsNullOrEmpty(text))
+				return text;
+			return text.Replace("\\", "\\\\").Replace("/", "\\/");
+		}
+
+		/// <summary>
+		/// Undoes EscapeString: "\\" gives "\" and "\/" gives "/". Any other backslash stays, so
+		/// "DOMAIN\user" is left as it is.
+		/// </summary>
+		public static string UnescapeString(string text)
+		{
+			if (string.IsNullOrEmpty(text) || text.IndexOf('\\') < 0)
+				return text;
+			StringBuilder result = new StringBuilder(text.Length);
+			for (int i = 0; i < text.Length; i++)
+			{
+				if (text[i] == '\\' && i + 1 < text.Length && (text[i + 1] == '\\' || text[i + 1] == '/'))
+					i++;
+				result.Append(text[i]);
+			}
+			return result.ToString();
+		}
+
+		/// <summary>
+		/// The DNS name ("test.local") and the DN ("dc=test,dc=local") of a domain named by its DNS
+		/// name or its DN, checked by reading the domain's root object through its directory
+		/// (GetDomainEntry). A domain that does not answer throws.
+		/// </summary>
+		public static void GetDomainParameters(string domain, ref string dnsName, ref string ldapName)
+		{
+			if (string.IsNullOrEmpty(domain))
+				throw new ArgumentException("No domain name given.", "domain");
+			string dn = domain.IndexOf('=') >= 0 ? domain : DomainNameToDN(domain);
+			List<string> dcs = new List<string>();
+			foreach (string part in dn.Split(','))
+			{
+				string[] pair = part.Split(new char[] { '=' }, 2);
+				if (pair.Length == 2 && pair[0].Trim().Equals("dc", StringComparison.OrdinalIgnoreCase))
+					dcs.Add(pair[1].Trim());
+			}
+			string dns = string.Join(".", dcs.ToArray());
+			using (DirectoryEntry root = GetDomainEntry(dns, dn))
+			using (DirectorySearcher searcher = new DirectorySearcher(root, "(objectClass=*)", new string[] { "objectClass" }, SearchScope.Base))
+			{
+				if (searcher.FindOne() == null)
+					throw new InvalidOperationException("Domain not found: " + domain);
+			}
+			dnsName = dns;
+			ldapName = dn;
+		}
+
+		/// <summary>
+		/// The canonical path of a DN as name cracking gives it: the dc= parts as DNS name, then the
+		/// other names from the top down ("cn=Ann,ou=Sales,dc=test,dc=local" gives
+		/// "test.local/Sales/Ann").
+		/// </summary>
+		public static string DNToObjectPathLikeCrackNames(string dn)
+		{
+			return new NameTranslate.DsConvertNames("-").ConvertDistinguishedToCanonical(dn);
+		}
+
+		/// <summary>True when two author tables hold the same accounts (keys, case ignored); the times are not compared.</summary>
+		public static bool HastableCompare(System.Collections.Hashtable first, System.Collections.Hashtable second)
+		{
+			if (first == null || second == null)
+				return first == second;
+			if (first.Count != second.Count)
+				return false;
+			foreach (object key in first.Keys)
+			{
+				bool found = false;
+				foreach (object other in second.Keys)
+				{
+					if (string.Equals(Convert.ToString(key), Convert.ToString(other), StringComparison.OrdinalIgnoreCase))
+					{
+						found = true;
+						break;
+					}
+				}
+				if (!found)
+					return false;
+			}
+			return true;
 		}
 	}
 }
