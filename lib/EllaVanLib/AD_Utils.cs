@@ -64,6 +64,41 @@ namespace EllaVanLib
 		}
 
 		/// <summary>
+		/// Checks that path is a full path without characters the file system refuses (with
+		/// bIsFileName, also in its last part). On a fault errorText tells it and, with bShowMessage,
+		/// a message box shows it under caption (the program's title when empty).
+		/// </summary>
+		public static bool ChechForInvalidPathChars(string path, bool bShowMessage, bool bIsFileName, string caption, ref string errorText)
+		{
+			errorText = string.Empty;
+			path = path ?? string.Empty;
+			int bad = path.IndexOfAny(System.IO.Path.GetInvalidPathChars());
+			if (bad < 0 && bIsFileName)
+			{
+				string name = System.IO.Path.GetFileName(path);
+				int nameBad = name.IndexOfAny(System.IO.Path.GetInvalidFileNameChars());
+				if (nameBad >= 0)
+					bad = path.Length - name.Length + nameBad;
+			}
+			if (bad >= 0)
+				errorText = string.Format(MessageText.GetStr_InvalidPathChars(), path[bad]);
+			else if (!System.IO.Path.IsPathRooted(path))
+				errorText = string.Format(MessageText.GetStr_PathNotFull(), path);
+			if (errorText.Length == 0)
+				return true;
+			if (bShowMessage)
+				System.Windows.Forms.MessageBox.Show(errorText, string.IsNullOrEmpty(caption) ? MessageText.GetStr_Mes_Title() : caption,
+					System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Error);
+			return false;
+		}
+
+		/// <summary>Whether the licence of the named product allows its full edition (licence stand-in: never).</summary>
+		public static bool IsFullVersion(string productName)
+		{
+			return new LicenseHelper(productName).IsValid;
+		}
+
+		/// <summary>
 		/// Escapes a name for an object path: "\" becomes "\\" and "/" becomes "\/", so a '/'
 		/// inside a name is not read as a path separator. UnescapeString undoes it.
 		/// </summary>
