@@ -703,7 +703,7 @@ internal sealed class ADChangeApplier
         mRollbackThread = new Thread(new ParameterizedThreadStart(ProcessChanges));
 
         // The timer fires at once and then every 1000 ms. Once the worker thread is no longer
-        // alive, it disposes itself and calls aek.
+        // alive, it disposes itself and calls ApplyResults.
         mTimer = new System.Threading.Timer(delegate(object state)
         {
             if (!mRollbackThread.IsAlive)
@@ -711,7 +711,7 @@ internal sealed class ADChangeApplier
                 if (mTimer != null)
                 {
                     mTimer.Dispose();
-                    mAuditSession.aek();
+                    mAuditSession.ApplyResults();
                 }
             }
         }, null, 0, 1000);
@@ -1256,13 +1256,13 @@ internal sealed class ADChangeApplier
                 de.CommitChanges();
                 if (bReport && bObjAddingPhaze)
                 {
-                    mAuditSession.aer(change, detail, true, string.Empty);
+                    mAuditSession.ReportPropertyResult(change, detail, true, string.Empty);
                 }
             }
             catch (Exception e)
             {
                 Trace.TraceError(StringTable.bzt(638455677), detail.strPropName_Full, detail.strOldVal_Full, e.Message, e.StackTrace);
-                mAuditSession.aer(change, detail, false, e.Message);
+                mAuditSession.ReportPropertyResult(change, detail, false, e.Message);
                 needReload = true;
             }
         }

@@ -251,7 +251,7 @@ public sealed class ADChangesForm : BaseForm
 		this.Controls.Add( this.labelTitle );
 		this.Name = StringTable.GetString( 638469864 );
 		this.Size = new System.Drawing.Size( 497 , 314 );
-		this.PrevLinkHandler += new NotificationHandler( ( object sender , MessageCancelEventArgs e ) =>
+		this.Entering += new NotificationHandler( ( object sender , MessageCancelEventArgs e ) =>
 		{
 			this.SetButtons( ButtonFlags.None );
 
@@ -259,8 +259,8 @@ public sealed class ADChangesForm : BaseForm
 			e.Cancel = true;
 			this.GetWizard().NavigateToTarget( NavigationTarget.ChangeAccount );
 		} );
-		this.NextLinkHandler += new NotificationHandler( this.OnNextLink );
-		this.RecordChanged += new System.ComponentModel.CancelEventHandler( ( object sender , System.ComponentModel.CancelEventArgs e ) =>
+		this.Leaving += new NotificationHandler( this.OnNextLink );
+		this.Entered += new System.ComponentModel.CancelEventHandler( ( object sender , System.ComponentModel.CancelEventArgs e ) =>
 		{
 			try
 			{

@@ -15,14 +15,14 @@ public sealed class DateRangeForm : BaseForm3
     private void OnPageCommit(object sender, LabelCancelEventArgs e)
     {
         string text;
-        // Nothing is stored while ChangeListForm.aew is set.
-        if (!ChangeListForm.aew)
+        // Nothing is stored while ChangeListForm.RunInTestMode is set.
+        if (!ChangeListForm.RunInTestMode)
         {
-            base.caw().age(this.startDatePicker.Value);
-            base.caw().agg(this.toNowRadioButton.Checked ? DateTime.Now : this.endDatePicker.Value);
+            base.GetWizard().SetStartDate(this.startDatePicker.Value);
+            base.GetWizard().SetEndDate(this.toNowRadioButton.Checked ? DateTime.Now : this.endDatePicker.Value);
             // Warns when the end lies in the future or, for a chosen end date, precedes the start
             // or is under 24 hours old, so an end of today always warns.
-            if (!((!this.toDateRadioButton.Checked || ((base.caw().agd() <= base.caw().agf()) && ((DateTime.Now - base.caw().agf()) >= new TimeSpan(0x18, 0, 0)))) && (base.caw().agf() <= DateTime.Now)))
+            if (!((!this.toDateRadioButton.Checked || ((base.GetWizard().GetStartDate() <= base.GetWizard().GetEndDate()) && ((DateTime.Now - base.GetWizard().GetEndDate()) >= new TimeSpan(0x18, 0, 0)))) && (base.GetWizard().GetEndDate() <= DateTime.Now)))
             {
                 text = string.Format(StringTable.bzt(638469084), new object[0]);
                 MessageBox.Show(text, MessageText.bdk() + StringTable.bzt(638456865) + MessageText.bmc(), MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
@@ -32,18 +32,18 @@ public sealed class DateRangeForm : BaseForm3
             DateTime time;
             // The start is cut to local midnight so its whole first day counts.
             time = new DateTime(value.Year, value.Month, value.Day, 0, 0, 0);
-            base.caw().agi(time.ToUniversalTime());
-            if (base.caw().agl())
+            base.GetWizard().SetDeadlineDate(time.ToUniversalTime());
+            if (base.GetWizard().GetIsAutoRun())
             {
-                base.caw().agk(DateTime.Now.ToUniversalTime());
-                base.caw().agg(DateTime.Now);
+                base.GetWizard().SetModifiedDate(DateTime.Now.ToUniversalTime());
+                base.GetWizard().SetEndDate(DateTime.Now);
             }
             else
             {
                 // The end is widened to its day's last second before UTC conversion, so an end of
                 // 5 May covers up to 23:59:59 local.
-                time = new DateTime(base.caw().agf().Year, base.caw().agf().Month, base.caw().agf().Day, 23, 59, 59);
-                base.caw().agk(time.ToUniversalTime());
+                time = new DateTime(base.GetWizard().GetEndDate().Year, base.GetWizard().GetEndDate().Month, base.GetWizard().GetEndDate().Day, 23, 59, 59);
+                base.GetWizard().SetModifiedDate(time.ToUniversalTime());
             }
         }
     }
@@ -51,7 +51,7 @@ public sealed class DateRangeForm : BaseForm3
     private void OnToDateCheckedChanged(object sender, EventArgs e)
     {
         this.endDatePicker.Enabled = ((RadioButton) sender).Checked;
-        base.caw().agm(!((RadioButton) sender).Checked);
+        base.GetWizard().SetIsAutoRun(!((RadioButton) sender).Checked);
     }
 
     protected override void Dispose(bool disposing)
@@ -121,12 +121,12 @@ public sealed class DateRangeForm : BaseForm3
         base.Controls.Add(this.startDatePicker);
         base.Name = StringTable.bzt(638469536);
         base.Size = new System.Drawing.Size(0x1f1, 0x13b);
-        base.cao(new ChangeHandler(this.OnPageCommit));
-        base.cam(delegate (object sender, CancelEventArgs e) {
-            base.cax(FormStep.btb);
-            if (!ChangeListForm.aew)
+        base.AddNextHandler(new ChangeHandler(this.OnPageCommit));
+        base.AddShowHandler(delegate (object sender, CancelEventArgs e) {
+            base.SetButtons(ButtonFlags.Reset);
+            if (!ChangeListForm.RunInTestMode)
             {
-                base.caw().ahq(null, null);
+                base.GetWizard().HandleNextClick(null, null);
             }
         });
         base.ResumeLayout(false);

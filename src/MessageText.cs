@@ -113,7 +113,7 @@ public static class MessageText
 	public static string WaitingSomeTime() { return "Waiting..."; }
 	public static string WarningCaption() { return "Warning"; }
 	public static Icon bdc() { return BlankIcon(); }
-	public static string bdh() { return "bdh"; }
+	public static Image bdh() { return BlankIcon().ToBitmap(); }
 	public static string bdk() { return "bdk"; }
 	public static string bdv() { return "bdv"; }
 	public static string bet() { return "bet"; }

@@ -338,8 +338,8 @@ public sealed class RestoreProgressPanel: BaseForm
         this.Controls.Add(this.labelWizardWelcome);
         this.Name = "RestoreRunning";
         this.Size = new System.Drawing.Size(497, 314);
-        AddNotificationHandler(new NotificationHandler(this.RestoreRunning_Notification));
-        AddShowingHandler(new System.ComponentModel.CancelEventHandler(this.RestoreRunning_VisibleChanged));
+        Leaving += new NotificationHandler(this.RestoreRunning_Notification);
+        Entered += new System.ComponentModel.CancelEventHandler(this.RestoreRunning_VisibleChanged);
         this.ResumeLayout(false);
     }
 	#endregion

@@ -11,7 +11,7 @@ using EllaVanLib.DataBase.AD;
 /// Wizard page that counts, shows and collects the outcome of undoing each selected change and each
 /// of its property details.
 /// </summary>
-public sealed class SavingChangesPage : dr
+public sealed class SavingChangesPage : dr, AuditSession
 {
     private delegate void ApplyResultsCallback();
 
@@ -93,7 +93,7 @@ public sealed class SavingChangesPage : dr
         this.Controls.Add(this.warningLabel);
         this.Name = StringTable.bzt(638467721);
         this.Size = new System.Drawing.Size(497, 314);
-        this.cam(new CancelEventHandler(this.OnPageShowing));
+        this.AddShowHandler(new CancelEventHandler(this.OnPageShowing));
         this.ResumeLayout(false);
         this.PerformLayout();
     }
@@ -109,20 +109,20 @@ public sealed class SavingChangesPage : dr
         {
             this.resultMessages.Clear();
         }
-        System.Collections.ArrayList    changes = this.caw().ahc();
+        System.Collections.ArrayList    changes = this.GetWizard().GetExcludedItems();
         SavingChangesPage.ObjectTypeComparer    comparer = new SavingChangesPage.ObjectTypeComparer();
         // Sorting groups changes by object type, with the types the comparer ranks first placed
         // ahead of the rest.
         changes.Sort(comparer);
         int    total = 0;
 
-        if (ChangeListForm.aew)
+        if (ChangeListForm.RunInTestMode)
         {
-            this.cax(ab.am);
+            this.SetButtons(ButtonFlags.Next);
         }
         else
         {
-            this.cax(ab.ak);
+            this.SetButtons(ButtonFlags.None);
         }
 
         foreach (EllaVanLib.DataBase.AD.ADChangeElem change in changes)
@@ -137,6 +137,21 @@ public sealed class SavingChangesPage : dr
         }
 
         this.progressBar.Maximum = total;
+
+        // The changes are rolled back on ADChangeApplier's worker; each result comes back through
+        // ReportObjectResult or ReportPropertyResult, and the end through ApplyResults.
+        ADChangeApplier.RemoveCallback(this.ReportObjectResult);
+        ADChangeApplier.AddCallback(this.ReportObjectResult);
+        try
+        {
+            new ADChangeApplier(this.GetWizard().GetTaskInfo(), this).StartProcessing(changes);
+        }
+        catch (Exception ex)
+        {
+            foreach (EllaVanLib.DataBase.AD.ADChangeElem change in changes)
+                this.ReportObjectResult(change, false, ex.Message);
+            this.ApplyResults();
+        }
     }
 
     /// <summary>
@@ -145,15 +160,15 @@ public sealed class SavingChangesPage : dr
     /// </summary>
     public void ApplyResults()
     {
-        if (this.caw().InvokeRequired)
+        if (this.GetWizard().InvokeRequired)
         {
             SavingChangesPage.ApplyResultsCallback    callback = new SavingChangesPage.ApplyResultsCallback(this.ApplyResults);
             base.Invoke(callback, new object[0]);
         }
         else
         {
-            this.caw().ahf(this.resultMessages);
-            this.caw().ahg(dy.dao);
+            this.GetWizard().SetPendingItems(this.resultMessages);
+            this.GetWizard().NavigateToTarget(NavigationTarget.ADFinish);
         }
     }
 

@@ -50,6 +50,19 @@ public sealed class WizardForm : System.Windows.Forms.Form
     public static bool skipConfirmation = false;
     public static string defaultDomain = null;
 
+    /// <summary>
+    /// A wizard over the given pages, in the order NavigationTarget and the Back button count them.
+    /// </summary>
+    public WizardForm(IList<IPluginPage> pages)
+    {
+        InitializeComponent();
+        this.pages = pages;
+        selectedItems = new System.Collections.ArrayList();
+        excludedItems = new System.Collections.ArrayList();
+        pendingItems = new System.Collections.ArrayList();
+        scheduledDates = new List<DateTime>();
+    }
+
     public bool GetIsConfirmed() { return isConfirmed; }
     public void SetIsConfirmed(bool value) { isConfirmed = value; }
 
