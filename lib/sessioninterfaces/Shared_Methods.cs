@@ -23,5 +23,22 @@ namespace sessioninterfaces
 				return string.Empty;
 			return Uri.UnescapeDataString(encoded);
 		}
+
+		/// <summary>
+		/// An account written "domain\name" in one spelling whatever case the events use: the
+		/// domain in upper case, the name with a capital first letter and the rest in lower case
+		/// ("test\aLICE" gives "TEST\Alice"). Text without a backslash is taken as the name.
+		/// </summary>
+		public static string GetNetWrixCapitalizedUserName(string userName)
+		{
+			if (string.IsNullOrEmpty(userName))
+				return userName;
+			int slash = userName.LastIndexOf('\\');
+			string domain = slash < 0 ? string.Empty : userName.Substring(0, slash + 1).ToUpperInvariant();
+			string name = userName.Substring(slash + 1);
+			if (name.Length > 0)
+				name = name.Substring(0, 1).ToUpperInvariant() + name.Substring(1).ToLowerInvariant();
+			return domain + name;
+		}
 	}
 }

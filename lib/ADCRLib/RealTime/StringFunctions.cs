@@ -23,5 +23,18 @@ namespace ADCRLib.RealTime
 				endRN.ToString(CultureInfo.InvariantCulture), EventFileNameSeparator,
 				endDT.ToString(EventFileTimeFormat, CultureInfo.InvariantCulture), EventFileExtension);
 		}
+
+		/// <summary>Registry setting (under the product's key) that tells how a value changed and changed back is shown.</summary>
+		public const string ModifiedAndRevertedBackValueName = "ModifiedAndRevertedBack";
+
+		/// <summary>
+		/// 1: a value that was changed and changed back is reported with its values unknown; any
+		/// other number (0 when the setting is missing or not a number): such a change is dropped.
+		/// </summary>
+		public static int GetModifiedAndRevertedBackRegisterKeyValue()
+		{
+			int value;
+			return int.TryParse(ADCRLib.EllaVanRegistry.RegistryMethods.GetRegistryKey(string.Empty, string.Empty, ModifiedAndRevertedBackValueName), out value) ? value : 0;
+		}
 	}
 }

@@ -1,0 +1,96 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Security.Principal;
+using EllaVanLib.DataBase;
+using EllaVanLib.DataBase.AD;
+using EllaVanLib.NameTranslate;
+
+namespace ADCRLib
+{
+	/// <summary>
+	/// The objects that a domain's snapshots saw in a period: looks up objects that are gone from
+	/// the directory now (deleted, or named only by SID in an event) through the snapshots of the
+	/// current task's save folder (Program.CurrentTaskInfo).
+	/// </summary>
+	public class ChangeHistoryQuery
+	{
+		private readonly string m_domain;
+
+		public ChangeHistoryQuery(string domain)
+		{
+			m_domain = domain;
+		}
+
+		/// <summary>
+		/// One change element (ChangeType.NoData, to be given its kind by the caller) for each object
+		/// in the snapshots taken from the last one before from up to to: its canonical path, GUID,
+		/// SID (objectSid as S-1-…, empty for objects without one), class and whenChanged. An object
+		/// in several snapshots comes once, as the newest of them saw it. A snapshot that cannot be
+		/// read is traced and skipped.
+		/// </summary>
+		public ArrayList GetChanges(DateTime from, DateTime to)
+		{
+			ArrayList result = new ArrayList();
+			string savePath = Program.CurrentTaskInfo == null ? string.Empty : Program.CurrentTaskInfo.strSavePath;
+			List<DateTime> times = ADSnapshot.GetAvailableSnapshots(savePath, m_domain);
+			List<DateTime> chosen = new List<DateTime>();
+			for (int i = times.Count - 1; i >= 0; i--)
+			{
+				if (times[i] > to)
+					continue;
+				chosen.Add(times[i]);
+				if (times[i] < from)
+					break;
+			}
+
+			DsConvertNames names = new DsConvertNames(m_domain);
+			Dictionary<string, bool> seen = new Dictionary<string, bool>();
+			foreach (DateTime time in chosen)
+			{
+				SnapshotFile snapshot;
+				try
+				{
+					snapshot = SnapshotFile.Load(System.IO.Path.Combine(ADSnapshot.GetDataPath(savePath, m_domain), ADSnapshot.ConstructFileName(time)));
+				}
+				catch (Exception ex)
+				{
+					Trace.TraceWarning("ChangeHistoryQuery: snapshot {0} not read: {1}", time, ex.Message);
+					continue;
+				}
+				foreach (SnapshotObject item in snapshot.Objects.Values)
+				{
+					if (seen.ContainsKey(item.Key))
+						continue;
+					seen[item.Key] = true;
+					ADChangeElem element = new ADChangeElem();
+					element.strObjectPath = names.ConvertDistinguishedToCanonical(item.DN);
+					element.strObjectPath_New = element.strObjectPath;
+					element.strObjectGuid = item.Guid;
+					element.strObjectType = item.ObjectClass;
+					element.ObjectSid = SidText(item.GetValue("objectsid"));
+					element.WhenChanged = item.GetValue("whenchanged");
+					element.ctChangeType = ChangeType.NoData;
+					result.Add(element);
+				}
+			}
+			return result;
+		}
+
+		/// <summary>objectSid as the snapshot keeps it (base64 of the binary SID, or already S-1-…) as S-1-… text.</summary>
+		private static string SidText(string value)
+		{
+			if (string.IsNullOrEmpty(value) || value.StartsWith("S-", StringComparison.OrdinalIgnoreCase))
+				return value;
+			try
+			{
+				return new SecurityIdentifier(Convert.FromBase64String(value), 0).Value;
+			}
+			catch (Exception)
+			{
+				return value;
+			}
+		}
+	}
+}
