@@ -23,5 +23,70 @@ namespace sessioninterfaces
 				return string.Empty;
 			return Uri.UnescapeDataString(encoded);
 		}
+
+		/// <summary>The registry subkey (product code) of a provider's settings: "ADCR", "GPCR" or "ECR".</summary>
+		public static string GetProviderProductCode(eSessionProvider provider)
+		{
+			string name = provider.ToString();
+			if (name.StartsWith("sp", StringComparison.Ordinal))
+				name = name.Substring(2);
+			return name.ToUpperInvariant();
+		}
+
+		/// <summary>A provider setting (under the product code's registry key); defaultValue when it is not set.</summary>
+		public static string GetProviderRegistryValue(string productCode, string valueName, string defaultValue)
+		{
+			string value = ADCRLib.EllaVanRegistry.RegistryMethods.GetRegistryKey(null, productCode, valueName);
+			return string.IsNullOrEmpty(value) ? defaultValue : value;
+		}
+
+		/// <summary>Folder the program is installed in (its lists and scripts lie beside it).</summary>
+		public static string GetProviderIntallPath(eSessionProvider provider)
+		{
+			return AppDomain.CurrentDomain.BaseDirectory;
+		}
+
+		/// <summary>
+		/// Folder of a provider's data files (lists, subscriptions, rules) under the user's local
+		/// application data: Security\&lt;product code&gt;, and below it the managed object's folder for
+		/// EllaVanFolders.ManagedObject. The file name is the caller's to add.
+		/// </summary>
+		public static string GetEllaVanFileFolder(eSessionProvider provider, EllaVanFolders folder, string managedObject, string fileName)
+		{
+			string root = System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), MessageText.ProductCaption());
+			string path = System.IO.Path.Combine(root, GetProviderProductCode(provider));
+			if (folder == EllaVanFolders.ManagedObject && !string.IsNullOrEmpty(managedObject))
+				path = System.IO.Path.Combine(path, managedObject);
+			return path;
+		}
+
+		/// <summary>File listing the report subscriptions of a provider for a managed object (encoded domain).</summary>
+		public static string GetProviderSubscriptionFilePath(string encodedManagedObject, eSessionProvider provider)
+		{
+			return System.IO.Path.Combine(GetEllaVanFileFolder(provider, EllaVanFolders.ManagedObject, encodedManagedObject, string.Empty), "subscriptions.txt");
+		}
+
+		/// <summary>Name of the shared-memory variable a provider's exported progress is written to.</summary>
+		public static string GetProviderVariable(eSessionProvider provider)
+		{
+			return MessageText.ProductCaption() + "_" + GetProviderProductCode(provider) + "_Progress";
+		}
+
+		/// <summary>The items that only one of the two lists holds (first's, then second's), each once.</summary>
+		public static System.Collections.Generic.List<T> ListDiff<T>(System.Collections.Generic.List<T> first, System.Collections.Generic.List<T> second)
+		{
+			System.Collections.Generic.List<T> result = new System.Collections.Generic.List<T>();
+			foreach (T item in first)
+			{
+				if (!second.Contains(item) && !result.Contains(item))
+					result.Add(item);
+			}
+			foreach (T item in second)
+			{
+				if (!first.Contains(item) && !result.Contains(item))
+					result.Add(item);
+			}
+			return result;
+		}
 	}
 }
