@@ -1,7 +1,11 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.DirectoryServices;
 using ADCRLib;
+using ADCRLib.Filter;
+using EllaVanLib.DataBase;
+using EllaVanLib.DataBase.AD;
 using Xunit;
 
 public class SnapshotTests
@@ -11,6 +15,50 @@ public class SnapshotTests
 		string folder = Path.Combine(Path.GetTempPath(), "snaptest-" + Guid.NewGuid().ToString("N"));
 		Directory.CreateDirectory(folder);
 		return folder;
+	}
+
+	[Fact]
+	public void ChangeBetweenTwoSnapshotsOfTheDirectoryIsReportedWithOldAndNewValue()
+	{
+		CTaskInfo task = new CTaskInfo();
+		task.strDomainName = "test.local";
+		task.strSavePath = NewFolder();
+		string probe = "cn=Snapshot Probe,ou=Computers,dc=test,dc=local";
+		string before = "probe " + Guid.NewGuid().ToString("N");
+		string after = "probe " + Guid.NewGuid().ToString("N");
+		SetDescription(probe, before);
+
+		string first, second, errors;
+		ADSnapshot.SaveSnapshot(task, out first, out errors, false, 3);
+		SetDescription(probe, after);
+		ADSnapshot.SaveSnapshot(task, out second, out errors, false, 3);
+		Assert.Equal(first, ADSnapshot.GetPreviousDump(second));
+
+		ADChangeBuilder builder = new ADChangeBuilder(task);
+		builder.PropertiesFilter = new DatabaseModifiedPropertiesFilter();
+		ADChanges changes = builder.Compare2(first, second);
+
+		ADChangeElem change = null;
+		foreach (ADChangeElem c in changes.changes)
+			if (c.strObjectPath == "test.local/Computers/Snapshot Probe")
+				change = c;
+		Assert.NotNull(change);
+		Assert.Equal(ChangeType.Modified, change.ctChangeType);
+		Assert.Equal("device", change.strObjectType);
+		ADChangeDetails detail = Assert.Single(change.arrDetails.ToArray(typeof(ADChangeDetails)) as ADChangeDetails[]);
+		Assert.Equal("description", detail.strPropName_Full);
+		Assert.Equal(before, detail.strOldVal);
+		Assert.Equal(after, detail.strNewVal);
+		Directory.Delete(task.strSavePath, true);
+	}
+
+	static void SetDescription(string dn, string value)
+	{
+		using (DirectoryEntry entry = EllaVanLib.AD_Utils.GetDomainEntry("test.local", dn))
+		{
+			entry.Properties["description"].Value = value;
+			entry.CommitChanges();
+		}
 	}
 
 	[Fact]

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Configuration;
 using System.DirectoryServices;
 using System.Text;
@@ -60,6 +61,82 @@ namespace EllaVanLib
 			{
 				return null;
 			}
+		}
+
+		/// <summary>
+		/// The object path of a DN as the reports show it: the domain's DNS name, then the names
+		/// of the containers down to the object, separated by '/', so
+		/// "cn=Alice,ou=Users,dc=test,dc=local" with "test.local" gives "test.local/Users/Alice".
+		/// An empty dnsName is made from the DN's dc= parts; a '/' inside a name is written "\/".
+		/// </summary>
+		public static string DNToObjectPath(string dn, string dnsName)
+		{
+			List<string> names = new List<string>();
+			List<string> dcs = new List<string>();
+			foreach (string rdn in SplitDN(dn))
+			{
+				int eq = rdn.IndexOf('=');
+				string type = eq < 0 ? string.Empty : rdn.Substring(0, eq).Trim();
+				string value = UnescapeDNValue(eq < 0 ? rdn : rdn.Substring(eq + 1).Trim());
+				if (string.Equals(type, "dc", StringComparison.OrdinalIgnoreCase))
+					dcs.Add(value);
+				else
+					names.Add(value.Replace("/", "\\/"));
+			}
+			if (string.IsNullOrEmpty(dnsName))
+				dnsName = string.Join(".", dcs.ToArray());
+			names.Reverse();
+			StringBuilder path = new StringBuilder(dnsName);
+			foreach (string name in names)
+				path.Append('/').Append(name);
+			return path.ToString();
+		}
+
+		/// <summary>The RDNs of a DN, split at the commas that are not escaped.</summary>
+		static List<string> SplitDN(string dn)
+		{
+			List<string> parts = new List<string>();
+			if (string.IsNullOrEmpty(dn))
+				return parts;
+			int start = 0;
+			for (int i = 0; i < dn.Length; i++)
+			{
+				if (dn[i] == '\\')
+					i++;
+				else if (dn[i] == ',')
+				{
+					parts.Add(dn.Substring(start, i - start).Trim());
+					start = i + 1;
+				}
+			}
+			parts.Add(dn.Substring(start).Trim());
+			return parts;
+		}
+
+		/// <summary>An RDN value with its DN escapes ("\,", "\2C") undone.</summary>
+		static string UnescapeDNValue(string value)
+		{
+			StringBuilder text = new StringBuilder();
+			for (int i = 0; i < value.Length; i++)
+			{
+				if (value[i] != '\\' || i + 1 >= value.Length)
+				{
+					text.Append(value[i]);
+					continue;
+				}
+				int code;
+				if (i + 2 < value.Length && int.TryParse(value.Substring(i + 1, 2), System.Globalization.NumberStyles.HexNumber, null, out code))
+				{
+					text.Append((char)code);
+					i += 2;
+				}
+				else
+				{
+					text.Append(value[i + 1]);
+					i++;
+				}
+			}
+			return text.ToString();
 		}
 	}
 }
