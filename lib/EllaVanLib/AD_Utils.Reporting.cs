@@ -9,34 +9,6 @@ namespace EllaVanLib
 	/// <summary>The helpers the collection run and its reports use.</summary>
 	public static partial class AD_Utils
 	{
-		/// <summary>
-		/// The DNS name of a domain given by DNS name or DN ("dc=test,dc=local" gives "test.local"),
-		/// and the controller it is reached at (GetLdapServer). An empty name throws.
-		/// </summary>
-		public static void GetDomainParameters(string domain, ref string domainName, ref string domainController)
-		{
-			if (string.IsNullOrEmpty(domain) || domain.Trim().Length == 0)
-				throw new ArgumentException("No domain name given.", "domain");
-			string name = domain.Trim();
-			if (name.IndexOf('=') >= 0)
-			{
-				StringBuilder dns = new StringBuilder();
-				foreach (string part in name.Split(','))
-				{
-					string[] pair = part.Split(new char[] { '=' }, 2);
-					if (pair.Length == 2 && string.Equals(pair[0].Trim(), "dc", StringComparison.OrdinalIgnoreCase))
-					{
-						if (dns.Length > 0)
-							dns.Append('.');
-						dns.Append(pair[1].Trim());
-					}
-				}
-				name = dns.ToString();
-			}
-			domainName = name.ToLowerInvariant();
-			domainController = GetLdapServer(domainName);
-		}
-
 		/// <summary>True when value matches pattern, '*' standing for any text and '?' for one character, any case.</summary>
 		public static bool IsInWildcards(string value, string pattern)
 		{
@@ -44,40 +16,6 @@ namespace EllaVanLib
 				return false;
 			string expression = "^" + Regex.Escape(pattern).Replace("\\*", ".*").Replace("\\?", ".") + "$";
 			return Regex.IsMatch(value, expression, RegexOptions.IgnoreCase | RegexOptions.Singleline);
-		}
-
-		/// <summary>
-		/// A directory name as it is shown: the escapes of a DN undone ("\," is ",", "\\" is "\",
-		/// "\2C" is the character of hex 2C).
-		/// </summary>
-		public static string UnescapeString(string text)
-		{
-			if (string.IsNullOrEmpty(text) || text.IndexOf('\\') < 0)
-				return text;
-			StringBuilder result = new StringBuilder(text.Length);
-			for (int i = 0; i < text.Length; i++)
-			{
-				char c = text[i];
-				if (c == '\\' && i + 1 < text.Length)
-				{
-					int code;
-					if (i + 2 < text.Length && int.TryParse(text.Substring(i + 1, 2), NumberStyles.HexNumber, CultureInfo.InvariantCulture, out code))
-					{
-						result.Append((char)code);
-						i += 2;
-					}
-					else
-					{
-						result.Append(text[i + 1]);
-						i++;
-					}
-				}
-				else
-				{
-					result.Append(c);
-				}
-			}
-			return result.ToString();
 		}
 
 		/// <summary>File-name form of a time (as the snapshots are named, without extension).</summary>
