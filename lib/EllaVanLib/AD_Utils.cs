@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Configuration;
 using System.DirectoryServices;
 using System.Text;
@@ -63,6 +64,82 @@ namespace EllaVanLib
 		}
 
 		/// <summary>
+		/// The object path of a DN as the reports show it: the domain's DNS name, then the names
+		/// of the containers down to the object, separated by '/', so
+		/// "cn=Alice,ou=Users,dc=test,dc=local" with "test.local" gives "test.local/Users/Alice".
+		/// An empty dnsName is made from the DN's dc= parts; a '/' inside a name is written "\/".
+		/// </summary>
+		public static string DNToObjectPath(string dn, string dnsName)
+		{
+			List<string> names = new List<string>();
+			List<string> dcs = new List<string>();
+			foreach (string rdn in SplitDN(dn))
+			{
+				int eq = rdn.IndexOf('=');
+				string type = eq < 0 ? string.Empty : rdn.Substring(0, eq).Trim();
+				string value = UnescapeDNValue(eq < 0 ? rdn : rdn.Substring(eq + 1).Trim());
+				if (string.Equals(type, "dc", StringComparison.OrdinalIgnoreCase))
+					dcs.Add(value);
+				else
+					names.Add(value.Replace("/", "\\/"));
+			}
+			if (string.IsNullOrEmpty(dnsName))
+				dnsName = string.Join(".", dcs.ToArray());
+			names.Reverse();
+			StringBuilder path = new StringBuilder(dnsName);
+			foreach (string name in names)
+				path.Append('/').Append(name);
+			return path.ToString();
+		}
+
+		/// <summary>The RDNs of a DN, split at the commas that are not escaped.</summary>
+		static List<string> SplitDN(string dn)
+		{
+			List<string> parts = new List<string>();
+			if (string.IsNullOrEmpty(dn))
+				return parts;
+			int start = 0;
+			for (int i = 0; i < dn.Length; i++)
+			{
+				if (dn[i] == '\\')
+					i++;
+				else if (dn[i] == ',')
+				{
+					parts.Add(dn.Substring(start, i - start).Trim());
+					start = i + 1;
+				}
+			}
+			parts.Add(dn.Substring(start).Trim());
+			return parts;
+		}
+
+		/// <summary>An RDN value with its DN escapes ("\,", "\2C") undone.</summary>
+		static string UnescapeDNValue(string value)
+		{
+			StringBuilder text = new StringBuilder();
+			for (int i = 0; i < value.Length; i++)
+			{
+				if (value[i] != '\\' || i + 1 >= value.Length)
+				{
+					text.Append(value[i]);
+					continue;
+				}
+				int code;
+				if (i + 2 < value.Length && int.TryParse(value.Substring(i + 1, 2), System.Globalization.NumberStyles.HexNumber, null, out code))
+				{
+					text.Append((char)code);
+					i += 2;
+				}
+				else
+				{
+					text.Append(value[i + 1]);
+					i++;
+				}
+			}
+			return text.ToString();
+		}
+
+		/// <summary>
 		/// Checks that path is a full path without characters the file system refuses (with
 		/// bIsFileName, also in its last part). On a fault errorText tells it and, with bShowMessage,
 		/// a message box shows it under caption (the program's title when empty).
@@ -95,6 +172,51 @@ namespace EllaVanLib
 		public static bool IsFullVersion(string productName)
 		{
 			return new LicenseHelper(productName).IsValid;
+		}
+
+		/// <summary>
+		/// Escapes a name for an object path: "\" becomes "\\" and "/" becomes "\/", so a '/'
+		/// inside a name is not read as a path separator. UnescapeString undoes it.
+		/// </summary>
+		public static string EscapeString(string text)
+		{
+			if (string.IsNullOrEmpty(text))
+				return text;
+			return text.Replace("\\", "\\\\").Replace("/", "\\/");
+		}
+
+		/// <summary>
+		/// The canonical path of a DN as name cracking gives it: the dc= parts as DNS name, then the
+		/// other names from the top down ("cn=Ann,ou=Sales,dc=test,dc=local" gives
+		/// "test.local/Sales/Ann").
+		/// </summary>
+		public static string DNToObjectPathLikeCrackNames(string dn)
+		{
+			return new NameTranslate.DsConvertNames("-").ConvertDistinguishedToCanonical(dn);
+		}
+
+		/// <summary>True when two author tables hold the same accounts (keys, case ignored); the times are not compared.</summary>
+		public static bool HastableCompare(System.Collections.Hashtable first, System.Collections.Hashtable second)
+		{
+			if (first == null || second == null)
+				return first == second;
+			if (first.Count != second.Count)
+				return false;
+			foreach (object key in first.Keys)
+			{
+				bool found = false;
+				foreach (object other in second.Keys)
+				{
+					if (string.Equals(Convert.ToString(key), Convert.ToString(other), StringComparison.OrdinalIgnoreCase))
+					{
+						found = true;
+						break;
+					}
+				}
+				if (!found)
+					return false;
+			}
+			return true;
 		}
 	}
 }
