@@ -695,8 +695,8 @@ public sealed class MainForm : Form
 				try
 				{
 					//alert ncr server task path
-					string task_path_for_alert = sessioninterfaces.Shared_Methods.GetDataFolderForManagedObject(eSessionProvider.NETWRIXAUDITOR_NCRM,
-						EllaVanFolders.Root, this.m_TaskInfo.strDomainName, true);
+					string task_path_for_alert = sessioninterfaces.Shared_Methods.GetDataFolderForManagedObject(eSessionProvider.spAdcr,
+						EllaVanFolders.Default, this.m_TaskInfo.strDomainName, true);
 					//copy default policies
 					ADRulesManagerStub.CopyDefaultRules(task_path_for_alert,
 						m_TaskInfo.lstAdminAddrs);
@@ -720,7 +720,7 @@ public sealed class MainForm : Form
 				string scheduledTaskName = String.Format(MessageText.ScheduledTaskNameADTemplate, this.m_TaskInfo.strDomainName);
 
 				//Set Scheduled Task
-				bSuccess = CScheduledTaskMaster.SetScheduledTaskInfo(scheduledTaskName,
+				bSuccess = CScheduledTaskMaster.SetScheduledTaskInfo(CmdLineParser.GenerateCmdLine(taskInfo),
 					m_TaskInfo.bTaskScheduled,
 					form.ctrlUserName.Text,
 					form.ctrlPasswd.Text,
@@ -796,7 +796,7 @@ public sealed class MainForm : Form
 	/// </summary>
 	private static void TransferDB(string oldProvName, string newProvName)
 	{
-		string pathToDataFolder = sessioninterfaces.Shared_Methods.GetProviderProductCode(eSessionProvider.NETWRIXAUDITOR_NCRM);
+		string pathToDataFolder = sessioninterfaces.Shared_Methods.GetProviderProductCode(eSessionProvider.spAdcr);
 
 		string oldUserDBFolder = System.IO.Path.Combine(pathToDataFolder, oldProvName);
 		string newUserDBFolder = System.IO.Path.Combine(pathToDataFolder, newProvName);
@@ -1096,7 +1096,7 @@ public sealed class MainForm : Form
 			// return value of 0 disables the button, and -1 closes the form.
 			BtnOK_Click(sender, e);
 		}
-		int retTask = EllaVan.ChangeReporterProviderLib.Shared_Methods.Run_NCRM(eSessionProvider.NETWRIXAUDITOR_NCRM);
+		int retTask = EllaVan.ChangeReporterProviderLib.Shared_Methods.Run_NCRM(eSessionProvider.spAdcr);
 
 		if (retTask == 0)
 			btnRunNow.Enabled = false;

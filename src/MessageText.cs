@@ -198,4 +198,8 @@ public static class MessageText
 	public static string GetStr_TestMailSent() { return "Test mail sent to {0}."; }
 	public static string GetStr_TestMailFailed() { return "The test mail to {0} was not sent: {1}"; }
 	public static string GetStr_TaskAccountHint() { return "The scheduled task runs under this account."; }
+	public static string GetStr_DBSettingMissing() { return "Enter the SQL server, the database and, without the task's account, the user."; }
+	public static string GetStr_NoTaskToRun() { return "No task is set up yet: save the settings first."; }
+	public static string GetStr_RunFailed() { return "The task could not start: {0}"; }
+	public static string GetStr_AuditNotEnabled() { return "Audit is not on for the domain {0}; changes may go unreported. {1}"; }
 }

@@ -336,6 +336,22 @@ public sealed class TaskSettingsForm : Form
 
 	#endregion
 
+	#region Constructor
+
+	/// <summary>
+	/// The options of taskInfo, opened from the configuration dialog owner (told when the options
+	/// are limited to the free edition). The free edition's report time is that of a new task.
+	/// </summary>
+	public TaskSettingsForm( MainForm owner, CTaskInfo taskInfo )
+	{
+		InitializeComponent();
+		m_tskSchDlg = owner;
+		defaultDateTime = TimeOfDayDateTimePicker.MinDate.AddYears( 100 ).AddMinutes( new CTaskInfo().dReportingTime );
+		SetParams( taskInfo );
+	}
+
+	#endregion
+
 	#region Common
 
 	public TimeSpan GetReportTime()

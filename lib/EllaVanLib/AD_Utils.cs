@@ -218,5 +218,11 @@ namespace EllaVanLib
 			}
 			return true;
 		}
+
+		/// <summary>The domain's own DN made from its name ("test.local" gives "dc=test,dc=local").</summary>
+		public static string GetDomainDN(string domain)
+		{
+			return DomainNameToDN(domain);
+		}
 	}
 }

@@ -105,5 +105,23 @@ namespace sessioninterfaces
 				name = name.Substring(0, 1).ToUpperInvariant() + name.Substring(1).ToLowerInvariant();
 			return domain + name;
 		}
+
+		/// <summary>
+		/// The data folder of a managed object (domain) of a provider: the domain's folder below the
+		/// provider's folder; made when create is set.
+		/// </summary>
+		public static string GetDataFolderForManagedObject(eSessionProvider provider, EllaVanFolders folder, string domainName, bool create)
+		{
+			string path = System.IO.Path.Combine(GetEllaVanFileFolder(provider, folder, string.Empty, string.Empty), ConvertNormalToEncodedManObjName(domainName));
+			if (create)
+				System.IO.Directory.CreateDirectory(path);
+			return path;
+		}
+
+		/// <summary>Moves a database's settings from one provider folder (connect name) to another.</summary>
+		public static void MoveSQLSettings(string dbName, string oldFolder, string newFolder)
+		{
+			EllaVanLib.DB_Utils.MoveSettings(dbName, oldFolder, newFolder);
+		}
 	}
 }

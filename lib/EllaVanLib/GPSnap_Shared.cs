@@ -1,0 +1,20 @@
+using System;
+using System.Diagnostics;
+using ADCRLib.EllaVanRegistry;
+
+namespace EllaVanLib
+{
+	/// <summary>Settings shared by the group policy snapshots.</summary>
+	public static class GPSnap_Shared
+	{
+		public const string EnabledValue = "Enabled";
+
+		/// <summary>Records whether group policy changes are tracked (the GPCR provider's Enabled setting: 1 or 0).</summary>
+		public static void CheckGPOEnabled(bool enabled)
+		{
+			string productCode = sessioninterfaces.Shared_Methods.GetProviderProductCode(sessioninterfaces.eSessionProvider.spGpcr);
+			RegistryMethods.SetRegistryKey(null, productCode, EnabledValue, enabled ? "1" : "0");
+			Trace.TraceInformation("Group policy change tracking: {0}", enabled);
+		}
+	}
+}
