@@ -105,4 +105,99 @@ public class SnapshotTests
 		Assert.Equal(new DateTime(2026, 12, 13, 10, 45, 0, DateTimeKind.Utc), ADSnapshot.ParseDateTime("20261213104500Z"));
 		Assert.Equal(DateTime.MinValue, ADSnapshot.ParseDateTime(""));
 	}
+
+	static string WriteSnapshot(string folder, DateTime time, string objects)
+	{
+		string file = Path.Combine(folder, ADSnapshot.ConstructFileName(time));
+		File.WriteAllText(file, "<ADSnapshot domain=\"test.local\">" + objects + "</ADSnapshot>");
+		return file;
+	}
+
+	static string Obj(string dn, string guid, string props)
+	{
+		return "<Object dn=\"" + dn + "\" guid=\"" + guid + "\" class=\"device\">" + props + "</Object>";
+	}
+
+	static string Prop(string name, params string[] values)
+	{
+		string text = "<Property name=\"" + name + "\">";
+		foreach (string v in values)
+			text += "<Value>" + v + "</Value>";
+		return text + "</Property>";
+	}
+
+	[Fact]
+	public void ObjectsAreMatchedByGuidElseByDNAndMultiValuesGiveRemovedAndAdded()
+	{
+		string folder = NewFolder();
+		DateTime t = new DateTime(2026, 6, 1, 8, 0, 0, DateTimeKind.Utc);
+		string older = WriteSnapshot(folder, t, Obj("cn=A,ou=X,dc=test,dc=local", "g1", Prop("l", "one", "two")) + Obj("cn=B,dc=test,dc=local", "", Prop("l", "b")));
+		string newer = WriteSnapshot(folder, t.AddHours(1), Obj("cn=A2,ou=Y,dc=test,dc=local", "G1", Prop("l", "two", "three")) + Obj("cn=B2,dc=test,dc=local", "", Prop("l", "b")));
+
+		ADChanges changes = new ADChangeBuilder(new CTaskInfo()).Compare(older, newer);
+
+		Assert.Equal(1, changes.modified);
+		Assert.Equal(1, changes.added);
+		Assert.Equal(1, changes.removed);
+		ADChangeElem moved = null;
+		foreach (ADChangeElem c in changes.changes)
+			if (c.ctChangeType == ChangeType.ctMovedAndRenamed)
+				moved = c;
+		Assert.Equal("test.local/X/A", moved.strObjectPath);
+		Assert.Equal("test.local/Y/A2", moved.strObjectPath_New);
+		ADChangeDetails l = (ADChangeDetails)moved.arrDetails[1];
+		Assert.True(l.bMulti);
+		Assert.Equal("one", l.strOldVal);
+		Assert.Equal("three", l.strNewVal);
+		Directory.Delete(folder, true);
+	}
+
+	[Fact]
+	public void DroppedDetailsTakeEmptiedModificationsWithThemButNotAdditions()
+	{
+		ADChanges changes = new ADChanges();
+		foreach (ChangeType kind in new[] { ChangeType.Modified, ChangeType.Added, ChangeType.Modified })
+		{
+			ADChangeElem c = new ADChangeElem();
+			c.ctChangeType = kind;
+			ADChangeDetails d = new ADChangeDetails();
+			d.bDeleted = changes.changes.Count < 2;
+			c.arrDetails.Add(d);
+			changes.changes.Add(c);
+		}
+		ADChangeBuilder.Applay_bDeleted(changes);
+		Assert.Equal(2, changes.changes.Count);
+		Assert.Equal(1, changes.added);
+		Assert.Equal(1, changes.modified);
+	}
+
+	[Fact]
+	public void EventDetailOfAReportedPropertyGivesItsAuthorAndGoes()
+	{
+		ADChanges changes = new ADChanges();
+		ADChangeElem c = new ADChangeElem();
+		c.ctChangeType = ChangeType.Modified;
+		ADChangeDetails snap = new ADChangeDetails { strPropName_Full = "member", strNewVal = "cn=Ann" };
+		ADChangeDetails ev = new ADChangeDetails { strPropName_Full = "Member", bFromEvent = true };
+		ev.hWhoChanged["TEST\\bob"] = DateTime.UtcNow;
+		ADChangeDetails other = new ADChangeDetails { strPropName_Full = "pwdLastSet", bFromEvent = true };
+		c.arrDetails.AddRange(new[] { snap, ev, other });
+		changes.changes.Add(c);
+		ADChangeBuilder.FilterEventBasedChanges(changes);
+		Assert.Equal(new[] { snap, other }, c.arrDetails.ToArray());
+		Assert.True(snap.hWhoChanged.ContainsKey("TEST\\bob"));
+	}
+
+	[Fact]
+	public void OmitListsMatchWildcardsIgnoringCase()
+	{
+		string file = Path.Combine(NewFolder(), "omit.txt");
+		File.WriteAllLines(file, new[] { "# comment", "msExch*", "cn=?ob,*" });
+		System.Collections.Hashtable omits = new System.Collections.Hashtable();
+		ADChangeBuilder.OmitElementsToHash(file, omits);
+		Assert.True(ADChangeBuilder.OmitElement("MSEXCHVERSION", omits));
+		Assert.True(ADChangeBuilder.OmitElement("cn=Bob,dc=test", omits));
+		Assert.False(ADChangeBuilder.OmitElement("cn=Bobby", omits));
+		Assert.False(ADChangeBuilder.OmitElement("# comment", omits));
+	}
 }

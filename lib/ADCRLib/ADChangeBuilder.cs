@@ -47,6 +47,8 @@ namespace ADCRLib
 		public bool isRestoreWizard;
 		/// <summary>Enabled user accounts in the newer snapshot of the last Compare2.</summary>
 		public int Enabled_Accounts_Count;
+		/// <summary>Progress window the comparison reports to (one step per object); may be null.</summary>
+		public ProgressBarF pbar;
 		/// <summary>The monitored groups: name (as listed) to itself.</summary>
 		public Hashtable MemberOftxt = new Hashtable(StringComparer.OrdinalIgnoreCase);
 
@@ -106,9 +108,18 @@ namespace ADCRLib
 			header.configurationDN = newer.ConfigurationDN;
 			header.schemaDN = newer.SchemaDN;
 			string domain = newer.Domain.Length > 0 ? newer.Domain : older.Domain;
+			int done = 0;
+			if (pbar != null)
+			{
+				pbar.min = 0;
+				pbar.max = Math.Max(1, older.Objects.Count + newer.Objects.Count);
+				pbar.ShowProgress(0, string.Empty);
+			}
 
 			foreach (SnapshotObject oldObject in older.Objects.Values)
 			{
+				if (Step(ref done))
+					return changes;
 				SnapshotObject newObject;
 				newer.Objects.TryGetValue(oldObject.Key, out newObject);
 				if (!IsCompared(oldObject) && (newObject == null || !IsCompared(newObject)))
@@ -123,6 +134,8 @@ namespace ADCRLib
 			}
 			foreach (SnapshotObject newObject in newer.Objects.Values)
 			{
+				if (Step(ref done))
+					return changes;
 				if (older.Objects.ContainsKey(newObject.Key) || !IsCompared(newObject))
 					continue;
 				ADChangeElem change = MakeWhole(newObject, domain, ChangeType.Added);
@@ -132,6 +145,22 @@ namespace ADCRLib
 			changes.Refresh();
 			Trace.TraceInformation("Snapshots compared: {0} added, {1} modified, {2} removed", changes.added, changes.modified, changes.removed);
 			return changes;
+		}
+
+		/// <summary>
+		/// Counts one object on the progress window. True when the window was cancelled: the
+		/// comparison then stops, and its caller, seeing the cancel, drops the partial result.
+		/// </summary>
+		bool Step(ref int done)
+		{
+			done++;
+			if (pbar == null)
+				return false;
+			if (pbar.doCancel)
+				return true;
+			if (done % 100 == 0 || done == pbar.max)
+				pbar.ShowProgress(done, string.Empty);
+			return false;
 		}
 
 		bool IsCompared(SnapshotObject item)

@@ -298,6 +298,13 @@ namespace ADCRLib
 
 		#region Taking a snapshot
 
+		/// <summary>The directory dumper (see DirectoryDumper).</summary>
+		public static ADDUMPLib.IADDumper CreateADDumper()
+		{
+			return new DirectoryDumper();
+		}
+
+
 		/// <summary>
 		/// Takes a snapshot of the task's domain: every object under the domain's DN (and the
 		/// configuration and schema naming contexts when the task asks for them and the

@@ -1,0 +1,55 @@
+using System;
+using System.Collections.Generic;
+using System.DirectoryServices;
+using System.IO;
+
+namespace ADCRLib
+{
+	/// <summary>
+	/// The directory dumper that ADSnapshot.CreateADDumper gives: reads objects through
+	/// System.DirectoryServices, each call reaching the domain its DN (or name) belongs to with
+	/// that domain's mapped controller and account (EllaVanLib.AD_Utils.GetDomainEntry).
+	/// </summary>
+	public class DirectoryDumper : ADDUMPLib.IADDumper
+	{
+		/// <summary>
+		/// The GUID text of the object with this DN: its objectGUID, or the directory's entryUUID
+		/// where it has none; empty when the object is not found.
+		/// </summary>
+		public void ConvertName(string distinguishedName, out string objectGuid)
+		{
+			objectGuid = string.Empty;
+			try
+			{
+				using (DirectoryEntry entry = EllaVanLib.AD_Utils.GetDomainEntry(DomainOfDN(distinguishedName), distinguishedName))
+				using (DirectorySearcher searcher = new DirectorySearcher(entry, "(objectClass=*)", new string[] { "objectGUID", "entryUUID" }, SearchScope.Base))
+				{
+					SearchResult result = searcher.FindOne();
+					if (result == null)
+						return;
+					if (result.Properties["objectGUID"].Count > 0 && result.Properties["objectGUID"][0] is byte[])
+						objectGuid = new Guid((byte[])result.Properties["objectGUID"][0]).ToString();
+					else if (result.Properties["entryUUID"].Count > 0)
+						objectGuid = result.Properties["entryUUID"][0].ToString();
+				}
+			}
+			catch (Exception e)
+			{
+				System.Diagnostics.Trace.TraceWarning("No GUID for {0}: {1}", distinguishedName, e.Message);
+			}
+		}
+
+		/// <summary>The DNS name of the domain a DN lies in, from its dc= parts ("dc=test,dc=local" gives "test.local").</summary>
+		public static string DomainOfDN(string dn)
+		{
+			List<string> dcs = new List<string>();
+			foreach (string part in (dn ?? string.Empty).Split(','))
+			{
+				string[] pair = part.Split(new char[] { '=' }, 2);
+				if (pair.Length == 2 && pair[0].Trim().Equals("dc", StringComparison.OrdinalIgnoreCase))
+					dcs.Add(pair[1].Trim());
+			}
+			return string.Join(".", dcs.ToArray());
+		}
+	}
+}
