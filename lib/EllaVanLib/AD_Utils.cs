@@ -186,6 +186,53 @@ namespace EllaVanLib
 		}
 
 		/// <summary>
+		/// Undoes EscapeString and the escapes of a DN: a backslash before one of , + " \ &lt; &gt; ; = / #
+		/// or a space stands for that character ("\/" is "/", "\," is ","). Any other backslash stays,
+		/// so "DOMAIN\user" is left as it is.
+		/// </summary>
+		public static string UnescapeString(string text)
+		{
+			if (string.IsNullOrEmpty(text) || text.IndexOf('\\') < 0)
+				return text;
+			StringBuilder result = new StringBuilder(text.Length);
+			for (int i = 0; i < text.Length; i++)
+			{
+				if (text[i] == '\\' && i + 1 < text.Length && ",+\"\\<>;=/# ".IndexOf(text[i + 1]) >= 0)
+					i++;
+				result.Append(text[i]);
+			}
+			return result.ToString();
+		}
+
+		/// <summary>
+		/// The DNS name ("test.local") and the DN ("dc=test,dc=local") of a domain named by its DNS
+		/// name or its DN, checked by reading the domain's root object through its directory
+		/// (GetDomainEntry). A domain that does not answer throws.
+		/// </summary>
+		public static void GetDomainParameters(string domain, ref string dnsName, ref string ldapName)
+		{
+			if (string.IsNullOrEmpty(domain) || domain.Trim().Length == 0)
+				throw new ArgumentException("No domain name given.", "domain");
+			string dn = domain.IndexOf('=') >= 0 ? domain.Trim() : DomainNameToDN(domain.Trim());
+			List<string> dcs = new List<string>();
+			foreach (string part in dn.Split(','))
+			{
+				string[] pair = part.Split(new char[] { '=' }, 2);
+				if (pair.Length == 2 && pair[0].Trim().Equals("dc", StringComparison.OrdinalIgnoreCase))
+					dcs.Add(pair[1].Trim());
+			}
+			string dns = string.Join(".", dcs.ToArray()).ToLowerInvariant();
+			using (DirectoryEntry root = GetDomainEntry(dns, dn))
+			using (DirectorySearcher searcher = new DirectorySearcher(root, "(objectClass=*)", new string[] { "objectClass" }, SearchScope.Base))
+			{
+				if (searcher.FindOne() == null)
+					throw new InvalidOperationException("Domain not found: " + domain);
+			}
+			dnsName = dns;
+			ldapName = dn;
+		}
+
+		/// <summary>
 		/// The canonical path of a DN as name cracking gives it: the dc= parts as DNS name, then the
 		/// other names from the top down ("cn=Ann,ou=Sales,dc=test,dc=local" gives
 		/// "test.local/Sales/Ann").
