@@ -23,7 +23,7 @@ namespace ADCRLib
 	public class ADChangeBuilder
 	{
 		/// <summary>Separator of the values of a multi-valued attribute in a detail.</summary>
-		public const string MultiValueSeparator = ";";
+		public const string MultiValueSeparator = EllaVanCommon.Common.C_STR_NWValSep;
 		/// <summary>Values longer than this are shortened for display (not in the restore wizard).</summary>
 		public const int MaxShownValueLength = 1024;
 		/// <summary>List file of the monitored groups (one name a line) beside the program.</summary>

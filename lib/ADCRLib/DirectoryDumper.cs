@@ -39,6 +39,24 @@ namespace ADCRLib
 			}
 		}
 
+		/// <summary>
+		/// Takes a snapshot (ADSnapshot's format) of a domain into dataFile, with its errors in
+		/// errorFile. domain is the domain's DN ("dc=test,dc=local") or DNS name.
+		/// </summary>
+		public void SaveADDump(string domain, string dataFile, string errorFile)
+		{
+			string dnsName = domain != null && domain.IndexOf('=') >= 0 ? DomainOfDN(domain) : domain;
+			List<string> errors = new List<string>();
+			try
+			{
+				ADSnapshot.WriteSnapshot(dnsName, dataFile, DateTime.UtcNow, false, false, false, 3, errors);
+			}
+			finally
+			{
+				File.WriteAllLines(errorFile, errors.ToArray());
+			}
+		}
+
 		/// <summary>The DNS name of the domain a DN lies in, from its dc= parts ("dc=test,dc=local" gives "test.local").</summary>
 		public static string DomainOfDN(string dn)
 		{
