@@ -265,51 +265,5 @@ namespace EllaVanLib
 			}
 			return true;
 		}
-
-		/// <summary>
-		/// Undoes EscapeString: "\\" gives "\" and "\/" gives "/". Any other backslash stays, so
-		/// "DOMAIN\user" is left as it is.
-		/// </summary>
-		public static string UnescapeString(string text)
-		{
-			if (string.IsNullOrEmpty(text) || text.IndexOf('\\') < 0)
-				return text;
-			StringBuilder result = new StringBuilder(text.Length);
-			for (int i = 0; i < text.Length; i++)
-			{
-				if (text[i] == '\\' && i + 1 < text.Length && (text[i + 1] == '\\' || text[i + 1] == '/'))
-					i++;
-				result.Append(text[i]);
-			}
-			return result.ToString();
-		}
-
-		/// <summary>
-		/// The DNS name ("test.local") and the DN ("dc=test,dc=local") of a domain named by its DNS
-		/// name or its DN, checked by reading the domain's root object through its directory
-		/// (GetDomainEntry). A domain that does not answer throws.
-		/// </summary>
-		public static void GetDomainParameters(string domain, ref string dnsName, ref string ldapName)
-		{
-			if (string.IsNullOrEmpty(domain))
-				throw new ArgumentException("No domain name given.", "domain");
-			string dn = domain.IndexOf('=') >= 0 ? domain : DomainNameToDN(domain);
-			List<string> dcs = new List<string>();
-			foreach (string part in dn.Split(','))
-			{
-				string[] pair = part.Split(new char[] { '=' }, 2);
-				if (pair.Length == 2 && pair[0].Trim().Equals("dc", StringComparison.OrdinalIgnoreCase))
-					dcs.Add(pair[1].Trim());
-			}
-			string dns = string.Join(".", dcs.ToArray());
-			using (DirectoryEntry root = GetDomainEntry(dns, dn))
-			using (DirectorySearcher searcher = new DirectorySearcher(root, "(objectClass=*)", new string[] { "objectClass" }, SearchScope.Base))
-			{
-				if (searcher.FindOne() == null)
-					throw new InvalidOperationException("Domain not found: " + domain);
-			}
-			dnsName = dns;
-			ldapName = dn;
-		}
 	}
 }
