@@ -26,7 +26,7 @@ namespace ADCRLib
 			{
 				name = name.Substring(0, name.Length - ext.Length);
 			}
-			string[] parts = name.Split('_');
+			string[] parts = name.Split('_', '-');
 			int[] fields = new int[6];
 			int count = parts.Length >= 6 ? 6 : 3;
 			if (parts.Length < 3)

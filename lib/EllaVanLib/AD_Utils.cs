@@ -96,5 +96,30 @@ namespace EllaVanLib
 		{
 			return new LicenseHelper(productName).IsValid;
 		}
+
+		/// <summary>
+		/// The date a snapshot file name holds ("2024_3_5_7_8_9", a trailing '.' and the given
+		/// extension left out); throws FormatException when it holds none.
+		/// </summary>
+		public static DateTime ParseDateTime(string fileName, string extension)
+		{
+			return ADCRLib.ADSnaps_Shared_functions.ParseDateTime(fileName.TrimEnd('.'), extension);
+		}
+
+		/// <summary>
+		/// The object path of a canonical name: object paths are canonical names with the domain
+		/// part lower-cased and the spaces around each '/' removed, so "TEST.LOCAL/Users/ Ann" gives
+		/// "test.local/Users/Ann". Text that is not a canonical name comes back unchanged.
+		/// </summary>
+		public static string CNToObjectPath(string canonicalName)
+		{
+			if (!ADCRLib.ADUtils.ADsPathDetector.IsCanonicalName(canonicalName))
+				return canonicalName;
+			string[] parts = canonicalName.Split('/');
+			parts[0] = parts[0].Trim().ToLower();
+			for (int i = 1; i < parts.Length; i++)
+				parts[i] = parts[i].Trim();
+			return string.Join("/", parts);
+		}
 	}
 }

@@ -23,5 +23,24 @@ namespace sessioninterfaces
 				return string.Empty;
 			return Uri.UnescapeDataString(encoded);
 		}
+
+		/// <summary>The registry node under which a collection module keeps its settings.</summary>
+		public static string GetProviderProductCode(eSessionProvider provider)
+		{
+			return provider.ToString();
+		}
+
+		/// <summary>A collection module's setting (below its product code node), else defaultValue.</summary>
+		public static string GetProviderRegistryValue(string productCode, string valueName, string defaultValue)
+		{
+			string value = ADCRLib.EllaVanRegistry.RegistryMethods.GetRegistryKey(productCode, null, valueName);
+			return string.IsNullOrEmpty(value) ? defaultValue : value;
+		}
+
+		/// <summary>The folder a collection module is installed in: its InstallPath setting, else the program's folder.</summary>
+		public static string GetProviderIntallPath(eSessionProvider provider)
+		{
+			return GetProviderRegistryValue(GetProviderProductCode(provider), "InstallPath", AppDomain.CurrentDomain.BaseDirectory);
+		}
 	}
 }

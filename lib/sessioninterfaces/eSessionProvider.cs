@@ -11,7 +11,11 @@ namespace sessioninterfaces
 		/// <summary>Group policy changes.</summary>
 		spGpcr,
 		/// <summary>Mail-server changes.</summary>
-		spECR
+		spECR,
+		/// <summary>The mail servers' configuration collection module.</summary>
+		Exchange2010,
+		/// <summary>The mail servers' admin audit-log collection module.</summary>
+		Exchange2010Auditing
 	}
 
 	/// <summary>How a collection session ended; a later value is worse than an earlier one.</summary>

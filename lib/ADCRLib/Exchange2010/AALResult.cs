@@ -194,6 +194,24 @@ namespace ADCRLib.Exchange2010
 				}
 				return format;
 			}
+
+			/// <summary>
+			/// ObjectModified as a directory object path ("test.local/Users/Ann"): a canonical name
+			/// is normalised, a distinguished name is turned into its canonical form; a bare name
+			/// names no path and comes back as it is.
+			/// </summary>
+			public string ConvertAALObjectNameToADCRPath()
+			{
+				switch (this.FormatMO(false))
+				{
+					case FormatModifiedObject.CN:
+						return EllaVanLib.AD_Utils.CNToObjectPath(this.ObjectModified);
+					case FormatModifiedObject.DN:
+						return EllaVanLib.AD_Utils.CNToObjectPath(new EllaVanLib.NameTranslate.DsConvertNames("-").ConvertDistinguishedToCanonical(this.ObjectModified));
+					default:
+						return this.ObjectModified;
+				}
+			}
 		}
 	}
 }

@@ -23,5 +23,11 @@ namespace ADCRLib.RealTime
 				endRN.ToString(CultureInfo.InvariantCulture), EventFileNameSeparator,
 				endDT.ToString(EventFileTimeFormat, CultureInfo.InvariantCulture), EventFileExtension);
 		}
+
+		/// <summary>A time as a DWORD: the seconds from 1970-01-01 to it, on its own clock (no zone conversion).</summary>
+		public static uint TimeToDWORD(DateTime time)
+		{
+			return (uint)(time - new DateTime(1970, 1, 1, 0, 0, 0, time.Kind)).TotalSeconds;
+		}
 	}
 }

@@ -82,5 +82,89 @@ namespace EllaVanLib.NameTranslate
 			}
 			return result.ToString();
 		}
+
+		/// <summary>
+		/// The distinguished name of the object a canonical name ("test.local/Users/Ann") names,
+		/// found level by level in the domain's directory (an ou or cn of that name below the
+		/// level before). Throws when the directory cannot be read or has no such object.
+		/// </summary>
+		public string ConvertCanonicalToDistinguished(string canonicalName)
+		{
+			List<string> parts = SplitCanonical(canonicalName);
+			string domain = parts[0];
+			using (System.DirectoryServices.DirectoryEntry root = AD_Utils.GetDomainEntry(domain, null))
+			{
+				string dn = root.Path.Substring(root.Path.LastIndexOf('/') + 1);
+				for (int i = 1; i < parts.Count; i++)
+				{
+					string name = EscapeFilter(parts[i]);
+					using (System.DirectoryServices.DirectoryEntry level = AD_Utils.GetDomainEntry(domain, dn))
+					using (System.DirectoryServices.DirectorySearcher searcher = new System.DirectoryServices.DirectorySearcher(level, "(|(ou=" + name + ")(cn=" + name + "))", new string[] { "ou", "cn" }, System.DirectoryServices.SearchScope.OneLevel))
+					{
+						System.DirectoryServices.SearchResult found = searcher.FindOne();
+						if (found == null)
+							throw new ArgumentException("No object " + canonicalName + " in the directory.");
+						dn = found.Path.Substring(found.Path.LastIndexOf('/') + 1);
+					}
+				}
+				return dn;
+			}
+		}
+
+		/// <summary>
+		/// The NT4 form ("TEST\ann") of the account a canonical name names: the domain's first label
+		/// in upper case and the account's sAMAccountName (uid where the directory has none).
+		/// Throws as ConvertCanonicalToDistinguished does.
+		/// </summary>
+		public string ConvertCanonicalToNT4Name(string canonicalName)
+		{
+			string domain = SplitCanonical(canonicalName)[0];
+			string dn = ConvertCanonicalToDistinguished(canonicalName);
+			using (System.DirectoryServices.DirectoryEntry entry = AD_Utils.GetDomainEntry(domain, dn))
+			using (System.DirectoryServices.DirectorySearcher searcher = new System.DirectoryServices.DirectorySearcher(entry, "(objectClass=*)", new string[] { "sAMAccountName", "uid" }, System.DirectoryServices.SearchScope.Base))
+			{
+				System.DirectoryServices.SearchResult found = searcher.FindOne();
+				string account = string.Empty;
+				foreach (string attribute in new string[] { "sAMAccountName", "uid" })
+				{
+					if (account.Length == 0 && found != null && found.Properties.Contains(attribute))
+						account = found.Properties[attribute][0].ToString();
+				}
+				if (account.Length == 0)
+					return string.Empty;
+				return domain.Split('.')[0].ToUpperInvariant() + "\\" + account;
+			}
+		}
+
+		/// <summary>The domain and the names of a canonical name, "\/" read as a '/' inside a name.</summary>
+		private List<string> SplitCanonical(string canonicalName)
+		{
+			List<string> parts = new List<string>();
+			StringBuilder current = new StringBuilder();
+			for (int i = 0; i < canonicalName.Length; i++)
+			{
+				if (canonicalName[i] == '\\' && i + 1 < canonicalName.Length && canonicalName[i + 1] == '/')
+				{
+					current.Append('/');
+					i++;
+				}
+				else if (canonicalName[i] == '/')
+				{
+					parts.Add(current.ToString());
+					current.Length = 0;
+				}
+				else
+					current.Append(canonicalName[i]);
+			}
+			parts.Add(current.ToString());
+			if (parts[0].Length == 0)
+				parts[0] = m_domain;
+			return parts;
+		}
+
+		private static string EscapeFilter(string value)
+		{
+			return value.Replace("\\", "\\5c").Replace("*", "\\2a").Replace("(", "\\28").Replace(")", "\\29");
+		}
 	}
 }

@@ -1,0 +1,9 @@
+namespace ADCRLib.Exchange2010.CmdletProcessors
+{
+	/// <summary>Handles the audit events of one kind of cmdlet (or of one domain's events).</summary>
+	public interface ICmdletProcessor
+	{
+		/// <summary>The cmdlet or domain name the processor was made for.</summary>
+		string Name { get; }
+	}
+}
