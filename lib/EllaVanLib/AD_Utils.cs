@@ -202,8 +202,9 @@ namespace EllaVanLib
 		}
 
 		/// <summary>
-		/// Undoes EscapeString: "\\" gives "\" and "\/" gives "/". Any other backslash stays, so
-		/// "DOMAIN\user" is left as it is.
+		/// Undoes EscapeString and the escapes of a DN: a backslash before one of , + " \ &lt; &gt; ; = / #
+		/// or a space stands for that character ("\/" is "/", "\," is ","). Any other backslash stays,
+		/// so "DOMAIN\user" is left as it is.
 		/// </summary>
 		public static string UnescapeString(string text)
 		{
@@ -212,7 +213,7 @@ namespace EllaVanLib
 			StringBuilder result = new StringBuilder(text.Length);
 			for (int i = 0; i < text.Length; i++)
 			{
-				if (text[i] == '\\' && i + 1 < text.Length && (text[i + 1] == '\\' || text[i + 1] == '/'))
+				if (text[i] == '\\' && i + 1 < text.Length && ",+\"\\<>;=/# ".IndexOf(text[i + 1]) >= 0)
 					i++;
 				result.Append(text[i]);
 			}
@@ -226,9 +227,9 @@ namespace EllaVanLib
 		/// </summary>
 		public static void GetDomainParameters(string domain, ref string dnsName, ref string ldapName)
 		{
-			if (string.IsNullOrEmpty(domain))
+			if (string.IsNullOrEmpty(domain) || domain.Trim().Length == 0)
 				throw new ArgumentException("No domain name given.", "domain");
-			string dn = domain.IndexOf('=') >= 0 ? domain : DomainNameToDN(domain);
+			string dn = domain.IndexOf('=') >= 0 ? domain.Trim() : DomainNameToDN(domain.Trim());
 			List<string> dcs = new List<string>();
 			foreach (string part in dn.Split(','))
 			{
@@ -236,7 +237,7 @@ namespace EllaVanLib
 				if (pair.Length == 2 && pair[0].Trim().Equals("dc", StringComparison.OrdinalIgnoreCase))
 					dcs.Add(pair[1].Trim());
 			}
-			string dns = string.Join(".", dcs.ToArray());
+			string dns = string.Join(".", dcs.ToArray()).ToLowerInvariant();
 			using (DirectoryEntry root = GetDomainEntry(dns, dn))
 			using (DirectorySearcher searcher = new DirectorySearcher(root, "(objectClass=*)", new string[] { "objectClass" }, SearchScope.Base))
 			{
