@@ -175,6 +175,22 @@ namespace EllaVanLib
 		}
 
 		/// <summary>
+		/// The object path of a canonical name: object paths are canonical names with the domain
+		/// part lower-cased and the spaces around each '/' removed, so "TEST.LOCAL/Users/ Ann" gives
+		/// "test.local/Users/Ann". Text that is not a canonical name comes back unchanged.
+		/// </summary>
+		public static string CNToObjectPath(string canonicalName)
+		{
+			if (!ADCRLib.ADUtils.ADsPathDetector.IsCanonicalName(canonicalName))
+				return canonicalName;
+			string[] parts = canonicalName.Split('/');
+			parts[0] = parts[0].Trim().ToLower();
+			for (int i = 1; i < parts.Length; i++)
+				parts[i] = parts[i].Trim();
+			return string.Join("/", parts);
+		}
+
+		/// <summary>
 		/// Escapes a name for an object path: "\" becomes "\\" and "/" becomes "\/", so a '/'
 		/// inside a name is not read as a path separator. UnescapeString undoes it.
 		/// </summary>
