@@ -18,8 +18,8 @@ namespace EllaVanLib
 	/// <summary>
 	/// Reads what the reports need to know about a domain's security: the root domain's names and
 	/// RootDSE values, account names of SIDs, the groups of a user, and security descriptors (SDDL)
-	/// as readable entries. Controllers are reached as "LDAP://" + the domain name (or the server
-	/// set in ServerName).
+	/// as readable entries. Controllers are reached as "LDAP://" + the domain's controller as the
+	/// .config maps it (AD_Utils.GetLdapServer), or the server set in ServerName.
 	/// </summary>
 	public class ADChangeSecure
 	{
@@ -113,6 +113,7 @@ namespace EllaVanLib
 		/// </summary>
 		static object[] ReadRootDSE(string host, string propertyName)
 		{
+			host = AD_Utils.GetLdapServer(host);
 			string server = string.IsNullOrEmpty(host) ? string.Empty : host + "/";
 			try
 			{
@@ -320,7 +321,7 @@ namespace EllaVanLib
 
 		string HostFor(string domainName)
 		{
-			return string.IsNullOrEmpty(ServerName) ? domainName : ServerName;
+			return string.IsNullOrEmpty(ServerName) ? AD_Utils.GetLdapServer(domainName) : ServerName;
 		}
 
 		static string EntryDN(SearchResult result)
