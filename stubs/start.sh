@@ -2,6 +2,7 @@
 # Starts the stand-ins for this machine's missing hosts, on 127.0.0.1:
 #   domain controllers of test.local -> OpenLDAP slapd on ldap://127.0.0.1:3890 (stubs/ldap)
 #   mail server                      -> aiosmtpd on 127.0.0.1:2525, mail kept as files (stubs/smtp)
+#   Group Policy management          -> GPOs as folders of files in $RUN/gpo, seeded from stubs/gpo
 # May be run twice: a server whose port already answers is left alone.
 # Runtime data goes to $SECURITY_STUBS_DIR (default /tmp/security-stubs), never into the repo.
 set -u
@@ -14,6 +15,12 @@ SMTP_PORT=2525
 answers() { (exec 3<>"/dev/tcp/127.0.0.1/$1") 2>/dev/null; }
 
 mkdir -p "$RUN/ldap"
+
+# The GPO store keeps what the program wrote into it; a domain folder missing there is copied from the seed.
+for seed in "$HERE"/gpo/*/; do
+	domain="$(basename "$seed")"
+	[ -d "$RUN/gpo/$domain" ] || { mkdir -p "$RUN/gpo" && cp -r "$seed" "$RUN/gpo/$domain"; }
+done
 
 if answers $LDAP_PORT; then
 	echo "ldap: already answering on 127.0.0.1:$LDAP_PORT"
@@ -48,3 +55,4 @@ answers $SMTP_PORT || { echo "smtp: not answering on 127.0.0.1:$SMTP_PORT, see $
 [ $ok = 0 ] || exit 1
 echo "ldap: ldap://127.0.0.1:$LDAP_PORT base dc=test,dc=local (bind cn=admin,dc=test,dc=local / secret, anonymous reads)"
 echo "smtp: 127.0.0.1:$SMTP_PORT, mail lands in $MAIL_DIR"
+echo "gpo: GPO folders in $RUN/gpo"
