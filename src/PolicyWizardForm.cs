@@ -30,7 +30,6 @@ public sealed class PolicyWizardForm : Form
 		this.data = data;
 		InitializeComponent();
 		PolicySummaryPage summary = new PolicySummaryPage();
-		AddPage(new PolicyAssignmentForm(), "Rights", null);
 		AddPage(new PolicyForm(), "Locations", PageId.Settings);
 		AddPage(summary, "Summary", PageId.Summary);
 		pageIds[PageId.Finish] = summary;
@@ -198,6 +197,21 @@ public sealed class PolicyWizardForm : Form
 		this.Text = "Group policy wizard";
 		this.Icon = MessageText.AppIcon();
 		this.ResumeLayout(false);
+	}
+
+	/// <summary>The stored task's domain when the Group Policy stand-in holds it, else the stand-in's first domain.</summary>
+	public static string TaskDomain()
+	{
+		Program.CurrentTaskInfo = ADCRLib.ConfigFileEngine.TaskInfoUpgradeManager.LoadCurrentTask();
+		string domain = Program.CurrentTaskInfo.strDomainName;
+		if (!Stubs.GroupPolicy.GpoStore.DomainExists(domain))
+		{
+			List<string> domains = Stubs.GroupPolicy.GpoStore.GetDomains();
+			if (domains.Count > 0)
+				domain = domains[0];
+		}
+		Console.WriteLine("Domain: " + domain);
+		return domain;
 	}
 
 	/// <summary>

@@ -108,6 +108,12 @@ public static class Program
 		// (and a row in the README).
 		switch (args[0].ToLowerInvariant())
 		{
+			case "policy":
+				// The group-policy wizard's pages on the task's domain in the Group Policy stand-in.
+				return PolicyWizardForm.Run(PolicyWizardForm.TaskDomain());
+			case "selection":
+				// The SelectionDialog example: two customizations, the choice printed.
+				return SelectionDialogExample.Run();
 			default:
 				Console.Error.WriteLine("Unknown argument: " + args[0]);
 				return 1;

@@ -45,8 +45,10 @@ public sealed class ReportDialog : Form
 		this.list.FullRowSelect = true;
 		this.list.Location = new Point(12, 12);
 		this.list.Size = new Size(560, 200);
-		foreach (string column in columns)
-			this.list.Columns.Add(column, 560 / columns.Length);
+		// The first column (location or controller) gets twice the width of the others.
+		int width = 556 / (columns.Length + 1);
+		for (int i = 0; i < columns.Length; i++)
+			this.list.Columns.Add(columns[i], i == 0 ? 2 * width : width);
 		this.okButton.Text = "OK";
 		this.okButton.DialogResult = DialogResult.OK;
 		this.okButton.Location = new Point(497, 222);

@@ -47,11 +47,16 @@ namespace Stubs.GroupPolicy
 		const string LinksFile = "links.txt";
 		const string SettingsFile = "settings.ini";
 
+		/// <summary>When set, the store's folder instead of the configured one (tests work on a copy of the seed).</summary>
+		public static string RootOverride;
+
 		/// <summary>The folder that holds a folder per domain.</summary>
 		public static string Root
 		{
 			get
 			{
+				if (!string.IsNullOrEmpty(RootOverride))
+					return RootOverride;
 				string configured = null;
 				try { configured = ConfigurationManager.AppSettings["GpoStore"]; }
 				catch (ConfigurationErrorsException) { }
