@@ -175,6 +175,22 @@ namespace EllaVanLib
 		}
 
 		/// <summary>
+		/// The object path of a canonical name: object paths are canonical names with the domain
+		/// part lower-cased and the spaces around each '/' removed, so "TEST.LOCAL/Users/ Ann" gives
+		/// "test.local/Users/Ann". Text that is not a canonical name comes back unchanged.
+		/// </summary>
+		public static string CNToObjectPath(string canonicalName)
+		{
+			if (!ADCRLib.ADUtils.ADsPathDetector.IsCanonicalName(canonicalName))
+				return canonicalName;
+			string[] parts = canonicalName.Split('/');
+			parts[0] = parts[0].Trim().ToLower();
+			for (int i = 1; i < parts.Length; i++)
+				parts[i] = parts[i].Trim();
+			return string.Join("/", parts);
+		}
+
+		/// <summary>
 		/// Escapes a name for an object path: "\" becomes "\\" and "/" becomes "\/", so a '/'
 		/// inside a name is not read as a path separator. UnescapeString undoes it.
 		/// </summary>
@@ -183,6 +199,53 @@ namespace EllaVanLib
 			if (string.IsNullOrEmpty(text))
 				return text;
 			return text.Replace("\\", "\\\\").Replace("/", "\\/");
+		}
+
+		/// <summary>
+		/// Undoes EscapeString and the escapes of a DN: a backslash before one of , + " \ &lt; &gt; ; = / #
+		/// or a space stands for that character ("\/" is "/", "\," is ","). Any other backslash stays,
+		/// so "DOMAIN\user" is left as it is.
+		/// </summary>
+		public static string UnescapeString(string text)
+		{
+			if (string.IsNullOrEmpty(text) || text.IndexOf('\\') < 0)
+				return text;
+			StringBuilder result = new StringBuilder(text.Length);
+			for (int i = 0; i < text.Length; i++)
+			{
+				if (text[i] == '\\' && i + 1 < text.Length && ",+\"\\<>;=/# ".IndexOf(text[i + 1]) >= 0)
+					i++;
+				result.Append(text[i]);
+			}
+			return result.ToString();
+		}
+
+		/// <summary>
+		/// The DNS name ("test.local") and the DN ("dc=test,dc=local") of a domain named by its DNS
+		/// name or its DN, checked by reading the domain's root object through its directory
+		/// (GetDomainEntry). A domain that does not answer throws.
+		/// </summary>
+		public static void GetDomainParameters(string domain, ref string dnsName, ref string ldapName)
+		{
+			if (string.IsNullOrEmpty(domain) || domain.Trim().Length == 0)
+				throw new ArgumentException("No domain name given.", "domain");
+			string dn = domain.IndexOf('=') >= 0 ? domain.Trim() : DomainNameToDN(domain.Trim());
+			List<string> dcs = new List<string>();
+			foreach (string part in dn.Split(','))
+			{
+				string[] pair = part.Split(new char[] { '=' }, 2);
+				if (pair.Length == 2 && pair[0].Trim().Equals("dc", StringComparison.OrdinalIgnoreCase))
+					dcs.Add(pair[1].Trim());
+			}
+			string dns = string.Join(".", dcs.ToArray()).ToLowerInvariant();
+			using (DirectoryEntry root = GetDomainEntry(dns, dn))
+			using (DirectorySearcher searcher = new DirectorySearcher(root, "(objectClass=*)", new string[] { "objectClass" }, SearchScope.Base))
+			{
+				if (searcher.FindOne() == null)
+					throw new InvalidOperationException("Domain not found: " + domain);
+			}
+			dnsName = dns;
+			ldapName = dn;
 		}
 
 		/// <summary>
