@@ -24,6 +24,12 @@ namespace ADCRLib.RealTime
 				endDT.ToString(EventFileTimeFormat, CultureInfo.InvariantCulture), EventFileExtension);
 		}
 
+		/// <summary>A time as a DWORD: the seconds from 1970-01-01 to it, on its own clock (no zone conversion).</summary>
+		public static uint TimeToDWORD(DateTime time)
+		{
+			return (uint)(time - new DateTime(1970, 1, 1, 0, 0, 0, time.Kind)).TotalSeconds;
+		}
+
 		/// <summary>Registry setting (under the product's key) that tells how a value changed and changed back is shown.</summary>
 		public const string ModifiedAndRevertedBackValueName = "ModifiedAndRevertedBack";
 
