@@ -62,6 +62,20 @@ public class SnapshotTests
 	}
 
 	[Fact]
+	public void UnreachableDomainLeavesNoSnapshotOnlyItsErrorFile()
+	{
+		CTaskInfo task = new CTaskInfo();
+		task.strDomainName = "nowhere.invalid";
+		task.strSavePath = NewFolder();
+		string dump = "unset", errors = null;
+		Assert.ThrowsAny<Exception>(() => ADSnapshot.SaveSnapshot(task, out dump, out errors, false, 3));
+		Assert.Equal(string.Empty, dump);
+		Assert.True(File.Exists(errors));
+		Assert.Empty(ADSnapshot.GetAvailableSnapshots(task.strSavePath, task.strDomainName));
+		Directory.Delete(task.strSavePath, true);
+	}
+
+	[Fact]
 	public void FileNameRoundTripsThroughParseAsUtc()
 	{
 		DateTime local = new DateTime(2026, 3, 29, 1, 30, 15, DateTimeKind.Local);

@@ -311,7 +311,7 @@ namespace ADCRLib
 		/// controller names them), read through System.DirectoryServices with the domain's
 		/// mapped controller and account (AD_Utils.GetDomainEntry). dumpFile is the new
 		/// snapshot, errorFile the errors beside it (always made, empty without errors). A
-		/// domain whose own DN cannot be read throws; the snapshot file is then not left behind.
+		/// domain whose own DN cannot be read throws, leaving no snapshot file and dumpFile empty.
 		/// </summary>
 		public static void SaveSnapshot(CTaskInfo taskInfo, out string dumpFile, out string errorFile, bool fullVersion, int scanVersion)
 		{
@@ -324,6 +324,12 @@ namespace ADCRLib
 			try
 			{
 				WriteSnapshot(taskInfo.strDomainName, dumpFile, time, taskInfo.bCollectConfiguration, taskInfo.bCollectSchema, fullVersion, scanVersion, errors);
+			}
+			catch
+			{
+				// No snapshot was made: the caller is left with the error file only.
+				dumpFile = string.Empty;
+				throw;
 			}
 			finally
 			{
