@@ -402,7 +402,7 @@ namespace ADCRLib
 				{
 					if (string.IsNullOrEmpty(detail.strPropName_Full))
 						detail.strPropName_Full = detail.strPropName;
-					if (OmitElement(detail.strPropName_Full, omitProperties) || OmitElement(change.strObjectType + "." + detail.strPropName_Full, omitProperties))
+					if (OmitElement(detail.strPropName_Full, omitProperties))
 						detail.strOmitDetail = StringTable.bzt(638523861);
 				}
 			}

@@ -154,7 +154,7 @@ namespace ADCRLib
 		public string DomainDN = string.Empty;
 		public string ConfigurationDN = string.Empty;
 		public string SchemaDN = string.Empty;
-		/// <summary>Key to object, in the order the file lists them.</summary>
+		/// <summary>Key to object.</summary>
 		public Dictionary<string, SnapshotObject> Objects = new Dictionary<string, SnapshotObject>();
 		/// <summary>DN in lower case to Key.</summary>
 		public Dictionary<string, string> KeysByDN = new Dictionary<string, string>();
