@@ -57,6 +57,46 @@ namespace ADCRLib
 			}
 		}
 
+		/// <summary>
+		/// The domain's root object path and whether its mapped account binds (see IADDumper);
+		/// mode is the RootDSE's domainFunctionality where the controller gives one.
+		/// </summary>
+		public void GetDomainSecurity(string domain, out string srcRoot, out string password, out string checkPass, out string message, out string mode)
+		{
+			string dnsName = domain != null && domain.IndexOf('=') >= 0 ? DomainOfDN(domain) : domain;
+			password = string.IsNullOrEmpty(System.Configuration.ConfigurationManager.AppSettings["LdapUser." + (dnsName ?? string.Empty).ToLowerInvariant()]) ? "0" : "1";
+			checkPass = "0";
+			message = string.Empty;
+			mode = string.Empty;
+			using (DirectoryEntry root = EllaVanLib.AD_Utils.GetDomainEntry(dnsName, null))
+			{
+				srcRoot = root.Path;
+				try
+				{
+					root.RefreshCache(new string[] { "objectClass" });
+					checkPass = "1";
+				}
+				catch (Exception e)
+				{
+					message = e.Message;
+					return;
+				}
+			}
+			try
+			{
+				using (DirectoryEntry rootDse = EllaVanLib.AD_Utils.GetDomainEntry(dnsName, "RootDSE"))
+				{
+					rootDse.RefreshCache(new string[] { "domainFunctionality" });
+					if (rootDse.Properties["domainFunctionality"].Count > 0)
+						mode = rootDse.Properties["domainFunctionality"][0].ToString();
+				}
+			}
+			catch (Exception e)
+			{
+				System.Diagnostics.Trace.TraceInformation("No domain mode for {0}: {1}", dnsName, e.Message);
+			}
+		}
+
 		/// <summary>The DNS name of the domain a DN lies in, from its dc= parts ("dc=test,dc=local" gives "test.local").</summary>
 		public static string DomainOfDN(string dn)
 		{

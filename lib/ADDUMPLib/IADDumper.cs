@@ -11,5 +11,14 @@ namespace ADDUMPLib
 		/// (xxxxxxxx-xxxx-...); an object that is not found gives an empty string.
 		/// </summary>
 		void ConvertName(string distinguishedName, out string objectGuid);
+
+		/// <summary>
+		/// Reads the security set-up of a domain (named by its DNS name or DN): srcRoot is the path
+		/// of the domain's root object, the one its audit settings are read from; password tells
+		/// whether an account is set for the domain ("1") or the caller's own is used ("0");
+		/// checkPass whether binding with it succeeded ("1"); message the directory's answer when
+		/// it did not; mode the domain's functional level where the directory tells it, else empty.
+		/// </summary>
+		void GetDomainSecurity(string domain, out string srcRoot, out string password, out string checkPass, out string message, out string mode);
 	}
 }

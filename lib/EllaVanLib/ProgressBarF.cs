@@ -62,5 +62,55 @@ namespace EllaVanLib
 			if (text != null)
 				m_status.Text = text;
 		}
+
+		/// <summary>
+		/// Runs the task on a worker thread while this window shows modally, and closes the window
+		/// when the task returns (its exception kept in task.Error). Closing the window before that
+		/// only asks the task to stop (doCancel), as Cancel does.
+		/// </summary>
+		public void Do(ProgressTask task)
+		{
+			bool done = false;
+			doCancel = false;
+			System.Threading.Thread worker = new System.Threading.Thread(delegate()
+			{
+				task.Execute();
+				done = true;
+				try
+				{
+					BeginInvoke((MethodInvoker)Close);
+				}
+				catch (InvalidOperationException)
+				{
+				}
+			});
+			worker.IsBackground = true;
+			EventHandler start = null;
+			start = delegate
+			{
+				Shown -= start;
+				worker.Start();
+			};
+			FormClosingEventHandler closing = delegate(object sender, FormClosingEventArgs e)
+			{
+				if (!done)
+				{
+					doCancel = true;
+					e.Cancel = true;
+				}
+			};
+			Shown += start;
+			FormClosing += closing;
+			try
+			{
+				ShowDialog();
+			}
+			finally
+			{
+				FormClosing -= closing;
+			}
+			if ((worker.ThreadState & System.Threading.ThreadState.Unstarted) == 0)
+				worker.Join();
+		}
 	}
 }
