@@ -79,16 +79,16 @@ internal sealed class ChangeEventProcessor
             if (keys.ContainsKey("IgnoredObjectTypes"))
             {
                 // The values are comma separated. Each entry is trimmed and lower-cased, so "User,
-                // Group" yields "user" and "group".
+                // Group" yields the keys "user|" and "group|" that IsObjectExcluded asks for.
                 string[] objectTypes = keys["IgnoredObjectTypes"].Split(new char[] { ',' });
                 foreach (string type in objectTypes)
-                    dictFilters.Add(type.ToLower().Trim(), string.Empty);
+                    dictFilters.Add(type.ToLower().Trim() + "|", string.Empty);
             }
             if (keys.ContainsKey("IgnoredProperties"))
             {
                 string[] properties = keys["IgnoredProperties"].Split(new char[] { ',' });
                 foreach (string property in properties)
-                    _DomainDict.Add(property.ToLower().Trim(), string.Empty);
+                    dictFilters.Add("default|" + property.ToLower().Trim(), string.Empty);
             }
         }
         catch (Exception)

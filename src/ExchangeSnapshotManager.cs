@@ -717,9 +717,10 @@ public sealed class ExchangeSnapshotManager : IDisposable
 					return;
 				}
 
-				// Fewer events than requested means the log holds no more, so the loop may end;
-				// the removal below can set this back to true.
-				needMoreEvents = result.Events.Count < n;
+				// A full answer (n events) means the log may hold older ones, so another pass is
+				// needed; fewer than requested means the log holds no more. The removal below
+				// ends the loop once the window is covered.
+				needMoreEvents = result.Events.Count >= n;
 
 				Trace.TraceInformation("Exchange2010Auditing Events Got Latest: " + result.Events.Count);
 
@@ -742,10 +743,9 @@ public sealed class ExchangeSnapshotManager : IDisposable
 					if (runDateUTC <= asyncStartUTC) // Ignores events <= last event
 					{
 						result.Events.RemoveAt(index);
-						// Forces another pass once an old event is seen. If the script keeps
-						// returning at least n events that also reach back past asyncStart, this
-						// stays true.
-						needMoreEvents = true;
+						// An event this old shows the answer reaches back past the window, so no
+						// further pass is needed.
+						needMoreEvents = false;
 						existsPreviousEvents = false;
 					}
 					else if (runDateUTC > asyncStopUTC) // Remove new events too

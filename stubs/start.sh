@@ -2,6 +2,7 @@
 # Starts the stand-ins for this machine's missing hosts, on 127.0.0.1:
 #   domain controllers of test.local -> OpenLDAP slapd on ldap://127.0.0.1:3890 (stubs/ldap)
 #   mail server                      -> aiosmtpd on 127.0.0.1:2525, mail kept as files (stubs/smtp)
+#   mail servers' shell and audit log -> a folder, $RUN/exchange, copied from stubs/exchange-data
 # May be run twice: a server whose port already answers is left alone.
 # Runtime data goes to $SECURITY_STUBS_DIR (default /tmp/security-stubs), never into the repo.
 set -u
@@ -37,6 +38,9 @@ else
 		>"$RUN/smtp.log" 2>&1 </dev/null &
 	echo $! > "$RUN/smtp.pid"
 fi
+
+# The mail servers' management shell stand-in (stubs/Exchange/EcrPowerShell.cs) reads this folder.
+[ -d "$RUN/exchange" ] || cp -r "$HERE/exchange-data" "$RUN/exchange"
 
 for i in $(seq 1 30); do
 	answers $LDAP_PORT && answers $SMTP_PORT && break
