@@ -3,7 +3,7 @@ using System.Collections;
 namespace ADCRLib
 {
 	/// <summary>Questions about directory objects of a report.</summary>
-	public static class ADObject
+	public class ADObject
 	{
 		/// <summary>
 		/// True when one of the omit tables (either may be null) holds "type.property",
@@ -29,6 +29,28 @@ namespace ADCRLib
 				}
 			}
 			return false;
+		}
+	
+
+		/// <summary>Properties left out of the reports, of their stored values, and of a renamed object's changes.</summary>
+		public static Hashtable m_OmitProps = new Hashtable();
+		public static Hashtable m_OmitStoreProps = new Hashtable();
+		public static Hashtable m_OmitOnRenameProps = new Hashtable();
+
+		/// <summary>
+		/// A property list (ADChangeBuilder.GetFilePathByExecModule: the domain's own copy, else the
+		/// common one) as a table of its entries ("type.property" patterns) under their lower case text.
+		/// </summary>
+		public static Hashtable LoadPropertiesStaticMethod(string listName, string domainName)
+		{
+			Hashtable properties = new Hashtable();
+			ADChangeBuilder.OmitElementsToHash(ADChangeBuilder.GetFilePathByExecModule(listName, domainName), properties);
+			return properties;
+		}
+
+		public Hashtable LoadProperties(string listName, string domainName)
+		{
+			return LoadPropertiesStaticMethod(listName, domainName);
 		}
 	}
 }

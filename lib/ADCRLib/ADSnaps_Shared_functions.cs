@@ -77,5 +77,61 @@ namespace ADCRLib
 		{
 			return GetAvailableSnapshots(folder, EcrGlobals.DumpFileExt(), true);
 		}
+	
+
+		/// <summary>
+		/// The session of a finished collection: its dump and error file, the time the dump's name
+		/// holds (now when it holds none), and the status its error file gives (UpdateErrorField).
+		/// </summary>
+		public static one_session GetDumpSession(string dumpFile, string errorFile, sessioninterfaces.eSessionProvider provider, string domainName)
+		{
+			one_session session = new one_session();
+			session.Provider = provider;
+			session.DumpFile = dumpFile ?? string.Empty;
+			session.ErrorFile = errorFile ?? string.Empty;
+			DateTime time;
+			session.DateTimeGenerated = ADSnapshot.TryParseFileName(dumpFile, out time) ? time : DateTime.UtcNow;
+			FillCollectionFields(session, domainName);
+			UpdateErrorField(session, dumpFile, errorFile);
+			return session;
+		}
+
+		/// <summary>Who collected what: the domain, this computer and the account the run uses.</summary>
+		public static void FillCollectionFields(one_session session, string domainName)
+		{
+			session.ManagedObjectName = domainName ?? string.Empty;
+			session.CollectorName = Environment.MachineName;
+			session.CollectorAccount = Environment.UserDomainName + "\\" + Environment.UserName;
+		}
+
+		/// <summary>
+		/// Takes the error file's text into the session (lines joined with "; "): Error when the
+		/// dump is missing, else Warning when the error file has text; an Error status stays.
+		/// </summary>
+		public static void UpdateErrorField(one_session session, string dumpFile, string errorFile)
+		{
+			if (session == null)
+				return;
+			string errors = string.Empty;
+			if (!string.IsNullOrEmpty(errorFile) && File.Exists(errorFile))
+			{
+				List<string> lines = new List<string>();
+				foreach (string line in File.ReadAllLines(errorFile))
+				{
+					if (line.Trim().Length > 0)
+						lines.Add(line.Trim());
+				}
+				errors = string.Join("; ", lines.ToArray());
+			}
+			if (errors.Length > 0 && session.ErrorText.IndexOf(errors, StringComparison.Ordinal) < 0)
+				session.ErrorText = session.ErrorText.Length > 0 ? session.ErrorText + "; " + errors : errors;
+			sessioninterfaces.SessionStatus status = sessioninterfaces.SessionStatus.Success;
+			if (string.IsNullOrEmpty(dumpFile) || !File.Exists(dumpFile))
+				status = sessioninterfaces.SessionStatus.Error;
+			else if (errors.Length > 0)
+				status = sessioninterfaces.SessionStatus.Warning;
+			if (status > session.Status)
+				session.Status = status;
+		}
 	}
 }

@@ -104,6 +104,17 @@ namespace ADCRLib.Exchange2010
 			[XmlAttribute] public string OriginatingServer = string.Empty;
 			[XmlAttribute] public string RunDateUTC = string.Empty;
 			[XmlAttribute] public bool Succeeded = true;
+			/// <summary>The error the cmdlet ended with; empty when it succeeded.</summary>
+			[XmlAttribute] public string Error = string.Empty;
+			private string objectModifiedOrig;
+
+			/// <summary>The modified object as the audit log wrote it (ObjectModified may since have been resolved).</summary>
+			[XmlAttribute("ObjectModifiedOriginal")]
+			public string ObjectModified_orig
+			{
+				get { return objectModifiedOrig ?? ObjectModified; }
+				set { objectModifiedOrig = value; }
+			}
 
 			public _CmdletParameters CmdletParameters = new _CmdletParameters();
 			public _ModifiedProperties ModifiedProperties = new _ModifiedProperties();

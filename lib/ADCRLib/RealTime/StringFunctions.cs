@@ -42,5 +42,47 @@ namespace ADCRLib.RealTime
 			int value;
 			return int.TryParse(ADCRLib.EllaVanRegistry.RegistryMethods.GetRegistryKey(string.Empty, string.Empty, ModifiedAndRevertedBackValueName), out value) ? value : 0;
 		}
+	
+
+		/// <summary>
+		/// Whether a run takes a snapshot and reports (a full or fast collection) rather than only a
+		/// real-time pass: always when forced, for a task of the free edition (it has no real-time
+		/// passes), on a first run (no report start stored yet), and when the report start time
+		/// has moved on since the last report (a new reporting period began).
+		/// </summary>
+		public static bool isFullOrFastCollection(CTaskInfo taskInfo, DateTime currentStartTime, DateTime lastStartTime, bool forceFullCollection)
+		{
+			return forceFullCollection || !taskInfo.mbFullVersion || lastStartTime == DateTime.MinValue || currentStartTime != lastStartTime;
+		}
+
+		/// <summary>DN of the configuration naming context under a forest root DN.</summary>
+		public static string MakeConfigurationSearchString(string rootDomainDN)
+		{
+			return "CN=Configuration," + rootDomainDN;
+		}
+
+		/// <summary>DN of the schema naming context under a forest root DN.</summary>
+		public static string MakeSchemaSearchString(string rootDomainDN)
+		{
+			return "CN=Schema," + MakeConfigurationSearchString(rootDomainDN);
+		}
+
+		/// <summary>Error file of the mail server's audit-log collection that goes with a data file.</summary>
+		public static string GetAALErrorFile(string dataFileName)
+		{
+			return System.IO.Path.ChangeExtension(dataFileName, ".aal.err");
+		}
+
+		/// <summary>The alert dump of a real-time folder (the last known values of the objects seen).</summary>
+		public static string MakeAlertDumpFileName(string realTimePath)
+		{
+			return System.IO.Path.Combine(realTimePath, "alerts.dump");
+		}
+
+		/// <summary>Error file that goes with a data file.</summary>
+		public static string GetErrorFileExstension(string dataFileName)
+		{
+			return System.IO.Path.ChangeExtension(dataFileName, ADSnapshot.ErrorExtension);
+		}
 	}
 }
