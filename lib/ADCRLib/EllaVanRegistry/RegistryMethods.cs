@@ -6,12 +6,17 @@ namespace ADCRLib.EllaVanRegistry
 	/// <summary>
 	/// The program's settings in the registry (Mono keeps its own registry on Linux):
 	/// HKEY_CURRENT_USER\Software\&lt;product&gt;[\&lt;managed object&gt;][\&lt;subkey&gt;], one value per setting.
+	/// The environment variable SECURITY_REGISTRY_KEY names another root key (for tests).
 	/// </summary>
 	public static class RegistryMethods
 	{
 		public static string RootKeyPath
 		{
-			get { return @"Software\" + MessageText.ProductCaption(); }
+			get
+			{
+				string root = Environment.GetEnvironmentVariable("SECURITY_REGISTRY_KEY");
+				return string.IsNullOrEmpty(root) ? @"Software\" + MessageText.ProductCaption() : root;
+			}
 		}
 
 		/// <summary>The key path of a managed object's (encoded domain's) subkey; empty parts are left out.</summary>

@@ -1,0 +1,62 @@
+using System;
+using System.IO;
+using ADCRLib;
+using ADCRLib.ConfigFileEngine;
+using Xunit;
+
+/// <summary>The stored task and the scheduled task's command line (tasks in a temporary folder).</summary>
+[Collection("TaskStore")]
+public class TaskConfigurationTests : IDisposable
+{
+	readonly string dir = Path.Combine(Path.GetTempPath(), "tasks-" + Guid.NewGuid().ToString("N"));
+
+	public TaskConfigurationTests()
+	{
+		Environment.SetEnvironmentVariable(TaskInfoXMLManager.TaskFolderVariable, dir);
+	}
+
+	public void Dispose()
+	{
+		Environment.SetEnvironmentVariable(TaskInfoXMLManager.TaskFolderVariable, null);
+		if (Directory.Exists(dir))
+			Directory.Delete(dir, true);
+	}
+
+	static CTaskInfo Task(string domain, string recipient)
+	{
+		CTaskInfo task = new CTaskInfo();
+		task.strDomainName = domain;
+		task.strSavePath = "/tmp/reports dir/" + MessageText.GetStr_MonthString();
+		task.lstAdminAddrs.Add(recipient);
+		task.dReportingTime = 90;
+		return task;
+	}
+
+	[Fact]
+	public void CollectionArgumentNamesTheSavedTaskTheWayLoadTaskInfoCutsIt()
+	{
+		string cmdLine = CmdLineParser.GenerateCmdLine(Task("Test.Local", "a@test.local"));
+
+		// The scheduler hands the quoted command line over as one argument, without the quotes.
+		string arg = cmdLine.Trim('"');
+		Assert.Equal(0, arg.IndexOf(StringTable.bzt(638489019)));
+		CTaskInfo loaded = null;
+		new TaskInfoXMLManager().LoadTaskInfo(arg.Substring(4), ref loaded);
+		Assert.Equal(new object[] { "Test.Local", "/tmp/reports dir/%Month%", "a@test.local", 90.0 },
+			new object[] { loaded.strDomainName, loaded.strSavePath, loaded.lstAdminAddrs[0], loaded.dReportingTime });
+		Assert.Equal(arg.Substring(4), CmdLineParser.GetTaskFile(cmdLine));
+		Assert.Null(CmdLineParser.GetTaskFile("restore"));
+	}
+
+	[Fact]
+	public void NextStartOpensTheTaskSavedLast()
+	{
+		foreach (string domain in new[] { "b.local", "a.local" })
+			new TaskInfoUpgradeManager().GetTaskInfo(domain, CmdLineParser.GenerateCmdLine(Task(domain, "x@" + domain)));
+
+		CTaskInfo current = TaskInfoUpgradeManager.LoadCurrentTask();
+		Assert.Equal("a.local", current.strDomainName);
+		Assert.Equal("x@a.local", current.lstAdminAddrs[0]);
+		Assert.Equal(new[] { "a.local", "b.local" }, Program.TaskNames.ToArray());
+	}
+}
