@@ -132,6 +132,49 @@ public class ExchangeCollectionTests
 		Assert.Equal(2, ExchangeSnapshotManager.GetFilesInDateRange(task, day, day, null, true).Count);
 	}
 
+	[Fact]
+	public void InventoryFilesOfAServerAreMergedIntoOneCompleteLog()
+	{
+		string save = NewFolder();
+		MakeShellFolder(NewFolder());
+		CTaskInfo task = Task("test.local", save);
+		string folder = LogFolder(save);
+		Directory.CreateDirectory(folder);
+		string rule = "EX1" + StringTable.GetString(638451881) + "TEST.LOCAL";
+		string inventory = StringTable.GetString(638487674) + StringTable.GetString(638487711).Substring(1);
+		DateTime day = new DateTime(2026, 12, 1, 8, 0, 0, DateTimeKind.Local);
+		string first = Path.Combine(folder, Path.ChangeExtension(CompleteLogName(rule, day, day.AddHours(1)), inventory));
+		string second = Path.Combine(folder, Path.ChangeExtension(CompleteLogName(rule, day.AddHours(2), day.AddHours(3)), inventory));
+		File.WriteAllText(first, "<AALResult>" + AuditEvent("EX1", "test.local/Users/alice", "2026-12-01T08:30:00Z") + "</AALResult>");
+		File.WriteAllText(second, "<AALResult>" + AuditEvent("EX1", "test.local/Users/bob", "2026-12-01T10:30:00Z") + "</AALResult>");
+
+		using (ExchangeSnapshotManager manager = new ExchangeSnapshotManager(task, errors))
+			manager.RunForAllServers();
+
+		Assert.False(File.Exists(first) || File.Exists(second));
+		string merged = Assert.Single(Directory.GetFiles(save));
+		Assert.Equal(2, AALResult.GetSearchResultsFromXmlFile(merged).Events.Count);
+	}
+
+	[Fact]
+	public void CompleteLogsPastTheKeepingTimeAreDeleted()
+	{
+		string save = NewFolder();
+		CTaskInfo task = Task("test.local", save);
+		task.bSaveHistory = false;
+		string folder = LogFolder(save);
+		Directory.CreateDirectory(folder);
+		string old = Path.Combine(folder, CompleteLogName("EX1", DateTime.Now.AddDays(-6), DateTime.Now.AddDays(-5)));
+		string recent = Path.Combine(folder, CompleteLogName("EX1", DateTime.Now.AddDays(-4), DateTime.Now.AddDays(-3)));
+		File.WriteAllText(old, "<AALResult />");
+		File.WriteAllText(recent, "<AALResult />");
+
+		using (ExchangeSnapshotManager manager = new ExchangeSnapshotManager(task, errors))
+			manager.DeleteExpiredFiles();
+
+		Assert.Equal(new[] { recent }, Directory.GetFiles(folder));
+	}
+
 	static ADChangeElem ModifiedMail(string path, string oldMail, string newMail)
 	{
 		ADChangeElem change = new ADChangeElem();
