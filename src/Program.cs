@@ -119,4 +119,13 @@ public static class Program
 				return 1;
 		}
 	}
+
+	/// <summary>The group-policy report shows who, when and where (its module needs the licence).</summary>
+	public static bool buf
+	{
+		get { return License.IsValid; }
+	}
+
+	/// <summary>Resolves the SIDs that reports show as account names.</summary>
+	public static EllaVanLib.ADChangeSecure ChangeSecureHelper = new EllaVanLib.ADChangeSecure();
 }

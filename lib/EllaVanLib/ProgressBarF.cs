@@ -112,5 +112,42 @@ namespace EllaVanLib
 			if ((worker.ThreadState & System.Threading.ThreadState.Unstarted) == 0)
 				worker.Join();
 		}
+	
+
+		/// <summary>Title of the run the window shows (ShowTitle adds the step to it).</summary>
+		public string title = string.Empty;
+		/// <summary>Runs without dialogs put their progress (percent) into this shared-memory variable.</summary>
+		public string pbar_Export_Data_Variable_Name = string.Empty;
+		public static bool ExportToSharedMemory_Progress;
+
+		/// <summary>Shows text as the window's caption.</summary>
+		public void ShowTitle(string text)
+		{
+			if (!IsHandleCreated || IsDisposed)
+			{
+				Text = text;
+				return;
+			}
+			if (InvokeRequired)
+			{
+				BeginInvoke((MethodInvoker)delegate { ShowTitle(text); });
+				return;
+			}
+			Text = text;
+		}
+
+		/// <summary>
+		/// Sets current to value and shows it; with ExportToSharedMemory_Progress the percent done
+		/// is also written to the shared-memory variable.
+		/// </summary>
+		public void ShowProgress(int value)
+		{
+			ShowProgress(value, null);
+			if (ExportToSharedMemory_Progress && !string.IsNullOrEmpty(pbar_Export_Data_Variable_Name))
+			{
+				int span = Math.Max(1, max - min);
+				new SharedMemory.SharedMemoryClass(pbar_Export_Data_Variable_Name).WriteToSM<int>((current - min) * 100 / span);
+			}
+		}
 	}
 }

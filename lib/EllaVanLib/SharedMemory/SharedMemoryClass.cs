@@ -35,5 +35,16 @@ namespace EllaVanLib.SharedMemory
 			if (File.Exists(file))
 				File.Delete(file);
 		}
+	
+
+		/// <summary>Stores value under the name, replacing what was there.</summary>
+		public void WriteToSM<T>(T value)
+		{
+			Directory.CreateDirectory(Path.GetDirectoryName(file));
+			using (FileStream stream = File.Create(file))
+			{
+				new XmlSerializer(typeof(T)).Serialize(stream, value);
+			}
+		}
 	}
 }
