@@ -100,7 +100,7 @@ public static class Program
 		{
 			// The configuration dialog on the stored task (defaults on the first start).
 			CurrentTaskInfo = TaskInfoUpgradeManager.LoadCurrentTask();
-			// MainForm joins the build with its missing pieces: Application.Run(new MainForm(CurrentTaskInfo));
+			// MainForm joins the build with ADChangeApplier: Application.Run(new MainForm(CurrentTaskInfo));
 			return 0;
 		}
 
@@ -119,4 +119,13 @@ public static class Program
 				return 1;
 		}
 	}
+
+	/// <summary>The group-policy report shows who, when and where (its module needs the licence).</summary>
+	public static bool buf
+	{
+		get { return License.IsValid; }
+	}
+
+	/// <summary>Resolves the SIDs that reports show as account names.</summary>
+	public static EllaVanLib.ADChangeSecure ChangeSecureHelper = new EllaVanLib.ADChangeSecure();
 }
