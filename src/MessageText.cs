@@ -202,4 +202,6 @@ public static class MessageText
 	public static string GetStr_NoTaskToRun() { return "No task is set up yet: save the settings first."; }
 	public static string GetStr_RunFailed() { return "The task could not start: {0}"; }
 	public static string GetStr_AuditNotEnabled() { return "Audit is not on for the domain {0}; changes may go unreported. {1}"; }
+	public static string GetStr_NoSnapshotsNoTask() { return "Two snapshots are needed to compare: set up and schedule the task first."; }
+	public static string GetStr_NoSnapshotsYet() { return "Two snapshots are needed to compare; the task {0} takes them {1}."; }
 }

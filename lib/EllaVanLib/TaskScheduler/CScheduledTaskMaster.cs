@@ -121,5 +121,77 @@ namespace EllaVanLib.TaskScheduler
 			new TaskInfoXMLManager().LoadTaskInfo(taskFile, ref taskInfo);
 			return taskInfo.dReportingTime;
 		}
+
+		/// <summary>
+		/// Why snapshots cannot be compared yet: two are needed, and the job takes them (when it is
+		/// set up and enabled, at its first trigger's time).
+		/// </summary>
+		public static string GetReportWarningNoSnapshots()
+		{
+			Task task = new ScheduledTasks().OpenTask(GetJobName());
+			if (task == null || !task.Enabled)
+				return MessageText.GetStr_NoSnapshotsNoTask();
+			string when = task.Triggers.Count > 0 ? task.Triggers[0].ToString() : string.Empty;
+			return string.Format(MessageText.GetStr_NoSnapshotsYet(), task.Name, when);
+		}
+
+		/// <summary>
+		/// Shows the job's settings (program, command line, account, triggers) and lets it be
+		/// enabled or disabled and its daily time changed; false when there is no job to show.
+		/// </summary>
+		public static bool ShowPages()
+		{
+			ScheduledTasks scheduler = new ScheduledTasks();
+			Task task = scheduler.OpenTask(GetJobName());
+			if (task == null)
+				return false;
+			using (System.Windows.Forms.Form pages = new System.Windows.Forms.Form())
+			{
+				pages.Text = task.Name;
+				pages.FormBorderStyle = System.Windows.Forms.FormBorderStyle.FixedDialog;
+				pages.MaximizeBox = pages.MinimizeBox = pages.ShowInTaskbar = false;
+				pages.StartPosition = System.Windows.Forms.FormStartPosition.CenterParent;
+				pages.ClientSize = new System.Drawing.Size(420, 200);
+				System.Windows.Forms.TextBox details = new System.Windows.Forms.TextBox();
+				details.Multiline = details.ReadOnly = true;
+				details.SetBounds(12, 12, 396, 100);
+				details.Text = string.Format("Program: {0}\r\nCommand line: {1}\r\nAccount: {2}\r\nTriggers: {3}",
+					task.ApplicationName, task.Parameters, task.AccountName, string.Join("; ", task.Triggers.ConvertAll(t => t.ToString()).ToArray()));
+				System.Windows.Forms.CheckBox enabled = new System.Windows.Forms.CheckBox();
+				enabled.Text = "Enabled";
+				enabled.Checked = task.Enabled;
+				enabled.SetBounds(12, 120, 150, 20);
+				System.Windows.Forms.DateTimePicker time = new System.Windows.Forms.DateTimePicker();
+				time.Format = System.Windows.Forms.DateTimePickerFormat.Custom;
+				time.CustomFormat = ResourceEx.STR_TIME_TASK_FORMAT;
+				time.ShowUpDown = true;
+				time.Enabled = task.Triggers.Count > 0;
+				if (time.Enabled)
+					time.Value = DateTime.Today.AddHours(task.Triggers[0].StartHour).AddMinutes(task.Triggers[0].StartMinute);
+				time.SetBounds(170, 118, 100, 20);
+				System.Windows.Forms.Button ok = new System.Windows.Forms.Button();
+				ok.Text = ResourceEx.STR_BTN_OK;
+				ok.DialogResult = System.Windows.Forms.DialogResult.OK;
+				ok.SetBounds(252, 165, 75, 23);
+				System.Windows.Forms.Button cancel = new System.Windows.Forms.Button();
+				cancel.Text = ResourceEx.STR_BTN_CANCEL;
+				cancel.DialogResult = System.Windows.Forms.DialogResult.Cancel;
+				cancel.SetBounds(333, 165, 75, 23);
+				pages.Controls.AddRange(new System.Windows.Forms.Control[] { details, enabled, time, ok, cancel });
+				pages.AcceptButton = ok;
+				pages.CancelButton = cancel;
+				if (pages.ShowDialog() == System.Windows.Forms.DialogResult.OK)
+				{
+					task.Enabled = enabled.Checked;
+					if (time.Enabled)
+					{
+						task.Triggers[0].StartHour = time.Value.Hour;
+						task.Triggers[0].StartMinute = time.Value.Minute;
+					}
+					task.Save();
+				}
+			}
+			return true;
+		}
 	}
 }
