@@ -1,0 +1,78 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using EllaVanLib.DataBase;
+using EllaVanLib.DataBase.AD;
+using Xunit;
+
+public class ChangeImportTests : IDisposable
+{
+	readonly string dir = Path.Combine(Path.GetTempPath(), "imp-" + Guid.NewGuid().ToString("N"));
+	static readonly DateTime From = new DateTime(2026, 12, 1, 10, 0, 0, DateTimeKind.Utc);
+	static readonly DateTime To = From.AddHours(1);
+	const string Guid1 = "0b3f1c2a-5d6e-7f80-9a1b-2c3d4e5f6a7b";
+
+	public ChangeImportTests() { Directory.CreateDirectory(dir); }
+
+	public void Dispose() { Directory.Delete(dir, true); }
+
+	static string K(int id) { return StringTable.Get(id); }
+
+	/// <summary>A directory-change record (keys where the parser reads hidden texts): account TEST/alice modified description of Guid1.</summary>
+	static string[] Record(DateTime time, bool wrapped)
+	{
+		string F = K(638471089), KV = K(638471049), End = K(638470982), Part = K(638470292);
+		string head = K(638471901) + F + K(638471041) + KV + "5136" + F + K(638471066) + KV + "1A" + F + K(638471020) + KV + time.ToString("yyyyMMddHHmmss") + "Z"
+			+ F + K(638470975) + KV + "{{" + Guid1 + End + F + K(638470916) + KV + "alice" + F + K(638470930) + KV + "TEST"
+			+ F + K(638470373) + KV + K(638470336);
+		string values = F + K(638470273) + KV + "x" + Part + "y" + Part + "description" + End;
+		return wrapped ? new[] { head, values, "" } : new[] { head + values };
+	}
+
+	static ADChanges ModifiedDescription()
+	{
+		ADChangeElem element = new ADChangeElem();
+		element.ctChangeType = ChangeType.Modified;
+		element.strObjectGuid = Guid1;
+		element.strObjectPath = "test.local/Users/Ann";
+		ADChangeDetails detail = new ADChangeDetails();
+		detail.strPropName = detail.strPropName_Full = "description";
+		element.arrDetails.Add(detail);
+		ADChanges changes = new ADChanges();
+		changes.changes.Add(element);
+		return changes;
+	}
+
+	ADChangeElem Import(DateTime recordTime, bool wrapped)
+	{
+		var file = EventFileTests.WriteEventFile(dir, 1, recordTime, 1, recordTime, Record(recordTime, wrapped));
+		ADChanges changes = ModifiedDescription();
+		new ChangeImporter().ProcessChanges(changes, null, new List<string> { Path.Combine(dir, file.FileName) }, "test.local", From, To);
+		return (ADChangeElem)changes.changes[0];
+	}
+
+	static string Alice { get { return sessioninterfaces.Shared_Methods.GetNetWrixCapitalizedUserName("TEST" + K(638457612) + "alice"); } }
+
+	[Fact]
+	public void EventGivesTheChangeItsAuthorTimeAndController()
+	{
+		DateTime time = From.AddMinutes(30);
+		ADChangeElem element = Import(time, false);
+		Assert.Equal(time, (DateTime)element.hWhoChanged[Alice]);
+		Assert.Equal(time, element.when);
+		Assert.Equal(new List<string> { "dc1" }, element.hWhereChanged[Alice]);
+	}
+
+	[Fact]
+	public void RecordContinuedOnTheNextLineIsReadWhole()
+	{
+		Assert.True(Import(From.AddMinutes(5), true).hWhoChanged.ContainsKey(Alice));
+	}
+
+	[Fact]
+	public void WindowEndIsOutsideTheWindow()
+	{
+		Assert.Empty(Import(To, false).hWhoChanged);
+		Assert.True(Import(From, false).hWhoChanged.ContainsKey(Alice));
+	}
+}
