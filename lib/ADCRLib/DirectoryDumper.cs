@@ -69,5 +69,86 @@ namespace ADCRLib
 			}
 			return string.Join(".", dcs.ToArray());
 		}
+		/// <summary>
+		/// Brings a deleted object back under parentDN with its name from before the deletion (the
+		/// deletion mark "\0ADEL:…" or a line break and "DEL:…" in its RDN is dropped). Gives 0, or an
+		/// LDAP result code: 68 (already exists) when parentDN already holds an object of that name,
+		/// 32 (no such object) when nothing is found at deletedDN, 1 (operations error) for another
+		/// failure, which is traced. The domain's controller comes from the .config mapping; server
+		/// is only traced.
+		/// </summary>
+		public int RollbackRemoveOperation2(string deletedDN, string parentDN, string server)
+		{
+			string domain = DomainOfDN(parentDN);
+			string rdn = OriginalRdn(SnapshotFile.RdnOf(deletedDN));
+			try
+			{
+				if (Exists(domain, rdn + "," + parentDN))
+					return 68;
+				if (!Exists(domain, deletedDN))
+					return 32;
+				using (DirectoryEntry entry = EllaVanLib.AD_Utils.GetDomainEntry(domain, deletedDN))
+				using (DirectoryEntry parent = EllaVanLib.AD_Utils.GetDomainEntry(domain, parentDN))
+				{
+					entry.MoveTo(parent, rdn);
+				}
+				return 0;
+			}
+			catch (Exception e)
+			{
+				System.Diagnostics.Trace.TraceWarning("Restoring {0} under {1} (controller {2}) failed: {3}", deletedDN, parentDN, server, e.Message);
+				return 1;
+			}
+		}
+
+		/// <summary>
+		/// RollbackRemoveOperation2 for a shared folder object, which then gets its share path
+		/// (uNCName) back. Gives 0 or an LDAP result code as RollbackRemoveOperation2 does.
+		/// </summary>
+		public int RollbackRemoveOperationForSharedFolder(string deletedDN, string parentDN, string uncName)
+		{
+			int result = RollbackRemoveOperation2(deletedDN, parentDN, string.Empty);
+			if (result != 0)
+				return result;
+			string domain = DomainOfDN(parentDN);
+			try
+			{
+				using (DirectoryEntry entry = EllaVanLib.AD_Utils.GetDomainEntry(domain, OriginalRdn(SnapshotFile.RdnOf(deletedDN)) + "," + parentDN))
+				{
+					entry.Properties["uNCName"].Value = uncName;
+					entry.CommitChanges();
+				}
+				return 0;
+			}
+			catch (Exception e)
+			{
+				System.Diagnostics.Trace.TraceWarning("Share path of restored {0} not set: {1}", deletedDN, e.Message);
+				return 1;
+			}
+		}
+
+		static string OriginalRdn(string rdn)
+		{
+			int mark = rdn.IndexOf("\\0ADEL:", StringComparison.OrdinalIgnoreCase);
+			if (mark < 0)
+				mark = rdn.IndexOf("\nDEL:", StringComparison.Ordinal);
+			return mark < 0 ? rdn : rdn.Substring(0, mark);
+		}
+
+		static bool Exists(string domain, string dn)
+		{
+			using (DirectoryEntry entry = EllaVanLib.AD_Utils.GetDomainEntry(domain, dn))
+			using (DirectorySearcher searcher = new DirectorySearcher(entry, "(objectClass=*)", new string[] { "objectClass" }, SearchScope.Base))
+			{
+				try
+				{
+					return searcher.FindOne() != null;
+				}
+				catch (Exception)
+				{
+					return false;
+				}
+			}
+		}
 	}
 }

@@ -11,5 +11,14 @@ namespace ADDUMPLib
 		/// (xxxxxxxx-xxxx-...); an object that is not found gives an empty string.
 		/// </summary>
 		void ConvertName(string distinguishedName, out string objectGuid);
+
+		/// <summary>
+		/// Brings the deleted object at deletedDN back under parentDN with its former name; 0 or an
+		/// LDAP result code (68: an object of that name is there already). server: the domain's controller.
+		/// </summary>
+		int RollbackRemoveOperation2(string deletedDN, string parentDN, string server);
+
+		/// <summary>RollbackRemoveOperation2 for a shared folder, which also gets its share path uncName back.</summary>
+		int RollbackRemoveOperationForSharedFolder(string deletedDN, string parentDN, string uncName);
 	}
 }
