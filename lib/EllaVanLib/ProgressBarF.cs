@@ -62,5 +62,92 @@ namespace EllaVanLib
 			if (text != null)
 				m_status.Text = text;
 		}
+
+		/// <summary>
+		/// Runs the task on a worker thread while this window shows modally, and closes the window
+		/// when the task returns (its exception kept in task.Error). Closing the window before that
+		/// only asks the task to stop (doCancel), as Cancel does.
+		/// </summary>
+		public void Do(ProgressTask task)
+		{
+			bool done = false;
+			doCancel = false;
+			System.Threading.Thread worker = new System.Threading.Thread(delegate()
+			{
+				task.Execute();
+				done = true;
+				try
+				{
+					BeginInvoke((MethodInvoker)Close);
+				}
+				catch (InvalidOperationException)
+				{
+				}
+			});
+			worker.IsBackground = true;
+			EventHandler start = null;
+			start = delegate
+			{
+				Shown -= start;
+				worker.Start();
+			};
+			FormClosingEventHandler closing = delegate(object sender, FormClosingEventArgs e)
+			{
+				if (!done)
+				{
+					doCancel = true;
+					e.Cancel = true;
+				}
+			};
+			Shown += start;
+			FormClosing += closing;
+			try
+			{
+				ShowDialog();
+			}
+			finally
+			{
+				FormClosing -= closing;
+			}
+			if ((worker.ThreadState & System.Threading.ThreadState.Unstarted) == 0)
+				worker.Join();
+		}
+	
+
+		/// <summary>Title of the run the window shows (ShowTitle adds the step to it).</summary>
+		public string title = string.Empty;
+		/// <summary>Runs without dialogs put their progress (percent) into this shared-memory variable.</summary>
+		public string pbar_Export_Data_Variable_Name = string.Empty;
+		public static bool ExportToSharedMemory_Progress;
+
+		/// <summary>Shows text as the window's caption.</summary>
+		public void ShowTitle(string text)
+		{
+			if (!IsHandleCreated || IsDisposed)
+			{
+				Text = text;
+				return;
+			}
+			if (InvokeRequired)
+			{
+				BeginInvoke((MethodInvoker)delegate { ShowTitle(text); });
+				return;
+			}
+			Text = text;
+		}
+
+		/// <summary>
+		/// Sets current to value and shows it; with ExportToSharedMemory_Progress the percent done
+		/// is also written to the shared-memory variable.
+		/// </summary>
+		public void ShowProgress(int value)
+		{
+			ShowProgress(value, null);
+			if (ExportToSharedMemory_Progress && !string.IsNullOrEmpty(pbar_Export_Data_Variable_Name))
+			{
+				int span = Math.Max(1, max - min);
+				new SharedMemory.SharedMemoryClass(pbar_Export_Data_Variable_Name).WriteToSM<int>((current - min) * 100 / span);
+			}
+		}
 	}
 }
