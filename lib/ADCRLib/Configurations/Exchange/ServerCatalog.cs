@@ -14,6 +14,8 @@ namespace ADCRLib.Configurations.Exchange
 		public string ServerFQDN = string.Empty;
 		public string Domain = string.Empty;
 		public string Version = string.Empty;
+		/// <summary>The mail organisation the server belongs to.</summary>
+		public string Organization = string.Empty;
 
 		/// <summary>The major product version, 0 when Version does not start with a number.</summary>
 		public int MajorVersion

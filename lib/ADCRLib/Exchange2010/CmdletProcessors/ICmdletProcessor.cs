@@ -5,5 +5,8 @@ namespace ADCRLib.Exchange2010.CmdletProcessors
 	{
 		/// <summary>The cmdlet or domain name the processor was made for.</summary>
 		string Name { get; }
+
+		/// <summary>The changes the events made (AALEventChanges.ToChanges).</summary>
+		EllaVanLib.DataBase.AD.ADChanges ToADChanges(System.Collections.Generic.List<AALResult._Event> events);
 	}
 }

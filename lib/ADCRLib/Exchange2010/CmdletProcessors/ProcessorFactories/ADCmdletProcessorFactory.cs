@@ -33,6 +33,11 @@ namespace ADCRLib.Exchange2010.CmdletProcessors.ProcessorFactories
 			{
 				get { return this.name; }
 			}
+
+			public EllaVanLib.DataBase.AD.ADChanges ToADChanges(List<AALResult._Event> events)
+			{
+				return AALEventChanges.ToChanges(events);
+			}
 		}
 	}
 }
