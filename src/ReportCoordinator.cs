@@ -639,7 +639,7 @@ internal sealed class ReportCoordinator
 									Trace.TraceInformation(StringTable.bzt(638507306));
 									foreach (ADCRLib.EventFileEngine.EllaVanFileByServer lastSavedAdevtFile in tempFile.lastSavedAdevtFiles)
 									{
-										Trace.TraceInformation(StringTable.bzt(638507292), lastSavedAdevtFile.serverName);
+										Trace.TraceInformation(StringTable.bzt(638507292), lastSavedAdevtFile.ServerName);
 										foreach (ADCRLib.EventFileEngine.EllaVanEventFile file in lastSavedAdevtFile.files)
 										{
 											Trace.TraceInformation(file.FullPath);

@@ -45,5 +45,10 @@ namespace EllaVanLib
 			Version version = Assembly.GetEntryAssembly() != null ? Assembly.GetEntryAssembly().GetName().Version : typeof(About).Assembly.GetName().Version;
 			MessageBox.Show(string.Format("{0}\nVersion {1}", title, version), "About " + title, MessageBoxButtons.OK, MessageBoxIcon.Information);
 		}
+	
+
+		/// <summary>Code and version of the product, for update checks.</summary>
+		public static string productCode = "SECURITY";
+		public static string version = typeof(About).Assembly.GetName().Version.ToString();
 	}
 }

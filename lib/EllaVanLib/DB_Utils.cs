@@ -186,5 +186,72 @@ namespace EllaVanLib
 				Close();
 			}
 		}
+	
+
+		/// <summary>Why the configured database cannot be used by this version; empty while it can.</summary>
+		public static string UncompatibleDB = string.Empty;
+
+		private static string GetTextSetting(string dbName, string connectName, string settingName)
+		{
+			object value = GetRegistryDBSetting(dbName, connectName, settingName);
+			return value == null ? string.Empty : value.ToString();
+		}
+
+		private static bool GetFlagSetting(string dbName, string connectName, string settingName)
+		{
+			string value = GetTextSetting(dbName, connectName, settingName);
+			return value == "1" || string.Equals(value, "true", StringComparison.OrdinalIgnoreCase);
+		}
+
+		/// <summary>The report's changes are exported to the database.</summary>
+		public static bool GetAREnabled(string dbName, string connectName)
+		{
+			return GetFlagSetting(dbName, connectName, AREnabledValue);
+		}
+
+		public static string GetSQLServer(string dbName, string connectName)
+		{
+			return GetTextSetting(dbName, connectName, SQLServerValue);
+		}
+
+		public static string GetSQLDatabase(string dbName, string connectName)
+		{
+			return GetTextSetting(dbName, connectName, SQLDatabaseValue);
+		}
+
+		public static bool GetDBIntegratedSecurity(string dbName, string connectName)
+		{
+			return GetFlagSetting(dbName, connectName, IntegratedSecurityValue);
+		}
+
+		public static string GetDBUserName(string dbName, string connectName)
+		{
+			return GetTextSetting(dbName, connectName, UserNameValue);
+		}
+
+		public static string GetDBPassword(string dbName, string connectName)
+		{
+			return GetTextSetting(dbName, connectName, PasswordValue);
+		}
+
+		/// <summary>The connection string of the report's database settings.</summary>
+		public static string GetDBConnectString(string dbName, string connectName)
+		{
+			string text = "Data Source=" + GetSQLServer(dbName, connectName) + ";Initial Catalog=" + GetSQLDatabase(dbName, connectName) + ";";
+			if (GetDBIntegratedSecurity(dbName, connectName))
+				return text + "Integrated Security=SSPI;";
+			return text + "User ID=" + GetDBUserName(dbName, connectName) + ";Password=" + AD_Utils.DecodeString(GetDBPassword(dbName, connectName)) + ";";
+		}
+
+		/// <summary>
+		/// Where the reports of a domain are read: in the full edition the report server's folder of
+		/// the product and task; in the free edition the text telling that they need the full edition.
+		/// </summary>
+		public static string GetReportsInfo2(bool fullVersion, string taskPath, string hiddenText, string productName, string domainName)
+		{
+			if (!fullVersion)
+				return hiddenText;
+			return "<p>" + System.Net.WebUtility.HtmlEncode(productName + " reports of " + domainName + ": " + taskPath) + "</p>";
+		}
 	}
 }

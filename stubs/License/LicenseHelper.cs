@@ -65,5 +65,19 @@ namespace EllaVanLib
 		{
 			return 0;
 		}
+	
+
+		/// <summary>When the support of the licence ends, for the reports; nothing without a licence.</summary>
+		public string GenSupportExpireInfo(string productTitle)
+		{
+			return IsValid ? productTitle + ": support for " + ProductName + " is licensed." : string.Empty;
+		}
+
+		/// <summary>The text telling that a licence of an older generation is installed for product.</summary>
+		public static string GetOldLicenseGenerationText(bool html, string product, bool supportExpired)
+		{
+			string text = "The licence of " + product + " is of an older generation" + (supportExpired ? " and its support has ended." : ".");
+			return html ? System.Net.WebUtility.HtmlEncode(text) : text;
+		}
 	}
 }

@@ -20,5 +20,31 @@ namespace ADCRLib.EventFileEngine
 			this.FileName = fileName;
 			this.LastTime = lastTime;
 		}
+	
+
+		/// <summary>The entry's file as an event file, as the traces list the files of each server.</summary>
+		public System.Collections.Generic.List<EllaVanEventFile> files
+		{
+			get { return new System.Collections.Generic.List<EllaVanEventFile> { new EllaVanEventFile(FileName) }; }
+		}
+	}
+}
+
+namespace ADCRLib.EventFileEngine
+{
+	/// <summary>One collected file, by its full path.</summary>
+	[Serializable]
+	public class EllaVanEventFile
+	{
+		public string FullPath = string.Empty;
+
+		public EllaVanEventFile()
+		{
+		}
+
+		public EllaVanEventFile(string fullPath)
+		{
+			FullPath = fullPath ?? string.Empty;
+		}
 	}
 }
