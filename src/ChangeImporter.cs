@@ -216,10 +216,10 @@ internal sealed class ChangeImporter
         if (!string.IsNullOrEmpty(detail.WhenChanged) && (detail.@when == DateTime.MinValue || element.@when > changed))
           detail.@when = changed;
 
-        // An excluded property that has no author gets a fixed placeholder author, stored with the
-        // value 0.
+        // An excluded property that has no author gets a fixed placeholder author, stored with no
+        // time (DateTime.MinValue), as author times are read as DateTime.
         if (detail.hWhoChanged.Count == 0 && IsExcludedProperty(detail.strPropName))
-          detail.hWhoChanged[StringTable.Get(638482110)] = 0;
+          detail.hWhoChanged[StringTable.Get(638482110)] = DateTime.MinValue;
 
       }
 

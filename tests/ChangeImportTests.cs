@@ -75,4 +75,15 @@ public class ChangeImportTests : IDisposable
 		Assert.Empty(Import(To, false).hWhoChanged);
 		Assert.True(Import(From, false).hWhoChanged.ContainsKey(Alice));
 	}
+
+	[Fact]
+	public void PlaceholderAuthorOfAnExcludedPropertyIsATimeAsTheEventReporterReadsIt()
+	{
+		ADChanges changes = ModifiedDescription();
+		ADChangeElem element = (ADChangeElem)changes.changes[0];
+		((ADChangeDetails)element.arrDetails[0]).strPropName = StringTable.Get(638451873);
+		new ChangeImporter().ProcessChanges(changes, null, new List<string>(), "test.local", From, To);
+		new AdChangeEventReporter(changes, new List<ADCRLib.Exchange2010.AALResult._Event>(), "test.local", null).MergeChangeElem(element);
+		Assert.Equal(DateTime.MinValue, element.hWhoChanged[StringTable.Get(638482110)]);
+	}
 }
