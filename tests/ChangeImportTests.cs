@@ -86,4 +86,21 @@ public class ChangeImportTests : IDisposable
 		new AdChangeEventReporter(changes, new List<ADCRLib.Exchange2010.AALResult._Event>(), "test.local", null).MergeChangeElem(element);
 		Assert.Equal(DateTime.MinValue, element.hWhoChanged[StringTable.Get(638482110)]);
 	}
+
+	[Fact]
+	public void PasswordResetSeenOnlyInEventsIsAddedAsAChange()
+	{
+		string F = K(638471089), KV = K(638471049), sid = "S-1-5-21-1-2-3-1105", time = From.AddMinutes(7).ToString("yyyyMMddHHmmss") + "Z";
+		var file = EventFileTests.WriteEventFile(dir, 1, From, 1, From, K(638470821) + F + K(638471041) + KV + "4724" + F + K(638471066) + KV + "1B" + F + K(638471020) + KV + time
+			+ F + K(638471027) + KV + sid + F + K(638471032) + KV + "TEST" + F + K(638471013) + KV + "Ann" + F + K(638471006) + KV + "alice" + F + K(638470993) + KV + "TEST");
+		ADChanges changes = new ADChanges();
+		ChangeImporter importer = new ChangeImporter();
+		importer.allowNewElements = true;
+		importer.ProcessChanges(changes, null, new List<string> { Path.Combine(dir, file.FileName) }, "test.local", From, To);
+
+		ADChangeElem added = (ADChangeElem)Assert.Single(changes.changes);
+		Assert.Equal(sid, added.ObjectSid);
+		Assert.Equal(StringTable.Get(638481627), ((ADChangeDetails)Assert.Single(added.arrDetails)).strPropName);
+		Assert.Equal(From.AddMinutes(7), (DateTime)added.hWhoChanged[Alice]);
+	}
 }
