@@ -13,6 +13,15 @@ namespace ADDUMPLib
 		void ConvertName(string distinguishedName, out string objectGuid);
 
 		/// <summary>
+		/// Brings the deleted object at deletedDN back under parentDN with its former name; 0 or an
+		/// LDAP result code (68: an object of that name is there already). server: the domain's controller.
+		/// </summary>
+		int RollbackRemoveOperation2(string deletedDN, string parentDN, string server);
+
+		/// <summary>RollbackRemoveOperation2 for a shared folder, which also gets its share path uncName back.</summary>
+		int RollbackRemoveOperationForSharedFolder(string deletedDN, string parentDN, string uncName);
+
+		/// <summary>
 		/// Reads the security set-up of a domain (named by its DNS name or DN): srcRoot is the path
 		/// of the domain's root object, the one its audit settings are read from; password tells
 		/// whether an account is set for the domain ("1") or the caller's own is used ("0");
