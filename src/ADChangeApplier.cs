@@ -365,7 +365,7 @@ internal sealed class ADChangeApplier
                     Trace.TraceInformation(string.Format(StringTable.bzt(638453635), result));
 
                     SearchResult restored = null;
-                    string productCode = sessioninterfaces.Shared_Methods.GetProviderProductCode(sessioninterfaces.eSessionProvider.ActiveDirectory);
+                    string productCode = sessioninterfaces.Shared_Methods.GetProviderProductCode(sessioninterfaces.eSessionProvider.spAdcr);
                     string retryCount = sessioninterfaces.Shared_Methods.GetProviderRegistryValue(productCode, StringTable.bzt(638453617), StringTable.bzt(638453585));
                     int maxRetries = Convert.ToInt32(retryCount);
                     int attempt;
