@@ -153,10 +153,18 @@ public sealed class WizardForm : System.Windows.Forms.Form
         int SC_CLOSE = 0xf060;
 
         IntPtr hMenu;
+        try
+        {
         hMenu = GetSystemMenu(this.Handle, false);
         // The final argument is the menu-item state flag passed straight to EnableMenuItem; the
         // window handle is created here if it does not exist yet.
         EnableMenuItem(hMenu, SC_CLOSE, 1);
+        }
+        catch (Exception e) when (e is EntryPointNotFoundException || e is DllNotFoundException)
+        {
+            // A platform without the window menu calls (Mono on X11) keeps its close button as is.
+            System.Diagnostics.Trace.TraceInformation("Close button left as is: " + e.Message);
+        }
     }
 
     public void DisableCloseButton()
@@ -164,8 +172,15 @@ public sealed class WizardForm : System.Windows.Forms.Form
         int SC_CLOSE = 0xf060;
 
         IntPtr hMenu;
+        try
+        {
         hMenu = GetSystemMenu(this.Handle, false);
         EnableMenuItem(hMenu, SC_CLOSE, 0);
+        }
+        catch (Exception e) when (e is EntryPointNotFoundException || e is DllNotFoundException)
+        {
+            System.Diagnostics.Trace.TraceInformation("Close button left as is: " + e.Message);
+        }
     }
 
 
