@@ -105,5 +105,11 @@ namespace sessioninterfaces
 				name = name.Substring(0, 1).ToUpperInvariant() + name.Substring(1).ToLowerInvariant();
 			return domain + name;
 		}
+
+		/// <summary>A time as the user's regional settings write a date and time ("G").</summary>
+		public static string GetDateTimeStringRegional(DateTime time)
+		{
+			return time.ToString("G", System.Globalization.CultureInfo.CurrentCulture);
+		}
 	}
 }
