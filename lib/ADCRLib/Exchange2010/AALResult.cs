@@ -104,6 +104,17 @@ namespace ADCRLib.Exchange2010
 			[XmlAttribute] public string OriginatingServer = string.Empty;
 			[XmlAttribute] public string RunDateUTC = string.Empty;
 			[XmlAttribute] public bool Succeeded = true;
+			/// <summary>The error the cmdlet ended with; empty when it succeeded.</summary>
+			[XmlAttribute] public string Error = string.Empty;
+			private string objectModifiedOrig;
+
+			/// <summary>The modified object as the audit log wrote it (ObjectModified may since have been resolved).</summary>
+			[XmlAttribute("ObjectModifiedOriginal")]
+			public string ObjectModified_orig
+			{
+				get { return objectModifiedOrig ?? ObjectModified; }
+				set { objectModifiedOrig = value; }
+			}
 
 			public _CmdletParameters CmdletParameters = new _CmdletParameters();
 			public _ModifiedProperties ModifiedProperties = new _ModifiedProperties();
@@ -193,6 +204,24 @@ namespace ADCRLib.Exchange2010
 					Trace.TraceInformation("Modified object '{0}' is in {1} form", this.ObjectModified, format);
 				}
 				return format;
+			}
+
+			/// <summary>
+			/// ObjectModified as a directory object path ("test.local/Users/Ann"): a canonical name
+			/// is normalised, a distinguished name is turned into its canonical form; a bare name
+			/// names no path and comes back as it is.
+			/// </summary>
+			public string ConvertAALObjectNameToADCRPath()
+			{
+				switch (this.FormatMO(false))
+				{
+					case FormatModifiedObject.CN:
+						return EllaVanLib.AD_Utils.CNToObjectPath(this.ObjectModified);
+					case FormatModifiedObject.DN:
+						return EllaVanLib.AD_Utils.CNToObjectPath(new EllaVanLib.NameTranslate.DsConvertNames("-").ConvertDistinguishedToCanonical(this.ObjectModified));
+					default:
+						return this.ObjectModified;
+				}
 			}
 		}
 	}
