@@ -417,7 +417,7 @@ public sealed class RestoreForm : BaseForm
 				restoreToDateServerTime_ = snapshotDates[i];
 
 			if (snapshotDates[i] >= GetWizard().GetDeadlineDate() &&
-			   (i == 0 || snapshotDates[i - 1] <= GetWizard().GetDeadlineDate()))
+			   (i == 0 || snapshotDates[i - 1] < GetWizard().GetDeadlineDate()))
 				restoreFromDateServerTime_ = snapshotDates[i];
 		}
 
@@ -432,7 +432,7 @@ public sealed class RestoreForm : BaseForm
 					restoreToFactDateServerTime_ = snapshotDates[i];
 
 				if (snapshotDates[i] >= GetWizard().GetModifiedDate() &&
-				   (i == 0 || snapshotDates[i - 1] <= GetWizard().GetModifiedDate()))
+				   (i == 0 || snapshotDates[i - 1] < GetWizard().GetModifiedDate()))
 					restoreFromFactDateServerTime_ = snapshotDates[i];
 			}
 
