@@ -128,4 +128,15 @@ public static class Program
 
 	/// <summary>Resolves the SIDs that reports show as account names.</summary>
 	public static EllaVanLib.ADChangeSecure ChangeSecureHelper = new EllaVanLib.ADChangeSecure();
+
+	/// <summary>
+	/// The stored task of a domain with its snapshot folder in use filled in (the default folder
+	/// while none is set), as the restore wizard reads snapshots with it.
+	/// </summary>
+	public static CTaskInfo GetSnapshotSettings(string taskName)
+	{
+		CTaskInfo taskInfo = GetTaskInfo(taskName);
+		taskInfo.strSavePath = taskInfo.StrCurrentSavePath;
+		return taskInfo;
+	}
 }

@@ -78,6 +78,70 @@ namespace ADCRLib
 			return result;
 		}
 
+		/// <summary>
+		/// The objects deleted in a period, for restoring them: each object that the domain's
+		/// snapshots from the last one before from up to to saw and that the directory holds no more,
+		/// as a ChangeType.Deleted element with the attributes it was last seen with in htRWObjProps
+		/// (an ADProp by attribute name, values joined by ';', distinguishedName among them). The
+		/// snapshots are those of the domain's stored task.
+		/// </summary>
+		public ArrayList GetDeletedObjectChanges(DateTime from, DateTime to)
+		{
+			ArrayList result = new ArrayList();
+			string savePath = Program.GetSnapshotSettings(m_domain).strSavePath;
+			Dictionary<string, bool> present = new Dictionary<string, bool>(StringComparer.OrdinalIgnoreCase);
+			using (System.DirectoryServices.DirectoryEntry root = EllaVanLib.AD_Utils.GetDomainEntry(m_domain, null))
+			using (System.DirectoryServices.DirectorySearcher searcher = new System.DirectoryServices.DirectorySearcher(root, "(objectClass=*)", new string[] { "objectClass" }))
+			using (System.DirectoryServices.SearchResultCollection found = searcher.FindAll())
+			{
+				foreach (System.DirectoryServices.SearchResult item in found)
+					present[ADSnapshot.DNOfPath(item.Path)] = true;
+			}
+			List<DateTime> times = ADSnapshot.GetAvailableSnapshots(savePath, m_domain);
+			DsConvertNames names = new DsConvertNames(m_domain);
+			Dictionary<string, bool> seen = new Dictionary<string, bool>();
+			for (int i = times.Count - 1; i >= 0; i--)
+			{
+				if (times[i] > to)
+					continue;
+				SnapshotFile snapshot;
+				try
+				{
+					snapshot = SnapshotFile.Load(System.IO.Path.Combine(ADSnapshot.GetDataPath(savePath, m_domain), ADSnapshot.ConstructFileName(times[i])));
+				}
+				catch (Exception ex)
+				{
+					Trace.TraceWarning("ChangeHistoryQuery: snapshot {0} not read: {1}", times[i], ex.Message);
+					continue;
+				}
+				foreach (SnapshotObject item in snapshot.Objects.Values)
+				{
+					if (seen.ContainsKey(item.Key))
+						continue;
+					seen[item.Key] = true;
+					if (present.ContainsKey(item.DN))
+						continue;
+					ADChangeElem element = new ADChangeElem();
+					element.strObjectPath = names.ConvertDistinguishedToCanonical(item.DN);
+					element.strObjectPath_New = element.strObjectPath;
+					element.strObjectGuid = item.Guid;
+					element.strObjectType = item.ObjectClass;
+					element.ObjectSid = SidText(item.GetValue("objectsid"));
+					element.WhenChanged = item.GetValue("whenchanged");
+					element.ctChangeType = ChangeType.Deleted;
+					element.m_RepHeader.configurationDN = snapshot.ConfigurationDN;
+					element.m_RepHeader.schemaDN = snapshot.SchemaDN;
+					element.htRWObjProps["distinguishedName"] = new ADProp("distinguishedName", item.DN);
+					foreach (KeyValuePair<string, List<string>> property in item.Properties)
+						element.htRWObjProps[property.Key] = new ADProp(property.Key, string.Join(";", property.Value.ToArray()));
+					result.Add(element);
+				}
+				if (times[i] < from)
+					break;
+			}
+			return result;
+		}
+
 		/// <summary>objectSid as the snapshot keeps it (base64 of the binary SID, or already S-1-…) as S-1-… text.</summary>
 		private static string SidText(string value)
 		{

@@ -29,5 +29,11 @@ namespace ADDUMPLib
 		/// it did not; mode the domain's functional level where the directory tells it, else empty.
 		/// </summary>
 		void GetDomainSecurity(string domain, out string srcRoot, out string password, out string checkPass, out string message, out string mode);
+
+		/// <summary>
+		/// Takes a snapshot (ADSnapshot's format) of a domain, named by its DN or DNS name, into
+		/// dataFile, with its errors in errorFile.
+		/// </summary>
+		void SaveADDump(string domain, string dataFile, string errorFile);
 	}
 }
