@@ -98,7 +98,7 @@ public sealed class SnapshotComparisonForm : Form
 			{
 				string txt = CScheduledTaskMaster.GetReportWarningNoSnapshots();
 				MessageBox.Show(txt, MessageText.WarningCaption(), MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
-				// Closing here leaves CanProceed unchanged.
+				this.CanProceed = false;
 				base.Close();
 			}
 			else
@@ -146,6 +146,7 @@ public sealed class SnapshotComparisonForm : Form
 			// error text.
 			string txt3 = string.Format(MessageText.ErrorFormat(), string.Empty, ex.Message);
 			MessageBox.Show(txt3, MessageText.ProductCaption(), MessageBoxButtons.OK, MessageBoxIcon.Hand);
+			this.CanProceed = false;
 			base.Close();
 		}
 	}
@@ -353,7 +354,6 @@ public sealed class SnapshotComparisonForm : Form
 		this.websiteLabel.Size = new Size(195, 13);
 		this.websiteLabel.TabIndex = 37;
 		this.websiteLabel.Text = StringTable.Get(638456584);
-		this.generateButton.DialogResult = DialogResult.Cancel;
 		this.generateButton.Location = new Point(268, 162);
 		this.generateButton.Name = StringTable.Get(638456128);
 		this.generateButton.Size = new Size(75, 23);
@@ -422,7 +422,6 @@ public sealed class SnapshotComparisonForm : Form
 				}
 			}
 		};
-		this.configureDatabaseButton.DialogResult = DialogResult.Cancel;
 		this.configureDatabaseButton.Location = new Point(268, 133);
 		this.configureDatabaseButton.Name = StringTable.Get(638467093);
 		this.configureDatabaseButton.Size = new Size(75, 23);

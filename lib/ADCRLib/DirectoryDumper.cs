@@ -58,7 +58,7 @@ namespace ADCRLib
 		}
 
 		/// <summary>
-		/// The domain's root object path and whether its mapped account binds (see IADDumper);
+		/// The DN of the domain's root object and whether its mapped account binds (see IADDumper);
 		/// mode is the RootDSE's domainFunctionality where the controller gives one.
 		/// </summary>
 		public void GetDomainSecurity(string domain, out string srcRoot, out string password, out string checkPass, out string message, out string mode)
@@ -70,7 +70,9 @@ namespace ADCRLib
 			mode = string.Empty;
 			using (DirectoryEntry root = EllaVanLib.AD_Utils.GetDomainEntry(dnsName, null))
 			{
-				srcRoot = root.Path;
+				// LDAP://server/dn: the DN after the server part.
+				int slash = root.Path.IndexOf('/', "LDAP://".Length);
+				srcRoot = slash < 0 ? string.Empty : root.Path.Substring(slash + 1);
 				try
 				{
 					root.RefreshCache(new string[] { "objectClass" });

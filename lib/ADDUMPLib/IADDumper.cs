@@ -22,8 +22,8 @@ namespace ADDUMPLib
 		int RollbackRemoveOperationForSharedFolder(string deletedDN, string parentDN, string uncName);
 
 		/// <summary>
-		/// Reads the security set-up of a domain (named by its DNS name or DN): srcRoot is the path
-		/// of the domain's root object, the one its audit settings are read from; password tells
+		/// Reads the security set-up of a domain (named by its DNS name or DN): srcRoot is the DN of
+		/// the domain's root object ("dc=test,dc=local"), the one its audit settings are read from; password tells
 		/// whether an account is set for the domain ("1") or the caller's own is used ("0");
 		/// checkPass whether binding with it succeeded ("1"); message the directory's answer when
 		/// it did not; mode the domain's functional level where the directory tells it, else empty.

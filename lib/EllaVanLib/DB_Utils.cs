@@ -253,5 +253,27 @@ namespace EllaVanLib
 				return hiddenText;
 			return "<p>" + System.Net.WebUtility.HtmlEncode(productName + " reports of " + domainName + ": " + taskPath) + "</p>";
 		}
+
+		/// <summary>
+		/// Whether a product's changes may be saved to the report's database: true while the export
+		/// is off (nothing is saved) or the database was set up for this product at the version this
+		/// program writes (Program.FourthIntervalValue); else false, with the reason in UncompatibleDB.
+		/// </summary>
+		public static bool CheckDBVersionBeforeSaveProductChanges(string dbName, string connectName, int productId)
+		{
+			UncompatibleDB = string.Empty;
+			if (!GetAREnabled(dbName, connectName))
+				return true;
+			int version;
+			if (!int.TryParse(GetTextSetting(dbName, connectName, DBVersionValue), out version) || version != Program.FourthIntervalValue)
+				UncompatibleDB = string.Format("The database {0} on {1} is not of version {2}.", GetSQLDatabase(dbName, connectName), GetSQLServer(dbName, connectName), Program.FourthIntervalValue);
+			else
+			{
+				int product;
+				if (!int.TryParse(GetTextSetting(dbName, connectName, ProductIdValue), out product) || product != productId)
+					UncompatibleDB = string.Format("The database {0} on {1} is not set up for this report.", GetSQLDatabase(dbName, connectName), GetSQLServer(dbName, connectName));
+			}
+			return UncompatibleDB.Length == 0;
+		}
 	}
 }
