@@ -100,7 +100,7 @@ public static class Program
 		{
 			// The configuration dialog on the stored task (defaults on the first start).
 			CurrentTaskInfo = TaskInfoUpgradeManager.LoadCurrentTask();
-			// MainForm joins the build with ADChangeApplier: Application.Run(new MainForm(CurrentTaskInfo));
+			Application.Run(new MainForm(CurrentTaskInfo));
 			return 0;
 		}
 
