@@ -9,6 +9,12 @@ using EllaVanLib;
 using EllaVanLib.TaskScheduler;
 using Xunit;
 
+/// <summary>Tests of the stored task: they set the task folders for the process, so they run alone.</summary>
+[CollectionDefinition("TaskStore", DisableParallelization = true)]
+public class TaskStoreCollection
+{
+}
+
 /// <summary>
 /// The configuration dialog through its own code (needs a display). MainForm holds a named mutex
 /// for its lifetime and a second one exits the process, so one test makes the only MainForm.
@@ -49,7 +55,7 @@ public class MainFormTests : IDisposable
 		{
 			foreach (Form dialog in new List<Form>(System.Linq.Enumerable.Cast<Form>(Application.OpenForms)))
 			{
-				if (dialog == main || !dialog.Visible)
+				if (dialog == main || !dialog.Visible || dialog.InvokeRequired)
 					continue;
 				CredentialForm account = dialog as CredentialForm;
 				if (account != null)
