@@ -106,6 +106,12 @@ namespace sessioninterfaces
 			return domain + name;
 		}
 
+		/// <summary>A time as the user's regional settings write a date and time ("G").</summary>
+		public static string GetDateTimeStringRegional(DateTime time)
+		{
+			return time.ToString("G", System.Globalization.CultureInfo.CurrentCulture);
+		}
+
 		/// <summary>
 		/// The data folder of a managed object (domain) of a provider: the domain's folder below the
 		/// provider's folder; made when create is set.
