@@ -13,5 +13,15 @@ namespace ADCRLib.RealTime
 	{
 		public List<EllaVanFileByServer> lastSavedAdevtFiles = new List<EllaVanFileByServer>();
 		public List<EllaVanFileByServer> lastSavedAALFiles = new List<EllaVanFileByServer>();
+	
+
+		/// <summary>Real-time folder the record is kept in (FileFunctions.SerializeTempFile).</summary>
+		public string sSavePath = string.Empty;
+		/// <summary>Name of the data file the last pass reached.</summary>
+		public string sLastFileName = string.Empty;
+		/// <summary>Name (without extension) of the report dump the passes add to.</summary>
+		public string sLastReportDumpFileName = string.Empty;
+		/// <summary>Report start time of the last full collection; DateTime.MinValue before the first.</summary>
+		public DateTime dtLastADCRStart = DateTime.MinValue;
 	}
 }
