@@ -27,10 +27,10 @@ public sealed class GpoChangesPage : BaseForm
 		this.title.Text = "Changed settings";
 		this.list.View = View.Details;
 		this.list.FullRowSelect = true;
-		this.list.Location = new Point(8, 50);
-		this.list.Size = new Size(481, 256);
+		this.list.Location = new Point(171, 50);
+		this.list.Size = new Size(318, 256);
 		foreach (string column in new string[] { "GPO", "Change", "Where", "Setting", "Old value", "New value" })
-			this.list.Columns.Add(column, 80);
+			this.list.Columns.Add(column, 70);
 		this.Controls.Add(this.title);
 		this.Controls.Add(this.list);
 		this.Name = "GpoChangesPage";

@@ -60,31 +60,35 @@ public sealed class GpoWizardSettings
 	/// <summary>The folder the snapshots are exported to.</summary>
 	public string GetExportedData() { return dataPath; }
 
-	/// <summary>The snapshot compared when no new one is taken: the one set, else the newest.</summary>
+	/// <summary>The snapshot (its folder) compared when no new one is taken: the one set, else the newest.</summary>
 	public string GetCurrentSnapshotName()
 	{
 		if (!string.IsNullOrEmpty(currentSnapshotName))
 			return currentSnapshotName;
 		List<string> names = GPSnapshot.GetSnapshotNames(dataPath);
-		return names.Count > 0 ? names[names.Count - 1] : string.Empty;
+		return names.Count > 0 ? Path.Combine(dataPath, names[names.Count - 1]) : string.Empty;
 	}
 
 	public void SetCurrentSnapshotName(string value) { currentSnapshotName = value; }
 
 	/// <summary>
-	/// The base of the comparison: the one set, else the snapshot before the newest (a new one was
-	/// just taken) or before the current one (an existing one is compared); empty when there is none.
+	/// The base of the comparison (its folder): the one set, else the snapshot before the newest (a
+	/// new one was just taken) or before the current one (an existing one is compared); empty when
+	/// there is none.
 	/// </summary>
 	public string GetPreviousSnapshotName()
 	{
 		if (!string.IsNullOrEmpty(previousSnapshotName))
 			return previousSnapshotName;
+		string name;
 		if (IsLoadSnapshot() || IsCompareSnapshot())
 		{
 			List<string> names = GPSnapshot.GetSnapshotNames(dataPath);
-			return names.Count > 1 ? names[names.Count - 2] : string.Empty;
+			name = names.Count > 1 ? names[names.Count - 2] : string.Empty;
 		}
-		return GPSnapshot.GetPreviousSnapshotName(dataPath, GetCurrentSnapshotName());
+		else
+			name = GPSnapshot.GetPreviousSnapshotName(dataPath, GetCurrentSnapshotName());
+		return name.Length > 0 ? Path.Combine(dataPath, name) : string.Empty;
 	}
 
 	public void SetPreviousSnapshotName(string value) { previousSnapshotName = value; }

@@ -34,7 +34,7 @@ namespace ADCRLib
 		/// Saves a snapshot of the GPOs of the domain whose snapshots lie in dataPath
 		/// (ADSnapshot.GetDataPath: the folder is named after the domain), taken at the time.
 		/// </summary>
-		/// <param name="snapshotName">Receives the snapshot's folder name, e.g. "2026_12_13-10_45_00.gp".</param>
+		/// <param name="snapshotName">Receives the snapshot's folder, e.g. "…\2026_12_13-10_45_00.gp".</param>
 		/// <param name="dataBaseDir">Receives the folder it lies in (dataPath).</param>
 		public static void SaveSnapshot(string dataPath, DateTime time, out string snapshotName, out string dataBaseDir)
 		{
@@ -47,7 +47,7 @@ namespace ADCRLib
 				folder = GetGPSnapshotFromADSnapshot(Path.Combine(dataPath, ADSnapshot.ConstructFileName(time)));
 			}
 			WriteSnapshot(domain, folder);
-			snapshotName = Path.GetFileName(folder);
+			snapshotName = folder;
 			dataBaseDir = dataPath;
 		}
 
@@ -75,9 +75,10 @@ namespace ADCRLib
 				CopyFolder(dir, Path.Combine(target, Path.GetFileName(dir)));
 		}
 
-		/// <summary>The name of the snapshot taken last before the named one in dataPath; empty when there is none.</summary>
+		/// <summary>The name of the snapshot taken last before the given one (a name or a folder) in dataPath; empty when there is none.</summary>
 		public static string GetPreviousSnapshotName(string dataPath, string snapshotName)
 		{
+			snapshotName = Path.GetFileName(snapshotName ?? string.Empty);
 			List<string> names = GetSnapshotNames(dataPath);
 			int index = names.FindIndex(n => string.Equals(n, snapshotName, StringComparison.OrdinalIgnoreCase));
 			if (index < 0)
