@@ -100,7 +100,7 @@ public static class Program
 		{
 			// The configuration dialog on the stored task (defaults on the first start).
 			CurrentTaskInfo = TaskInfoUpgradeManager.LoadCurrentTask();
-			// MainForm joins the build with its missing pieces: Application.Run(new MainForm(CurrentTaskInfo));
+			Application.Run(new MainForm(CurrentTaskInfo));
 			return 0;
 		}
 
@@ -118,5 +118,25 @@ public static class Program
 				Console.Error.WriteLine("Unknown argument: " + args[0]);
 				return 1;
 		}
+	}
+
+	/// <summary>The group-policy report shows who, when and where (its module needs the licence).</summary>
+	public static bool buf
+	{
+		get { return License.IsValid; }
+	}
+
+	/// <summary>Resolves the SIDs that reports show as account names.</summary>
+	public static EllaVanLib.ADChangeSecure ChangeSecureHelper = new EllaVanLib.ADChangeSecure();
+
+	/// <summary>
+	/// The stored task of a domain with its snapshot folder in use filled in (the default folder
+	/// while none is set), as the restore wizard reads snapshots with it.
+	/// </summary>
+	public static CTaskInfo GetSnapshotSettings(string taskName)
+	{
+		CTaskInfo taskInfo = GetTaskInfo(taskName);
+		taskInfo.strSavePath = taskInfo.StrCurrentSavePath;
+		return taskInfo;
 	}
 }
