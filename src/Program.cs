@@ -111,6 +111,9 @@ public static class Program
 			case "policy":
 				// The group-policy wizard's pages on the task's domain in the Group Policy stand-in.
 				return PolicyWizardForm.Run(PolicyWizardForm.TaskDomain());
+			case "gpocompare":
+				// The GPO comparison: a new group-policy snapshot compared with the previous one.
+				return GpoChangesPage.Run();
 			case "selection":
 				// The SelectionDialog example: two customizations, the choice printed.
 				return SelectionDialogExample.Run();
