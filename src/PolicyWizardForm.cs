@@ -30,6 +30,7 @@ public sealed class PolicyWizardForm : Form
 		this.data = data;
 		InitializeComponent();
 		PolicySummaryPage summary = new PolicySummaryPage();
+		AddPage(new PolicyAssignmentForm(), "Rights", null);
 		AddPage(new PolicyForm(), "Locations", PageId.Settings);
 		AddPage(summary, "Summary", PageId.Summary);
 		pageIds[PageId.Finish] = summary;
