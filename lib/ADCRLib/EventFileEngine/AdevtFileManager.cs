@@ -91,5 +91,20 @@ namespace ADCRLib.EventFileEngine
 			found.Sort((a, b) => a.Key != b.Key ? a.Key.CompareTo(b.Key) : string.CompareOrdinal(a.Value, b.Value));
 			return found.ConvertAll(f => f.Value);
 		}
+	
+
+		/// <summary>Temporary copies of the forest root domain's event files that this manager made for a child domain.</summary>
+		private readonly List<string> rootDomainFiles = new List<string>();
+
+		/// <summary>Deletes the temporary copies of root-domain event files (those that still exist) and forgets them.</summary>
+		public void DeleteRootDomainFiles()
+		{
+			foreach (string file in rootDomainFiles)
+			{
+				if (File.Exists(file))
+					File.Delete(file);
+			}
+			rootDomainFiles.Clear();
+		}
 	}
 }
