@@ -20,6 +20,9 @@ public sealed class DateRangeForm : BaseForm3
         {
             base.GetWizard().SetStartDate(this.startDatePicker.Value);
             base.GetWizard().SetEndDate(this.toNowRadioButton.Checked ? DateTime.Now : this.endDatePicker.Value);
+            // The radio buttons report only their changes; "to now", checked from the start, is
+            // taken here as well.
+            base.GetWizard().SetIsAutoRun(this.toNowRadioButton.Checked);
             // Warns when the end lies in the future or, for a chosen end date, precedes the start
             // or is under 24 hours old, so an end of today always warns.
             if (!((!this.toDateRadioButton.Checked || ((base.GetWizard().GetStartDate() <= base.GetWizard().GetEndDate()) && ((DateTime.Now - base.GetWizard().GetEndDate()) >= new TimeSpan(0x18, 0, 0)))) && (base.GetWizard().GetEndDate() <= DateTime.Now)))
