@@ -139,5 +139,40 @@ namespace ADCRLib
 			string gpErrors = GetGPSnapshotFromADSnapshot(adErrorFile) + ADSnapshot.ErrorExtension;
 			return File.Exists(gpErrors) && new FileInfo(gpErrors).Length > 0 ? gpErrors : string.Empty;
 		}
+	
+
+		/// <summary>Group policy reporting is on: the GPCR setting EnableGPO is not 0.</summary>
+		public static bool EnableGPO()
+		{
+			return sessioninterfaces.Shared_Methods.GetProviderRegistryValue(sessioninterfaces.Shared_Methods.GetProviderProductCode(sessioninterfaces.eSessionProvider.spGpcr), "EnableGPO", "1") != "0";
+		}
+
+		/// <summary>
+		/// Saves the task domain's group policy snapshot of the time (beside the directory snapshot
+		/// of that time) and gives its folder and error file (folder + ErrorExtension). A failure is
+		/// written to the error file and returned as an error; no snapshot folder is given then.
+		/// </summary>
+		public static List<sessioninterfaces.ErrorProcessing.EllaVanError> SaveSnapshotAndHandleErrors(CTaskInfo taskInfo, DateTime time, out string gpDumpFile, out string gpErrorFile)
+		{
+			List<sessioninterfaces.ErrorProcessing.EllaVanError> errors = new List<sessioninterfaces.ErrorProcessing.EllaVanError>();
+			string dataPath = ADSnapshot.GetDataPath(taskInfo.strSavePath, taskInfo.strDomainName);
+			gpDumpFile = GetGPSnapshotFromADSnapshot(Path.Combine(dataPath, ADSnapshot.ConstructFileName(time)));
+			gpErrorFile = gpDumpFile + ADSnapshot.ErrorExtension;
+			try
+			{
+				string dataBaseDir;
+				SaveSnapshot(dataPath, time, out gpDumpFile, out dataBaseDir);
+				gpErrorFile = gpDumpFile + ADSnapshot.ErrorExtension;
+			}
+			catch (Exception ex)
+			{
+				Trace.TraceError("Group policy snapshot of {0} failed: {1}", taskInfo.strDomainName, ex);
+				Directory.CreateDirectory(dataPath);
+				File.AppendAllText(gpErrorFile, ex.Message + Environment.NewLine);
+				errors.Add(new sessioninterfaces.ErrorProcessing.EllaVanError(sessioninterfaces.ErrorProcessing.ErrorTypes.Error, ex.Message, taskInfo.strDomainName));
+				gpDumpFile = string.Empty;
+			}
+			return errors;
+		}
 	}
 }
