@@ -1,6 +1,7 @@
 using System;
 using System.ComponentModel;
 using System.IO;
+using System.Windows.Forms;
 using ADCRLib;
 using EllaVanLib.DataBase;
 using EllaVanLib.DataBase.GP;
@@ -9,6 +10,14 @@ using Xunit;
 
 public class GpoComparisonTests
 {
+	static bool HasText(Control page, string text)
+	{
+		foreach (Control control in page.Controls)
+			if (control.Text == text)
+				return true;
+		return false;
+	}
+
 	[Fact]
 	public void ProgressPageListsTheSettingChangedSinceTheLastSnapshot()
 	{
@@ -33,6 +42,13 @@ public class GpoComparisonTests
 		{
 			ChangeListForm.RunInTestMode = false;
 		}
+		// The page's timer reports the end on this thread: let it run, so it stops.
+		for (int i = 0; i < 60 && !HasText(page, MessageText.ComputerSettingsProcessed()); i++)
+		{
+			Application.DoEvents();
+			System.Threading.Thread.Sleep(50);
+		}
+		Assert.True(HasText(page, MessageText.ComputerSettingsProcessed()));
 
 		Assert.Equal(first, settings.GetPreviousSnapshotName());
 		GPChangeElem change = Assert.IsType<GPChangeElem>(Assert.Single(settings.GetChanges()));
