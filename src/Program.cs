@@ -88,8 +88,11 @@ public static class Program
 		if (args.Length > 0 && CmdLineParser.GetTaskFile(args[0]) != null)
 		{
 			// ---- The scheduled task's command line (CmdLineParser.GenerateCmdLine): the collection run.
-			// It needs no display. ReportCoordinator.RunCollection(args), then CloseConnections, go here.
+			// It needs no display.
 			Trace.TraceInformation("Collection run for " + CmdLineParser.GetTaskFile(args[0]));
+			ReportCoordinator coordinator = new ReportCoordinator();
+			coordinator.RunCollection(TaskArguments(args[0]));
+			coordinator.CloseConnections();
 			return 0;
 		}
 
@@ -114,6 +117,12 @@ public static class Program
 			case "gpocompare":
 				// The GPO comparison: a new group-policy snapshot compared with the previous one.
 				return GpoChangesPage.Run();
+			case "licensecheck":
+				// Mails the licence-status report of a task (the task argument, else the stored task).
+				return RunLicenseMode(args, false);
+			case "licensememory":
+				// The licence check of the background run: mails the licence-status report when it is due.
+				return RunLicenseMode(args, true);
 			case "selection":
 				// The SelectionDialog example: two customizations, the choice printed.
 				return SelectionDialogExample.Run();
@@ -141,5 +150,40 @@ public static class Program
 		CTaskInfo taskInfo = GetTaskInfo(taskName);
 		taskInfo.strSavePath = taskInfo.StrCurrentSavePath;
 		return taskInfo;
+	}
+
+	/// <summary>The collection argument of a task file, as ReportCoordinator reads it (switch, then path, unquoted).</summary>
+	static string[] TaskArguments(string argument)
+	{
+		return new string[] { CmdLineParser.TaskSwitch + CmdLineParser.GetTaskFile(argument) };
+	}
+
+	/// <summary>
+	/// The licence modes: the task is the second argument (a collection argument) or else the
+	/// stored task of the configuration dialog, which must have been saved.
+	/// </summary>
+	static int RunLicenseMode(string[] args, bool sharedMemory)
+	{
+		string argument;
+		if (args.Length > 1 && CmdLineParser.GetTaskFile(args[1]) != null)
+		{
+			argument = args[1];
+		}
+		else
+		{
+			string taskFile = TaskInfoXMLManager.GetTaskFilePath(TaskInfoUpgradeManager.LoadCurrentTask().strDomainName);
+			if (!System.IO.File.Exists(taskFile))
+			{
+				Console.Error.WriteLine("No saved task: save one in the configuration dialog first.");
+				return 1;
+			}
+			argument = CmdLineParser.TaskSwitch + taskFile;
+		}
+		ReportCoordinator coordinator = new ReportCoordinator();
+		if (sharedMemory)
+			coordinator.CheckLicenseAndSharedMemory(TaskArguments(argument));
+		else
+			coordinator.RunLicenseCheck(TaskArguments(argument));
+		return 0;
 	}
 }
