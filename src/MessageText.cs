@@ -204,4 +204,7 @@ public static class MessageText
 	public static string GetStr_AuditNotEnabled() { return "Audit is not on for the domain {0}; changes may go unreported. {1}"; }
 	public static string GetStr_NoSnapshotsNoTask() { return "Two snapshots are needed to compare: set up and schedule the task first."; }
 	public static string GetStr_NoSnapshotsYet() { return "Two snapshots are needed to compare; the task {0} takes them {1}."; }
+	public static string GetStr_NoLicense() { return "No valid licence is installed for {0}: the free edition reports."; }
+	public static string GetStr_LicenseCountExceeded() { return "The licence of {0} covers {2} enabled accounts; the domains have {1}."; }
+	public static string GetStr_DBVersionMismatch() { return "The database {0} is of version {1}; this program needs version {2}. Set the database up again."; }
 }

@@ -139,4 +139,10 @@ public static class Program
 		taskInfo.strSavePath = taskInfo.StrCurrentSavePath;
 		return taskInfo;
 	}
+
+	/// <summary>The product the licence counts items for (the directory report's code).</summary>
+	public static string bus
+	{
+		get { return sessioninterfaces.Shared_Methods.GetProviderProductCode(sessioninterfaces.eSessionProvider.spAdcr); }
+	}
 }

@@ -136,7 +136,7 @@ namespace EllaVanLib
 				txtDatabase.Text = Setting(SQLDatabaseValue, dbName);
 				chkIntegrated.Checked = Setting(IntegratedSecurityValue, "1") == "1";
 				txtUser.Text = Setting(UserNameValue, string.Empty);
-				txtPassword.Text = Setting(PasswordValue, string.Empty);
+				txtPassword.Text = AD_Utils.DecodeString(Setting(PasswordValue, string.Empty));
 				txtUser.Enabled = txtPassword.Enabled = !chkIntegrated.Checked;
 			}
 
@@ -179,7 +179,7 @@ namespace EllaVanLib
 				SetRegistryDBSetting(dbName, connectName, SQLDatabaseValue, txtDatabase.Text.Trim());
 				SetRegistryDBSetting(dbName, connectName, IntegratedSecurityValue, chkIntegrated.Checked ? 1 : 0);
 				SetRegistryDBSetting(dbName, connectName, UserNameValue, txtUser.Text.Trim());
-				SetRegistryDBSetting(dbName, connectName, PasswordValue, txtPassword.Text);
+				SetRegistryDBSetting(dbName, connectName, PasswordValue, Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(txtPassword.Text)));
 				SetRegistryDBSetting(dbName, connectName, ProductIdValue, productId);
 				SetRegistryDBSetting(dbName, connectName, DBVersionValue, dbVersion);
 				DialogResult = DialogResult.OK;
@@ -252,6 +252,26 @@ namespace EllaVanLib
 			if (!fullVersion)
 				return hiddenText;
 			return "<p>" + System.Net.WebUtility.HtmlEncode(productName + " reports of " + domainName + ": " + taskPath) + "</p>";
+		}
+
+		/// <summary>
+		/// Whether a product's changes may be saved to the configured database: yes while the
+		/// export is off or the database was set up for this program's database version; else
+		/// UncompatibleDB tells why, in a warning too.
+		/// </summary>
+		public static bool CheckDBVersionBeforeSaveProductChanges(string dbName, string connectName, int productId)
+		{
+			UncompatibleDB = string.Empty;
+			if (!GetAREnabled(dbName, connectName))
+				return true;
+			int version;
+			int.TryParse(GetTextSetting(dbName, connectName, DBVersionValue), out version);
+			if (version == Program.FourthIntervalValue)
+				return true;
+			UncompatibleDB = string.Format(MessageText.GetStr_DBVersionMismatch(), GetSQLDatabase(dbName, connectName), version, Program.FourthIntervalValue);
+			System.Diagnostics.Trace.TraceWarning("Product {0}: {1}", productId, UncompatibleDB);
+			MessageBox.Show(UncompatibleDB, MessageText.GetStr_Warning_Title(), MessageBoxButtons.OK, MessageBoxIcon.Warning);
+			return false;
 		}
 	}
 }

@@ -79,5 +79,11 @@ namespace EllaVanLib
 			string text = "The licence of " + product + " is of an older generation" + (supportExpired ? " and its support has ended." : ".");
 			return html ? System.Net.WebUtility.HtmlEncode(text) : text;
 		}
+
+		/// <summary>Items (enabled accounts) the licence covers: none without a licence.</summary>
+		public int LicensedItemsCount
+		{
+			get { return 0; }
+		}
 	}
 }

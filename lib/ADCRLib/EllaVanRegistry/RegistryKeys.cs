@@ -9,6 +9,8 @@ namespace ADCRLib.EllaVanRegistry
 		/// <summary>Trace every event record read ("1" as StringTable 638461191 compares it).</summary>
 		hkNetWrixDomainPasswordPolicies,
 		/// <summary>Trace every change-log record read.</summary>
-		REPLICATION_LIVE_UPDATES
+		REPLICATION_LIVE_UPDATES,
+		/// <summary>Days after which a full snapshot replaces the updated one.</summary>
+		DaysToUpdateSnapshot
 	}
 }

@@ -34,5 +34,13 @@ namespace EllaVan.ChangeReporterProviderLib
 				return 2;
 			}
 		}
+
+		/// <summary>The account that the domain's scheduled task runs under; empty when the domain has no task.</summary>
+		public static string GetTaskAdmin(string domainName)
+		{
+			string jobName = string.Format(Program.TaskNameSuffix, sessioninterfaces.Shared_Methods.ConvertNormalToEncodedManObjName(domainName));
+			Task task = new ScheduledTasks().OpenTask(jobName);
+			return task == null ? string.Empty : task.AccountName;
+		}
 	}
 }
