@@ -35,11 +35,16 @@ namespace EllaVan.ChangeReporterProviderLib
 			}
 		}
 
-		/// <summary>The account that the domain's scheduled task runs under; empty when the domain has no task.</summary>
-		public static string GetTaskAdmin(string domainName)
+		/// <summary>
+		/// The account that the domain's collection task runs under (the task named
+		/// Program.TaskNameSuffix for the domain); empty when the domain has no task.
+		/// </summary>
+		public static string GetTaskAdmin(string domain)
 		{
-			string jobName = string.Format(Program.TaskNameSuffix, sessioninterfaces.Shared_Methods.ConvertNormalToEncodedManObjName(domainName));
-			Task task = new ScheduledTasks().OpenTask(jobName);
+			if (string.IsNullOrEmpty(domain))
+				return string.Empty;
+			string name = string.Format(Program.TaskNameSuffix, sessioninterfaces.Shared_Methods.ConvertNormalToEncodedManObjName(domain));
+			Task task = new ScheduledTasks().OpenTask(name);
 			return task == null ? string.Empty : task.AccountName;
 		}
 	}
