@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using ADCRLib;
 using ADCRLib.ConfigFileEngine;
+using EllaVanLib.TaskScheduler;
 using Xunit;
 
 /// <summary>The stored task and the scheduled task's command line (tasks in a temporary folder).</summary>
@@ -9,15 +10,21 @@ using Xunit;
 public class TaskConfigurationTests : IDisposable
 {
 	readonly string dir = Path.Combine(Path.GetTempPath(), "tasks-" + Guid.NewGuid().ToString("N"));
+	readonly string registryKey = @"Software\SecurityTests\" + Guid.NewGuid().ToString("N");
 
 	public TaskConfigurationTests()
 	{
 		Environment.SetEnvironmentVariable(TaskInfoXMLManager.TaskFolderVariable, dir);
+		Environment.SetEnvironmentVariable(ScheduledTasks.FolderVariable, Path.Combine(dir, "scheduler"));
+		Environment.SetEnvironmentVariable("SECURITY_REGISTRY_KEY", registryKey);
 	}
 
 	public void Dispose()
 	{
 		Environment.SetEnvironmentVariable(TaskInfoXMLManager.TaskFolderVariable, null);
+		Environment.SetEnvironmentVariable(ScheduledTasks.FolderVariable, null);
+		Environment.SetEnvironmentVariable("SECURITY_REGISTRY_KEY", null);
+		Microsoft.Win32.Registry.CurrentUser.DeleteSubKeyTree(registryKey, false);
 		if (Directory.Exists(dir))
 			Directory.Delete(dir, true);
 	}
@@ -58,5 +65,22 @@ public class TaskConfigurationTests : IDisposable
 		Assert.Equal("a.local", current.strDomainName);
 		Assert.Equal("x@a.local", current.lstAdminAddrs[0]);
 		Assert.Equal(new[] { "a.local", "b.local" }, Program.TaskNames.ToArray());
+	}
+
+	[Fact]
+	public void FreeEditionJobRunsDailyAtTheTaskReportTimeEvenAfterItWasChanged()
+	{
+		CTaskInfo task = Task("test.local", "a@test.local");
+		CScheduledTaskMaster.bSetTriggerForNCRMTasks = true;
+		CScheduledTaskMaster.SetJobName("job test.local");
+		string error = string.Empty;
+		Assert.True(CScheduledTaskMaster.SetScheduledTaskInfo(CmdLineParser.GenerateCmdLine(task), true, @"TEST\runner", "pw", ref error));
+		task.dReportingTime = 23 * 60 + 45;
+		Assert.True(CScheduledTaskMaster.SetScheduledTaskInfo(CmdLineParser.GenerateCmdLine(task), false, @"TEST\runner", "pw", ref error));
+
+		Trigger[] triggers = new ScheduledTasks().OpenTask("job test.local").Triggers.ToArray();
+		Assert.Equal(new object[] { 1, 23, 45, 0 }, new object[] { triggers.Length, triggers[0].StartHour, triggers[0].StartMinute, triggers[0].IntervalMinutes });
+		Assert.False(CScheduledTaskMaster.GetTaskSheduledStatus());
+		Assert.Equal("job test.local", ADCRLib.EllaVanRegistry.RegistryMethods.GetRegistryKey(null, null, CScheduledTaskMaster.JobNameValue));
 	}
 }

@@ -10,7 +10,9 @@ namespace EllaVanLib
 		BIF_RETURNONLYFSDIRS = 0x0001,
 		BIF_STATUSTEXT = 0x0004,
 		BIF_EDITBOX = 0x0010,
-		BIF_NEWDIALOGSTYLE = 0x0040
+		BIF_NEWDIALOGSTYLE = 0x0040,
+		/// <summary>The new dialog style with the edit box.</summary>
+		BIF_USENEWUI = BIF_NEWDIALOGSTYLE | BIF_EDITBOX
 	}
 
 	/// <summary>Picks a folder: the title above the tree, the new-folder button with BIF_NEWDIALOGSTYLE.</summary>
