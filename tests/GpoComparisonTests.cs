@@ -8,6 +8,7 @@ using EllaVanLib.DataBase.GP;
 using Stubs.GroupPolicy;
 using Xunit;
 
+[Collection("GPO store")]
 public class GpoComparisonTests
 {
 	static bool HasText(Control page, string text)

@@ -5,6 +5,7 @@ using System.Windows.Forms;
 using Stubs.GroupPolicy;
 using Xunit;
 
+[Collection("GPO store")]
 public class GroupPolicyTests
 {
 	const string AuditGpo = "{6AC1786C-016F-11D2-945F-00C04FB984F9}";
