@@ -152,6 +152,12 @@ public static class Program
 		return taskInfo;
 	}
 
+	/// <summary>The product the licence counts items for (the directory report's code).</summary>
+	public static string bus
+	{
+		get { return sessioninterfaces.Shared_Methods.GetProviderProductCode(sessioninterfaces.eSessionProvider.spAdcr); }
+	}
+
 	/// <summary>The collection argument of a task file, as ReportCoordinator reads it (switch, then path, unquoted).</summary>
 	static string[] TaskArguments(string argument)
 	{
