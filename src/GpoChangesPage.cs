@@ -37,7 +37,8 @@ public sealed class GpoChangesPage : BaseForm
 		this.Size = new Size(497, 314);
 		this.Entered += (sender, e) =>
 		{
-			SetButtons(ButtonFlags.Back | ButtonFlags.Finish);
+			// The wizard closes only while Cancel is enabled.
+			SetButtons(ButtonFlags.Back | ButtonFlags.Finish | ButtonFlags.Cancel);
 			list.Items.Clear();
 			foreach (string[] row in Rows(settings.GetChanges()))
 				list.Items.Add(new ListViewItem(row));
