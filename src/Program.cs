@@ -96,6 +96,12 @@ public static class Program
 			return 0;
 		}
 
+		// ---- The licence modes need no display either: licensecheck mails the licence-status report
+		// of a task (the task argument, else the stored task); licensememory is the background run's
+		// licence check, which mails it when it is due.
+		if (args.Length > 0 && (args[0].ToLowerInvariant() == "licensecheck" || args[0].ToLowerInvariant() == "licensememory"))
+			return RunLicenseMode(args, args[0].ToLowerInvariant() == "licensememory");
+
 		Application.EnableVisualStyles();
 		Application.SetCompatibleTextRenderingDefault(false);
 
@@ -117,12 +123,6 @@ public static class Program
 			case "gpocompare":
 				// The GPO comparison: a new group-policy snapshot compared with the previous one.
 				return GpoChangesPage.Run();
-			case "licensecheck":
-				// Mails the licence-status report of a task (the task argument, else the stored task).
-				return RunLicenseMode(args, false);
-			case "licensememory":
-				// The licence check of the background run: mails the licence-status report when it is due.
-				return RunLicenseMode(args, true);
 			case "selection":
 				// The SelectionDialog example: two customizations, the choice printed.
 				return SelectionDialogExample.Run();
