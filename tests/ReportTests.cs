@@ -285,4 +285,92 @@ public class ReportTests
 		Assert.Same(group, Assert.Single(groups.changes));
 		Assert.Single(changes.changes);
 	}
+
+	[Fact]
+	public void CloneChangesAndApplyDropsAuditLogChangesFromTheCloneOnly()
+	{
+		ADChanges source = new ADChanges();
+		source.changes.Add(Change("test.local/Users/Eve", ChangeType.Modified, "title", "a", "b", false));
+		source.changes.Add(Change("Mailbox Eve", ChangeType.Modified, "quota", "1", "2", true));
+
+		ADChanges clone = ChangeListUtil.CloneChangesAndApply(source, "test.local", false);
+
+		Assert.Equal(2, source.changes.Count);
+		ADChangeElem kept = (ADChangeElem)Assert.Single(clone.changes);
+		Assert.NotSame(source.changes[0], kept);
+		Assert.Equal("test.local/Users/Eve", kept.strObjectPath);
+	}
+
+	[Fact]
+	public void GroupPolicyChangesGoOnlyWhenEveryAuthorIsIgnored()
+	{
+		EllaVanLib.DataBase.GP.GPChanges changes = new EllaVanLib.DataBase.GP.GPChanges();
+		EllaVanLib.DataBase.GP.GPChangeElem bySystem = new EllaVanLib.DataBase.GP.GPChangeElem { ctChangeType = ChangeType.Modified };
+		bySystem.hWhoChanged["TEST\\svc-backup"] = DateTime.UtcNow;
+		EllaVanLib.DataBase.GP.GPChangeElem mixed = new EllaVanLib.DataBase.GP.GPChangeElem { ctChangeType = ChangeType.Added };
+		mixed.hWhoChanged["TEST\\svc-backup"] = DateTime.UtcNow;
+		mixed.hWhoChanged["TEST\\alice"] = DateTime.UtcNow;
+		EllaVanLib.DataBase.GP.GPChangeElem unknown = new EllaVanLib.DataBase.GP.GPChangeElem { ctChangeType = ChangeType.Deleted };
+		changes.changes.AddRange(new[] { bySystem, mixed, unknown });
+		changes.modified = changes.added = changes.removed = 1;
+		System.Collections.Hashtable ignored = new System.Collections.Hashtable { { "TEST\\svc-*", string.Empty } };
+
+		new ChangeReportGenerator().RemoveIgnoredGpChanges(changes, ignored);
+
+		Assert.Equal(new[] { mixed, unknown }, changes.changes.ToArray());
+		Assert.Equal(0, changes.modified);
+		Assert.Equal(1, changes.added);
+	}
+
+	[Fact]
+	public void TheMailServerMailCarriesTheMainAttachmentAheadOfItsOwn()
+	{
+		string folder = NewFolder();
+		string recipient = "ecr-" + Guid.NewGuid().ToString("N").Substring(0, 8) + "@test.local";
+		CTaskInfo task = new CTaskInfo();
+		task.strDomainName = "test.local";
+		task.strSmtpServer = "127.0.0.1";
+		task.nSmtpPort = 2525;
+		task.strSmtpUser = "security";
+		task.bCollectExchange = true;
+		task.lstExchangeAdminAddrs.Add(recipient);
+		string main = Path.Combine(folder, "main-attachment.txt");
+		string own = Path.Combine(folder, "exchange-attachment.txt");
+		File.WriteAllText(main, "main");
+		File.WriteAllText(own, "own");
+
+		new ReportWriter().SendReportsMail(task, string.Empty, string.Empty, "ad", main, string.Empty, own, string.Empty, "exchange");
+
+		string mail = Assert.Single(MailsTo(recipient));
+		Assert.Contains("From: security@test.local", mail);
+		Assert.True(mail.IndexOf("main-attachment.txt") > 0 && mail.IndexOf("main-attachment.txt") < mail.IndexOf("exchange-attachment.txt"));
+		Directory.Delete(folder, true);
+	}
+
+	[Fact]
+	public void FullEditionReportIsBuiltFromTheRealTimeReportDump()
+	{
+		string folder = NewFolder();
+		CTaskInfo task = new CTaskInfo();
+		task.strDomainName = "test.local";
+		task.strSavePath = folder;
+		task.mbFullVersion = true;
+		Program.CurrentTaskInfo = task;
+		ADChanges dumped = new ADChanges();
+		dumped.changes.Add(Change("test.local/Users/Frank", ChangeType.Modified, "department", "sales", "audit", false));
+		ADCRLib.RealTime.FileFunctions.ProcessReportDump(dumped, folder, "pass");
+		ReportCoordinator coordinator = new ReportCoordinator();
+		coordinator.taskInfo = task;
+		string attachment = string.Empty;
+		ADChanges adChanges = null, ecrChanges = null;
+		EllaVanLib.DataBase.GP.GPChanges gpChanges = null;
+
+		coordinator.GenerateReports(string.Empty, string.Empty, string.Empty, "test.local", false, string.Empty,
+			Path.Combine(folder, "pass") + ADCRLib.RealTime.FileFunctions.ReportDumpExtension, string.Empty, ref attachment, ref adChanges, ref gpChanges, ref ecrChanges);
+
+		HtmlReport report = (HtmlReport)typeof(ReportCoordinator).GetField("adReport", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(coordinator);
+		Assert.Contains("test.local/Users/Frank", report.Content);
+		Assert.True(report.Content.IndexOf("sales") < report.Content.IndexOf("audit"));
+		Directory.Delete(folder, true);
+	}
 }
