@@ -126,6 +126,10 @@ public static class Program
 			case "selection":
 				// The SelectionDialog example: two customizations, the choice printed.
 				return SelectionDialogExample.Run();
+			case "restore":
+				// The restore wizard: roll back directory changes between two snapshots.
+				Application.Run(CreateRestoreWizard());
+				return 0;
 			default:
 				Console.Error.WriteLine("Unknown argument: " + args[0]);
 				return 1;
@@ -191,5 +195,23 @@ public static class Program
 		else
 			coordinator.RunLicenseCheck(TaskArguments(argument));
 		return 0;
+	}
+
+	/// <summary>
+	/// The restore wizard with its pages in the order their navigation counts them
+	/// (NavigationTarget, WizardForm's Back): period, source and domain, building the list of
+	/// changes, the changes to roll back, rolling them back, summary.
+	/// </summary>
+	public static WizardForm CreateRestoreWizard()
+	{
+		return new WizardForm(new List<IPluginPage>
+		{
+			new DateRangeForm(),
+			new RestoreForm(),
+			new RestoreProgressPanel(),
+			new ADChangesForm(),
+			new SavingChangesPage(),
+			new SummaryPage()
+		});
 	}
 }
