@@ -1043,7 +1043,7 @@ internal sealed class ChangeReportGenerator
     {
         string productCode = Shared_Methods.GetProviderProductCode(eSessionProvider.spAdcr);
         string value = Shared_Methods.GetProviderRegistryValue(productCode, StringTable.bzt(638516920), StringTable.bzt(638452344));
-        bool enabled = Convert.ToInt32(value) == 1;
+        bool enabled = value == StringTable.bzt(638461191);
         return enabled;
     }
 
@@ -1051,7 +1051,7 @@ internal sealed class ChangeReportGenerator
     {
         string productCode = Shared_Methods.GetProviderProductCode(eSessionProvider.spAdcr);
         string value = Shared_Methods.GetProviderRegistryValue(productCode, StringTable.bzt(638516755), StringTable.bzt(638452344));
-        bool enabled = Convert.ToInt32(value) == 1;
+        bool enabled = value == StringTable.bzt(638461191);
         return enabled;
     }
 

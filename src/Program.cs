@@ -88,10 +88,19 @@ public static class Program
 		if (args.Length > 0 && CmdLineParser.GetTaskFile(args[0]) != null)
 		{
 			// ---- The scheduled task's command line (CmdLineParser.GenerateCmdLine): the collection run.
-			// It needs no display. ReportCoordinator.RunCollection(args), then CloseConnections, go here.
+			// It needs no display.
 			Trace.TraceInformation("Collection run for " + CmdLineParser.GetTaskFile(args[0]));
+			ReportCoordinator coordinator = new ReportCoordinator();
+			coordinator.RunCollection(TaskArguments(args[0]));
+			coordinator.CloseConnections();
 			return 0;
 		}
+
+		// ---- The licence modes need no display either: licensecheck mails the licence-status report
+		// of a task (the task argument, else the stored task); licensememory is the background run's
+		// licence check, which mails it when it is due.
+		if (args.Length > 0 && (args[0].ToLowerInvariant() == "licensecheck" || args[0].ToLowerInvariant() == "licensememory"))
+			return RunLicenseMode(args, args[0].ToLowerInvariant() == "licensememory");
 
 		Application.EnableVisualStyles();
 		Application.SetCompatibleTextRenderingDefault(false);
@@ -100,7 +109,7 @@ public static class Program
 		{
 			// The configuration dialog on the stored task (defaults on the first start).
 			CurrentTaskInfo = TaskInfoUpgradeManager.LoadCurrentTask();
-			// MainForm joins the build with ADChangeApplier: Application.Run(new MainForm(CurrentTaskInfo));
+			Application.Run(new MainForm(CurrentTaskInfo));
 			return 0;
 		}
 
@@ -111,9 +120,16 @@ public static class Program
 			case "policy":
 				// The group-policy wizard's pages on the task's domain in the Group Policy stand-in.
 				return PolicyWizardForm.Run(PolicyWizardForm.TaskDomain());
+			case "gpocompare":
+				// The GPO comparison: a new group-policy snapshot compared with the previous one.
+				return GpoChangesPage.Run();
 			case "selection":
 				// The SelectionDialog example: two customizations, the choice printed.
 				return SelectionDialogExample.Run();
+			case "restore":
+				// The restore wizard: roll back directory changes between two snapshots.
+				Application.Run(CreateRestoreWizard());
+				return 0;
 			default:
 				Console.Error.WriteLine("Unknown argument: " + args[0]);
 				return 1;
@@ -138,5 +154,64 @@ public static class Program
 		CTaskInfo taskInfo = GetTaskInfo(taskName);
 		taskInfo.strSavePath = taskInfo.StrCurrentSavePath;
 		return taskInfo;
+	}
+
+	/// <summary>The product the licence counts items for (the directory report's code).</summary>
+	public static string bus
+	{
+		get { return sessioninterfaces.Shared_Methods.GetProviderProductCode(sessioninterfaces.eSessionProvider.spAdcr); }
+	}
+
+	/// <summary>The collection argument of a task file, as ReportCoordinator reads it (switch, then path, unquoted).</summary>
+	static string[] TaskArguments(string argument)
+	{
+		return new string[] { CmdLineParser.TaskSwitch + CmdLineParser.GetTaskFile(argument) };
+	}
+
+	/// <summary>
+	/// The licence modes: the task is the second argument (a collection argument) or else the
+	/// stored task of the configuration dialog, which must have been saved.
+	/// </summary>
+	static int RunLicenseMode(string[] args, bool sharedMemory)
+	{
+		string argument;
+		if (args.Length > 1 && CmdLineParser.GetTaskFile(args[1]) != null)
+		{
+			argument = args[1];
+		}
+		else
+		{
+			string taskFile = TaskInfoXMLManager.GetTaskFilePath(TaskInfoUpgradeManager.LoadCurrentTask().strDomainName);
+			if (!System.IO.File.Exists(taskFile))
+			{
+				Console.Error.WriteLine("No saved task: save one in the configuration dialog first.");
+				return 1;
+			}
+			argument = CmdLineParser.TaskSwitch + taskFile;
+		}
+		ReportCoordinator coordinator = new ReportCoordinator();
+		if (sharedMemory)
+			coordinator.CheckLicenseAndSharedMemory(TaskArguments(argument));
+		else
+			coordinator.RunLicenseCheck(TaskArguments(argument));
+		return 0;
+	}
+
+	/// <summary>
+	/// The restore wizard with its pages in the order their navigation counts them
+	/// (NavigationTarget, WizardForm's Back): period, source and domain, building the list of
+	/// changes, the changes to roll back, rolling them back, summary.
+	/// </summary>
+	public static WizardForm CreateRestoreWizard()
+	{
+		return new WizardForm(new List<IPluginPage>
+		{
+			new DateRangeForm(),
+			new RestoreForm(),
+			new RestoreProgressPanel(),
+			new ADChangesForm(),
+			new SavingChangesPage(),
+			new SummaryPage()
+		});
 	}
 }

@@ -11,7 +11,7 @@ namespace EllaVanLib
 		BIF_STATUSTEXT = 0x0004,
 		BIF_EDITBOX = 0x0010,
 		BIF_NEWDIALOGSTYLE = 0x0040,
-		/// <summary>The new dialog style with its edit box.</summary>
+		/// <summary>The new dialog style with the edit box.</summary>
 		BIF_USENEWUI = BIF_NEWDIALOGSTYLE | BIF_EDITBOX
 	}
 
