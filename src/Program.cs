@@ -130,6 +130,23 @@ public static class Program
 				// The restore wizard: roll back directory changes between two snapshots.
 				Application.Run(CreateRestoreWizard());
 				return 0;
+			case "scheduler":
+				// The scheduler window on the stored task: domain, snapshot folder, months kept and
+				// account; OK creates or updates the job in the Task Scheduler stand-in (named for the
+				// task's domain while none is set up).
+				CurrentTaskInfo = TaskInfoUpgradeManager.LoadCurrentTask();
+				CurrentTaskInfo.strSavePath = CurrentTaskInfo.StrCurrentSavePath;
+				if (string.IsNullOrEmpty(EllaVanLib.TaskScheduler.CScheduledTaskMaster.GetJobName()))
+					EllaVanLib.TaskScheduler.CScheduledTaskMaster.SetJobName(string.Format(TaskNameSuffix, sessioninterfaces.Shared_Methods.ConvertNormalToEncodedManObjName(CurrentTaskInfo.strDomainName)));
+				Application.Run(new SchedulerForm(CurrentTaskInfo));
+				return 0;
+			case "compare":
+				// The snapshot comparison window on the stored tasks: Generate writes the report of two
+				// of a task's snapshots beside them.
+				SnapshotComparisonForm comparison = new SnapshotComparisonForm(TaskNames);
+				if (comparison.CanProceed)
+					Application.Run(comparison);
+				return 0;
 			default:
 				Console.Error.WriteLine("Unknown argument: " + args[0]);
 				return 1;
