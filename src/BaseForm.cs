@@ -10,6 +10,15 @@ public class BaseForm : UserControl, IPluginPage
 {
 	private WizardForm wizard = null;
 
+	/// <summary>
+	/// Pages scale with their font as the wizard around them does, so a page laid out for one
+	/// font keeps its place beside the wizard's logo under another.
+	/// </summary>
+	public BaseForm()
+	{
+		AutoScaleMode = AutoScaleMode.Font;
+	}
+
 	public event CancelEventHandler Entered;
 	public event NotificationHandler Leaving;
 	public event NotificationHandler Entering;

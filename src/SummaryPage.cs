@@ -42,6 +42,7 @@ public sealed class SummaryPage : BaseForm
 		resultsTextBox.ReadOnly = true;
 		resultsTextBox.ScrollBars = ScrollBars.Both;
 		resultsTextBox.Size = new Size(300, 232);
+		AutoScaleDimensions = new SizeF(6F, 13F);
 		Controls.Add(resultsTextBox);
 		Controls.Add(titleLabel);
 		Name = "SummaryPage";
