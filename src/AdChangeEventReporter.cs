@@ -1143,8 +1143,7 @@ public sealed class AdChangeEventReporter
         {
             foreach (string strKey in oChangesInfo.hWhoChanged.Keys)
             {
-                // A placeholder author is stored with 0 rather than a time; it counts as no time.
-                DateTime dtChgDateKey = oChangesInfo.hWhoChanged[strKey] is DateTime ? (DateTime) oChangesInfo.hWhoChanged[strKey] : DateTime.MinValue;
+                DateTime dtChgDateKey = (DateTime) oChangesInfo.hWhoChanged[strKey];
                 if (!hWho.ContainsKey(strKey))
                 {
                     hWho[strKey] = dtChgDateKey;

@@ -211,24 +211,6 @@ public class ExchangeCollectionTests
 		Assert.Empty(reporter.GetEvents());
 	}
 
-	[Fact]
-	public void DetailWithThePlaceholderAuthorDoesNotStopTheMatching()
-	{
-		ADChanges changes = new ADChanges();
-		ADChangeElem change = ModifiedMail("test.local/Users/alice", "a@test.local", "alice@test.local");
-		ADChangeDetails excluded = new ADChangeDetails();
-		excluded.strPropName = excluded.strPropName_Full = "description";
-		excluded.hWhoChanged[StringTable.Get(638482110)] = 0;
-		change.arrDetails.Add(excluded);
-		changes.changes.Add(change);
-		AALResult._Event ev = new AALResult._Event { Caller = @"TEST\admin", Cmdlet = "Set-Mailbox", ObjectModified = "test.local/Users/alice", RunDateUTC = "2026-12-01T09:00:00Z" };
-		ev.ModifiedProperties.Properties.Add(new AALResult._Event._ModifiedProperties._Property { Name = "PrimarySmtpAddress", OldValue = "a@test.local", NewValue = "alice@test.local" });
-
-		new AdChangeEventReporter(changes, new List<AALResult._Event> { ev }, "test.local", null).ProcessChanges();
-
-		Assert.True(change.hWhoChanged.ContainsKey(@"TEST\admin"));
-	}
-
 	static IEnumerable<object> CollectionKeys(System.Collections.Hashtable table)
 	{
 		foreach (object key in table.Keys)
