@@ -9,67 +9,15 @@ using EllaVanLib;
 using EllaVanLib.TaskScheduler;
 using Xunit;
 
-/// <summary>Tests of the stored task: they set the task folders for the process, so they run alone.</summary>
-[CollectionDefinition("TaskStore", DisableParallelization = true)]
-public class TaskStoreCollection
-{
-}
-
 /// <summary>
 /// The configuration dialog through its own code (needs a display). MainForm holds a named mutex
 /// for its lifetime and a second one exits the process, so one test makes the only MainForm.
 /// </summary>
-[Collection("TaskStore")]
-public class MainFormTests : IDisposable
+public class MainFormTests : TaskStoreTest
 {
-	readonly string dir = Path.Combine(Path.GetTempPath(), "mainform-" + Guid.NewGuid().ToString("N"));
-	readonly string registryKey = @"Software\SecurityTests\" + Guid.NewGuid().ToString("N");
-
-	public MainFormTests()
-	{
-		Environment.SetEnvironmentVariable(TaskInfoXMLManager.TaskFolderVariable, Path.Combine(dir, "tasks"));
-		Environment.SetEnvironmentVariable(ScheduledTasks.FolderVariable, Path.Combine(dir, "scheduler"));
-		Environment.SetEnvironmentVariable("SECURITY_REGISTRY_KEY", registryKey);
-	}
-
-	public void Dispose()
-	{
-		Environment.SetEnvironmentVariable(TaskInfoXMLManager.TaskFolderVariable, null);
-		Environment.SetEnvironmentVariable(ScheduledTasks.FolderVariable, null);
-		Environment.SetEnvironmentVariable("SECURITY_REGISTRY_KEY", null);
-		Microsoft.Win32.Registry.CurrentUser.DeleteSubKeyTree(registryKey, false);
-		if (Directory.Exists(dir))
-			Directory.Delete(dir, true);
-	}
-
 	static T Get<T>(MainForm form, string field)
 	{
 		return (T)typeof(MainForm).GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
-	}
-
-	/// <summary>Answers every dialog that opens over the form: notes a message box's text and closes it, gives the account.</summary>
-	static Timer AnswerDialogs(Form main, List<string> shown)
-	{
-		Timer timer = new Timer { Interval = 50 };
-		timer.Tick += delegate
-		{
-			foreach (Form dialog in new List<Form>(System.Linq.Enumerable.Cast<Form>(Application.OpenForms)))
-			{
-				if (dialog == main || !dialog.Visible || dialog.InvokeRequired)
-					continue;
-				CredentialForm account = dialog as CredentialForm;
-				if (account != null)
-				{
-					account.ctrlUserName.Text = @"TEST\runner";
-					account.ctrlPasswd.Text = "secret";
-				}
-				FieldInfo text = dialog.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance);
-				shown.Add(text != null ? (string)text.GetValue(dialog) : dialog.GetType().Name);
-				dialog.DialogResult = DialogResult.OK;
-			}
-		};
-		timer.Start();
-		return timer;
 	}
 
 	[Fact]

@@ -10,53 +10,12 @@ using EllaVanLib.TaskScheduler;
 using Xunit;
 
 /// <summary>The scheduler window and the snapshot comparison window through their own code (needs a display).</summary>
-[Collection("TaskStore")]
-public class SchedulerWindowsTests : IDisposable
+public class SchedulerWindowsTests : TaskStoreTest
 {
-	readonly string dir = Path.Combine(Path.GetTempPath(), "scheduler-" + Guid.NewGuid().ToString("N"));
-	readonly string registryKey = @"Software\SecurityTests\" + Guid.NewGuid().ToString("N");
-
-	public SchedulerWindowsTests()
-	{
-		Environment.SetEnvironmentVariable(TaskInfoXMLManager.TaskFolderVariable, Path.Combine(dir, "tasks"));
-		Environment.SetEnvironmentVariable(ScheduledTasks.FolderVariable, Path.Combine(dir, "scheduler"));
-		Environment.SetEnvironmentVariable("SECURITY_REGISTRY_KEY", registryKey);
-	}
-
-	public void Dispose()
+	public override void Dispose()
 	{
 		CScheduledTaskMaster.SetJobName(null);
-		Environment.SetEnvironmentVariable(TaskInfoXMLManager.TaskFolderVariable, null);
-		Environment.SetEnvironmentVariable(ScheduledTasks.FolderVariable, null);
-		Environment.SetEnvironmentVariable("SECURITY_REGISTRY_KEY", null);
-		Microsoft.Win32.Registry.CurrentUser.DeleteSubKeyTree(registryKey, false);
-		if (Directory.Exists(dir))
-			Directory.Delete(dir, true);
-	}
-
-	/// <summary>Closes each dialog over the window (not the progress window), noting a message box's text; gives the account.</summary>
-	static Timer AnswerDialogs(Form main, List<string> shown)
-	{
-		Timer timer = new Timer { Interval = 50 };
-		timer.Tick += delegate
-		{
-			foreach (Form dialog in new List<Form>(System.Linq.Enumerable.Cast<Form>(Application.OpenForms)))
-			{
-				if (dialog == main || dialog is ProgressBarF || !dialog.Visible || dialog.InvokeRequired)
-					continue;
-				CredentialForm account = dialog as CredentialForm;
-				if (account != null)
-				{
-					account.ctrlUserName.Text = @"TEST\runner";
-					account.ctrlPasswd.Text = "secret";
-				}
-				FieldInfo text = dialog.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance);
-				shown.Add(text != null ? (string)text.GetValue(dialog) : dialog.GetType().Name);
-				dialog.DialogResult = DialogResult.OK;
-			}
-		};
-		timer.Start();
-		return timer;
+		base.Dispose();
 	}
 
 	static void Click(Form form, string button)

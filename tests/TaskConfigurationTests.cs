@@ -6,29 +6,8 @@ using EllaVanLib.TaskScheduler;
 using Xunit;
 
 /// <summary>The stored task and the scheduled task's command line (tasks in a temporary folder).</summary>
-[Collection("TaskStore")]
-public class TaskConfigurationTests : IDisposable
+public class TaskConfigurationTests : TaskStoreTest
 {
-	readonly string dir = Path.Combine(Path.GetTempPath(), "tasks-" + Guid.NewGuid().ToString("N"));
-	readonly string registryKey = @"Software\SecurityTests\" + Guid.NewGuid().ToString("N");
-
-	public TaskConfigurationTests()
-	{
-		Environment.SetEnvironmentVariable(TaskInfoXMLManager.TaskFolderVariable, dir);
-		Environment.SetEnvironmentVariable(ScheduledTasks.FolderVariable, Path.Combine(dir, "scheduler"));
-		Environment.SetEnvironmentVariable("SECURITY_REGISTRY_KEY", registryKey);
-	}
-
-	public void Dispose()
-	{
-		Environment.SetEnvironmentVariable(TaskInfoXMLManager.TaskFolderVariable, null);
-		Environment.SetEnvironmentVariable(ScheduledTasks.FolderVariable, null);
-		Environment.SetEnvironmentVariable("SECURITY_REGISTRY_KEY", null);
-		Microsoft.Win32.Registry.CurrentUser.DeleteSubKeyTree(registryKey, false);
-		if (Directory.Exists(dir))
-			Directory.Delete(dir, true);
-	}
-
 	static CTaskInfo Task(string domain, string recipient)
 	{
 		CTaskInfo task = new CTaskInfo();
