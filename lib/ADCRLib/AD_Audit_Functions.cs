@@ -72,7 +72,8 @@ namespace ADCRLib
 							return true;
 					}
 					int comma = dn.IndexOf(',');
-					if (!recursive || comma < 0)
+					// The climb ends at the domain's root: its parents lie outside the domain.
+					if (!recursive || comma < 0 || string.Equals(dn, EllaVanLib.AD_Utils.GetDomainDN(domain), StringComparison.OrdinalIgnoreCase))
 						return false;
 					dn = dn.Substring(comma + 1);
 				}
