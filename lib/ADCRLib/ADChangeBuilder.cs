@@ -5,7 +5,6 @@ using System.Diagnostics;
 using System.DirectoryServices;
 using System.IO;
 using System.Security.Principal;
-using System.Text;
 using ADCRLib.Filter;
 using EllaVanLib;
 using EllaVanLib.DataBase;
@@ -316,7 +315,8 @@ namespace ADCRLib
 			return when.Length > 0 ? when : item.GetValue("modifytimestamp");
 		}
 
-		static string SidText(string base64)
+		/// <summary>objectSid as the snapshot keeps it (base64 of the binary SID) as S-1-… text; a value that is no SID is returned as it is.</summary>
+		internal static string SidText(string base64)
 		{
 			if (string.IsNullOrEmpty(base64))
 				return string.Empty;
@@ -427,7 +427,7 @@ namespace ADCRLib
 				// The path's last name is searched for, and the object whose path matches is taken.
 				string path = change.strObjectPath_New;
 				int slash = path.LastIndexOf('/');
-				string name = EscapeFilterValue(path.Substring(slash + 1).Replace("\\/", "/"));
+				string name = LDAPOperations.LDAPQueries.EscapeFilterValue(path.Substring(slash + 1).Replace("\\/", "/"));
 				using (DirectoryEntry root = AD_Utils.GetDomainEntry(taskInfo.strDomainName, null))
 				using (DirectorySearcher searcher = new DirectorySearcher(root, "(|(cn=" + name + ")(ou=" + name + ")(name=" + name + ")(dc=" + name + "))"))
 				{
@@ -447,19 +447,6 @@ namespace ADCRLib
 				Trace.TraceWarning("Class of {0} not read: {1}", change.strObjectPath_New, e.Message);
 				return string.Empty;
 			}
-		}
-
-		static string EscapeFilterValue(string value)
-		{
-			StringBuilder text = new StringBuilder();
-			foreach (char c in value)
-			{
-				if (c == '*' || c == '(' || c == ')' || c == '\\' || c == '\0')
-					text.AppendFormat("\\{0:x2}", (int)c);
-				else
-					text.Append(c);
-			}
-			return text.ToString();
 		}
 
 		/// <summary>ProcessPropNames then works from the changes alone and never reads the directory.</summary>

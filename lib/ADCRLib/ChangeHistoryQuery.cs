@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Diagnostics;
-using System.Security.Principal;
 using EllaVanLib.DataBase;
 using EllaVanLib.DataBase.AD;
 using EllaVanLib.NameTranslate;
@@ -69,7 +68,7 @@ namespace ADCRLib
 					element.strObjectPath_New = element.strObjectPath;
 					element.strObjectGuid = item.Guid;
 					element.strObjectType = item.ObjectClass;
-					element.ObjectSid = SidText(item.GetValue("objectsid"));
+					element.ObjectSid = ADChangeBuilder.SidText(item.GetValue("objectsid"));
 					element.WhenChanged = item.GetValue("whenchanged");
 					element.ctChangeType = ChangeType.NoData;
 					result.Add(element);
@@ -126,7 +125,7 @@ namespace ADCRLib
 					element.strObjectPath_New = element.strObjectPath;
 					element.strObjectGuid = item.Guid;
 					element.strObjectType = item.ObjectClass;
-					element.ObjectSid = SidText(item.GetValue("objectsid"));
+					element.ObjectSid = ADChangeBuilder.SidText(item.GetValue("objectsid"));
 					element.WhenChanged = item.GetValue("whenchanged");
 					element.ctChangeType = ChangeType.Deleted;
 					element.m_RepHeader.configurationDN = snapshot.ConfigurationDN;
@@ -140,21 +139,6 @@ namespace ADCRLib
 					break;
 			}
 			return result;
-		}
-
-		/// <summary>objectSid as the snapshot keeps it (base64 of the binary SID, or already S-1-…) as S-1-… text.</summary>
-		private static string SidText(string value)
-		{
-			if (string.IsNullOrEmpty(value) || value.StartsWith("S-", StringComparison.OrdinalIgnoreCase))
-				return value;
-			try
-			{
-				return new SecurityIdentifier(Convert.FromBase64String(value), 0).Value;
-			}
-			catch (Exception)
-			{
-				return value;
-			}
 		}
 	}
 }

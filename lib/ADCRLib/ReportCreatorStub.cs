@@ -16,19 +16,16 @@ namespace ADCRLib
 
 		private readonly Hashtable omitTypes;
 		private readonly Hashtable omitObjects;
-		private readonly string domainName;
 
 		public ReportCreatorStub(Hashtable omitTypes, Hashtable omitObjects)
 		{
 			this.omitTypes = omitTypes ?? new Hashtable();
 			this.omitObjects = omitObjects ?? new Hashtable();
-			domainName = string.Empty;
 		}
 
 		public ReportCreatorStub(string domainName)
 			: this(null, null)
 		{
-			this.domainName = domainName ?? string.Empty;
 		}
 
 		/// <summary>

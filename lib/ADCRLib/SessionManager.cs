@@ -21,11 +21,6 @@ namespace ADCRLib
 			historyFile = Path.Combine(Path.Combine(savePath ?? string.Empty, domainName ?? string.Empty), "sessions_" + provider.ToString() + ".xml");
 		}
 
-		public string HistoryFile
-		{
-			get { return historyFile; }
-		}
-
 		/// <summary>All stored sessions, oldest first; none when no history exists yet.</summary>
 		public List<one_session> LoadSessions()
 		{

@@ -37,7 +37,7 @@ namespace ADCRLib.LDAPOperations
 			return guids;
 		}
 
-		private static string EscapeFilterValue(string value)
+		internal static string EscapeFilterValue(string value)
 		{
 			StringBuilder result = new StringBuilder();
 			foreach (char c in value)

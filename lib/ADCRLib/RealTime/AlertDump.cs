@@ -94,14 +94,14 @@ namespace ADCRLib.RealTime.AlertDump
 					known.Remove(key);
 				else
 					known[key] = values;
-				if (change.ctChangeType != ChangeType.Modified || HasRealChange(change, container))
+				if (change.ctChangeType != ChangeType.Modified || HasRealChange(change))
 					changes.changes.Add(change);
 			}
 			changes.Refresh();
 			Save(known);
 		}
 
-		private static bool HasRealChange(ADChangeElem change, ObjPropsToContainer container)
+		private static bool HasRealChange(ADChangeElem change)
 		{
 			foreach (ADChangeDetails detail in change.arrDetails)
 			{

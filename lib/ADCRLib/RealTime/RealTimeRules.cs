@@ -52,8 +52,6 @@ namespace ADCRLib.RealTime
 	/// <summary>Mails, per enabled rule, the changes the rule matches to the rule's recipients.</summary>
 	public class RulesMatchingManager
 	{
-		public int MailsSent;
-
 		public void ProcessRules(ADChanges changes, string folder, string[] enabledRules, CTaskInfo taskInfo, string header, string footer)
 		{
 			foreach (string name in enabledRules)
@@ -100,7 +98,6 @@ namespace ADCRLib.RealTime
 					message.IsBodyHtml = true;
 					message.Body = body.ToString();
 					new MessageMailer().SendMail(taskInfo, message);
-					MailsSent++;
 				}
 			}
 		}

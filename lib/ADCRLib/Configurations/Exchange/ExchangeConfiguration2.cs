@@ -37,14 +37,5 @@ namespace ADCRLib.Configurations.Exchange
 			servers.RemoveAll(delegate(ServerCatalog server) { return !filter.Accept(server); });
 			return servers;
 		}
-
-		/// <summary>Forgets the lists read so far, so the next call reads them again.</summary>
-		public void Reset()
-		{
-			lock (this.forests)
-			{
-				this.forests.Clear();
-			}
-		}
 	}
 }
