@@ -57,7 +57,7 @@ namespace EllaVanLib
 		/// <summary>
 		/// The forest root domain's distinguished name: from RootDSE (rootDomainNamingContext, else
 		/// defaultNamingContext, else the first naming context), else made from the DNS name, so
-		/// "test.local" gives "DC=test,DC=local".
+		/// "test.local" gives "dc=test,dc=local".
 		/// </summary>
 		public static string GetRootDomainDName(string domainName)
 		{
@@ -67,7 +67,7 @@ namespace EllaVanLib
 			if (dn.Length == 0)
 				dn = GetRootDSEPropertyStringValue(domainName, "namingContexts");
 			if (dn.Length == 0)
-				dn = DomainToDN(domainName);
+				dn = AD_Utils.GetDomainDN(domainName);
 			return dn;
 		}
 
@@ -75,21 +75,6 @@ namespace EllaVanLib
 		public static string GetRootDomainCName(string domainName)
 		{
 			return DNToDomain(GetRootDomainDName(domainName));
-		}
-
-		/// <summary>"test.local" as "DC=test,DC=local"; an empty name gives an empty text.</summary>
-		internal static string DomainToDN(string domainName)
-		{
-			if (string.IsNullOrEmpty(domainName))
-				return string.Empty;
-			string host = domainName;
-			int port = host.IndexOf(':');
-			if (port >= 0)
-				host = host.Substring(0, port);
-			List<string> parts = new List<string>();
-			foreach (string label in host.Split(new char[] { '.' }, StringSplitOptions.RemoveEmptyEntries))
-				parts.Add("DC=" + label);
-			return string.Join(",", parts.ToArray());
 		}
 
 		/// <summary>The DC parts of a distinguished name as a DNS name: "OU=x,DC=test,DC=local" gives "test.local".</summary>
@@ -162,7 +147,7 @@ namespace EllaVanLib
 			if (dn.Length == 0)
 				dn = GetRootDSEPropertyStringValue(host, "namingContexts");
 			if (dn.Length == 0)
-				dn = DomainToDN(domainName);
+				dn = AD_Utils.GetDomainDN(domainName);
 			return "LDAP://" + host + (dn.Length > 0 ? "/" + dn : string.Empty);
 		}
 
@@ -354,7 +339,7 @@ namespace EllaVanLib
 			return (equals >= 0 ? first.Substring(equals + 1) : first).Replace("\\", string.Empty);
 		}
 
-		static string EscapeFilter(string value)
+		internal static string EscapeFilter(string value)
 		{
 			StringBuilder escaped = new StringBuilder();
 			foreach (char c in value ?? string.Empty)
@@ -575,7 +560,7 @@ namespace EllaVanLib
 				return GetNameBySID(sidText.Trim(), domainName);
 			if (DomainRelativeAliases.Contains(code))
 			{
-				string netbios = DNToDomain(DomainToDN(domainName)).Split('.')[0].ToUpperInvariant();
+				string netbios = DNToDomain(AD_Utils.GetDomainDN(domainName)).Split('.')[0].ToUpperInvariant();
 				if (netbios.Length > 0)
 					alias = netbios + "\\" + alias;
 			}

@@ -93,7 +93,7 @@ namespace EllaVanLib
 		}
 
 		/// <summary>The RDNs of a DN, split at the commas that are not escaped.</summary>
-		static List<string> SplitDN(string dn)
+		internal static List<string> SplitDN(string dn)
 		{
 			List<string> parts = new List<string>();
 			if (string.IsNullOrEmpty(dn))

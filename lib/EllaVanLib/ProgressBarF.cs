@@ -114,7 +114,7 @@ namespace EllaVanLib
 		}
 	
 
-		/// <summary>Title of the run the window shows (ShowTitle adds the step to it).</summary>
+		/// <summary>Title of the run; callers add the step to it and show it with ShowTitle.</summary>
 		public string title = string.Empty;
 		/// <summary>Runs without dialogs put their progress (percent) into this shared-memory variable.</summary>
 		public string pbar_Export_Data_Variable_Name = string.Empty;

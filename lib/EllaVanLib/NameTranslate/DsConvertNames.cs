@@ -27,60 +27,11 @@ namespace EllaVanLib.NameTranslate
 		/// </summary>
 		public string ConvertDistinguishedToCanonical(string distinguishedName)
 		{
-			List<string> dcs = new List<string>();
-			List<string> names = new List<string>();
-			foreach (string part in SplitParts(distinguishedName))
-			{
-				int eq = part.IndexOf('=');
-				if (eq <= 0)
-					throw new ArgumentException("Not a distinguished name: " + distinguishedName);
-				string type = part.Substring(0, eq).Trim();
-				string value = Unescape(part.Substring(eq + 1).Trim());
-				if (type.Equals("DC", StringComparison.OrdinalIgnoreCase))
-					dcs.Add(value);
-				else
-					names.Add(value.Replace("/", "\\/"));
-			}
-			StringBuilder result = new StringBuilder(dcs.Count > 0 ? string.Join(".", dcs.ToArray()) : m_domain);
-			for (int i = names.Count - 1; i >= 0; i--)
-				result.Append('/').Append(names[i]);
-			return result.ToString();
-		}
-
-		private static List<string> SplitParts(string dn)
-		{
-			List<string> parts = new List<string>();
-			StringBuilder current = new StringBuilder();
-			for (int i = 0; i < dn.Length; i++)
-			{
-				char c = dn[i];
-				if (c == '\\' && i + 1 < dn.Length)
-				{
-					current.Append(c).Append(dn[++i]);
-					continue;
-				}
-				if (c == ',')
-				{
-					parts.Add(current.ToString());
-					current.Length = 0;
-					continue;
-				}
-				current.Append(c);
-			}
-			parts.Add(current.ToString());
-			return parts;
-		}
-
-		private static string Unescape(string value)
-		{
-			StringBuilder result = new StringBuilder();
-			for (int i = 0; i < value.Length; i++)
-			{
-				if (value[i] == '\\' && i + 1 < value.Length)
-					i++;
-				result.Append(value[i]);
-			}
-			return result.ToString();
+			List<string> parts = AD_Utils.SplitDN(distinguishedName);
+			if (parts.Count == 0 || parts.Exists(part => part.IndexOf('=') <= 0))
+				throw new ArgumentException("Not a distinguished name: " + distinguishedName);
+			string path = AD_Utils.DNToObjectPath(distinguishedName, null);
+			return path.StartsWith("/") ? m_domain + path : path;
 		}
 
 		/// <summary>
@@ -97,7 +48,7 @@ namespace EllaVanLib.NameTranslate
 				string dn = root.Path.Substring(root.Path.LastIndexOf('/') + 1);
 				for (int i = 1; i < parts.Count; i++)
 				{
-					string name = EscapeFilter(parts[i]);
+					string name = ADChangeSecure.EscapeFilter(parts[i]);
 					using (System.DirectoryServices.DirectoryEntry level = AD_Utils.GetDomainEntry(domain, dn))
 					using (System.DirectoryServices.DirectorySearcher searcher = new System.DirectoryServices.DirectorySearcher(level, "(|(ou=" + name + ")(cn=" + name + "))", new string[] { "ou", "cn" }, System.DirectoryServices.SearchScope.OneLevel))
 					{
@@ -160,11 +111,6 @@ namespace EllaVanLib.NameTranslate
 			if (parts[0].Length == 0)
 				parts[0] = m_domain;
 			return parts;
-		}
-
-		private static string EscapeFilter(string value)
-		{
-			return value.Replace("\\", "\\5c").Replace("*", "\\2a").Replace("(", "\\28").Replace(")", "\\29");
 		}
 	}
 }

@@ -160,26 +160,7 @@ namespace EllaVanLib.DataBase.AD
 		static List<string> ToServerList(object value)
 		{
 			List<string> servers = new List<string>();
-			if (value == null)
-				return servers;
-			string single = value as string;
-			if (single != null)
-			{
-				if (single.Length > 0)
-					servers.Add(single);
-				return servers;
-			}
-			IEnumerable many = value as IEnumerable;
-			if (many == null)
-			{
-				servers.Add(value.ToString());
-				return servers;
-			}
-			foreach (object server in many)
-			{
-				if (server != null && server.ToString().Length > 0 && !servers.Contains(server.ToString()))
-					servers.Add(server.ToString());
-			}
+			ADChanges.CollectServers(value, servers);
 			return servers;
 		}
 	}
