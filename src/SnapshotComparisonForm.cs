@@ -354,6 +354,7 @@ public sealed class SnapshotComparisonForm : Form
 		this.websiteLabel.Size = new Size(195, 13);
 		this.websiteLabel.TabIndex = 37;
 		this.websiteLabel.Text = StringTable.Get(638456584);
+		this.generateButton.DialogResult = DialogResult.Cancel;
 		this.generateButton.Location = new Point(268, 162);
 		this.generateButton.Name = StringTable.Get(638456128);
 		this.generateButton.Size = new Size(75, 23);
@@ -422,6 +423,7 @@ public sealed class SnapshotComparisonForm : Form
 				}
 			}
 		};
+		this.configureDatabaseButton.DialogResult = DialogResult.Cancel;
 		this.configureDatabaseButton.Location = new Point(268, 133);
 		this.configureDatabaseButton.Name = StringTable.Get(638467093);
 		this.configureDatabaseButton.Size = new Size(75, 23);
