@@ -149,9 +149,6 @@ namespace ADCRLib
 		public const string RootElement = "ADSnapshot";
 
 		public string Domain = string.Empty;
-		public string Server = string.Empty;
-		public DateTime Time = DateTime.MinValue;
-		public string DomainDN = string.Empty;
 		public string ConfigurationDN = string.Empty;
 		public string SchemaDN = string.Empty;
 		/// <summary>Key to object.</summary>
@@ -172,11 +169,6 @@ namespace ADCRLib
 				if (reader.NodeType != XmlNodeType.Element || reader.Name != RootElement)
 					throw new InvalidDataException("Not a snapshot file: '" + path + "'");
 				file.Domain = reader.GetAttribute("domain") ?? string.Empty;
-				file.Server = reader.GetAttribute("server") ?? string.Empty;
-				string time = reader.GetAttribute("time");
-				if (!string.IsNullOrEmpty(time))
-					file.Time = DateTime.Parse(time, CultureInfo.InvariantCulture, DateTimeStyles.AdjustToUniversal | DateTimeStyles.AssumeUniversal);
-				file.DomainDN = reader.GetAttribute("domainDN") ?? string.Empty;
 				file.ConfigurationDN = reader.GetAttribute("configurationDN") ?? string.Empty;
 				file.SchemaDN = reader.GetAttribute("schemaDN") ?? string.Empty;
 				if (reader.IsEmptyElement)
