@@ -35,11 +35,9 @@ public sealed class GpoWizardSettings
 	public const string SettingsFile = "gpo-comparison.ini";
 
 	private readonly string dataPath;
-	private bool loadSnapshot;
-	private bool compareSnapshot = true;
-	private string currentSnapshotName = string.Empty;
-	private string previousSnapshotName = string.Empty;
-	private ChangeType changeType = ChangeType.Computer;
+	private readonly bool loadSnapshot = false;
+	private readonly bool compareSnapshot = true;
+	private readonly ChangeType changeType = ChangeType.Computer;
 	private readonly List<string> outMessages = new List<string>();
 	private ArrayList changes = new ArrayList();
 	private bool saveIsSuccessful = true;
@@ -53,33 +51,24 @@ public sealed class GpoWizardSettings
 	}
 
 	public bool IsLoadSnapshot() { return loadSnapshot; }
-	public void SetLoadSnapshot(bool value) { loadSnapshot = value; }
 	public bool IsCompareSnapshot() { return compareSnapshot; }
-	public void SetCompareSnapshot(bool value) { compareSnapshot = value; }
 
 	/// <summary>The folder the snapshots are exported to.</summary>
 	public string GetExportedData() { return dataPath; }
 
-	/// <summary>The snapshot (its folder) compared when no new one is taken: the one set, else the newest.</summary>
+	/// <summary>The snapshot (its folder) compared when no new one is taken: the newest.</summary>
 	public string GetCurrentSnapshotName()
 	{
-		if (!string.IsNullOrEmpty(currentSnapshotName))
-			return currentSnapshotName;
 		List<string> names = GPSnapshot.GetSnapshotNames(dataPath);
 		return names.Count > 0 ? Path.Combine(dataPath, names[names.Count - 1]) : string.Empty;
 	}
 
-	public void SetCurrentSnapshotName(string value) { currentSnapshotName = value; }
-
 	/// <summary>
-	/// The base of the comparison (its folder): the one set, else the snapshot before the newest (a
-	/// new one was just taken) or before the current one (an existing one is compared); empty when
-	/// there is none.
+	/// The base of the comparison (its folder): the snapshot before the newest (a new one was just
+	/// taken) or before the current one (an existing one is compared); empty when there is none.
 	/// </summary>
 	public string GetPreviousSnapshotName()
 	{
-		if (!string.IsNullOrEmpty(previousSnapshotName))
-			return previousSnapshotName;
 		string name;
 		if (IsLoadSnapshot() || IsCompareSnapshot())
 		{
@@ -91,10 +80,7 @@ public sealed class GpoWizardSettings
 		return name.Length > 0 ? Path.Combine(dataPath, name) : string.Empty;
 	}
 
-	public void SetPreviousSnapshotName(string value) { previousSnapshotName = value; }
-
 	public ChangeType GetChangeType() { return changeType; }
-	public void SetChangeType(ChangeType value) { changeType = value; }
 
 	public List<string> GetOutMessages() { return outMessages; }
 
@@ -102,7 +88,6 @@ public sealed class GpoWizardSettings
 	public ArrayList GetChanges() { return changes; }
 	public void SetChanges(ArrayList value) { changes = value ?? new ArrayList(); }
 
-	public bool IsSaveSuccessful() { return saveIsSuccessful; }
 	public void SetSaveIsSuccessful(bool value) { saveIsSuccessful = value; }
 	public Stage GetApplicationStage() { return stage; }
 	public void SetApplicationStage(Stage value) { stage = value; }

@@ -39,7 +39,6 @@ public sealed class PolicyWizardForm : Form
 
 	public PolicyWizardData GetData() { return data; }
 	public BaseForm2 GetCurrentPage() { return current; }
-	public IList<BaseForm2> GetPages() { return pages.AsReadOnly(); }
 
 	private void AddPage(BaseForm2 page, string step, PageId? id)
 	{

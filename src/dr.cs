@@ -5,7 +5,6 @@
 public class dr : BaseForm3
 {
 	private GpoWizardSettings settings;
-	private WizardState wizardState = WizardState.None;
 
 	/// <summary>The GPO comparison's settings and state (GpoComparisonProgressForm).</summary>
 	public GpoWizardSettings GetSettings()
@@ -18,15 +17,9 @@ public class dr : BaseForm3
 		settings = value;
 	}
 
-	public WizardState GetWizardState()
-	{
-		return wizardState;
-	}
-
 	/// <summary>Sets what the page waits for, and the wizard's buttons after it (when the page is in a wizard).</summary>
 	public void SetWizardState(WizardState state)
 	{
-		wizardState = state;
 		if (GetWizard() != null)
 			SetButtons(state == WizardState.PreProcessGPO_wait ? ButtonFlags.PreviousEnabled : ButtonFlags.Cancel);
 	}

@@ -128,12 +128,10 @@ namespace ADCRLib.EllaVanSCOMLog
 	public class SCOMEventWriterWrapperFactory
 	{
 		private readonly string domainName;
-		private readonly List<EllaVanError> errors;
 
 		public SCOMEventWriterWrapperFactory(string domainName, List<EllaVanError> errors)
 		{
 			this.domainName = domainName;
-			this.errors = errors;
 		}
 
 		public ADCRLib.EllaVanLog.ISCOMEventWriterWrapper CreateEventWriter(string source)

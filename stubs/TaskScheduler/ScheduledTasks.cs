@@ -32,16 +32,6 @@ namespace EllaVanLib.TaskScheduler
 			return Path.Combine(GetFolder(), Uri.EscapeDataString(name) + TaskFileExtension);
 		}
 
-		/// <summary>The names of the stored tasks.</summary>
-		public string[] GetTaskList()
-		{
-			List<string> names = new List<string>();
-			foreach (string file in Directory.GetFiles(GetFolder(), "*" + TaskFileExtension))
-				names.Add(Uri.UnescapeDataString(Path.GetFileNameWithoutExtension(file)));
-			names.Sort(StringComparer.OrdinalIgnoreCase);
-			return names.ToArray();
-		}
-
 		/// <summary>A stored task; null when there is none of that name.</summary>
 		public Task OpenTask(string name)
 		{
@@ -83,7 +73,6 @@ namespace EllaVanLib.TaskScheduler
 		public string ApplicationName = string.Empty;
 		public string Parameters = string.Empty;
 		public string WorkingDirectory = string.Empty;
-		public string Comment = string.Empty;
 		public string AccountName = string.Empty;
 		/// <summary>A disabled task is kept but its triggers do not start it.</summary>
 		public bool Enabled = true;
