@@ -63,15 +63,7 @@ namespace ADCRLib
 					if (seen.ContainsKey(item.Key))
 						continue;
 					seen[item.Key] = true;
-					ADChangeElem element = new ADChangeElem();
-					element.strObjectPath = names.ConvertDistinguishedToCanonical(item.DN);
-					element.strObjectPath_New = element.strObjectPath;
-					element.strObjectGuid = item.Guid;
-					element.strObjectType = item.ObjectClass;
-					element.ObjectSid = ADChangeBuilder.SidText(item.GetValue("objectsid"));
-					element.WhenChanged = item.GetValue("whenchanged");
-					element.ctChangeType = ChangeType.NoData;
-					result.Add(element);
+					result.Add(NewElement(item, names, ChangeType.NoData));
 				}
 			}
 			return result;
@@ -120,14 +112,7 @@ namespace ADCRLib
 					seen[item.Key] = true;
 					if (present.ContainsKey(item.DN))
 						continue;
-					ADChangeElem element = new ADChangeElem();
-					element.strObjectPath = names.ConvertDistinguishedToCanonical(item.DN);
-					element.strObjectPath_New = element.strObjectPath;
-					element.strObjectGuid = item.Guid;
-					element.strObjectType = item.ObjectClass;
-					element.ObjectSid = ADChangeBuilder.SidText(item.GetValue("objectsid"));
-					element.WhenChanged = item.GetValue("whenchanged");
-					element.ctChangeType = ChangeType.Deleted;
+					ADChangeElem element = NewElement(item, names, ChangeType.Deleted);
 					element.m_RepHeader.configurationDN = snapshot.ConfigurationDN;
 					element.m_RepHeader.schemaDN = snapshot.SchemaDN;
 					element.htRWObjProps["distinguishedName"] = new ADProp("distinguishedName", item.DN);
@@ -139,6 +124,20 @@ namespace ADCRLib
 					break;
 			}
 			return result;
+		}
+
+		/// <summary>A change element of the given kind for a snapshot object: its canonical path, GUID, class, SID and whenChanged.</summary>
+		private static ADChangeElem NewElement(SnapshotObject item, DsConvertNames names, ChangeType kind)
+		{
+			ADChangeElem element = new ADChangeElem();
+			element.strObjectPath = names.ConvertDistinguishedToCanonical(item.DN);
+			element.strObjectPath_New = element.strObjectPath;
+			element.strObjectGuid = item.Guid;
+			element.strObjectType = item.ObjectClass;
+			element.ObjectSid = ADChangeBuilder.SidText(item.GetValue("objectsid"));
+			element.WhenChanged = item.GetValue("whenchanged");
+			element.ctChangeType = kind;
+			return element;
 		}
 	}
 }
