@@ -114,7 +114,7 @@ namespace EllaVanLib
 		}
 
 		/// <summary>An RDN value with its DN escapes ("\,", "\2C") undone.</summary>
-		static string UnescapeDNValue(string value)
+		internal static string UnescapeDNValue(string value)
 		{
 			StringBuilder text = new StringBuilder();
 			for (int i = 0; i < value.Length; i++)
@@ -230,14 +230,7 @@ namespace EllaVanLib
 			if (string.IsNullOrEmpty(domain) || domain.Trim().Length == 0)
 				throw new ArgumentException("No domain name given.", "domain");
 			string dn = domain.IndexOf('=') >= 0 ? domain.Trim() : DomainNameToDN(domain.Trim());
-			List<string> dcs = new List<string>();
-			foreach (string part in dn.Split(','))
-			{
-				string[] pair = part.Split(new char[] { '=' }, 2);
-				if (pair.Length == 2 && pair[0].Trim().Equals("dc", StringComparison.OrdinalIgnoreCase))
-					dcs.Add(pair[1].Trim());
-			}
-			string dns = string.Join(".", dcs.ToArray()).ToLowerInvariant();
+			string dns = ADChangeSecure.DNToDomain(dn).ToLowerInvariant();
 			using (DirectoryEntry root = GetDomainEntry(dns, dn))
 			using (DirectorySearcher searcher = new DirectorySearcher(root, "(objectClass=*)", new string[] { "objectClass" }, SearchScope.Base))
 			{

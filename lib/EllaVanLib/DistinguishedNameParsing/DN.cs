@@ -28,44 +28,18 @@ namespace EllaVanLib.DistinguishedNameParsing
 		/// </summary>
 		public DN(string distinguishedName)
 		{
-			StringBuilder type = new StringBuilder();
-			StringBuilder value = new StringBuilder();
-			bool inValue = false;
-			for (int i = 0; i < distinguishedName.Length; i++)
+			foreach (string rdn in AD_Utils.SplitDN(distinguishedName))
 			{
-				char c = distinguishedName[i];
-				if (c == '\\' && i + 1 < distinguishedName.Length)
-				{
-					(inValue ? value : type).Append(distinguishedName[++i]);
-				}
-				else if (c == '=' && !inValue)
-				{
-					inValue = true;
-				}
-				else if (c == ',')
-				{
-					Add(type, value);
-					inValue = false;
-				}
-				else
-				{
-					(inValue ? value : type).Append(c);
-				}
+				int eq = rdn.IndexOf('=');
+				string type = eq < 0 ? rdn : rdn.Substring(0, eq).Trim();
+				if (type.Length > 0)
+					components.Add(new KeyValuePair<string, string>(type, eq < 0 ? string.Empty : AD_Utils.UnescapeDNValue(rdn.Substring(eq + 1).Trim())));
 			}
-			Add(type, value);
 		}
 
 		private DN(List<KeyValuePair<string, string>> parts)
 		{
 			components = parts;
-		}
-
-		private void Add(StringBuilder type, StringBuilder value)
-		{
-			if (type.ToString().Trim().Length > 0)
-				components.Add(new KeyValuePair<string, string>(type.ToString().Trim(), value.ToString().Trim()));
-			type.Length = 0;
-			value.Length = 0;
 		}
 
 		/// <summary>The name of the container: all components but the first.</summary>
