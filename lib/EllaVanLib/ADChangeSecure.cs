@@ -321,22 +321,10 @@ namespace EllaVanLib
 		/// <summary>The value of the first part of a distinguished name: "CN=Admins,OU=x" gives "Admins".</summary>
 		static string CommonName(string dn)
 		{
-			string first = dn;
-			for (int i = 0; i < dn.Length; i++)
-			{
-				if (dn[i] == '\\')
-				{
-					i++;
-					continue;
-				}
-				if (dn[i] == ',')
-				{
-					first = dn.Substring(0, i);
-					break;
-				}
-			}
+			List<string> parts = AD_Utils.SplitDN(dn);
+			string first = parts.Count > 0 ? parts[0] : string.Empty;
 			int equals = first.IndexOf('=');
-			return (equals >= 0 ? first.Substring(equals + 1) : first).Replace("\\", string.Empty);
+			return AD_Utils.UnescapeDNValue(equals >= 0 ? first.Substring(equals + 1).Trim() : first);
 		}
 
 		internal static string EscapeFilter(string value)
