@@ -11,10 +11,7 @@ namespace ADCR2ConsoleSynchronization
 	{
 		public static string GetFolder()
 		{
-			string root = Environment.GetEnvironmentVariable("SECURITY_STUBS_DIR");
-			if (string.IsNullOrEmpty(root))
-				root = Path.Combine(Path.GetTempPath(), "security-stubs");
-			string folder = Path.Combine(root, "console");
+			string folder = Stubs.StandInData.Folder("console");
 			Directory.CreateDirectory(folder);
 			return folder;
 		}

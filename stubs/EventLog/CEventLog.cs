@@ -23,13 +23,7 @@ namespace EllaVanLib
 		/// <summary>The log file the events go to.</summary>
 		public static string LogFile
 		{
-			get
-			{
-				string root = Environment.GetEnvironmentVariable("SECURITY_STUBS_DIR");
-				if (string.IsNullOrEmpty(root))
-					root = Path.Combine(Path.GetTempPath(), "security-stubs");
-				return Path.Combine(Path.Combine(root, "eventlog"), "Application.log");
-			}
+			get { return Path.Combine(Stubs.StandInData.Folder("eventlog"), "Application.log"); }
 		}
 
 		/// <summary>Writes one event; a log that cannot be written loses the event, never the run.</summary>

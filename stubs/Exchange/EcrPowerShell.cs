@@ -30,8 +30,7 @@ namespace ADCRLib.Exchange2010
 				if (standInFolder == null)
 				{
 					string configured = ConfigurationManager.AppSettings["ExchangeShellFolder"];
-					string stubs = Environment.GetEnvironmentVariable("SECURITY_STUBS_DIR");
-					standInFolder = !string.IsNullOrEmpty(configured) ? configured : Path.Combine(string.IsNullOrEmpty(stubs) ? "/tmp/security-stubs" : stubs, "exchange");
+					standInFolder = !string.IsNullOrEmpty(configured) ? configured : Stubs.StandInData.Folder("exchange");
 				}
 				return standInFolder;
 			}

@@ -62,10 +62,7 @@ namespace Stubs.GroupPolicy
 				catch (ConfigurationErrorsException) { }
 				if (!string.IsNullOrEmpty(configured))
 					return configured;
-				string run = Environment.GetEnvironmentVariable("SECURITY_STUBS_DIR");
-				if (string.IsNullOrEmpty(run))
-					run = Path.Combine(Path.GetTempPath(), "security-stubs");
-				return Path.Combine(run, "gpo");
+				return StandInData.Folder("gpo");
 			}
 		}
 

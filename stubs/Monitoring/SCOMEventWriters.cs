@@ -40,13 +40,7 @@ namespace ADCRLib.EllaVanSCOMLog
 	{
 		public static string Folder
 		{
-			get
-			{
-				string root = Environment.GetEnvironmentVariable("SECURITY_STUBS_DIR");
-				if (string.IsNullOrEmpty(root))
-					root = Path.Combine(Path.GetTempPath(), "security-stubs");
-				return Path.Combine(root, "monitoring");
-			}
+			get { return Stubs.StandInData.Folder("monitoring"); }
 		}
 
 		public static void Write(string source, string line)

@@ -13,13 +13,7 @@ namespace EllaVanLib.Database
 	{
 		public static string Root
 		{
-			get
-			{
-				string root = Environment.GetEnvironmentVariable("SECURITY_STUBS_DIR");
-				if (string.IsNullOrEmpty(root))
-					root = Path.Combine(Path.GetTempPath(), "security-stubs");
-				return Path.Combine(root, "sql");
-			}
+			get { return Stubs.StandInData.Folder("sql"); }
 		}
 
 		/// <summary>The folder of the database a connection string names; no server or database throws.</summary>

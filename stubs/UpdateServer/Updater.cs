@@ -11,13 +11,7 @@ namespace ADCRLib
 	{
 		public static string LatestVersionFile
 		{
-			get
-			{
-				string root = Environment.GetEnvironmentVariable("SECURITY_STUBS_DIR");
-				if (string.IsNullOrEmpty(root))
-					root = Path.Combine(Path.GetTempPath(), "security-stubs");
-				return Path.Combine(Path.Combine(root, "update"), "latest.txt");
-			}
+			get { return Path.Combine(Stubs.StandInData.Folder("update"), "latest.txt"); }
 		}
 
 		/// <summary>
