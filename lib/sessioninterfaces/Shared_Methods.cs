@@ -24,7 +24,7 @@ namespace sessioninterfaces
 			return Uri.UnescapeDataString(encoded);
 		}
 
-		/// <summary>The registry subkey (product code) of a provider's settings: "ADCR", "GPCR" or "ECR".</summary>
+		/// <summary>The registry subkey (product code) of a provider's settings: its name without "sp", in upper case ("ADCR", "GPCR", "ECR", "EXCHANGE2010").</summary>
 		public static string GetProviderProductCode(eSessionProvider provider)
 		{
 			string name = provider.ToString();

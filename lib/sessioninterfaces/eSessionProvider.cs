@@ -1,8 +1,7 @@
 namespace sessioninterfaces
 {
 	/// <summary>
-	/// The kind of data a collection session, subscription or setting belongs to. The files once
-	/// named the same kinds several ways; each kind has one name here.
+	/// The kind of data a collection session, subscription or setting belongs to.
 	/// </summary>
 	public enum eSessionProvider
 	{

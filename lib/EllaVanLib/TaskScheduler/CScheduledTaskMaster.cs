@@ -111,7 +111,7 @@ namespace EllaVanLib.TaskScheduler
 			}
 		}
 
-		/// <summary>The report time (minutes after midnight) of the task a command line names; 0 when it cannot be read.</summary>
+		/// <summary>The report time (minutes after midnight) of the task a command line names; 0 when no such task file exists (an unreadable one throws).</summary>
 		private static double GetReportingMinutes(string cmdLine)
 		{
 			string taskFile = CmdLineParser.GetTaskFile(cmdLine);
