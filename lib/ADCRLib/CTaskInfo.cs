@@ -19,14 +19,6 @@ namespace ADCRLib
 		{
 			public string Server = string.Empty;
 			public int Port = 25;
-			/// <summary>Sender address (the task's SMTP user).</summary>
-			public string Sender = string.Empty;
-			public bool UseAuthentication;
-			public string UserName = string.Empty;
-			public string Password = string.Empty;
-			/// <summary>SSL is used; with UseSSLImplicit the connection starts in SSL instead of STARTTLS.</summary>
-			public bool UseSSL;
-			public bool UseSSLImplicit;
 		}
 
 		/// <summary>Domain whose changes are reported.</summary>
@@ -135,12 +127,6 @@ namespace ADCRLib
 			SMTPSettings settings = new SMTPSettings();
 			settings.Server = strSmtpServer;
 			settings.Port = nSmtpPort;
-			settings.Sender = strSmtpUser;
-			settings.UseAuthentication = bUseAuth;
-			settings.UserName = bUseAuth ? strUserName : string.Empty;
-			settings.Password = bUseAuth ? strUserPassword : string.Empty;
-			settings.UseSSL = bUseSSL;
-			settings.UseSSLImplicit = bUseSSL && bUseSSLImplicit;
 			return settings;
 		}
 	}

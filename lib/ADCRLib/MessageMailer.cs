@@ -1,15 +1,14 @@
 using System;
 using System.Net;
 using System.Net.Mail;
-using Microsoft.Win32;
 
 namespace ADCRLib
 {
 	/// <summary>Sends a prepared report message through the task's SMTP server.</summary>
 	public class MessageMailer
 	{
-		/// <summary>Registry key (under the current user) of the report mail settings.</summary>
-		public const string SettingsKey = "Software\\Security\\Reports";
+		/// <summary>Subkey (under the program's registry key, RegistryMethods) of the report mail settings.</summary>
+		public const string SettingsKey = "Reports";
 		/// <summary>DWORD value: non-zero selects the custom report subjects.</summary>
 		public const string CustomSubjectValue = "CustomSubject";
 
@@ -23,13 +22,8 @@ namespace ADCRLib
 		/// </summary>
 		public static bool CheckReportSubjectRegistrySettings()
 		{
-			using (RegistryKey key = Registry.CurrentUser.OpenSubKey(SettingsKey))
-			{
-				if (key == null)
-					return false;
-				object value = key.GetValue(CustomSubjectValue);
-				return value != null && Convert.ToInt32(value) != 0;
-			}
+			int value;
+			return int.TryParse(EllaVanRegistry.RegistryMethods.GetRegistryKey(string.Empty, SettingsKey, CustomSubjectValue), out value) && value != 0;
 		}
 
 		/// <summary>
