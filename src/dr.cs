@@ -17,7 +17,7 @@ public class dr : BaseForm3
 		settings = value;
 	}
 
-	/// <summary>Sets what the page waits for, and the wizard's buttons after it (when the page is in a wizard).</summary>
+	/// <summary>Sets the wizard's buttons after what the page waits for (when the page is in a wizard).</summary>
 	public void SetWizardState(WizardState state)
 	{
 		if (GetWizard() != null)
