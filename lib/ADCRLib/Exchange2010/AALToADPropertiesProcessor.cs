@@ -56,16 +56,9 @@ namespace ADCRLib.Exchange2010
 			new Row("contact.targetAddress", "Set-MailContact.ExternalEmailAddress", Values),
 		};
 
-		private readonly string domainName;
-
+		/// <summary>The map is the same for every domain; the domain's name is not kept.</summary>
 		public AALToADPropertiesProcessor(string domainName)
 		{
-			this.domainName = domainName;
-		}
-
-		public string DomainName
-		{
-			get { return this.domainName; }
 		}
 
 		/// <summary>Lower-cased "cmdlet.parameter" of every property row, with its number of rows.</summary>

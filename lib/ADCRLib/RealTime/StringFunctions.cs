@@ -82,7 +82,7 @@ namespace ADCRLib.RealTime
 		/// <summary>Error file that goes with a data file.</summary>
 		public static string GetErrorFileExstension(string dataFileName)
 		{
-			return System.IO.Path.ChangeExtension(dataFileName, ADSnapshot.ErrorExtension);
+			return ADSnapshot.GetErrorFileName(dataFileName);
 		}
 	}
 }
