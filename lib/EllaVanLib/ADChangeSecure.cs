@@ -5,6 +5,7 @@ using System.Diagnostics;
 using System.DirectoryServices;
 using System.Security.Principal;
 using System.Text;
+using ADCRLib.LDAPOperations;
 
 namespace EllaVanLib
 {
@@ -74,22 +75,7 @@ namespace EllaVanLib
 		/// <summary>The forest root domain's DNS (canonical) name, so "DC=test,DC=local" gives "test.local".</summary>
 		public static string GetRootDomainCName(string domainName)
 		{
-			return DNToDomain(GetRootDomainDName(domainName));
-		}
-
-		/// <summary>The DC parts of a distinguished name as a DNS name: "OU=x,DC=test,DC=local" gives "test.local".</summary>
-		internal static string DNToDomain(string dn)
-		{
-			if (string.IsNullOrEmpty(dn))
-				return string.Empty;
-			List<string> labels = new List<string>();
-			foreach (string part in dn.Split(','))
-			{
-				string trimmed = part.Trim();
-				if (trimmed.StartsWith("DC=", StringComparison.OrdinalIgnoreCase))
-					labels.Add(trimmed.Substring(3));
-			}
-			return string.Join(".", labels.ToArray());
+			return ADCRLib.DirectoryDumper.DomainOfDN(GetRootDomainDName(domainName));
 		}
 
 		/// <summary>
@@ -167,7 +153,7 @@ namespace EllaVanLib
 			string host = HostFor(domainName);
 			using (DirectoryEntry root = new DirectoryEntry(DomainPath(host, domainName)))
 			{
-				string filter = "(|(sAMAccountName=" + EscapeFilter(userName) + ")(uid=" + EscapeFilter(userName) + "))";
+				string filter = "(|(sAMAccountName=" + LDAPQueries.EscapeFilterValue(userName) + ")(uid=" + LDAPQueries.EscapeFilterValue(userName) + "))";
 				SearchResult user;
 				using (DirectorySearcher searcher = new DirectorySearcher(root, filter))
 				{
@@ -200,7 +186,7 @@ namespace EllaVanLib
 							groups.Add(name);
 					}
 					first = false;
-					string memberFilter = "(|(member=" + EscapeFilter(dn) + ")(uniqueMember=" + EscapeFilter(dn) + "))";
+					string memberFilter = "(|(member=" + LDAPQueries.EscapeFilterValue(dn) + ")(uniqueMember=" + LDAPQueries.EscapeFilterValue(dn) + "))";
 					using (DirectorySearcher searcher = new DirectorySearcher(root, memberFilter))
 					{
 						searcher.PropertiesToLoad.Add("distinguishedName");
@@ -283,7 +269,7 @@ namespace EllaVanLib
 			try
 			{
 				using (DirectoryEntry root = new DirectoryEntry(DomainPath(host, domainName)))
-				using (DirectorySearcher searcher = new DirectorySearcher(root, "(objectSid=" + EscapeFilter(sid) + ")"))
+				using (DirectorySearcher searcher = new DirectorySearcher(root, "(objectSid=" + LDAPQueries.EscapeFilterValue(sid) + ")"))
 				{
 					searcher.PropertiesToLoad.Add("sAMAccountName");
 					searcher.PropertiesToLoad.Add("distinguishedName");
@@ -292,7 +278,7 @@ namespace EllaVanLib
 						return null;
 					string dn = EntryDN(found);
 					string account = found.Properties.Contains("sAMAccountName") ? found.Properties["sAMAccountName"][0].ToString() : CommonName(dn);
-					string domain = DNToDomain(dn);
+					string domain = ADCRLib.DirectoryDumper.DomainOfDN(dn);
 					string netbios = domain.Split('.')[0].ToUpperInvariant();
 					return netbios.Length > 0 ? netbios + "\\" + account : account;
 				}
@@ -325,24 +311,6 @@ namespace EllaVanLib
 			string first = parts.Count > 0 ? parts[0] : string.Empty;
 			int equals = first.IndexOf('=');
 			return AD_Utils.UnescapeDNValue(equals >= 0 ? first.Substring(equals + 1).Trim() : first);
-		}
-
-		internal static string EscapeFilter(string value)
-		{
-			StringBuilder escaped = new StringBuilder();
-			foreach (char c in value ?? string.Empty)
-			{
-				switch (c)
-				{
-					case '\\': escaped.Append("\\5c"); break;
-					case '*': escaped.Append("\\2a"); break;
-					case '(': escaped.Append("\\28"); break;
-					case ')': escaped.Append("\\29"); break;
-					case '\0': escaped.Append("\\00"); break;
-					default: escaped.Append(c); break;
-				}
-			}
-			return escaped.ToString();
 		}
 
 		#endregion
@@ -548,7 +516,7 @@ namespace EllaVanLib
 				return GetNameBySID(sidText.Trim(), domainName);
 			if (DomainRelativeAliases.Contains(code))
 			{
-				string netbios = DNToDomain(AD_Utils.GetDomainDN(domainName)).Split('.')[0].ToUpperInvariant();
+				string netbios = ADCRLib.DirectoryDumper.DomainOfDN(AD_Utils.GetDomainDN(domainName)).Split('.')[0].ToUpperInvariant();
 				if (netbios.Length > 0)
 					alias = netbios + "\\" + alias;
 			}

@@ -230,7 +230,7 @@ namespace EllaVanLib
 			if (string.IsNullOrEmpty(domain) || domain.Trim().Length == 0)
 				throw new ArgumentException("No domain name given.", "domain");
 			string dn = domain.IndexOf('=') >= 0 ? domain.Trim() : DomainNameToDN(domain.Trim());
-			string dns = ADChangeSecure.DNToDomain(dn).ToLowerInvariant();
+			string dns = ADCRLib.DirectoryDumper.DomainOfDN(dn).ToLowerInvariant();
 			using (DirectoryEntry root = GetDomainEntry(dns, dn))
 			using (DirectorySearcher searcher = new DirectorySearcher(root, "(objectClass=*)", new string[] { "objectClass" }, SearchScope.Base))
 			{

@@ -48,7 +48,7 @@ namespace EllaVanLib.NameTranslate
 				string dn = root.Path.Substring(root.Path.LastIndexOf('/') + 1);
 				for (int i = 1; i < parts.Count; i++)
 				{
-					string name = ADChangeSecure.EscapeFilter(parts[i]);
+					string name = ADCRLib.LDAPOperations.LDAPQueries.EscapeFilterValue(parts[i]);
 					using (System.DirectoryServices.DirectoryEntry level = AD_Utils.GetDomainEntry(domain, dn))
 					using (System.DirectoryServices.DirectorySearcher searcher = new System.DirectoryServices.DirectorySearcher(level, "(|(ou=" + name + ")(cn=" + name + "))", new string[] { "ou", "cn" }, System.DirectoryServices.SearchScope.OneLevel))
 					{
