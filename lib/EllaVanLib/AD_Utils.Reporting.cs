@@ -1,6 +1,5 @@
 using System;
 using System.Globalization;
-using System.IO;
 using System.Text;
 using System.Text.RegularExpressions;
 
@@ -25,18 +24,13 @@ namespace EllaVanLib
 		}
 
 		/// <summary>
-		/// The time in the name of a file (path and extensions left off), written in format, or in
-		/// the snapshot form when format is empty; taken as UTC. An unreadable name throws.
+		/// The time in the name of a snapshot file (ADSnapshot.ParseFileName: path and extensions
+		/// left off, taken as UTC); the callers give no format of their own (empty). An unreadable
+		/// name throws.
 		/// </summary>
 		public static DateTime ParseDateTime(string fileName, string format)
 		{
-			string name = Path.GetFileName(fileName ?? string.Empty);
-			int dot = name.IndexOf('.');
-			if (dot >= 0)
-				name = name.Substring(0, dot);
-			if (string.IsNullOrEmpty(format))
-				format = ADCRLib.ADSnapshot.FileNameFormat;
-			return DateTime.ParseExact(name, format, CultureInfo.InvariantCulture, DateTimeStyles.AssumeUniversal | DateTimeStyles.AdjustToUniversal);
+			return ADCRLib.ADSnapshot.ParseFileName(fileName);
 		}
 
 		/// <summary>A stored secret (base64 of its UTF-8 text) as text; a value that is no base64 is returned as it is.</summary>
