@@ -479,6 +479,7 @@ internal sealed class ChangeReportGenerator
                         eventFileManager.DeleteRootDomainFiles();
 
                         events = eventProvider.caa(fromDate, toDate, null);
+                        aalEvents = events;
                         List<_Event> domainEvents = TaskFilter.FilterEvents(events, new DomainEventFilter(Program.CurrentTaskInfo.strDomainName));
                         ExchangeChangesWriter.btt(adChanges, domainEvents, Program.CurrentTaskInfo, true);
                         ExchangeAccountRemover.RemoveExchange2010ComputerAccountsADCR(adChanges, domainName);

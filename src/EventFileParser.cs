@@ -8,8 +8,13 @@ using EllaVanLib.IO;
 /// on in the following lines, which then begin with the field separator themselves. Any other
 /// line (a blank line, the next record) ends the record and is left for the caller to read.
 /// </summary>
-public sealed class EventFileParser
+public sealed class EventFileParser : IRecordReader
 {
+	public void ReadRecord(ref AdChangeRecord name, AdChangeRecord.SourceKind alternativeLoc, string path, PositionableStreamReader reader)
+	{
+		ReadContinuation(ref name, alternativeLoc, path, reader);
+	}
+
 	/// <summary>
 	/// Appends the continuation lines that follow record in reader and, when there were any,
 	/// replaces record with the record parsed from the whole text under source. Without
