@@ -31,12 +31,10 @@ namespace ADCRLib.DBReporting
 	public class ChangesToDB
 	{
 		private readonly DateTime sessionTime;
-		private readonly CTaskInfo taskInfo;
 
 		public ChangesToDB(DateTime sessionTime, CTaskInfo taskInfo)
 		{
 			this.sessionTime = sessionTime;
-			this.taskInfo = taskInfo;
 		}
 
 		/// <summary>One row per changed value (a change without details is one row); an unknown time is the session's.</summary>
@@ -85,9 +83,14 @@ namespace ADCRLib.DBReporting
 			get { return folder; }
 		}
 
+		private bool IsZeroSession(string[] row, int product)
+		{
+			return row.Length >= 4 && row[0] == product.ToString() && string.Equals(row[1], domainName, StringComparison.OrdinalIgnoreCase) && row[2] == "0";
+		}
+
 		private List<string[]> ZeroSessions(int product)
 		{
-			return SqlStore.Read(folder, "Sessions").FindAll(row => row.Length >= 4 && row[0] == product.ToString() && string.Equals(row[1], domainName, StringComparison.OrdinalIgnoreCase) && row[2] == "0");
+			return SqlStore.Read(folder, "Sessions").FindAll(row => IsZeroSession(row, product));
 		}
 
 		public bool IfZeroSessionExists(int product)
@@ -107,7 +110,7 @@ namespace ADCRLib.DBReporting
 		{
 			productId = product;
 			List<string[]> sessions = SqlStore.Read(folder, "Sessions");
-			int removed = sessions.RemoveAll(row => row.Length >= 4 && row[0] == product.ToString() && string.Equals(row[1], domainName, StringComparison.OrdinalIgnoreCase) && row[2] == "0");
+			int removed = sessions.RemoveAll(row => IsZeroSession(row, product));
 			if (removed > 0)
 			{
 				File.Delete(Path.Combine(folder, "Sessions.tsv"));
@@ -172,12 +175,10 @@ namespace ADCRLib.DBReporting
 	/// <summary>Writes a directory snapshot as the baseline.</summary>
 	public class SnapshotProcessor
 	{
-		private readonly CTaskInfo taskInfo;
 		private readonly BulkCopyManager manager;
 
 		public SnapshotProcessor(CTaskInfo taskInfo, BulkCopyManager manager)
 		{
-			this.taskInfo = taskInfo;
 			this.manager = manager;
 		}
 
@@ -329,7 +330,6 @@ namespace ADCRLib.DBReportingGPO
 	/// </summary>
 	public class SnapshotProcessorGPO
 	{
-		private readonly CTaskInfo taskInfo;
 		private readonly BulkCopyManagerGPO manager;
 		private readonly List<string> policies;
 
@@ -340,7 +340,6 @@ namespace ADCRLib.DBReportingGPO
 
 		public SnapshotProcessorGPO(CTaskInfo taskInfo, BulkCopyManagerGPO manager, List<string> policies)
 		{
-			this.taskInfo = taskInfo;
 			this.manager = manager;
 			this.policies = policies;
 		}
