@@ -71,21 +71,10 @@ namespace ADCRLib.AlertEngine
 {
 	public static class ChangesToAlertsIssues
 	{
-		/// <summary>Readies changes for alerts: details marked deleted go, and so do modifications left without details.</summary>
+		/// <summary>Readies changes for alerts: details marked deleted go, and so do modifications left without details (ADChangeBuilder.Applay_bDeleted).</summary>
 		public static void PrepareChanges(ADChanges changes)
 		{
-			for (int i = changes.changes.Count - 1; i >= 0; i--)
-			{
-				ADChangeElem change = (ADChangeElem)changes.changes[i];
-				for (int j = change.arrDetails.Count - 1; j >= 0; j--)
-				{
-					if (((ADChangeDetails)change.arrDetails[j]).bDeleted)
-						change.arrDetails.RemoveAt(j);
-				}
-				if (change.arrDetails.Count == 0 && change.ctChangeType == EllaVanLib.DataBase.ChangeType.Modified)
-					changes.changes.RemoveAt(i);
-			}
-			changes.Refresh();
+			ADChangeBuilder.Applay_bDeleted(changes);
 		}
 	}
 }
