@@ -21,14 +21,7 @@ namespace ADCRLib
 			{
 				using (DirectoryEntry root = EllaVanLib.AD_Utils.GetDomainEntry(domain, null))
 				{
-					root.RefreshCache(new string[] { "nTSecurityDescriptor" });
-					auditEntries = 0;
-					if (root.Properties["nTSecurityDescriptor"].Count > 0)
-					{
-						RawSecurityDescriptor descriptor = new RawSecurityDescriptor((byte[])root.Properties["nTSecurityDescriptor"][0], 0);
-						if (descriptor.SystemAcl != null)
-							auditEntries = descriptor.SystemAcl.Count;
-					}
+					auditEntries = CountAuditEntries(root);
 				}
 			}
 			catch (Exception ex)
@@ -93,7 +86,7 @@ namespace ADCRLib
 
 		/// <summary>
 		/// Whether the domain, configuration and (with checkSchema) schema naming contexts carry
-		/// audit entries, in that order. A context that cannot be read throws; errors gets the DNs read.
+		/// audit entries, in that order. A context that cannot be read throws.
 		/// </summary>
 		public static bool[] NewChechAudit(string domain, ref string errors, bool checkSchema, bool highTraceLevel)
 		{

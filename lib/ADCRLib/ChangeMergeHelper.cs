@@ -33,7 +33,7 @@ namespace ADCRLib
 					ADChangeElem change = (ADChangeElem)changes.changes[i];
 					if (change.when == DateTime.MinValue)
 						continue;
-					DateTime when = change.when.Kind == DateTimeKind.Local ? change.when.ToUniversalTime() : change.when;
+					DateTime when = ToUtc(change.when);
 					if (when < ToUtc(from) || when > ToUtc(to))
 						changes.changes.RemoveAt(i);
 				}
