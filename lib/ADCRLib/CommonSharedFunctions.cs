@@ -64,10 +64,8 @@ namespace ADCRLib
 
 		static string DirectoryServiceDN(string domainName)
 		{
-			string dn = "CN=Directory Service,CN=Windows NT,CN=Services,CN=Configuration";
-			foreach (string part in (domainName ?? string.Empty).Split(new char[] { '.' }, System.StringSplitOptions.RemoveEmptyEntries))
-				dn += ",DC=" + part;
-			return dn;
+			string domainDN = EllaVanLib.AD_Utils.GetDomainDN(domainName);
+			return "CN=Directory Service,CN=Windows NT,CN=Services,CN=Configuration" + (domainDN.Length > 0 ? "," + domainDN : string.Empty);
 		}
 	}
 }

@@ -70,9 +70,7 @@ namespace ADCRLib
 			mode = string.Empty;
 			using (DirectoryEntry root = EllaVanLib.AD_Utils.GetDomainEntry(dnsName, null))
 			{
-				// LDAP://server/dn: the DN after the server part.
-				int slash = root.Path.IndexOf('/', "LDAP://".Length);
-				srcRoot = slash < 0 ? string.Empty : root.Path.Substring(slash + 1);
+				srcRoot = ADSnapshot.DNOfPath(root.Path);
 				try
 				{
 					root.RefreshCache(new string[] { "objectClass" });
