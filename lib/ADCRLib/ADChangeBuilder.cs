@@ -642,32 +642,10 @@ namespace ADCRLib
 				return true;
 			foreach (object key in omits.Keys)
 			{
-				if (WildcardMatch(lower, 0, key.ToString().ToLowerInvariant(), 0))
+				if (AD_Utils.IsInWildcards(lower, key.ToString()))
 					return true;
 			}
 			return false;
-		}
-
-		static bool WildcardMatch(string text, int t, string pattern, int p)
-		{
-			while (p < pattern.Length)
-			{
-				char c = pattern[p];
-				if (c == '*')
-				{
-					for (int k = t; k <= text.Length; k++)
-					{
-						if (WildcardMatch(text, k, pattern, p + 1))
-							return true;
-					}
-					return false;
-				}
-				if (t >= text.Length || (c != '?' && c != text[t]))
-					return false;
-				t++;
-				p++;
-			}
-			return t == text.Length;
 		}
 
 		/// <summary>The name a map gives a property or class (any case), or the name itself when it has none.</summary>

@@ -1,6 +1,5 @@
 using System;
 using System.Collections;
-using System.Text.RegularExpressions;
 using EllaVanLib.DataBase.AD;
 
 namespace ADCRLib
@@ -74,7 +73,7 @@ namespace ADCRLib
 			for (int i = exchangeChanges.changes.Count - 1; i >= 0; i--)
 			{
 				ADChangeElem change = (ADChangeElem)exchangeChanges.changes[i];
-				if (IsOmitted(change.strObjectType, omitTypes) || (!change.bIsExchangeAAL && IsOmitted(change.strObjectPath, omitObjects)))
+				if (ADChangeBuilder.OmitElement(change.strObjectType, omitTypes) || (!change.bIsExchangeAAL && ADChangeBuilder.OmitElement(change.strObjectPath, omitObjects)))
 				{
 					exchangeChanges.changes.RemoveAt(i);
 					continue;
@@ -105,19 +104,6 @@ namespace ADCRLib
 		public static bool IsInExchangeContainer(string path)
 		{
 			return !string.IsNullOrEmpty(path) && path.ToLowerInvariant().IndexOf(ExchangeContainer, StringComparison.Ordinal) >= 0;
-		}
-
-		private static bool IsOmitted(string value, Hashtable table)
-		{
-			if (string.IsNullOrEmpty(value) || table == null)
-				return false;
-			foreach (object key in table.Keys)
-			{
-				string pattern = "^" + Regex.Escape(key.ToString()).Replace("\\*", ".*").Replace("\\?", ".") + "$";
-				if (Regex.IsMatch(value, pattern, RegexOptions.IgnoreCase))
-					return true;
-			}
-			return false;
 		}
 	}
 }
