@@ -15,11 +15,6 @@ namespace ADCRLib
 	{
 		private readonly Dictionary<string, DirectoryEntry> connections = new Dictionary<string, DirectoryEntry>(StringComparer.OrdinalIgnoreCase);
 
-		public int Count
-		{
-			get { return connections.Count; }
-		}
-
 		/// <summary>Binds to the domain's root object (once per domain); a domain that does not answer throws.</summary>
 		public void OpenConnection(string domainName)
 		{

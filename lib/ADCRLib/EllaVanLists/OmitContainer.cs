@@ -33,11 +33,6 @@ namespace ADCRLib.EllaVanLists
 			}
 		}
 
-		public int Count
-		{
-			get { return this.patterns.Count; }
-		}
-
 		public void Add(string entry, bool caseSensitive)
 		{
 			string pattern = "^" + Regex.Escape(entry).Replace(@"\*", ".*").Replace(@"\?", ".") + "$";

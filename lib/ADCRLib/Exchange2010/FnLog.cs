@@ -24,11 +24,6 @@ namespace ADCRLib.Exchange2010
 			this.Writer = new StreamWriter(path + StringTable.GetString(638472590), true, EcrGlobals.EncodingDumpErrorFile);
 		}
 
-		public int Count
-		{
-			get { return this.records.Count; }
-		}
-
 		public void WriteServers(List<ExchangeScanner.ServerCollector.ServerRecord> items)
 		{
 			this.records.AddRange(items.ConvertAll<object>(delegate(ExchangeScanner.ServerCollector.ServerRecord r) { return r; }));
