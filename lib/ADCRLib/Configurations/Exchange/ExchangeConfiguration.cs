@@ -15,7 +15,7 @@ namespace ADCRLib.Configurations.Exchange
 		/// </summary>
 		public string Exchange2010InstalledServerName(string domain)
 		{
-			string configurationDN = "CN=Configuration," + EllaVanLib.AD_Utils.GetDomainDN(domain);
+			string configurationDN = ADCRLib.RealTime.StringFunctions.MakeConfigurationSearchString(EllaVanLib.AD_Utils.GetDomainDN(domain));
 			using (DirectoryEntry root = EllaVanLib.AD_Utils.GetDomainEntry(domain, configurationDN))
 			using (DirectorySearcher searcher = new DirectorySearcher(root, "(objectClass=msExchExchangeServer)", new string[] { "name", "serialNumber" }, SearchScope.Subtree))
 			{

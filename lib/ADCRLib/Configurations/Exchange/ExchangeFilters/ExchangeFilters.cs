@@ -4,7 +4,7 @@ using ADCRLib.EllaVanLists;
 
 namespace ADCRLib.Configurations.Exchange.ExchangeFilters
 {
-	/// <summary>Servers of the older generation (major version 6 to 8), which answer management queries.</summary>
+	/// <summary>Servers of the older generation (major version 6 up to, not including, 14), which answer management queries.</summary>
 	public class Exchange2003Filter : IServerFilter
 	{
 		public virtual bool Accept(ServerCatalog server)
