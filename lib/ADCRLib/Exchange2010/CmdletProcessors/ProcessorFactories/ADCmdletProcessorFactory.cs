@@ -14,7 +14,7 @@ namespace ADCRLib.Exchange2010.CmdletProcessors.ProcessorFactories
 			ICmdletProcessor processor;
 			if (!this.processors.TryGetValue(key, out processor))
 			{
-				processor = new ADCmdletProcessor(key);
+				processor = new ADCmdletProcessor();
 				this.processors.Add(key, processor);
 			}
 			return processor;
@@ -22,18 +22,6 @@ namespace ADCRLib.Exchange2010.CmdletProcessors.ProcessorFactories
 
 		private sealed class ADCmdletProcessor : ICmdletProcessor
 		{
-			private readonly string name;
-
-			internal ADCmdletProcessor(string name)
-			{
-				this.name = name;
-			}
-
-			public string Name
-			{
-				get { return this.name; }
-			}
-
 			public EllaVanLib.DataBase.AD.ADChanges ToADChanges(List<AALResult._Event> events)
 			{
 				return AALEventChanges.ToChanges(events);

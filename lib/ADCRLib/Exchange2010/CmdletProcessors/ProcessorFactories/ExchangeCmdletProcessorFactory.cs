@@ -27,11 +27,6 @@ namespace ADCRLib.Exchange2010.CmdletProcessors.ProcessorFactories
 				this.name = name;
 			}
 
-			public string Name
-			{
-				get { return this.name; }
-			}
-
 			public ADChanges ToADChanges(List<AALResult._Event> events)
 			{
 				ADChanges changes = AALEventChanges.ToChanges(events);
