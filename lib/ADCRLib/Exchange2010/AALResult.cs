@@ -218,7 +218,7 @@ namespace ADCRLib.Exchange2010
 					case FormatModifiedObject.CN:
 						return EllaVanLib.AD_Utils.CNToObjectPath(this.ObjectModified);
 					case FormatModifiedObject.DN:
-						return EllaVanLib.AD_Utils.CNToObjectPath(new EllaVanLib.NameTranslate.DsConvertNames("-").ConvertDistinguishedToCanonical(this.ObjectModified));
+						return EllaVanLib.AD_Utils.CNToObjectPath(EllaVanLib.AD_Utils.DNToObjectPathLikeCrackNames(this.ObjectModified));
 					default:
 						return this.ObjectModified;
 				}
