@@ -62,11 +62,7 @@ namespace ADCRLib
 			time = DateTime.MinValue;
 			if (string.IsNullOrEmpty(fileName))
 				return false;
-			string name = Path.GetFileName(fileName);
-			int dot = name.IndexOf('.');
-			if (dot >= 0)
-				name = name.Substring(0, dot);
-			return DateTime.TryParseExact(name, FileNameFormat, CultureInfo.InvariantCulture,
+			return DateTime.TryParseExact(GetTimeStampFile(fileName), FileNameFormat, CultureInfo.InvariantCulture,
 				DateTimeStyles.AssumeUniversal | DateTimeStyles.AdjustToUniversal, out time);
 		}
 
