@@ -243,16 +243,8 @@ namespace ADCRLib
 		/// <summary>The parent DN of a DN: what follows its first unescaped comma (empty for none).</summary>
 		public static string ParentOf(string dn)
 		{
-			if (string.IsNullOrEmpty(dn))
-				return string.Empty;
-			for (int i = 0; i < dn.Length; i++)
-			{
-				if (dn[i] == '\\')
-					i++;
-				else if (dn[i] == ',')
-					return dn.Substring(i + 1).Trim();
-			}
-			return string.Empty;
+			int comma = FirstUnescapedComma(dn);
+			return comma < 0 ? string.Empty : dn.Substring(comma + 1).Trim();
 		}
 
 		/// <summary>The first part of a DN ("cn=Alice" of "cn=Alice,ou=Users,...").</summary>
@@ -260,14 +252,21 @@ namespace ADCRLib
 		{
 			if (string.IsNullOrEmpty(dn))
 				return string.Empty;
-			for (int i = 0; i < dn.Length; i++)
+			int comma = FirstUnescapedComma(dn);
+			return comma < 0 ? dn : dn.Substring(0, comma);
+		}
+
+		/// <summary>Index of the first comma of a DN that a backslash does not escape; -1 for none.</summary>
+		static int FirstUnescapedComma(string dn)
+		{
+			for (int i = 0; dn != null && i < dn.Length; i++)
 			{
 				if (dn[i] == '\\')
 					i++;
 				else if (dn[i] == ',')
-					return dn.Substring(0, i);
+					return i;
 			}
-			return dn;
+			return -1;
 		}
 	}
 }
