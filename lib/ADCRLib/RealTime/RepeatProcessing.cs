@@ -79,12 +79,6 @@ namespace ADCRLib.RealTime.RepeatProcessing
 	public class ChangesPocketManager
 	{
 		public const string PocketFileName = "pocket.changes";
-		private readonly string domainName;
-
-		public ChangesPocketManager(string domainName)
-		{
-			this.domainName = domainName;
-		}
 
 		/// <summary>The held-back changes; null when none are held. With delete the pocket is emptied.</summary>
 		public ADChanges ReadChanges(string realTimePath, bool delete)
@@ -158,9 +152,10 @@ namespace ADCRLib.RealTime.RepeatProcessing
 
 	public static class ChangesPocketManagerBuilder
 	{
+		/// <summary>The pocket lies in the real-time folder each call names, so one manager serves every domain.</summary>
 		public static ChangesPocketManager GetRealTimePocketManager(string domainName)
 		{
-			return new ChangesPocketManager(domainName);
+			return new ChangesPocketManager();
 		}
 	}
 }
