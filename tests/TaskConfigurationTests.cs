@@ -35,6 +35,19 @@ public class TaskConfigurationTests : TaskStoreTest
 	}
 
 	[Fact]
+	public void TaskFileThatHoldsTheFullEditionIsLoadedAsTheLicenceRefusingIt()
+	{
+		CTaskInfo task = Task("test.local", "a@test.local");
+		task.mbFullVersion = true;
+		string file = Path.Combine(dir, "full.xml");
+		new TaskInfoXMLManager().SaveTaskInfo(file, task);
+
+		CTaskInfo loaded = null;
+		new TaskInfoXMLManager().LoadTaskInfo(file, ref loaded);
+		Assert.False(loaded.mbFullVersion);
+	}
+
+	[Fact]
 	public void NextStartOpensTheTaskSavedLast()
 	{
 		foreach (string domain in new[] { "b.local", "a.local" })

@@ -45,13 +45,14 @@ namespace ADCRLib.ConfigFileEngine
 			return names;
 		}
 
-		/// <summary>Reads the task kept in taskFile into taskInfo; throws when the file is missing or not a task.</summary>
+		/// <summary>Reads the task kept in taskFile into taskInfo; its edition is the licence's, not the file's. Throws when the file is missing or not a task.</summary>
 		public void LoadTaskInfo(string taskFile, ref CTaskInfo taskInfo)
 		{
 			using (FileStream stream = File.OpenRead(taskFile))
 			{
 				taskInfo = (CTaskInfo)serializer.Deserialize(stream);
 			}
+			taskInfo.mbFullVersion = Program.IsFullVersion;
 		}
 
 		/// <summary>Writes the task to taskFile, replacing the file only once the new one is complete.</summary>
