@@ -33,6 +33,7 @@ public sealed class GpoChangesPage : BaseForm
 			this.list.Columns.Add(column, 70);
 		this.Controls.Add(this.title);
 		this.Controls.Add(this.list);
+		this.AutoScaleDimensions = new SizeF(6F, 13F);
 		this.Name = "GpoChangesPage";
 		this.Size = new Size(497, 314);
 		this.Entered += (sender, e) =>
