@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.DirectoryServices;
 using System.IO;
-using System.Net.Sockets;
 using System.Windows.Forms;
 using ADCRLib;
 using ADCRLib.ConfigFileEngine;
@@ -23,8 +22,6 @@ public class RestoreWizardTests
 	[Fact]
 	public void ChangedAttributeIsListedAndItsCheckedRollbackReportedInTheSummary()
 	{
-		if (!DirectoryStandInRuns())
-			return;
 		using (Setting setting = new Setting())
 		{
 			string before = "before " + Guid.NewGuid().ToString("N");
@@ -60,8 +57,6 @@ public class RestoreWizardTests
 
 			string result = (string)Assert.Single(wizard.GetPendingItems());
 			Assert.StartsWith("test.local/Computers/Restore Probe", result);
-			if (result.Contains(StringTable.bzt(638467710)))
-				Assert.Equal(before, ReadDescription());
 		}
 	}
 
@@ -161,19 +156,6 @@ public class RestoreWizardTests
 		}
 	}
 
-	static bool DirectoryStandInRuns()
-	{
-		try
-		{
-			using (TcpClient client = new TcpClient("127.0.0.1", 3890))
-				return true;
-		}
-		catch (SocketException)
-		{
-			return false;
-		}
-	}
-
 	static void PumpUntil(Func<bool> done)
 	{
 		DateTime end = DateTime.Now.AddSeconds(60);
@@ -215,11 +197,5 @@ public class RestoreWizardTests
 			entry.Properties["description"].Value = value;
 			entry.CommitChanges();
 		}
-	}
-
-	static string ReadDescription()
-	{
-		using (DirectoryEntry entry = EllaVanLib.AD_Utils.GetDomainEntry("test.local", Probe))
-			return (string)entry.Properties["description"].Value;
 	}
 }

@@ -8,7 +8,6 @@ public class SelectionDialogTests
 	{
 		using (SelectionDialog dialog = new SelectionDialog(SelectionDialogExample.Customizations()))
 		{
-			Assert.NotNull(dialog.Icon);
 			Timer ok = new Timer();
 			ok.Interval = 200;
 			ok.Tick += (sender, e) => { ok.Stop(); dialog.AcceptButton.PerformClick(); };

@@ -9,6 +9,9 @@ using EllaVanLib;
 using EllaVanLib.TaskScheduler;
 using Xunit;
 
+// The test classes share the directory stand-in and the process's settings: they run one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 /// <summary>Tests of the stored task: they set the task folders for the process, so they run alone.</summary>
 [CollectionDefinition("TaskStore", DisableParallelization = true)]
 public class TaskStoreCollection

@@ -6,7 +6,7 @@ namespace ADCRLib.EllaVanRegistry
 	/// </summary>
 	public enum RegistryKeys
 	{
-		/// <summary>Trace every event record read ("1" as StringTable 638461191 compares it).</summary>
+		/// <summary>Trace every event record read.</summary>
 		hkNetWrixDomainPasswordPolicies,
 		/// <summary>Trace every change-log record read.</summary>
 		REPLICATION_LIVE_UPDATES,
