@@ -13,7 +13,7 @@ using Xunit;
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 /// <summary>Tests of the stored task: they set the task folders for the process, so they run alone.</summary>
-[CollectionDefinition("TaskStore", DisableParallelization = true)]
+[CollectionDefinition("TaskStore")]
 public class TaskStoreCollection
 {
 }
