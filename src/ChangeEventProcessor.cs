@@ -202,11 +202,13 @@ internal sealed class ChangeEventProcessor
                     continue;
                 }
 
-                // This flag is not reset between replicas. Once one replica matches, every later
-                // replica in the list is also marked and merged.
+                // bMsgHasInfoFromExchange tells whether any replica matched; bReplicaMatched is
+                // reset for each replica, so only the replicas with a matching detail are marked
+                // and merged.
                 bool bMsgHasInfoFromExchange = false;
                 foreach (ADChangeElem _curFoundReplica in listOfFoundReplicas)
                 {
+                    bool bReplicaMatched = false;
                     foreach (ADChangeDetails _cdd in _curFoundReplica.arrDetails)
                     {
                         // Values are compared exactly and case-sensitively. Only the property name
@@ -215,10 +217,10 @@ internal sealed class ChangeEventProcessor
                             strOldValue == _cdd.strOldVal && strNewValue == _cdd.strNewVal)
                         {
                             oBackEnd.AttachEventToDetails(_cdd, _curAALEvent);
-                            bMsgHasInfoFromExchange = true;
+                            bMsgHasInfoFromExchange = bReplicaMatched = true;
                         }
                     }
-                    if (bMsgHasInfoFromExchange)
+                    if (bReplicaMatched)
                     {
                         _curFoundReplica.bIsReferencedToAAL = true;
                         oBackEnd.MergeChangeElem(_curFoundReplica);

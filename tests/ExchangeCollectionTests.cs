@@ -211,6 +211,21 @@ public class ExchangeCollectionTests
 		Assert.Empty(reporter.GetEvents());
 	}
 
+	[Fact]
+	public void EventMatchingOneOfTwoChangesOfAnObjectMarksOnlyThatOne()
+	{
+		ADChangeElem matched = ModifiedMail("test.local/Users/alice", "a@test.local", "alice@test.local");
+		ADChangeElem other = ModifiedMail("test.local/Users/alice", "x@test.local", "y@test.local");
+		AALResult._Event ev = new AALResult._Event { Caller = @"TEST\admin", Cmdlet = "Set-Mailbox", ObjectModified = "test.local/Users/alice", RunDateUTC = "2026-12-01T09:00:00Z" };
+		ev.ModifiedProperties.Properties.Add(new AALResult._Event._ModifiedProperties._Property { Name = "mail", OldValue = "a@test.local", NewValue = "alice@test.local" });
+		AdChangeEventReporter reporter = new AdChangeEventReporter(new ADChanges(), new List<AALResult._Event> { ev }, "test.local", null);
+
+		new ChangeEventProcessor(reporter, "test.local").ProcessEvents(new Dictionary<AALResult._Event, List<string>> { { ev, new List<string> { "mail" } } }, new List<ADChangeElem> { matched, other });
+
+		Assert.True(matched.bIsReferencedToAAL);
+		Assert.False(other.bIsReferencedToAAL);
+	}
+
 	static IEnumerable<object> CollectionKeys(System.Collections.Hashtable table)
 	{
 		foreach (object key in table.Keys)
