@@ -212,11 +212,11 @@ using ADCRLib.Exchange2010;
 
         /// <summary>
         /// True when the property is on the hidden list for the given category; callers pass the
-        /// record kind name as the category.
+        /// record kind name as the category, first.
         /// </summary>
-        internal bool IsOmitted(string strPropName, string strADCategory)
+        internal bool IsOmitted(string strADCategory, string strPropName)
         {
-            return ADCRLib.ADObject.OmitProperty(strPropName, strADCategory, null ,htNotVisibleAttributes);
+            return ADCRLib.ADObject.OmitProperty(strADCategory, strPropName, null ,htNotVisibleAttributes);
         }
 
         #region Nested class MailboxCollector
