@@ -137,8 +137,8 @@ using ADCRLib.Exchange2010;
             string objectQuery = StringTable.bzt(638511492);
 
             ObjectQuery query = new ObjectQuery(objectQuery);
-            ManagementObjectSearcher queryInst = new ManagementObjectSearcher(ourScope, query);
-            ManagementObjectCollection queryCol = queryInst.Get();
+            using ManagementObjectSearcher queryInst = new ManagementObjectSearcher(ourScope, query);
+            using ManagementObjectCollection queryCol = queryInst.Get();
             // The loop body is empty on purpose: enumerating the collection forces the query to
             // execute, and any WMI failure is thrown at this point rather than later in a
             // collector.
@@ -259,8 +259,8 @@ using ADCRLib.Exchange2010;
                     strQuery = StringTable.bzt(638521975);
 
                     ObjectQuery query = new ObjectQuery(strQuery);
-                    ManagementObjectSearcher queryInst = new ManagementObjectSearcher(parentClass.ourScope, query);
-                    ManagementObjectCollection queryCol = queryInst.Get();
+                    using ManagementObjectSearcher queryInst = new ManagementObjectSearcher(parentClass.ourScope, query);
+                    using ManagementObjectCollection queryCol = queryInst.Get();
 
                     System.Diagnostics.Trace.TraceInformation(StringTable.bzt(638521900) + queryCol.ToString());
                     System.Diagnostics.Trace.TraceInformation(StringTable.bzt(638521868) + queryCol.Count);
