@@ -249,7 +249,7 @@ public sealed class AdChangeEventReporter
                             {
                                 str13 = str13 + StringTable.bzt(638495567);
                             }
-                            else if (strParamName == "Identity")
+                            else
                             {
                                 str13 = str13 + StringTable.bzt(638495582);
                             }
