@@ -747,7 +747,8 @@ public sealed class AdChangeEventReporter
                 for (int i = 0; i < strArray.Length; i++)
                 {
                     string str6 = strArray[i];
-                    this.PreOperation(strPrefix, ref oldVal, ref str6);
+                    string str5 = oldVal;
+                    this.PreOperation(strPrefix, ref str5, ref str6);
                     objectsToFind.Add(new ChangeValuePair(string.Empty, str6));
                 }
                 foreach (string str7 in UserAliasResolver.SplitAddresses(oldVal))
