@@ -76,8 +76,8 @@ public sealed class UserAliasResolver
         if (!fnd)
         {
             value = string.Empty;
-            // value is already empty here, so only the fixed text is traced.
-            Trace.TraceInformation(StringTable.bzt(638521451) + value);
+            // The unresolved address is traced from oldval, since value is already empty here.
+            Trace.TraceInformation(StringTable.bzt(638521451) + oldval);
         }
 
         return value;
@@ -104,7 +104,7 @@ public sealed class UserAliasResolver
         if (!fnd)
         {
             value = string.Empty;
-            Trace.TraceInformation(StringTable.bzt(638521433) + value);
+            Trace.TraceInformation(StringTable.bzt(638521433) + oldval);
         }
 
         return value;
