@@ -454,7 +454,7 @@ public sealed class ScanTask
         string path = StringTable.Get(638457214) + domain + StringTable.Get(638511149);
         string namingContext = ADChangeSecure.GetRootDSEPropertyStringValue(domain, StringTable.Get(638511111));
         path += namingContext;
-        DirectoryEntry entry = new DirectoryEntry(path);
+        using DirectoryEntry entry = new DirectoryEntry(path);
         Trace.TraceInformation(StringTable.Get(638511584) + path);
         try
         {
