@@ -314,9 +314,17 @@ public sealed class ScanTask
     {
         string fileName = Path.GetFileName(path);
         string folder = Path.GetDirectoryName(path);
-        // Throws when path's own file name does not parse as a snapshot date; unlike the other
-        // files in the loop, this call is not guarded.
-        DateTime current = GetSnapshotDate(fileName);
+        // When path's own file name does not parse as a snapshot date (an error file's name),
+        // there is no date to compare with, so no file is found.
+        DateTime current;
+        try
+        {
+            current = GetSnapshotDate(fileName);
+        }
+        catch (Exception)
+        {
+            return string.Empty;
+        }
         List<DateTime> dates = new List<DateTime>();
         string[] files = Directory.GetFiles(folder, pattern, SearchOption.TopDirectoryOnly);
         foreach (string file in files)
@@ -391,12 +399,18 @@ public sealed class ScanTask
             if (isDump)
             {
                 bool keep = name == latestName || name == currentName || name == latestErrorName || name == currentErrorName;
-                // GetSnapshotDate throws for a matching name that does not parse, and that
-                // exception ends the whole cleanup, since this loop has no try.
-                if (!keep && GetSnapshotDate(name) < limit)
+                // GetSnapshotDate throws for a matching name that does not parse; that file is
+                // skipped and the cleanup goes on with the others.
+                try
                 {
-                    DeleteFileSafely(file);
-                    DeleteFileSafely(file + StringTable.Get(638472590));
+                    if (!keep && GetSnapshotDate(name) < limit)
+                    {
+                        DeleteFileSafely(file);
+                        DeleteFileSafely(file + StringTable.Get(638472590));
+                    }
+                }
+                catch (Exception)
+                {
                 }
             }
         }
