@@ -491,6 +491,7 @@ public sealed class ExchangeSnapshotManager : IDisposable
 					if (mutex != null)
 					{
 						mutex.ReleaseMutex();
+						mutex.Dispose();
 					}
 				}
 
