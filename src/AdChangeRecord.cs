@@ -113,7 +113,7 @@ public sealed class AdChangeRecord
         {
             if ((this.RawText.ToLower().Contains(StringTable.bzt(638471931).ToLower())))
             {
-                // Source code 2000 selects the 565 parser, which then changes the code to 2001.
+                // Source code 2000 selects the 565 parser, which then gives the record the code 2001.
                 // Any other Source, including null, goes to the 566 parser.
                 if ((this.Source != null) && (this.Source.Code == 2000))
                 {
@@ -1348,7 +1348,7 @@ public sealed class AdChangeRecord
 
     /// <summary>
     /// Expects Source to be non-null. The constructor only calls this method when Source.Code is
-    /// 2000, and it changes the code to 2001 in place.
+    /// 2000, and it gives the record its own source with code 2001, leaving the given one as it is.
     /// </summary>
     private void ParseObjectAccess565Job()
     {
@@ -1365,7 +1365,7 @@ public sealed class AdChangeRecord
                     {
                         // EventId is fixed to 565. The value in the record is not read.
                         this.EventId = 565;
-                        this.Source.Code = 2001;
+                        this.Source = new AdChangeRecord.SourceKind(2001);
                     }
                     if (elms[0].CompareTo(StringTable.bzt(638471066)) == 0)
                     {
@@ -2175,7 +2175,7 @@ public sealed class AdChangeRecord
                 // resolved resource name.
                 if ((this.EventId == 566 && this.Source.Code == 2003) ||
                     (this.EventId == 4662 && this.Source.Code == 2008) ||
-                    (this.EventId == 565 && this.Source.Code == 2000))
+                    (this.EventId == 565 && this.Source.Code == 2001))
                 {
                     lResult = adChangeElem.strObjectType.ToLower().CompareTo(ChangeImporter.ActiveResolver.ResolveClassName(this.ResourceName).ToLower());
                 }

@@ -103,4 +103,23 @@ public class ChangeImportTests : IDisposable
 		Assert.Equal(StringTable.Get(638481627), ((ADChangeDetails)Assert.Single(added.arrDetails)).strPropName);
 		Assert.Equal(From.AddMinutes(7), (DateTime)added.hWhoChanged[Alice]);
 	}
+
+	/// <summary>A 565 record (on a source of code 2000) of an added "user" by TEST\alice.</summary>
+	static AdChangeRecord Record565(DateTime time)
+	{
+		string F = K(638471089), KV = K(638471049);
+		if (ChangeImporter.ActiveResolver == null)
+			ChangeImporter.ActiveResolver = new ADCRLib.SchemaResolver("test.local");
+		return new AdChangeRecord(K(638471908) + K(638471931) + F + K(638471041) + KV + "565" + F + K(638471066) + KV + "1C" + F + K(638471020) + KV + time.ToString("yyyyMMddHHmmss") + "Z"
+			+ F + K(638470252) + KV + "user" + K(638470982) + F + K(638470392) + KV + K(638470387) + F + K(638470373) + KV + "TEST" + F + K(638470943) + KV + "alice", new AdChangeRecord.SourceKind(2000));
+	}
+
+	[Fact]
+	public void Record565MatchesAChangeByItsObjectType()
+	{
+		AdChangeRecord record = Record565(From);
+		Assert.Equal(565, record.EventId);
+		Assert.Equal(0, record.Matches(new ADChangeElem { strObjectType = "user" }));
+	}
+
 }
