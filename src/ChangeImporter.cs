@@ -846,8 +846,8 @@ internal sealed class ChangeImporter
     int closeMatches = 0;
 
     // For event 565 the closest matching change is searched in advance. The time difference is in
-    // ticks cast to int, so differences above about 214 seconds overflow. closeMatches counts each
-    // candidate whose difference is no larger than the best so far.
+    // whole seconds, capped at int.MaxValue. closeMatches counts each candidate whose difference is
+    // no larger than the best so far.
     if ((record.EventId == 565))
     {
       if ((changes.changes.Count > 0))
@@ -855,7 +855,7 @@ internal sealed class ChangeImporter
         closestIndex = 0;
         DateTime firstTime;
         firstTime = ADSnapshot.ParseDateTime(((ADChangeElem)changes.changes[0]).WhenChanged);
-        ((ADChangeElem)changes.changes[0]).EventDifferent = System.Math.Abs((int)(eventTime.Ticks - firstTime.Ticks));
+        ((ADChangeElem)changes.changes[0]).EventDifferent = (int)System.Math.Min(System.Math.Abs((eventTime - firstTime).TotalSeconds), int.MaxValue);
         minDifference = ((ADChangeElem)changes.changes[0]).EventDifferent;
       }
 
@@ -878,7 +878,7 @@ internal sealed class ChangeImporter
           {
             DateTime elementTime;
             elementTime = ADSnapshot.ParseDateTime(element.WhenChanged);
-            element.EventDifferent = System.Math.Abs((int)(eventTime.Ticks - elementTime.Ticks));
+            element.EventDifferent = (int)System.Math.Min(System.Math.Abs((eventTime - elementTime).TotalSeconds), int.MaxValue);
             if (minDifference >= element.EventDifferent)
             {
               closeMatches += 1;

@@ -122,4 +122,21 @@ public class ChangeImportTests : IDisposable
 		Assert.Equal(0, record.Matches(new ADChangeElem { strObjectType = "user" }));
 	}
 
+	[Fact]
+	public void Record565CreditsTheAddedChangeClosestInTimeEvenMinutesAway()
+	{
+		DateTime time = From.AddMinutes(10);
+		AdChangeRecord record = Record565(time);
+		record.ObjectName = Guid1;
+		ADCRLib.ADChangeBuilder.m_ParentsGUIDs = new System.Collections.Hashtable { { Guid1, "test.local" } };
+		ADChanges changes = new ADChanges();
+		foreach (int seconds in new[] { 430, 10 })
+			changes.changes.Add(new ADChangeElem { ctChangeType = ChangeType.Added, strObjectType = "user", strObjectPath = "test.local" + K(638457612) + seconds, WhenChanged = time.AddSeconds(seconds).ToString("yyyyMMddHHmmss") + "Z" });
+
+		new ChangeImporter().ApplyEventToChanges(changes, null, record, "dc1", "test.local");
+		ADCRLib.ADChangeBuilder.m_ParentsGUIDs = null;
+
+		Assert.Empty(((ADChangeElem)changes.changes[0]).hWhoChanged);
+		Assert.Equal(time, (DateTime)((ADChangeElem)changes.changes[1]).hWhoChanged[Alice]);
+	}
 }

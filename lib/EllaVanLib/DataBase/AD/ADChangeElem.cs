@@ -60,7 +60,7 @@ namespace EllaVanLib.DataBase.AD
 		public DateTime when = DateTime.MinValue;
 		/// <summary>Timestamp of the event that gave the author; a later event replaces it.</summary>
 		public int ww_timespamp;
-		/// <summary>Distance, in ticks, between the event being matched and WhenChanged.</summary>
+		/// <summary>Distance, in whole seconds, between the event being matched and WhenChanged.</summary>
 		public int EventDifferent;
 		/// <summary>The element was split off for a path change and is not split again.</summary>
 		public bool bObjectPath;
