@@ -2319,7 +2319,7 @@ internal sealed class ChangeReportGenerator
 
                                     if (detail.ctChangeType == ChangeType.Modified)
                                     {
-                                        if (detail.OldValue.Count > 0)
+                                        if (detail.OldValue.Count > i)
                                         {
                                             string[] oldParts = TrimAll(detail.OldValue[i].Split(','));
                                             if (oldParts.Length > 0)
@@ -2345,7 +2345,7 @@ internal sealed class ChangeReportGenerator
                                             string[] newParts = TrimAll(detail.Value[i].Split(','));
                                             if (newParts.Length > 0)
                                             {
-                                                if (detail.OldValue.Count == 0 || string.Compare(detail.OldValue[i].Trim(), detail.Value[i].Trim(), true) != 0)
+                                                if (detail.OldValue.Count <= i || string.Compare(detail.OldValue[i].Trim(), detail.Value[i].Trim(), true) != 0)
                                                 {
                                                     report.Append(StringTable.bzt(638509538) + detailClass + StringTable.bzt(638509514));
                                                     report.Append(StringTable.bzt(638509521));
