@@ -1422,7 +1422,7 @@ internal sealed class ChangeReportGenerator
                             }
                         }
 
-                        if (isListed)
+                        if (!isListed)
                         {
                             change.arrDetails.RemoveAt(j);
                         }

@@ -373,4 +373,23 @@ public class ReportTests
 		Assert.True(report.Content.IndexOf("sales") < report.Content.IndexOf("audit"));
 		Directory.Delete(folder, true);
 	}
+
+	[Fact]
+	public void MarkedMailServerChangeKeepsOnlyItsMonitoredDetails()
+	{
+		CTaskInfo task = new CTaskInfo();
+		task.strDomainName = "test.local";
+		Program.CurrentTaskInfo = task;
+		string list = ADChangeBuilder.GetFilePathByExecModule(StringTable.bzt(638516399), null);
+		File.WriteAllText(list, "user" + StringTable.bzt(638451881) + "title");
+		ADChangeElem change = Change("test.local/Users/Eve", ChangeType.Modified, StringTable.bzt(638516593), "", "x", false);
+		change.arrDetails.Add(Change("", ChangeType.Modified, "title", "a", "b", false).arrDetails[0]);
+		change.arrDetails.Add(Change("", ChangeType.Modified, "pager", "1", "2", false).arrDetails[0]);
+
+		typeof(ChangeReportGenerator).GetMethod("RemoveUnmonitoredDetails", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+			.Invoke(new ChangeReportGenerator(), new object[] { new System.Collections.ArrayList { change } });
+		File.Delete(list);
+
+		Assert.Equal(new[] { StringTable.bzt(638516593), "title" }, Array.ConvertAll(change.arrDetails.ToArray(), d => ((ADChangeDetails)d).strPropName_Full));
+	}
 }
