@@ -225,6 +225,12 @@ sealed class ReportWriter
                 Trace.TraceWarning(warning + Environment.NewLine + exception.ToString());
                 CEventLog.GetInstance().LogEvent(StringTable.bzt(638473041), warning);
             }
+            finally
+            {
+                // Mono's MailMessage.Dispose leaves the attachments' files open, so they go first.
+                message.Attachments.Dispose();
+                message.Dispose();
+            }
         }
         return success;
     }

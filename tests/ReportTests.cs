@@ -323,7 +323,7 @@ public class ReportTests
 	}
 
 	[Fact]
-	public void TheMailServerMailCarriesTheMainAttachmentAheadOfItsOwn()
+	public void TheMailServerMailCarriesTheMainAttachmentAheadOfItsOwnAndLetsBothGo()
 	{
 		string folder = NewFolder();
 		string recipient = "ecr-" + Guid.NewGuid().ToString("N").Substring(0, 8) + "@test.local";
@@ -344,6 +344,8 @@ public class ReportTests
 		string mail = Assert.Single(MailsTo(recipient));
 		Assert.Contains("From: security@test.local", mail);
 		Assert.True(mail.IndexOf("main-attachment.txt") > 0 && mail.IndexOf("main-attachment.txt") < mail.IndexOf("exchange-attachment.txt"));
+		foreach (string file in new[] { main, own })
+			File.Open(file, FileMode.Open, FileAccess.ReadWrite, FileShare.None).Close();
 		Directory.Delete(folder, true);
 	}
 
