@@ -14,7 +14,7 @@ using EllaVan.ChangeReporterProviderLib;
 
 /// <summary>
 /// Sends change-audit reports by mail and subscription reports. LastError keeps the message of the
-/// last failed send, and each per-recipient attempt clears it first.
+/// last failed send, and each mail's send to its recipients clears it first.
 /// </summary>
 sealed class ReportWriter
 {
@@ -161,6 +161,7 @@ sealed class ReportWriter
         int    i;
         bool    success = true;
 
+        this.LastError = String.Empty;
         foreach (string address in recipients)
         {
             recipient = address;
@@ -196,7 +197,6 @@ sealed class ReportWriter
                 }
             }
 
-            this.LastError = String.Empty;
             message.To.Clear();
             // Both catches do the same work. COMException is caught first only so it is matched
             // before the general case.
