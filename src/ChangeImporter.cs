@@ -182,10 +182,15 @@ internal sealed class ChangeImporter
         ADCRLib.EventFileEngine.AdevtFileManager.ParseEventFileName(file, out serverName, out firstRecord, out firstTime,
                         out lastRecord, out lastTime);
 
-        ProcessFileLines(changes, gpChanges, extractedFile, serverName, domain);
-        Trace.TraceInformation(StringTable.Get(638482119));
-
-        compressedFile.StopUsing();
+        try
+        {
+          ProcessFileLines(changes, gpChanges, extractedFile, serverName, domain);
+          Trace.TraceInformation(StringTable.Get(638482119));
+        }
+        finally
+        {
+          compressedFile.StopUsing();
+        }
 
       }
     }
@@ -587,65 +592,68 @@ internal sealed class ChangeImporter
   {
 
     PositionableStreamReader reader = new PositionableStreamReader(file, Encoding.UTF8);
-
-    string line = string.Empty;
-    while (true)
+    try
     {
-
-      line = ((StreamReader)reader).ReadLine();
-
-
-      if (null == line)
+      string line = string.Empty;
+      while (true)
       {
-        break;
-      }
+
+        line = ((StreamReader)reader).ReadLine();
 
 
-      AdChangeRecord record;
-
-
-      record = new AdChangeRecord(line, sourceKind);
-
-      // A record outside the window is skipped before its continuation lines are read, unless
-      // forceEvents is set.
-      if (!(forceEvents || IsInWindow(record)))
-      {
-        continue;
-      }
-      EventFileParser.ReadContinuation(ref record, sourceKind, file, reader);
-      // The source kind of the first record read in a file is used to parse the records after it.
-      // The file loop resets it to null for each file.
-      if (sourceKind == null)
-        sourceKind = record.Source;
-
-
-      if (HasRegistryKey())
-      {
-        try
+        if (null == line)
         {
-          Trace.TraceInformation(StringTable.Get(638468141), record.RawText);
+          break;
         }
-        catch { }
+
+
+        AdChangeRecord record;
+
+
+        record = new AdChangeRecord(line, sourceKind);
+
+        // A record outside the window is skipped before its continuation lines are read, unless
+        // forceEvents is set.
+        if (!(forceEvents || IsInWindow(record)))
+        {
+          continue;
+        }
+        EventFileParser.ReadContinuation(ref record, sourceKind, file, reader);
+        // The source kind of the first record read in a file is used to parse the records after it.
+        // The file loop resets it to null for each file.
+        if (sourceKind == null)
+          sourceKind = record.Source;
+
+
+        if (HasRegistryKey())
+        {
+          try
+          {
+            Trace.TraceInformation(StringTable.Get(638468141), record.RawText);
+          }
+          catch { }
+        }
+
+
+        ApplyEventToChanges(changes, gpChanges, record, server, domain);
+
+
+        if (parseConverted)
+        {
+          string recordDomain = GetRecordDomain(record);
+
+          // Object changes taken from events are applied only when the record's domain resolves to
+          // this domain, or does not resolve at all.
+          if (recordDomain.Equals(domain, StringComparison.OrdinalIgnoreCase) || recordDomain == string.Empty)
+            ApplyNewObjectChange(changes, record, server);
+        }
+
       }
-
-
-      ApplyEventToChanges(changes, gpChanges, record, server, domain);
-
-
-      if (parseConverted)
-      {
-        string recordDomain = GetRecordDomain(record);
-
-        // Object changes taken from events are applied only when the record's domain resolves to
-        // this domain, or does not resolve at all.
-        if (recordDomain.Equals(domain, StringComparison.OrdinalIgnoreCase) || recordDomain == string.Empty)
-          ApplyNewObjectChange(changes, record, server);
-      }
-
     }
-
-
-    reader.Close();
+    finally
+    {
+      reader.Close();
+    }
   }
 
   /// <summary>
@@ -1925,10 +1933,16 @@ internal sealed class ChangeImporter
 
         searcher.SearchScope = SearchScope.Subtree;
 
-        SearchResult result = searcher.FindOne();
-
-        searchRoot.Dispose();
-        searcher.Dispose();
+        SearchResult result;
+        try
+        {
+          result = searcher.FindOne();
+        }
+        finally
+        {
+          searchRoot.Dispose();
+          searcher.Dispose();
+        }
 
         string distinguishedName = string.Empty;
 
