@@ -307,8 +307,14 @@ public sealed class ChangeLogProcessor
                 // argument of ProcessLogEntry.
                 AdevtFileManager.ParseEventFileName(fileFullPath, out evtname, out number, out firstTime, out index, out secondTime);
 
-                ProcessLogFile(adcs, temporaryFile, evtname);
-                cf.StopUsing();
+                try
+                {
+                    ProcessLogFile(adcs, temporaryFile, evtname);
+                }
+                finally
+                {
+                    cf.StopUsing();
+                }
             }
         }
     }
@@ -316,35 +322,40 @@ public sealed class ChangeLogProcessor
     public void ProcessLogFile(EllaVanLib.DataBase.AD.ADChanges adcs, string strFileFullPath, string strFilename)
     {
         var obj = new PositionableStreamReader(strFileFullPath, System.Text.Encoding.UTF8);
-        string strLineBufferCsvLogEventsData = string.Empty;
-
-        while (true)
+        try
         {
-            strLineBufferCsvLogEventsData = obj.ReadLine();
-            if (null == strLineBufferCsvLogEventsData)
-            {
-                break;
-            }
-            var lastchangeeventdata = AdChangeRecord.Parse(strLineBufferCsvLogEventsData, m_domainName);
+            string strLineBufferCsvLogEventsData = string.Empty;
 
-            if (IsRegistryMatch())
+            while (true)
             {
-                try
+                strLineBufferCsvLogEventsData = obj.ReadLine();
+                if (null == strLineBufferCsvLogEventsData)
                 {
-                    Trace.TraceInformation(StringTable.GetString(638468141), lastchangeeventdata.RawText);
+                    break;
                 }
-                catch
-                {
-                }
-            }
+                var lastchangeeventdata = AdChangeRecord.Parse(strLineBufferCsvLogEventsData, m_domainName);
 
-            // The window is half-open: a record at exactly m_dtStart is included and one at
-            // m_dtEnd is not.
-            if (m_dtStart <= lastchangeeventdata.ChangeTime && lastchangeeventdata.ChangeTime < m_dtEnd)
-                ProcessLogEntry(adcs, lastchangeeventdata, strFilename);
+                if (IsRegistryMatch())
+                {
+                    try
+                    {
+                        Trace.TraceInformation(StringTable.GetString(638468141), lastchangeeventdata.RawText);
+                    }
+                    catch
+                    {
+                    }
+                }
+
+                // The window is half-open: a record at exactly m_dtStart is included and one at
+                // m_dtEnd is not.
+                if (m_dtStart <= lastchangeeventdata.ChangeTime && lastchangeeventdata.ChangeTime < m_dtEnd)
+                    ProcessLogEntry(adcs, lastchangeeventdata, strFilename);
+            }
         }
-
-        obj.Close();
+        finally
+        {
+            obj.Close();
+        }
     }
 
     public void ProcessLogEntry(EllaVanLib.DataBase.AD.ADChanges adcs, AdChangeRecord lastchangelogrow, string domainName)
