@@ -306,9 +306,8 @@ public sealed class EventFileMerger
                 finally
                 {
                     outStr?.Close();
+                    tmpCF.StopUsing();
                 }
-                // StopUsing is skipped if reading throws.
-                tmpCF.StopUsing();
                 if (merged)
                 {
                     outFile.EndDT = inFile.EndDT;
