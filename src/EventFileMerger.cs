@@ -330,6 +330,10 @@ public sealed class EventFileMerger
                 Trace.TraceError(
                     @"ExportPointer.MergeTmpFiles() can not merge file {0} Message: {1} Stack Trace: {2}",
                     Path.Combine(inFile.FilePath, inFile.FileName), ex.Message, ex.StackTrace);
+                // The lines of this source written before the failure are cut off again, as the
+                // source is kept.
+                using (var batch = new FileStream(Path.Combine(outFile.FilePath, outFile.FileName), FileMode.Open))
+                    batch.SetLength(outFile.LongSize);
                 throw;
             }
         }
