@@ -323,7 +323,7 @@ public class ReportTests
 	}
 
 	[Fact]
-	public void TheMailServerMailCarriesTheMainAttachmentAheadOfItsOwn()
+	public void TheMailServerMailCarriesTheMainAttachmentAheadOfItsOwnAndLetsBothGo()
 	{
 		string folder = NewFolder();
 		string recipient = "ecr-" + Guid.NewGuid().ToString("N").Substring(0, 8) + "@test.local";
@@ -344,6 +344,8 @@ public class ReportTests
 		string mail = Assert.Single(MailsTo(recipient));
 		Assert.Contains("From: security@test.local", mail);
 		Assert.True(mail.IndexOf("main-attachment.txt") > 0 && mail.IndexOf("main-attachment.txt") < mail.IndexOf("exchange-attachment.txt"));
+		foreach (string file in new[] { main, own })
+			File.Open(file, FileMode.Open, FileAccess.ReadWrite, FileShare.None).Close();
 		Directory.Delete(folder, true);
 	}
 
@@ -372,5 +374,24 @@ public class ReportTests
 		Assert.Contains("test.local/Users/Frank", report.Content);
 		Assert.True(report.Content.IndexOf("sales") < report.Content.IndexOf("audit"));
 		Directory.Delete(folder, true);
+	}
+
+	[Fact]
+	public void MarkedMailServerChangeKeepsOnlyItsMonitoredDetails()
+	{
+		CTaskInfo task = new CTaskInfo();
+		task.strDomainName = "test.local";
+		Program.CurrentTaskInfo = task;
+		string list = ADChangeBuilder.GetFilePathByExecModule(StringTable.bzt(638516399), null);
+		File.WriteAllText(list, "user" + StringTable.bzt(638451881) + "title");
+		ADChangeElem change = Change("test.local/Users/Eve", ChangeType.Modified, StringTable.bzt(638516593), "", "x", false);
+		change.arrDetails.Add(Change("", ChangeType.Modified, "title", "a", "b", false).arrDetails[0]);
+		change.arrDetails.Add(Change("", ChangeType.Modified, "pager", "1", "2", false).arrDetails[0]);
+
+		typeof(ChangeReportGenerator).GetMethod("RemoveUnmonitoredDetails", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+			.Invoke(new ChangeReportGenerator(), new object[] { new System.Collections.ArrayList { change } });
+		File.Delete(list);
+
+		Assert.Equal(new[] { StringTable.bzt(638516593), "title" }, Array.ConvertAll(change.arrDetails.ToArray(), d => ((ADChangeDetails)d).strPropName_Full));
 	}
 }
