@@ -591,69 +591,66 @@ internal sealed class ChangeImporter
   public void ProcessFileLines(ADChanges changes, GPChanges gpChanges, string file, string server, string domain)
   {
 
-    PositionableStreamReader reader = new PositionableStreamReader(file, Encoding.UTF8);
-    try
+    using PositionableStreamReader reader = new PositionableStreamReader(file, Encoding.UTF8);
+
+    string line = string.Empty;
+    while (true)
     {
-      string line = string.Empty;
-      while (true)
+
+      line = ((StreamReader)reader).ReadLine();
+
+
+      if (null == line)
       {
-
-        line = ((StreamReader)reader).ReadLine();
-
-
-        if (null == line)
-        {
-          break;
-        }
-
-
-        AdChangeRecord record;
-
-
-        record = new AdChangeRecord(line, sourceKind);
-
-        // A record outside the window is skipped before its continuation lines are read, unless
-        // forceEvents is set.
-        if (!(forceEvents || IsInWindow(record)))
-        {
-          continue;
-        }
-        EventFileParser.ReadContinuation(ref record, sourceKind, file, reader);
-        // The source kind of the first record read in a file is used to parse the records after it.
-        // The file loop resets it to null for each file.
-        if (sourceKind == null)
-          sourceKind = record.Source;
-
-
-        if (HasRegistryKey())
-        {
-          try
-          {
-            Trace.TraceInformation(StringTable.Get(638468141), record.RawText);
-          }
-          catch { }
-        }
-
-
-        ApplyEventToChanges(changes, gpChanges, record, server, domain);
-
-
-        if (parseConverted)
-        {
-          string recordDomain = GetRecordDomain(record);
-
-          // Object changes taken from events are applied only when the record's domain resolves to
-          // this domain, or does not resolve at all.
-          if (recordDomain.Equals(domain, StringComparison.OrdinalIgnoreCase) || recordDomain == string.Empty)
-            ApplyNewObjectChange(changes, record, server);
-        }
-
+        break;
       }
+
+
+      AdChangeRecord record;
+
+
+      record = new AdChangeRecord(line, sourceKind);
+
+      // A record outside the window is skipped before its continuation lines are read, unless
+      // forceEvents is set.
+      if (!(forceEvents || IsInWindow(record)))
+      {
+        continue;
+      }
+      EventFileParser.ReadContinuation(ref record, sourceKind, file, reader);
+      // The source kind of the first record read in a file is used to parse the records after it.
+      // The file loop resets it to null for each file.
+      if (sourceKind == null)
+        sourceKind = record.Source;
+
+
+      if (HasRegistryKey())
+      {
+        try
+        {
+          Trace.TraceInformation(StringTable.Get(638468141), record.RawText);
+        }
+        catch { }
+      }
+
+
+      ApplyEventToChanges(changes, gpChanges, record, server, domain);
+
+
+      if (parseConverted)
+      {
+        string recordDomain = GetRecordDomain(record);
+
+        // Object changes taken from events are applied only when the record's domain resolves to
+        // this domain, or does not resolve at all.
+        if (recordDomain.Equals(domain, StringComparison.OrdinalIgnoreCase) || recordDomain == string.Empty)
+          ApplyNewObjectChange(changes, record, server);
+      }
+
     }
-    finally
-    {
-      reader.Close();
-    }
+
+
+    reader.Close();
   }
 
   /// <summary>

@@ -321,41 +321,36 @@ public sealed class ChangeLogProcessor
 
     public void ProcessLogFile(EllaVanLib.DataBase.AD.ADChanges adcs, string strFileFullPath, string strFilename)
     {
-        var obj = new PositionableStreamReader(strFileFullPath, System.Text.Encoding.UTF8);
-        try
-        {
-            string strLineBufferCsvLogEventsData = string.Empty;
+        using var obj = new PositionableStreamReader(strFileFullPath, System.Text.Encoding.UTF8);
+        string strLineBufferCsvLogEventsData = string.Empty;
 
-            while (true)
+        while (true)
+        {
+            strLineBufferCsvLogEventsData = obj.ReadLine();
+            if (null == strLineBufferCsvLogEventsData)
             {
-                strLineBufferCsvLogEventsData = obj.ReadLine();
-                if (null == strLineBufferCsvLogEventsData)
-                {
-                    break;
-                }
-                var lastchangeeventdata = AdChangeRecord.Parse(strLineBufferCsvLogEventsData, m_domainName);
-
-                if (IsRegistryMatch())
-                {
-                    try
-                    {
-                        Trace.TraceInformation(StringTable.GetString(638468141), lastchangeeventdata.RawText);
-                    }
-                    catch
-                    {
-                    }
-                }
-
-                // The window is half-open: a record at exactly m_dtStart is included and one at
-                // m_dtEnd is not.
-                if (m_dtStart <= lastchangeeventdata.ChangeTime && lastchangeeventdata.ChangeTime < m_dtEnd)
-                    ProcessLogEntry(adcs, lastchangeeventdata, strFilename);
+                break;
             }
+            var lastchangeeventdata = AdChangeRecord.Parse(strLineBufferCsvLogEventsData, m_domainName);
+
+            if (IsRegistryMatch())
+            {
+                try
+                {
+                    Trace.TraceInformation(StringTable.GetString(638468141), lastchangeeventdata.RawText);
+                }
+                catch
+                {
+                }
+            }
+
+            // The window is half-open: a record at exactly m_dtStart is included and one at
+            // m_dtEnd is not.
+            if (m_dtStart <= lastchangeeventdata.ChangeTime && lastchangeeventdata.ChangeTime < m_dtEnd)
+                ProcessLogEntry(adcs, lastchangeeventdata, strFilename);
         }
-        finally
-        {
-            obj.Close();
-        }
+
+        obj.Close();
     }
 
     public void ProcessLogEntry(EllaVanLib.DataBase.AD.ADChanges adcs, AdChangeRecord lastchangelogrow, string domainName)
