@@ -701,6 +701,8 @@ internal sealed class ADChangeApplier
     public void StartProcessing(ArrayList arr)
     {
         mRollbackThread = new Thread(new ParameterizedThreadStart(ProcessChanges));
+        // Started before the timer, so its first tick cannot find a thread that has not run yet.
+        mRollbackThread.Start(arr);
 
         // The timer fires at once and then every 1000 ms. Once the worker thread is no longer
         // alive, it disposes itself and calls ApplyResults.
@@ -715,7 +717,6 @@ internal sealed class ADChangeApplier
                 }
             }
         }, null, 0, 1000);
-        mRollbackThread.Start(arr);
     }
 
     private static void AddMemberToGroup(string groupDN, string memberDN)
