@@ -952,7 +952,8 @@ internal sealed class ADChangeApplier
                 return;
             }
             string previousGroupDN = string.Empty;
-            string domainDN = GetDomainFromDN((string)de.Properties[StringTable.bzt(638458506)].Value);
+            // The domain's own DN, from the object DN's first domain component on.
+            string domainDN = objectDN.Substring(objectDN.IndexOf(StringTable.bzt(638451927), StringComparison.Ordinal));
             using (DirectoryEntry domainEntry = GetDirectoryEntry(domainDN))
             using (DirectorySearcher searcher = new DirectorySearcher(domainEntry, StringTable.bzt(638452174), new string[] { StringTable.bzt(638458506), StringTable.bzt(638452198) }))
             using (SearchResultCollection groups = searcher.FindAll())
