@@ -405,6 +405,8 @@ public sealed class RestoreForm : BaseForm
 		snapshotDates.Sort();
 
 		// Calculating the extreme values of rollback controller range
+		restoreToDateServerTime_ = restoreFromDateServerTime_ = DateTime.MinValue;
+		restoreToFactDateServerTime_ = restoreFromFactDateServerTime_ = DateTime.MinValue;
 		int i = 0;
 		// The list is sorted, so the last index that matches wins. restoreTo becomes the latest
 		// snapshot <= deadline, and restoreFrom becomes the earliest snapshot >= deadline. For

@@ -82,6 +82,35 @@ public class RestoreWizardTests
 		}
 	}
 
+	[Fact]
+	public void PeriodPastEverySnapshotOnASecondPassIsNotTakenFromTheFirst()
+	{
+		using (Setting setting = new Setting())
+		{
+			DateTime time = DateTime.UtcNow.AddHours(-3);
+			time = new DateTime(time.Year, time.Month, time.Day, time.Hour, time.Minute, time.Second, DateTimeKind.Utc);
+			string first = setting.EmptySnapshot(time);
+			string second = setting.EmptySnapshot(time.AddHours(1));
+
+			WizardForm wizard = setting.Start(first, second);
+			wizard.HandleNextClick(null, null);
+			wizard.HandleNextClick(null, null);
+			PumpUntil(() => ((Button)wizard.AcceptButton).Enabled);
+
+			// Back to the period, which now starts and ends after the last snapshot.
+			Button back = Find<Button>(wizard, "aah");
+			back.PerformClick();
+			back.PerformClick();
+			wizard.SetDeadlineDate(time.AddHours(1.5));
+			wizard.SetModifiedDate(time.AddHours(2));
+			wizard.HandleNextClick(null, null);
+			wizard.HandleNextClick(null, null);
+
+			Assert.True(wizard.GetIsPaused());
+			Assert.Equal(DateTime.Now.Date.ToUniversalTime(), wizard.GetModifiedDate());
+		}
+	}
+
 	/// <summary>A task folder of its own with a task of test.local, and its snapshot folder.</summary>
 	sealed class Setting : IDisposable
 	{
@@ -167,13 +196,13 @@ public class RestoreWizardTests
 		}
 	}
 
-	static T Find<T>(Control parent) where T : Control
+	static T Find<T>(Control parent, string name = null) where T : Control
 	{
 		foreach (Control child in parent.Controls)
 		{
-			if (child is T && child.Visible)
+			if (child is T && child.Visible && (name == null || child.Name == name))
 				return (T)child;
-			T found = Find<T>(child);
+			T found = Find<T>(child, name);
 			if (found != null)
 				return found;
 		}
