@@ -455,7 +455,7 @@ public sealed class RestoreForm : BaseForm
 			restoreToDateServerTime_ != DateTime.MinValue))
 		{
 			string date = GetWizard().GetStartDate().Date.ToShortDateString();
-			string time = Shared_Methods.GetDateTimeStringRegional(restoreFromDateServerTime_.ToLocalTime());
+			string time = Shared_Methods.GetDateTimeStringRegional(restoreToDateServerTime_.ToLocalTime());
 			string text = string.Format(MessageText.GetSnapshotDialogMessage(), date, time);
 
 			if (MessageBox.Show(text, MessageText.GetTitle() + StringTable.Get(638456865) + MessageText.GetWarningTitle(),
