@@ -298,8 +298,8 @@ public sealed class SavingChangesPage : dr, AuditSession
         }
     }
     /// <summary>
-    /// Orders changes by strObjectType only. Equal types compare as 0, and any first element whose
-    /// type is one of the listed types sorts before the other element.
+    /// Orders changes by strObjectType only. Equal types compare as 0, the listed types sort before
+    /// the others, and within each of the two groups types are in ordinal order.
     /// </summary>
     private sealed class ObjectTypeComparer : IComparer
     {
@@ -314,13 +314,17 @@ public sealed class SavingChangesPage : dr, AuditSession
                 return 0;
             }
 
-            if (StringTable.bzt(638459332) == firstChange.strObjectType ||
+            bool    firstListed = StringTable.bzt(638459332) == firstChange.strObjectType ||
                     StringTable.bzt(638464307) == firstChange.strObjectType ||
-                    StringTable.bzt(638464262) == firstChange.strObjectType && StringTable.bzt(638459332) != firstChange.strObjectType)
+                    StringTable.bzt(638464262) == firstChange.strObjectType;
+            bool    secondListed = StringTable.bzt(638459332) == secondChange.strObjectType ||
+                    StringTable.bzt(638464307) == secondChange.strObjectType ||
+                    StringTable.bzt(638464262) == secondChange.strObjectType;
+            if (firstListed != secondListed)
             {
-                return -1;
+                return firstListed ? -1 : 1;
             }
-            return 1;
+            return string.CompareOrdinal(firstChange.strObjectType, secondChange.strObjectType);
         }
     }
 }

@@ -111,6 +111,30 @@ public class RestoreWizardTests
 		}
 	}
 
+	[Fact]
+	public void ChangesToRollBackAreGroupedByType()
+	{
+		using (Setting setting = new Setting())
+		{
+			ArrayList changes = new ArrayList();
+			foreach (string type in new string[] { "user", "computer", "user", "computer" })
+			{
+				ADChangeElem change = new ADChangeElem();
+				change.strObjectType = type;
+				change.strObjectPath = "test.local/Users/" + changes.Count;
+				changes.Add(change);
+			}
+			WizardForm wizard = setting.Start(setting.EmptySnapshot(DateTime.UtcNow), setting.EmptySnapshot(DateTime.UtcNow.AddSeconds(1)));
+			wizard.SetExcludedItems(changes);
+			wizard.NavigateToTarget((NavigationTarget)4);
+
+			string order = string.Empty;
+			foreach (ADChangeElem change in changes)
+				order += change.strObjectType + " ";
+			Assert.Equal("computer computer user user ", order);
+		}
+	}
+
 	/// <summary>A task folder of its own with a task of test.local, and its snapshot folder.</summary>
 	sealed class Setting : IDisposable
 	{
