@@ -235,6 +235,7 @@ public sealed class ADChangesForm : BaseForm
 			DetailsDialog dialog = new DetailsDialog( this.labelOldCaption.Text , this.labelNewCaption.Text , this.labelOldValue.Text , this.labelNewValue.Text );
 			dialog.Location = new System.Drawing.Point( 0 , 0 );
 			dialog.ShowDialog( this );
+			dialog.Dispose();
 		} );
 		this.AutoScaleDimensions = new System.Drawing.SizeF( 6f , 13f );
 
