@@ -9,13 +9,13 @@ public sealed class ADChangeProcessor
     public static void MarkDeletedProperties(ADChanges aADChanges)
     {
         // The list holds only the members pseudo-attribute, so it is the only property flagged as
-        // deleted. The lowercase check also matches a lowercased property name.
+        // deleted. The check ignores letter case, so a lowercased property name matches too.
         var deletedValues = new List<string> {@"_PseudoAttribute:*_Members"};
 
         foreach (ADChangeElem ch in aADChanges.changes)
         foreach (ADChangeDetails ch2 in ch.arrDetails)
         {
-            ch2.bDeleted = deletedValues.Contains(ch2.strPropName_Full) || deletedValues.Contains(ch2.strPropName_Full.ToLower());
+            ch2.bDeleted = deletedValues.Exists(v => string.Compare(v, ch2.strPropName_Full, true) == 0);
         }
 
         ADChangeBuilder.Applay_bDeleted(aADChanges);
