@@ -173,7 +173,7 @@ public sealed class ADChangeProcessor
                         newADCE.Add(adce);
                     }
                 }
-                else
+                else if (!newADCE.Contains(adch))
                 {
                     adch.arrDetails.Clear();
                     adch.arrDetails.Add(chDet);
