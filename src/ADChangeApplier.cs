@@ -286,10 +286,13 @@ internal sealed class ADChangeApplier
 
     private static string GetSchemaAttributeValues(EllaVanLib.DataBase.AD.ADChangeElem change, string attributeName, string propertyName)
     {
-        DirectoryEntry schemaEntry = GetDirectoryEntry(change.m_RepHeader.schemaDN);
-        DirectorySearcher searcher = new DirectorySearcher(schemaEntry, string.Format(StringTable.bzt(638458063), attributeName));
-        searcher.PropertiesToLoad.Add(propertyName);
-        SearchResult result = searcher.FindOne();
+        SearchResult result;
+        using (DirectoryEntry schemaEntry = GetDirectoryEntry(change.m_RepHeader.schemaDN))
+        using (DirectorySearcher searcher = new DirectorySearcher(schemaEntry, string.Format(StringTable.bzt(638458063), attributeName)))
+        {
+            searcher.PropertiesToLoad.Add(propertyName);
+            result = searcher.FindOne();
+        }
         string values = string.Empty;
         foreach (object value in result.Properties[propertyName])
         {
@@ -588,7 +591,10 @@ internal sealed class ADChangeApplier
         {
             try
             {
-                group.Invoke(StringTable.bzt(638452658), new object[] { GetDirectoryEntry(member).Path });
+                using (DirectoryEntry memberEntry = GetDirectoryEntry(member))
+                {
+                    group.Invoke(StringTable.bzt(638452658), new object[] { memberEntry.Path });
+                }
             }
             catch (DirectoryServicesCOMException e)
             {
@@ -725,21 +731,23 @@ internal sealed class ADChangeApplier
         {
             Trace.TraceInformation(StringTable.bzt(638452532) + memberDN + StringTable.bzt(638452487) + groupDN);
             memberDN = EllaVanLib.AD_Utils.UnescapeString(memberDN);
-            DirectoryEntry group = GetDirectoryEntry(groupDN);
-            AttributeValues members = new AttributeValues();
-            members.ReadAttribute(group, StringTable.bzt(638453238));
-            // An existing membership is left alone, so repeated calls do not add duplicates. COM
-            // errors are only traced.
-            if (members.ContainsValue(memberDN))
+            using (DirectoryEntry group = GetDirectoryEntry(groupDN))
             {
-                Trace.TraceInformation(StringTable.bzt(638452496));
+                AttributeValues members = new AttributeValues();
+                members.ReadAttribute(group, StringTable.bzt(638453238));
+                // An existing membership is left alone, so repeated calls do not add duplicates. COM
+                // errors are only traced.
+                if (members.ContainsValue(memberDN))
+                {
+                    Trace.TraceInformation(StringTable.bzt(638452496));
+                    group.Close();
+                    return;
+                }
+                group.Properties[StringTable.bzt(638453238)].Add(memberDN);
+                group.CommitChanges();
                 group.Close();
-                return;
+                Trace.TraceInformation(StringTable.bzt(638451939));
             }
-            group.Properties[StringTable.bzt(638453238)].Add(memberDN);
-            group.CommitChanges();
-            group.Close();
-            Trace.TraceInformation(StringTable.bzt(638451939));
         }
         catch (DirectoryServicesCOMException e)
         {
@@ -1172,7 +1180,8 @@ internal sealed class ADChangeApplier
                 if (needReload)
                 {
                     SearchResult found;
-                    using (DirectorySearcher searcher = new DirectorySearcher(GetRootDSE(), @"(&(objectClass=*)(objectGUID=" + GuidToBinaryString(change.strObjectGuid) + "))"))
+                    using (DirectoryEntry root = GetRootDSE())
+                    using (DirectorySearcher searcher = new DirectorySearcher(root, @"(&(objectClass=*)(objectGUID=" + GuidToBinaryString(change.strObjectGuid) + "))"))
                     {
                         found = searcher.FindOne();
                     }
@@ -1227,8 +1236,10 @@ internal sealed class ADChangeApplier
                         // The parent is everything after the first comma of the old DN. For
                         // example, "CN=a,OU=b,DC=c" gives "OU=b,DC=c".
                         string parentDN = oldPath.Substring(oldPath.IndexOf(',') + 1);
-                        DirectoryEntry newParent = GetDirectoryEntry(parentDN);
-                        de.MoveTo(newParent);
+                        using (DirectoryEntry newParent = GetDirectoryEntry(parentDN))
+                        {
+                            de.MoveTo(newParent);
+                        }
                     }
                 }
 
