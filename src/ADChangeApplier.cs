@@ -641,7 +641,7 @@ internal sealed class ADChangeApplier
 
         Trace.TraceInformation(StringTable.bzt(638452545), arrAdded.Count, arrModified.Count, arrDeleted.Count);
 
-        // ObjectTypeComparer sorts one object type last and the rest shallow-first by the count of
+        // ObjectTypeComparer sorts one object type last and each group shallow-first by the count of
         // backslashes in strObjectPath. Reversing it puts that type first and the deepest paths
         // next, so added children are removed before their parents.
         arrAdded.Sort(new ObjectTypeComparer());
@@ -1320,13 +1320,13 @@ internal sealed class ADChangeApplier
             // Depth is the number of backslashes in strObjectPath.
             int firstDepth = CountOccurrences(@"\", first.strObjectPath);
             int secondDepth = CountOccurrences(@"\", second.strObjectPath);
-            if (first.strObjectType.Equals(StringTable.bzt(638459309), StringComparison.OrdinalIgnoreCase))
+            // The singled-out type sorts after all others, and shallower paths come first within
+            // each group.
+            bool firstIsLast = first.strObjectType.Equals(StringTable.bzt(638459309), StringComparison.OrdinalIgnoreCase);
+            bool secondIsLast = second.strObjectType.Equals(StringTable.bzt(638459309), StringComparison.OrdinalIgnoreCase);
+            if (firstIsLast != secondIsLast)
             {
-                return 1;
-            }
-            if (second.strObjectType.Equals(StringTable.bzt(638459309), StringComparison.OrdinalIgnoreCase))
-            {
-                return -1;
+                return firstIsLast ? 1 : -1;
             }
             return firstDepth.CompareTo(secondDepth);
         }
