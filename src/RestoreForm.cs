@@ -665,9 +665,10 @@ public sealed class RestoreForm : BaseForm
 				// FindOne contacts the domain. A failed bind or lookup throws, and an empty result
 				// returns null. Both cases show the same unavailable-domain warning and keep the
 				// user on the page.
-				DirectoryEntry directoryEntry = new DirectoryEntry("LDAP://" + selectedDomain_);
-				DirectorySearcher searcher = new DirectorySearcher(directoryEntry, StringTable.Get(638457164));
-				SearchResult searchResult = searcher.FindOne();
+				SearchResult searchResult;
+				using (DirectoryEntry directoryEntry = new DirectoryEntry("LDAP://" + selectedDomain_))
+				using (DirectorySearcher searcher = new DirectorySearcher(directoryEntry, StringTable.Get(638457164)))
+					searchResult = searcher.FindOne();
 
 				if (searchResult != null)
 				{
