@@ -633,7 +633,6 @@ public sealed class RestoreForm : BaseForm
 			Trace.TraceError(e.Message);
 			GetWizard().GetPendingItems().Add(MessageText.GetOperationErrorMessage() + e.Message);
 			GetWizard().SetHasChanges(false);
-			GetWizard().GetPendingItems().Add(MessageText.GetOperationErrorMessage() + e.Message);
 			MessageBox.Show(MessageText.GetOperationErrorMessage() + e.Message, MessageText.GetErrorTitle(),
 					MessageBoxButtons.OK, MessageBoxIcon.Error);
 			// After an exception validSettings is still true, so leaving is not cancelled and the
