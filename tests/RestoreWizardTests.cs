@@ -97,7 +97,7 @@ public class RestoreWizardTests
 			wizard.HandleNextClick(null, null);
 			PumpUntil(() => ((Button)wizard.AcceptButton).Enabled);
 
-			// Back to the period, which now starts and ends after the last snapshot.
+			// Back (the wizard's back button) to the period, which now starts and ends after the last snapshot.
 			Button back = Find<Button>(wizard, "aah");
 			back.PerformClick();
 			back.PerformClick();
@@ -126,6 +126,7 @@ public class RestoreWizardTests
 			}
 			WizardForm wizard = setting.Start(setting.EmptySnapshot(DateTime.UtcNow), setting.EmptySnapshot(DateTime.UtcNow.AddSeconds(1)));
 			wizard.SetExcludedItems(changes);
+			// The rollback page, which sorts the changes before rolling them back.
 			wizard.NavigateToTarget((NavigationTarget)4);
 
 			string order = string.Empty;
