@@ -108,6 +108,8 @@ public class RestoreWizardTests
 
 			Assert.True(wizard.GetIsPaused());
 			Assert.Equal(DateTime.Now.Date.ToUniversalTime(), wizard.GetModifiedDate());
+			// Paused, the list is made against a fresh snapshot of the directory.
+			PumpUntil(() => ((Button)wizard.AcceptButton).Enabled);
 		}
 	}
 
