@@ -286,10 +286,13 @@ internal sealed class ADChangeApplier
 
     private static string GetSchemaAttributeValues(EllaVanLib.DataBase.AD.ADChangeElem change, string attributeName, string propertyName)
     {
-        DirectoryEntry schemaEntry = GetDirectoryEntry(change.m_RepHeader.schemaDN);
-        DirectorySearcher searcher = new DirectorySearcher(schemaEntry, string.Format(StringTable.bzt(638458063), attributeName));
-        searcher.PropertiesToLoad.Add(propertyName);
-        SearchResult result = searcher.FindOne();
+        SearchResult result;
+        using (DirectoryEntry schemaEntry = GetDirectoryEntry(change.m_RepHeader.schemaDN))
+        using (DirectorySearcher searcher = new DirectorySearcher(schemaEntry, string.Format(StringTable.bzt(638458063), attributeName)))
+        {
+            searcher.PropertiesToLoad.Add(propertyName);
+            result = searcher.FindOne();
+        }
         string values = string.Empty;
         foreach (object value in result.Properties[propertyName])
         {
@@ -588,7 +591,10 @@ internal sealed class ADChangeApplier
         {
             try
             {
-                group.Invoke(StringTable.bzt(638452658), new object[] { GetDirectoryEntry(member).Path });
+                using (DirectoryEntry memberEntry = GetDirectoryEntry(member))
+                {
+                    group.Invoke(StringTable.bzt(638452658), new object[] { memberEntry.Path });
+                }
             }
             catch (DirectoryServicesCOMException e)
             {
@@ -635,7 +641,7 @@ internal sealed class ADChangeApplier
 
         Trace.TraceInformation(StringTable.bzt(638452545), arrAdded.Count, arrModified.Count, arrDeleted.Count);
 
-        // ObjectTypeComparer sorts one object type last and the rest shallow-first by the count of
+        // ObjectTypeComparer sorts one object type last and each group shallow-first by the count of
         // backslashes in strObjectPath. Reversing it puts that type first and the deepest paths
         // next, so added children are removed before their parents.
         arrAdded.Sort(new ObjectTypeComparer());
@@ -701,6 +707,8 @@ internal sealed class ADChangeApplier
     public void StartProcessing(ArrayList arr)
     {
         mRollbackThread = new Thread(new ParameterizedThreadStart(ProcessChanges));
+        // Started before the timer, so its first tick cannot find a thread that has not run yet.
+        mRollbackThread.Start(arr);
 
         // The timer fires at once and then every 1000 ms. Once the worker thread is no longer
         // alive, it disposes itself and calls ApplyResults.
@@ -715,7 +723,6 @@ internal sealed class ADChangeApplier
                 }
             }
         }, null, 0, 1000);
-        mRollbackThread.Start(arr);
     }
 
     private static void AddMemberToGroup(string groupDN, string memberDN)
@@ -724,21 +731,23 @@ internal sealed class ADChangeApplier
         {
             Trace.TraceInformation(StringTable.bzt(638452532) + memberDN + StringTable.bzt(638452487) + groupDN);
             memberDN = EllaVanLib.AD_Utils.UnescapeString(memberDN);
-            DirectoryEntry group = GetDirectoryEntry(groupDN);
-            AttributeValues members = new AttributeValues();
-            members.ReadAttribute(group, StringTable.bzt(638453238));
-            // An existing membership is left alone, so repeated calls do not add duplicates. COM
-            // errors are only traced.
-            if (members.ContainsValue(memberDN))
+            using (DirectoryEntry group = GetDirectoryEntry(groupDN))
             {
-                Trace.TraceInformation(StringTable.bzt(638452496));
+                AttributeValues members = new AttributeValues();
+                members.ReadAttribute(group, StringTable.bzt(638453238));
+                // An existing membership is left alone, so repeated calls do not add duplicates. COM
+                // errors are only traced.
+                if (members.ContainsValue(memberDN))
+                {
+                    Trace.TraceInformation(StringTable.bzt(638452496));
+                    group.Close();
+                    return;
+                }
+                group.Properties[StringTable.bzt(638453238)].Add(memberDN);
+                group.CommitChanges();
                 group.Close();
-                return;
+                Trace.TraceInformation(StringTable.bzt(638451939));
             }
-            group.Properties[StringTable.bzt(638453238)].Add(memberDN);
-            group.CommitChanges();
-            group.Close();
-            Trace.TraceInformation(StringTable.bzt(638451939));
         }
         catch (DirectoryServicesCOMException e)
         {
@@ -951,7 +960,8 @@ internal sealed class ADChangeApplier
                 return;
             }
             string previousGroupDN = string.Empty;
-            string domainDN = GetDomainFromDN((string)de.Properties[StringTable.bzt(638458506)].Value);
+            // The domain's own DN, from the object DN's first domain component on.
+            string domainDN = objectDN.Substring(objectDN.IndexOf(StringTable.bzt(638451927), StringComparison.Ordinal));
             using (DirectoryEntry domainEntry = GetDirectoryEntry(domainDN))
             using (DirectorySearcher searcher = new DirectorySearcher(domainEntry, StringTable.bzt(638452174), new string[] { StringTable.bzt(638458506), StringTable.bzt(638452198) }))
             using (SearchResultCollection groups = searcher.FindAll())
@@ -1170,7 +1180,8 @@ internal sealed class ADChangeApplier
                 if (needReload)
                 {
                     SearchResult found;
-                    using (DirectorySearcher searcher = new DirectorySearcher(GetRootDSE(), @"(&(objectClass=*)(objectGUID=" + GuidToBinaryString(change.strObjectGuid) + "))"))
+                    using (DirectoryEntry root = GetRootDSE())
+                    using (DirectorySearcher searcher = new DirectorySearcher(root, @"(&(objectClass=*)(objectGUID=" + GuidToBinaryString(change.strObjectGuid) + "))"))
                     {
                         found = searcher.FindOne();
                     }
@@ -1225,8 +1236,10 @@ internal sealed class ADChangeApplier
                         // The parent is everything after the first comma of the old DN. For
                         // example, "CN=a,OU=b,DC=c" gives "OU=b,DC=c".
                         string parentDN = oldPath.Substring(oldPath.IndexOf(',') + 1);
-                        DirectoryEntry newParent = GetDirectoryEntry(parentDN);
-                        de.MoveTo(newParent);
+                        using (DirectoryEntry newParent = GetDirectoryEntry(parentDN))
+                        {
+                            de.MoveTo(newParent);
+                        }
                     }
                 }
 
@@ -1307,13 +1320,13 @@ internal sealed class ADChangeApplier
             // Depth is the number of backslashes in strObjectPath.
             int firstDepth = CountOccurrences(@"\", first.strObjectPath);
             int secondDepth = CountOccurrences(@"\", second.strObjectPath);
-            if (first.strObjectType.Equals(StringTable.bzt(638459309), StringComparison.OrdinalIgnoreCase))
+            // The singled-out type sorts after all others, and shallower paths come first within
+            // each group.
+            bool firstIsLast = first.strObjectType.Equals(StringTable.bzt(638459309), StringComparison.OrdinalIgnoreCase);
+            bool secondIsLast = second.strObjectType.Equals(StringTable.bzt(638459309), StringComparison.OrdinalIgnoreCase);
+            if (firstIsLast != secondIsLast)
             {
-                return 1;
-            }
-            if (second.strObjectType.Equals(StringTable.bzt(638459309), StringComparison.OrdinalIgnoreCase))
-            {
-                return -1;
+                return firstIsLast ? 1 : -1;
             }
             return firstDepth.CompareTo(secondDepth);
         }

@@ -405,6 +405,8 @@ public sealed class RestoreForm : BaseForm
 		snapshotDates.Sort();
 
 		// Calculating the extreme values of rollback controller range
+		restoreToDateServerTime_ = restoreFromDateServerTime_ = DateTime.MinValue;
+		restoreToFactDateServerTime_ = restoreFromFactDateServerTime_ = DateTime.MinValue;
 		int i = 0;
 		// The list is sorted, so the last index that matches wins. restoreTo becomes the latest
 		// snapshot <= deadline, and restoreFrom becomes the earliest snapshot >= deadline. For
@@ -453,7 +455,7 @@ public sealed class RestoreForm : BaseForm
 			restoreToDateServerTime_ != DateTime.MinValue))
 		{
 			string date = GetWizard().GetStartDate().Date.ToShortDateString();
-			string time = Shared_Methods.GetDateTimeStringRegional(restoreFromDateServerTime_.ToLocalTime());
+			string time = Shared_Methods.GetDateTimeStringRegional(restoreToDateServerTime_.ToLocalTime());
 			string text = string.Format(MessageText.GetSnapshotDialogMessage(), date, time);
 
 			if (MessageBox.Show(text, MessageText.GetTitle() + StringTable.Get(638456865) + MessageText.GetWarningTitle(),
@@ -631,7 +633,6 @@ public sealed class RestoreForm : BaseForm
 			Trace.TraceError(e.Message);
 			GetWizard().GetPendingItems().Add(MessageText.GetOperationErrorMessage() + e.Message);
 			GetWizard().SetHasChanges(false);
-			GetWizard().GetPendingItems().Add(MessageText.GetOperationErrorMessage() + e.Message);
 			MessageBox.Show(MessageText.GetOperationErrorMessage() + e.Message, MessageText.GetErrorTitle(),
 					MessageBoxButtons.OK, MessageBoxIcon.Error);
 			// After an exception validSettings is still true, so leaving is not cancelled and the
@@ -663,9 +664,10 @@ public sealed class RestoreForm : BaseForm
 				// FindOne contacts the domain. A failed bind or lookup throws, and an empty result
 				// returns null. Both cases show the same unavailable-domain warning and keep the
 				// user on the page.
-				DirectoryEntry directoryEntry = new DirectoryEntry("LDAP://" + selectedDomain_);
-				DirectorySearcher searcher = new DirectorySearcher(directoryEntry, StringTable.Get(638457164));
-				SearchResult searchResult = searcher.FindOne();
+				SearchResult searchResult;
+				using (DirectoryEntry directoryEntry = new DirectoryEntry("LDAP://" + selectedDomain_))
+				using (DirectorySearcher searcher = new DirectorySearcher(directoryEntry, StringTable.Get(638457164)))
+					searchResult = searcher.FindOne();
 
 				if (searchResult != null)
 				{

@@ -82,6 +82,62 @@ public class RestoreWizardTests
 		}
 	}
 
+	[Fact]
+	public void PeriodPastEverySnapshotOnASecondPassIsNotTakenFromTheFirst()
+	{
+		using (Setting setting = new Setting())
+		{
+			DateTime time = DateTime.UtcNow.AddHours(-3);
+			time = new DateTime(time.Year, time.Month, time.Day, time.Hour, time.Minute, time.Second, DateTimeKind.Utc);
+			string first = setting.EmptySnapshot(time);
+			string second = setting.EmptySnapshot(time.AddHours(1));
+
+			WizardForm wizard = setting.Start(first, second);
+			wizard.HandleNextClick(null, null);
+			wizard.HandleNextClick(null, null);
+			PumpUntil(() => ((Button)wizard.AcceptButton).Enabled);
+
+			// Back (the wizard's back button) to the period, which now starts and ends after the last snapshot.
+			Button back = Find<Button>(wizard, "aah");
+			back.PerformClick();
+			back.PerformClick();
+			wizard.SetDeadlineDate(time.AddHours(1.5));
+			wizard.SetModifiedDate(time.AddHours(2));
+			wizard.HandleNextClick(null, null);
+			wizard.HandleNextClick(null, null);
+
+			Assert.True(wizard.GetIsPaused());
+			Assert.Equal(DateTime.Now.Date.ToUniversalTime(), wizard.GetModifiedDate());
+			// Paused, the list is made against a fresh snapshot of the directory.
+			PumpUntil(() => ((Button)wizard.AcceptButton).Enabled);
+		}
+	}
+
+	[Fact]
+	public void ChangesToRollBackAreGroupedByType()
+	{
+		using (Setting setting = new Setting())
+		{
+			ArrayList changes = new ArrayList();
+			foreach (string type in new string[] { "user", "computer", "user", "computer" })
+			{
+				ADChangeElem change = new ADChangeElem();
+				change.strObjectType = type;
+				change.strObjectPath = "test.local/Users/" + changes.Count;
+				changes.Add(change);
+			}
+			WizardForm wizard = setting.Start(setting.EmptySnapshot(DateTime.UtcNow), setting.EmptySnapshot(DateTime.UtcNow.AddSeconds(1)));
+			wizard.SetExcludedItems(changes);
+			// The rollback page, which sorts the changes before rolling them back.
+			wizard.NavigateToTarget((NavigationTarget)4);
+
+			string order = string.Empty;
+			foreach (ADChangeElem change in changes)
+				order += change.strObjectType + " ";
+			Assert.Equal("computer computer user user ", order);
+		}
+	}
+
 	/// <summary>A task folder of its own with a task of test.local, and its snapshot folder.</summary>
 	sealed class Setting : IDisposable
 	{
@@ -167,13 +223,13 @@ public class RestoreWizardTests
 		}
 	}
 
-	static T Find<T>(Control parent) where T : Control
+	static T Find<T>(Control parent, string name = null) where T : Control
 	{
 		foreach (Control child in parent.Controls)
 		{
-			if (child is T && child.Visible)
+			if (child is T && child.Visible && (name == null || child.Name == name))
 				return (T)child;
-			T found = Find<T>(child);
+			T found = Find<T>(child, name);
 			if (found != null)
 				return found;
 		}
