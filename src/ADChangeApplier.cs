@@ -731,23 +731,21 @@ internal sealed class ADChangeApplier
         {
             Trace.TraceInformation(StringTable.bzt(638452532) + memberDN + StringTable.bzt(638452487) + groupDN);
             memberDN = EllaVanLib.AD_Utils.UnescapeString(memberDN);
-            using (DirectoryEntry group = GetDirectoryEntry(groupDN))
+            using DirectoryEntry group = GetDirectoryEntry(groupDN);
+            AttributeValues members = new AttributeValues();
+            members.ReadAttribute(group, StringTable.bzt(638453238));
+            // An existing membership is left alone, so repeated calls do not add duplicates. COM
+            // errors are only traced.
+            if (members.ContainsValue(memberDN))
             {
-                AttributeValues members = new AttributeValues();
-                members.ReadAttribute(group, StringTable.bzt(638453238));
-                // An existing membership is left alone, so repeated calls do not add duplicates. COM
-                // errors are only traced.
-                if (members.ContainsValue(memberDN))
-                {
-                    Trace.TraceInformation(StringTable.bzt(638452496));
-                    group.Close();
-                    return;
-                }
-                group.Properties[StringTable.bzt(638453238)].Add(memberDN);
-                group.CommitChanges();
+                Trace.TraceInformation(StringTable.bzt(638452496));
                 group.Close();
-                Trace.TraceInformation(StringTable.bzt(638451939));
+                return;
             }
+            group.Properties[StringTable.bzt(638453238)].Add(memberDN);
+            group.CommitChanges();
+            group.Close();
+            Trace.TraceInformation(StringTable.bzt(638451939));
         }
         catch (DirectoryServicesCOMException e)
         {
