@@ -221,7 +221,6 @@ public sealed class TaskSettingsForm : Form
         this.TimeOfDayDateTimePicker.Size = new System.Drawing.Size(75, 20);
         this.TimeOfDayDateTimePicker.TabIndex = 114;
         this.TimeOfDayDateTimePicker.ValueChanged += new System.EventHandler(this.TimeOfDayDateTimePicker_ValueChanged);
-        this.TimeOfDayDateTimePicker.Validated += new System.EventHandler(this.TimeOfDayDateTimePicker_Validated);
         // 
         // secondDaySetupValuesChBox
         // 
@@ -482,6 +481,9 @@ public sealed class TaskSettingsForm : Form
 		}
 		m_taskInfo.bUseSSL = checkBoxUseSSL.Checked;
 		m_taskInfo.bUseSSLImplicit = checkBoxSSLImplicit.Checked;
+		// The report time goes into m_taskInfo as total minutes only here, so Cancel keeps the
+		// stored time and Enter on the picker takes the time shown.
+		m_taskInfo.dReportingTime = this.GetReportTime().TotalMinutes;
 		this.Close();
 	}
 
@@ -569,13 +571,6 @@ public sealed class TaskSettingsForm : Form
 			this.SetScheduleEnabled( false );
 			MessageBox.Show( MessageText.GetTrialLimitationMessage(), MessageText.GetTrialLimitationTitle(), MessageBoxButtons.OK, MessageBoxIcon.Exclamation );
 		}
-	}
-
-	private void TimeOfDayDateTimePicker_Validated( object sender, EventArgs e )
-	{
-		// The report time goes into m_taskInfo as total minutes when the picker is validated, even
-		// if the dialog is later cancelled.
-		m_taskInfo.dReportingTime = this.GetReportTime().TotalMinutes;
 	}
 
 	public void SetSecondaryEnabled( bool enable )

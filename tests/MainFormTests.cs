@@ -59,4 +59,22 @@ public class MainFormTests : TaskStoreTest
 		Assert.Equal(CmdLineParser.GetTaskFile(job.Parameters), TaskInfoXMLManager.GetTaskFilePath("test.local"));
 		Assert.Equal(new object[] { @"TEST\runner", true }, new object[] { job.AccountName, job.Enabled });
 	}
+
+	[Fact]
+	public void OptionsTakeTheReportTimeOnOkButNotOnCancel()
+	{
+		CTaskInfo task = new CTaskInfo();
+		task.dReportingTime = 90;
+		foreach (string button in new[] { "button2", "button1" })
+			using (TaskSettingsForm form = new TaskSettingsForm(null, task))
+			{
+				form.Show();
+				// The free edition shows the default time; the user leaves the picker, then closes.
+				BindingFlags flags = BindingFlags.NonPublic | BindingFlags.Instance;
+				((Control)typeof(TaskSettingsForm).GetField("TimeOfDayDateTimePicker", flags).GetValue(form)).Focus();
+				((Control)typeof(TaskSettingsForm).GetField("checkBoxUseAuth", flags).GetValue(form)).Focus();
+				((Button)typeof(TaskSettingsForm).GetField(button, flags).GetValue(form)).PerformClick();
+				Assert.Equal(button == "button2" ? 90 : new CTaskInfo().dReportingTime, task.dReportingTime);
+			}
+	}
 }
