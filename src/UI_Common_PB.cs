@@ -156,9 +156,9 @@ public sealed class WizardForm : System.Windows.Forms.Form
         try
         {
         hMenu = GetSystemMenu(this.Handle, false);
-        // The final argument is the menu-item state flag passed straight to EnableMenuItem; the
-        // window handle is created here if it does not exist yet.
-        EnableMenuItem(hMenu, SC_CLOSE, 1);
+        // The final argument is the menu-item state flag passed straight to EnableMenuItem (0
+        // enabled, 1 grayed); the window handle is created here if it does not exist yet.
+        EnableMenuItem(hMenu, SC_CLOSE, 0);
         }
         catch (Exception e) when (e is EntryPointNotFoundException || e is DllNotFoundException)
         {
@@ -175,7 +175,7 @@ public sealed class WizardForm : System.Windows.Forms.Form
         try
         {
         hMenu = GetSystemMenu(this.Handle, false);
-        EnableMenuItem(hMenu, SC_CLOSE, 0);
+        EnableMenuItem(hMenu, SC_CLOSE, 1);
         }
         catch (Exception e) when (e is EntryPointNotFoundException || e is DllNotFoundException)
         {
