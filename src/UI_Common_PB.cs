@@ -474,6 +474,9 @@ public sealed class WizardForm : System.Windows.Forms.Form
         // 
         // pagePanel
         // 
+        this.pagePanel.Anchor = ((System.Windows.Forms.AnchorStyles)((((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Bottom)
+            | System.Windows.Forms.AnchorStyles.Left)
+            | System.Windows.Forms.AnchorStyles.Right)));
         this.pagePanel.Controls.Add(this.logoPicture);
         this.pagePanel.Location = new System.Drawing.Point(0, 0);
         this.pagePanel.Name = "aak";

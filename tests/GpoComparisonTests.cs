@@ -62,4 +62,16 @@ public class GpoComparisonTests
 		Assert.Equal("3", detail.OldValue[0]);
 		Assert.Equal("1", detail.Value[0]);
 	}
+
+	[Fact]
+	public void WizardShowsAllOfAPageLargerThanItsPagePanel()
+	{
+		GpoChangesPage page = new GpoChangesPage(new GpoWizardSettings(Path.GetTempPath()));
+		page.Size = new System.Drawing.Size(600, 400);
+		using (WizardForm wizard = new WizardForm(new System.Collections.Generic.List<IPluginPage> { page }))
+		{
+			wizard.Show();
+			Assert.Equal(page.Size, page.Parent.ClientSize);
+		}
+	}
 }
