@@ -749,7 +749,10 @@ public sealed class MainForm : Form
 						if (Program.IsFullVersion)
 							CreateCollectorAsNCSource(form.ctrlUserName.Text, form.ctrlPasswd.Text);
 					}
-					catch { }
+					catch (Exception ex)
+					{
+						Display_TestFailInfo(ex.Message);
+					}
 
 				}
 				else
@@ -1038,8 +1041,9 @@ public sealed class MainForm : Form
 				}
 			}
 		}
-		catch (Exception)
+		catch (Exception ex)
 		{
+			MessageBox.Show(ex.Message, MessageText.GetStr_Mes_Error(), MessageBoxButtons.OK, MessageBoxIcon.Error);
 		}
 	}
 
@@ -1096,6 +1100,8 @@ public sealed class MainForm : Form
 			// return value of 0 disables the button, and -1 closes the form.
 			BtnOK_Click(sender, e);
 		}
+		// A later OK closes the form again.
+		bLightVersion = true;
 		int retTask = EllaVan.ChangeReporterProviderLib.Shared_Methods.Run_NCRM(eSessionProvider.spAdcr);
 
 		if (retTask == 0)

@@ -614,8 +614,9 @@ public sealed class SchedulerForm : System.Windows.Forms.Form
 
 
         }
-        catch (System.Exception)
+        catch (System.Exception ex)
         {
+            ShowSimpleErrorMessage(ex.Message);
         }
     }
     #endregion
