@@ -138,11 +138,12 @@ public sealed class GpoComparisonProgressForm : dr
 		{
 			// Until the worker thread ends, each one-second tick does nothing and the marquee
 			// keeps running.
-			if (!threadExport.IsAlive)
+			if (timerExport != null && !threadExport.IsAlive)
 			{
-				// The timer is disposed on the first tick after the worker ends, so the result is
-				// handled once.
+				// The timer is disposed and cleared on the first tick after the worker ends, so the
+				// ticks already queued behind it find none and the result is handled once.
 				timerExport.Dispose();
+				timerExport = null;
 				if (saveSuccess)
 				{
 					progressBar.Style = ProgressBarStyle.Blocks;
