@@ -402,8 +402,9 @@ public sealed class SnapshotComparisonForm : Form
 								MessageBox.Show(MessageText.ReportFailed(), MessageText.ProductCaption(), MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
 							}
 						}
-						catch (Exception)
+						catch (Exception ex)
 						{
+							MessageBox.Show(MessageText.ReportFailed() + StringTable.Get(638457965) + ex.Message, MessageText.ProductCaption(), MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
 						}
 						Cursor.Current = current;
 					}
