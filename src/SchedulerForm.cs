@@ -510,6 +510,7 @@ public sealed class SchedulerForm : System.Windows.Forms.Form
             // Closes after any attempt, success or failure, once credentials were given.
             this.Close();
         }
+        credentialForm.Dispose();
     }
 
     /// <summary>

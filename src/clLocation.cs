@@ -438,6 +438,7 @@ public sealed class PolicyForm : BaseForm2
                 report = new ReportDialog(GetWizardData().ComputerDCLocationList, title);
             }
             report.ShowDialog(this);
+            report.Dispose();
         }
         Cursor.Current = origCursor;
     }
