@@ -73,8 +73,11 @@ public sealed class PolicyAssignmentForm : BaseForm2
             this.textBoxAccount.Text = adminName;
             this.SetNextPage(PageId.Settings);
         }
-        catch (Exception)
+        catch (Exception ex)
         {
+            Trace.TraceError(StringTable.Get(638466516) + ex.Message);
+            Trace.TraceError(StringTable.Get(638466494) + ex.StackTrace);
+            this.AbortWizard(ex.Message);
         }
     }
 
@@ -415,10 +418,12 @@ public sealed class PolicyAssignmentForm : BaseForm2
         try
         {
             string[] parts = account.Split('\\');
-            DirectoryEntry entry = new DirectoryEntry(StringTable.Get(638457214) + domainPath);
-            DirectorySearcher searcher = new DirectorySearcher(entry);
-            searcher.Filter = StringTable.Get(638466435) + EscapeLdapFilterValue(parts[1]) + StringTable.Get(638466404);
-            result = searcher.FindOne();
+            using (DirectoryEntry entry = new DirectoryEntry(StringTable.Get(638457214) + domainPath))
+            using (DirectorySearcher searcher = new DirectorySearcher(entry))
+            {
+                searcher.Filter = StringTable.Get(638466435) + EscapeLdapFilterValue(parts[1]) + StringTable.Get(638466404);
+                result = searcher.FindOne();
+            }
         }
         catch (Exception ex)
         {
@@ -581,6 +586,7 @@ public sealed class PolicyAssignmentForm : BaseForm2
                 dialog = new ReportDialog(this.GetRepository().ComputerEntries, title);
                 dialog.ShowDialog(this);
             }
+            dialog.Dispose();
         }
 
         Cursor.Current = cursor;
