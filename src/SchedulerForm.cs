@@ -510,6 +510,7 @@ public sealed class SchedulerForm : System.Windows.Forms.Form
             // Closes after any attempt, success or failure, once credentials were given.
             this.Close();
         }
+        credentialForm.Dispose();
     }
 
     /// <summary>
@@ -614,8 +615,9 @@ public sealed class SchedulerForm : System.Windows.Forms.Form
 
 
         }
-        catch (System.Exception)
+        catch (System.Exception ex)
         {
+            ShowSimpleErrorMessage(ex.Message);
         }
     }
     #endregion
