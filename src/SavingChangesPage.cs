@@ -314,17 +314,20 @@ public sealed class SavingChangesPage : dr, AuditSession
                 return 0;
             }
 
-            bool    firstListed = StringTable.bzt(638459332) == firstChange.strObjectType ||
-                    StringTable.bzt(638464307) == firstChange.strObjectType ||
-                    StringTable.bzt(638464262) == firstChange.strObjectType;
-            bool    secondListed = StringTable.bzt(638459332) == secondChange.strObjectType ||
-                    StringTable.bzt(638464307) == secondChange.strObjectType ||
-                    StringTable.bzt(638464262) == secondChange.strObjectType;
+            bool    firstListed = IsListed(firstChange.strObjectType);
+            bool    secondListed = IsListed(secondChange.strObjectType);
             if (firstListed != secondListed)
             {
                 return firstListed ? -1 : 1;
             }
             return string.CompareOrdinal(firstChange.strObjectType, secondChange.strObjectType);
+        }
+
+        private static bool IsListed(string objectType)
+        {
+            return StringTable.bzt(638459332) == objectType ||
+                    StringTable.bzt(638464307) == objectType ||
+                    StringTable.bzt(638464262) == objectType;
         }
     }
 }
