@@ -385,8 +385,8 @@ public sealed class ScanTask
         string currentName = Path.GetFileName(path);
         string currentErrorName = currentName + StringTable.Get(638472590);
         string[] files = Directory.GetFiles(folder, StringTable.Get(638457604), SearchOption.TopDirectoryOnly);
-        // The limit is in UTC, while the parsed file dates are compared as they stand; days = 0
-        // makes everything older than now eligible.
+        // The limit is in UTC, as are the times that the file names carry; days = 0 makes
+        // everything older than now eligible.
         DateTime limit = DateTime.Now.ToUniversalTime().AddDays((double)(-days));
 
         foreach (string file in files)
