@@ -60,7 +60,7 @@ static class ReportFormatter
     {
         EllaVanLib.ProgressBarF    progressForm = new EllaVanLib.ProgressBarF();
         generator.ProgressBar = progressForm;
-        ax    task = new ax(progressForm,
+        ReportGenerationTask    task = new ReportGenerationTask(progressForm,
                             generator,
                             firstMode,
                             secondMode,
@@ -75,9 +75,9 @@ static class ReportFormatter
                             ref errorText,
                             flag);
         progressForm.Do(task);
-        result = task.aij;
-        changes  = task.ail;
-        errorText  = task.aip;
-        return task.air();
+        result = task.OutputPath;
+        changes  = task.AdChanges;
+        errorText  = task.GpReport;
+        return task.GetReport();
     }
 }
