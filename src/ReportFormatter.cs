@@ -9,75 +9,75 @@ using EllaVanLib.DataBase.AD;
 static class ReportFormatter
 {
     /// <summary>
-    /// Shortcut that runs with both modes set to 1.
+    /// Shortcut that runs as step 1 of 1.
     /// </summary>
     internal static string GenerateReport(ChangeReportGenerator    generator,
-                                          string            firstArgument,
-                                          string            secondArgument,
-                                          string            thirdArgument,
-                                          string            fourthArgument,
-                                          string            fifthArgument,
-                                          ref string              result,
-                                          string            extraArgument,
+                                          string            oldSnapshot,
+                                          string            newSnapshot,
+                                          string            dataFilePath,
+                                          string            errorText,
+                                          string            gpErrorText,
+                                          ref string              outputPath,
+                                          string            domainName,
                                           ref EllaVanLib.DataBase.AD.ADChanges  changes,
-                                          ref string              errorText,
-                                          bool              flag)
+                                          ref string              gpReport,
+                                          bool              isManual)
     {
         return ReportFormatter.GenerateReportWithProgress(generator,
                                                           1,
                                                           1,
-                                                          firstArgument,
-                                                          secondArgument,
-                                                          thirdArgument,
-                                                          fourthArgument,
-                                                          fifthArgument,
-                                                          ref result,
-                                                          extraArgument,
+                                                          oldSnapshot,
+                                                          newSnapshot,
+                                                          dataFilePath,
+                                                          errorText,
+                                                          gpErrorText,
+                                                          ref outputPath,
+                                                          domainName,
                                                           ref changes,
-                                                          ref errorText,
-                                                          flag);
+                                                          ref gpReport,
+                                                          isManual);
     }
 
     /// <summary>
     /// Hooks the progress form to the generator, then runs the task through progressForm.Do. The
     /// three ref values are copied back from the task only after Do returns, so they are not
-    /// updated while it runs. The third, fourth and fifth arguments are accepted but empty strings
+    /// updated while it runs. dataFilePath, errorText and gpErrorText are accepted but empty strings
     /// are passed in their place.
     /// </summary>
     internal static string GenerateReportWithProgress(ChangeReportGenerator     generator,
-                                                      int               firstMode,
-                                                      int               secondMode,
-                                                      string            firstArgument,
-                                                      string            secondArgument,
-                                                      string            thirdArgument,
-                                                      string            fourthArgument,
-                                                      string            fifthArgument,
-                                                      ref string        result,
-                                                      string            extraArgument,
+                                                      int               currentStep,
+                                                      int               stepCount,
+                                                      string            oldSnapshot,
+                                                      string            newSnapshot,
+                                                      string            dataFilePath,
+                                                      string            errorText,
+                                                      string            gpErrorText,
+                                                      ref string        outputPath,
+                                                      string            domainName,
                                                       ref ADChanges     changes,
-                                                      ref string        errorText,
-                                                      bool              flag)
+                                                      ref string        gpReport,
+                                                      bool              isManual)
     {
         EllaVanLib.ProgressBarF    progressForm = new EllaVanLib.ProgressBarF();
         generator.ProgressBar = progressForm;
         ReportGenerationTask    task = new ReportGenerationTask(progressForm,
                             generator,
-                            firstMode,
-                            secondMode,
-                            firstArgument,
-                            secondArgument,
+                            currentStep,
+                            stepCount,
+                            oldSnapshot,
+                            newSnapshot,
                             string.Empty,
                             string.Empty,
                             string.Empty,
-                            ref result,
-                            extraArgument,
+                            ref outputPath,
+                            domainName,
                             ref changes,
-                            ref errorText,
-                            flag);
+                            ref gpReport,
+                            isManual);
         progressForm.Do(task);
-        result = task.OutputPath;
+        outputPath = task.OutputPath;
         changes  = task.AdChanges;
-        errorText  = task.GpReport;
+        gpReport  = task.GpReport;
         return task.GetReport();
     }
 }
