@@ -478,7 +478,7 @@ internal sealed class ChangeReportGenerator
                         ADChangeBuilder.Applay_bDeleted(adChanges);
                         eventFileManager.DeleteRootDomainFiles();
 
-                        events = eventProvider.caa(fromDate, toDate, null);
+                        events = eventProvider.GetSucceededEvents(fromDate, toDate, null);
                         aalEvents = events;
                         List<_Event> domainEvents = TaskFilter.FilterEvents(events, new DomainEventFilter(Program.CurrentTaskInfo.strDomainName));
                         ExchangeChangesWriter.btt(adChanges, domainEvents, Program.CurrentTaskInfo, true);
@@ -964,7 +964,7 @@ internal sealed class ChangeReportGenerator
                 {
                     DateTime fromDate = ADSnapshot.ParseFileName(Path.GetFileName(oldSnapshot));
                     DateTime toDate = ADSnapshot.ParseFileName(Path.GetFileName(newSnapshot));
-                    events = eventProvider.bzy(fromDate, toDate);
+                    events = eventProvider.GetAllEvents(fromDate, toDate);
 
                     if (IsAalReportEnabled())
                     {

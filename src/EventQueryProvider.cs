@@ -21,15 +21,15 @@ internal sealed class EventQueryProvider
 	}
 
 	/// <summary>The successful events of the period, for matching with changes.</summary>
-	public List<_Event> caa(DateTime from, DateTime to, List<EllaVanFileByServer> servers)
+	public List<_Event> GetSucceededEvents(DateTime from, DateTime to, List<EllaVanFileByServer> servers)
 	{
-		return bzz(from, to, servers, true);
+		return GetEvents(from, to, servers, true);
 	}
 
 	/// <summary>All events of the period, failed ones too, for the cmdlet table of the report.</summary>
-	public List<_Event> bzy(DateTime from, DateTime to)
+	public List<_Event> GetAllEvents(DateTime from, DateTime to)
 	{
-		return bzz(from, to, null, false);
+		return GetEvents(from, to, null, false);
 	}
 
 	/// <summary>
@@ -37,7 +37,7 @@ internal sealed class EventQueryProvider
 	/// servers, only the files newer than those they note. onlySucceeded leaves out failed runs.
 	/// A file that cannot be read is traced and skipped.
 	/// </summary>
-	public List<_Event> bzz(DateTime from, DateTime to, List<EllaVanFileByServer> servers, bool onlySucceeded)
+	public List<_Event> GetEvents(DateTime from, DateTime to, List<EllaVanFileByServer> servers, bool onlySucceeded)
 	{
 		List<_Event> events = new List<_Event>();
 		from = ToUtc(from);

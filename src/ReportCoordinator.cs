@@ -1375,7 +1375,7 @@ internal sealed class ReportCoordinator
 	private void AddExchangeEvents(EllaVanLib.DataBase.AD.ADChanges changes, DateTime startTime, DateTime endTime, List<ADCRLib.EventFileEngine.EllaVanFileByServer> savedFiles)
 	{
 		EventQueryProvider queryProvider = new EventQueryProvider(taskInfo);
-		List<ADCRLib.Exchange2010.AALResult._Event> events = queryProvider.bzz(startTime, endTime, savedFiles, true);
+		List<ADCRLib.Exchange2010.AALResult._Event> events = queryProvider.GetEvents(startTime, endTime, savedFiles, true);
 		events = TaskFilter.FilterEvents(events, new DomainEventFilter(taskInfo.strDomainName));
 		ExchangeChangesWriter.btt(changes, events, taskInfo, true);
 	}
