@@ -11,7 +11,7 @@ internal static class ChangeCleaner
 	/// time before the older of the two kept snapshots; returns how many went. The pocket file is
 	/// rewritten only when something went.
 	/// </summary>
-	public static int bcs(CTaskInfo taskInfo, DateTime lastIncrementalSnap, DateTime lastBaseSnap)
+	public static int DropCoveredPocketChanges(CTaskInfo taskInfo, DateTime lastIncrementalSnap, DateTime lastBaseSnap)
 	{
 		DateTime limit = lastBaseSnap != DateTime.MinValue && (lastIncrementalSnap == DateTime.MinValue || lastBaseSnap < lastIncrementalSnap) ? lastBaseSnap : lastIncrementalSnap;
 		if (limit == DateTime.MinValue)

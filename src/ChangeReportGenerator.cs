@@ -499,7 +499,7 @@ internal sealed class ChangeReportGenerator
                     else
                     {
                         ChangeMergeHelper mergeHelper = new ChangeMergeHelper();
-                        mergeHelper.nj(adChanges, Program.CurrentTaskInfo, oldADsnap, newADsnap);
+                        mergeHelper.PrepareChanges(adChanges, Program.CurrentTaskInfo, oldADsnap, newADsnap);
                         RemoveEcrFromAd(adChanges, domainName, false);
                     }
 
@@ -1343,14 +1343,14 @@ internal sealed class ChangeReportGenerator
 
                     if (useEcrMap)
                     {
-                        detail.strNewVal = valueMapperECR.czn(propKey, detail.strNewVal);
-                        detail.strOldVal = valueMapperECR.czn(propKey, detail.strOldVal);
+                        detail.strNewVal = valueMapperECR.Map(propKey, detail.strNewVal);
+                        detail.strOldVal = valueMapperECR.Map(propKey, detail.strOldVal);
                     }
 
                     if (useAdMap && newVal == detail.strNewVal && oldVal == detail.strOldVal)
                     {
-                        detail.strNewVal = valueMapperAD.czn(propKey, detail.strNewVal);
-                        detail.strOldVal = valueMapperAD.czn(propKey, detail.strOldVal);
+                        detail.strNewVal = valueMapperAD.Map(propKey, detail.strNewVal);
+                        detail.strOldVal = valueMapperAD.Map(propKey, detail.strOldVal);
                     }
 
                     newVal = detail.strNewVal;
@@ -1793,11 +1793,11 @@ internal sealed class ChangeReportGenerator
 
         if (reportType == StringTable.bzt(638513232))
         {
-            if (valueMapperAD.cze != null && valueMapperAD.cze.Count > 0)
+            if (valueMapperAD.Notes != null && valueMapperAD.Notes.Count > 0)
             {
                 report.Append(StringTable.bzt(638473104));
-                for (int i = 0; i < valueMapperAD.cze.Count; i++)
-                    report.Append(valueMapperAD.cze[i]);
+                for (int i = 0; i < valueMapperAD.Notes.Count; i++)
+                    report.Append(valueMapperAD.Notes[i]);
                 report.Append(StringTable.bzt(638473104));
             }
         }

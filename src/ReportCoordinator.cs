@@ -1266,7 +1266,7 @@ internal sealed class ReportCoordinator
 						tempFile.sLastReportDumpFileName = reportDumpName;
 						ADCRLib.RealTime.FileFunctions.SerializeTempFile(tempFile);
 						ADCRLib.RealTime.FileFunctions.ClearRTAlertDumpFile(alertDumpFile);
-						ChangeCleaner.bcs(taskInfo, lastIncrementalSnap, lastBaseSnap);
+						ChangeCleaner.DropCoveredPocketChanges(taskInfo, lastIncrementalSnap, lastBaseSnap);
 						ADCRLib.RealTime.FileFunctions.ClearUnnecessaryFiles(taskInfo.strSavePath, taskInfo.strDomainName, lastIncrementalSnap, lastBaseSnap);
 						RealTimeFileProcessor.ProcessRealTimeFiles(taskInfo, tempFile);
 						ADCRLib.RealTime.FileFunctions.SerializeTempFile(tempFile);

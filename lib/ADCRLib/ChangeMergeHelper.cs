@@ -13,7 +13,7 @@ namespace ADCRLib
 		/// report one change twice are joined (ADChangeCompare.FilterDuplicateChanges). The
 		/// counts are refreshed.
 		/// </summary>
-		public void nj(ADChanges changes, CTaskInfo taskInfo, string oldSnapshot, string newSnapshot)
+		public void PrepareChanges(ADChanges changes, CTaskInfo taskInfo, string oldSnapshot, string newSnapshot)
 		{
 			if (changes == null || changes.changes == null)
 				return;

@@ -8,14 +8,14 @@ namespace ADCRLib
 	/// Shows raw property values under readable names, as a mapping file says. Each line of the
 	/// file is "ObjectClass.property&lt;TAB&gt;raw value&lt;TAB&gt;shown value" (the key and the raw value
 	/// compared ignoring case); a line starting with '!' is a note the report prints with the
-	/// changes (cze); lines starting with '#' and blank lines are skipped. A missing file maps nothing.
+	/// changes (Notes); lines starting with '#' and blank lines are skipped. A missing file maps nothing.
 	/// </summary>
 	public class ValueMapper
 	{
 		private readonly Dictionary<string, string> map = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
 
 		/// <summary>The file's notes, in file order.</summary>
-		public List<string> cze = new List<string>();
+		public List<string> Notes = new List<string>();
 
 		public ValueMapper(string filePath)
 		{
@@ -28,7 +28,7 @@ namespace ADCRLib
 					continue;
 				if (line.StartsWith("!"))
 				{
-					cze.Add(line.Substring(1).Trim());
+					Notes.Add(line.Substring(1).Trim());
 					continue;
 				}
 				string[] parts = raw.Split('\t');
@@ -41,7 +41,7 @@ namespace ADCRLib
 		/// value with each of its ';'-separated parts shown as mapped for propKey; parts without a
 		/// mapping, and a null or empty value, stay as they are.
 		/// </summary>
-		public string czn(string propKey, string value)
+		public string Map(string propKey, string value)
 		{
 			if (string.IsNullOrEmpty(value) || map.Count == 0)
 				return value;
