@@ -1615,7 +1615,7 @@ internal sealed class ReportCoordinator
 				logPaths = null;
 				if (taskInfo.bCollectExchange)
 				{
-					reportWriter.SendAdfsSubscription(taskInfo, out logPaths);
+					reportWriter.SendExchangeSubscription(taskInfo, out logPaths);
 				}
 				if (logPaths != null && logPaths.Length > 0)
 				{
@@ -1638,7 +1638,7 @@ internal sealed class ReportCoordinator
 				logPaths = null;
 				if (taskInfo.bCollectGP)
 				{
-					reportWriter.SendLogonSubscription(taskInfo, out logPaths);
+					reportWriter.SendGpSubscription(taskInfo, out logPaths);
 				}
 				if (logPaths != null && logPaths.Length > 0)
 				{

@@ -279,7 +279,7 @@ sealed class ReportWriter
     /// Unlike the directory variant, the header here is passed through String.Format with the host
     /// and domain. The product name is fixed instead of chosen by the registry setting.
     /// </summary>
-    public void SendAdfsSubscription(CTaskInfo  taskInfo, out string[]  results)
+    public void SendExchangeSubscription(CTaskInfo  taskInfo, out string[]  results)
     {
         SI.SubscriptionMailParameters    parameters = new SI.SubscriptionMailParameters();
         parameters.Provider = SI.eSessionProvider.spECR;
@@ -294,7 +294,7 @@ sealed class ReportWriter
         SubscriptionUtils.SendSubscription(taskInfo.GetSMTPSettings(), parameters, out results);
     }
 
-    public void SendLogonSubscription(CTaskInfo  taskInfo, out string[]  results)
+    public void SendGpSubscription(CTaskInfo  taskInfo, out string[]  results)
     {
         SI.SubscriptionMailParameters    parameters = new SI.SubscriptionMailParameters();
         parameters.Provider = SI.eSessionProvider.spGpcr;
