@@ -156,15 +156,13 @@ sealed class ReportWriter
                                 string          subject,
                                 string          footer)
     {
-        string    recipient;
         MailMessage    message;
         int    i;
         bool    success = true;
 
         this.LastError = String.Empty;
-        foreach (string address in recipients)
+        foreach (string recipient in recipients)
         {
-            recipient = address;
             if (String.IsNullOrEmpty(recipient))
                 continue;
 
@@ -255,14 +253,10 @@ sealed class ReportWriter
 
         try
         {
-            bool settingsFound = ADCRLib.MessageMailer.CheckReportSubjectRegistrySettings();
-            {
-                customSubject = settingsFound;
-            }
+            customSubject = ADCRLib.MessageMailer.CheckReportSubjectRegistrySettings();
         }
         catch
         {
-            ;
         }
         parameters.ProductName = customSubject ? MessageText.bji() : Program.AppProductName;
         parameters.Header = ChangeReportGenerator.GetLicenseWarningHtml(Program.License);
