@@ -65,7 +65,7 @@ internal sealed class ChangeReportGenerator
 
     private string gpErrorString = string.Empty;
 
-    private ADChangeSecure adcs = new ADChangeSecure();
+    private ADChangeSecure changeSecure = new ADChangeSecure();
 
     private string restrictedValueText = StringTable.bzt(638513045);
 
@@ -145,7 +145,7 @@ internal sealed class ChangeReportGenerator
         return lIgnOmits;
     }
 
-    internal void ApplySessionFilters(ADChanges changes, GPChanges colGpoChanges, ADChanges sysvolChanges)
+    internal void ApplySessionFilters(ADChanges changes, GPChanges colGpoChanges, ADChanges exchangeChanges)
     {
         if (SnapshotReportForm.currentProvider == eSessionProvider.spAdcr)
         {
@@ -184,9 +184,9 @@ internal sealed class ChangeReportGenerator
 
         if (SnapshotReportForm.currentProvider == eSessionProvider.spECR)
         {
-            for (int i = sysvolChanges.changes.Count - 1; i > -1; i--)
+            for (int i = exchangeChanges.changes.Count - 1; i > -1; i--)
             {
-                ADChangeElem chgel = (ADChangeElem)sysvolChanges.changes[i];
+                ADChangeElem chgel = (ADChangeElem)exchangeChanges.changes[i];
 
                 if (chgel.hWhoChanged.Contains(StringTable.bzt(638514667)) && chgel.hWhoChanged.Contains(StringTable.bzt(638482110)))
                     continue;
@@ -195,7 +195,7 @@ internal sealed class ChangeReportGenerator
                     if ((chgel.when <= SnapshotReportForm.overrideToDate && chgel.when >= SnapshotReportForm.overrideFromDate))
                         continue;
                     else
-                        sysvolChanges.changes.Remove(chgel);
+                        exchangeChanges.changes.Remove(chgel);
                 }
             }
         }
@@ -323,7 +323,7 @@ internal sealed class ChangeReportGenerator
                     string userName = who.Substring(who.IndexOf('\\') + 1);
                     string userDomain = who.Substring(0, who.IndexOf('\\'));
 
-                    List<string> groups = adcs.GetUserGroupMembership(userDomain, userName);
+                    List<string> groups = changeSecure.GetUserGroupMembership(userDomain, userName);
                     List<string> monitoredGroups = new List<string>();
 
                     foreach (string group in groups)
