@@ -490,7 +490,7 @@ internal sealed class ChangeReportGenerator
                         }
                         catch (Exception e)
                         {
-                            Trace.TraceError(StringTable.bzt(638513871), e.Message, e.StackTrace.ToString());
+                            Trace.TraceError(StringTable.bzt(638513871), e.Message, e.StackTrace);
                         }
 
                         ThrowIfCancelled();
@@ -1043,16 +1043,14 @@ internal sealed class ChangeReportGenerator
     {
         string productCode = Shared_Methods.GetProviderProductCode(eSessionProvider.spAdcr);
         string value = Shared_Methods.GetProviderRegistryValue(productCode, StringTable.bzt(638516920), StringTable.bzt(638452344));
-        bool enabled = value == StringTable.bzt(638461191);
-        return enabled;
+        return value == StringTable.bzt(638461191);
     }
 
     private static bool IsParameterPrefixEnabled()
     {
         string productCode = Shared_Methods.GetProviderProductCode(eSessionProvider.spAdcr);
         string value = Shared_Methods.GetProviderRegistryValue(productCode, StringTable.bzt(638516755), StringTable.bzt(638452344));
-        bool enabled = value == StringTable.bzt(638461191);
-        return enabled;
+        return value == StringTable.bzt(638461191);
     }
 
     private ADChanges OmitRemovedServer(ADChanges chgs, string domainName)
@@ -1061,8 +1059,7 @@ internal sealed class ChangeReportGenerator
         {
             ADChangeElem ch = (ADChangeElem)chgs.changes[i];
 
-            bool change1 = ((ch.objectstring == StringTable.bzt(638517232)) && (ch.strObjectType == ExchangeTargetType.Exchange_Server.ToString()));
-            if (change1)
+            if ((ch.objectstring == StringTable.bzt(638517232)) && (ch.strObjectType == ExchangeTargetType.Exchange_Server.ToString()))
             {
                 if (ch.htRWObjProps.ContainsKey(StringTable.bzt(638499986)))
                 {
@@ -1265,23 +1262,21 @@ internal sealed class ChangeReportGenerator
 
                 if (change.arrDetails != null)
                 {
-                    bool removeAllDetailes = false;
+                    bool removedDetails = false;
 
-                    int deteil_count = change.arrDetails.Count;
-
-                    for (int j = deteil_count - 1; j >= 0; j--)
+                    for (int j = change.arrDetails.Count - 1; j >= 0; j--)
                     {
-                        ADChangeDetails d = (ADChangeDetails)change.arrDetails[j];
+                        ADChangeDetails detail = (ADChangeDetails)change.arrDetails[j];
 
-                        if (((d.strPropName_Full.StartsWith(StringTable.bzt(638516234)) || d.strPropName_Full.StartsWith(StringTable.bzt(638516255))) && d.strPropName_Full.EndsWith(StringTable.bzt(638516240))) ||
-                           ADObject.OmitProperty(change.strObjectType, d.strPropName_Full, omits_alltime_AD, omits_ts_AD))
+                        if (((detail.strPropName_Full.StartsWith(StringTable.bzt(638516234)) || detail.strPropName_Full.StartsWith(StringTable.bzt(638516255))) && detail.strPropName_Full.EndsWith(StringTable.bzt(638516240))) ||
+                           ADObject.OmitProperty(change.strObjectType, detail.strPropName_Full, omits_alltime_AD, omits_ts_AD))
                         {
                             change.arrDetails.RemoveAt(j);
-                            removeAllDetailes = true;
+                            removedDetails = true;
                         }
                     }
 
-                    if (removeAllDetailes && change.arrDetails.Count == 0 && change.ctChangeType == ChangeType.Modified)
+                    if (removedDetails && change.arrDetails.Count == 0 && change.ctChangeType == ChangeType.Modified)
                     {
                         changeList.RemoveAt(i);
                     }
