@@ -1467,7 +1467,7 @@ internal sealed class ChangeReportGenerator
 
     private string GetExchangeOrganization(ADChangeElem chgElem)
     {
-        string _return = string.Empty;
+        string organization = string.Empty;
         bool isUnknownVersion = false;
         bool isLegacyVersion = false;
         string supposedVersion = string.Empty;
@@ -1491,31 +1491,31 @@ internal sealed class ChangeReportGenerator
             }
 
             if (isLegacyVersion)
-                _return += StringTable.bzt(638515917);
+                organization += StringTable.bzt(638515917);
 
             if (isUnknownVersion)
-                _return += StringTable.bzt(638515905);
+                organization += StringTable.bzt(638515905);
 
             if (!isUnknownVersion && !isLegacyVersion)
             {
                 string path = chgElem.strObjectPath;
                 if (path.IndexOf(StringTable.bzt(638515925)) > -1 || (path.IndexOf(StringTable.bzt(638515854)) > -1 && path.IndexOf(StringTable.bzt(638515814)) > -1))
-                    _return = StringTable.bzt(638515917);
+                    organization = StringTable.bzt(638515917);
                 else
                     if (chgElem.strObjectType == StringTable.bzt(638515804))
-                        _return = StringTable.bzt(638515905);
+                        organization = StringTable.bzt(638515905);
                     else
-                        _return = StringTable.bzt(638515724);
+                        organization = StringTable.bzt(638515724);
             }
         }
         catch (Exception e)
         {
             Trace.TraceWarning(string.Format(StringTable.bzt(638515741), chgElem.strObjectPath, trimmedOrganization, supposedVersion) + Environment.NewLine +
-                string.Format(StringTable.bzt(638516140), isUnknownVersion.ToString(), isLegacyVersion.ToString(), _return) + Environment.NewLine +
+                string.Format(StringTable.bzt(638516140), isUnknownVersion.ToString(), isLegacyVersion.ToString(), organization) + Environment.NewLine +
                 e.ToString());
         }
 
-        return _return;
+        return organization;
     }
 
     private void TranslateValues(string propKey, Hashtable propNames, ref string newValue, ref string oldValue)
