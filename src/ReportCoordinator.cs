@@ -152,7 +152,7 @@ internal sealed class ReportCoordinator
 				{
 					if (snapshotManager != null)
 					{
-						((System.IDisposable)snapshotManager).Dispose();
+						snapshotManager.Dispose();
 					}
 				}
 			}
@@ -285,7 +285,7 @@ internal sealed class ReportCoordinator
 			if (Program.IsFullVersion)
 			{
 				EllaVanLib.SharedMemory.SharedMemoryClass sharedMemoryClass = new EllaVanLib.SharedMemory.SharedMemoryClass(StringTable.bzt(638508946) + taskInfo.strDomainName);
-				string sharedValue = (string)sharedMemoryClass.ReadFromSM<string>();
+				string sharedValue = sharedMemoryClass.ReadFromSM<string>();
 				// A one-shot request in shared memory forces a full collection; it is removed once
 				// read so that the next run does not repeat it. The registry flag is the fallback.
 				if (!string.IsNullOrEmpty(sharedValue) && sharedValue == StringTable.bzt(638508912))
@@ -390,7 +390,7 @@ internal sealed class ReportCoordinator
 						{
 							if (exchangeManager != null)
 							{
-								((System.IDisposable)exchangeManager).Dispose();
+								exchangeManager.Dispose();
 							}
 						}
 					}
@@ -593,13 +593,13 @@ internal sealed class ReportCoordinator
 							}
 							RemoveExchangeChanges(realTimeChanges, taskInfo.strDomainName);
 							Trace.TraceInformation(StringTable.bzt(638507213));
-							Trace.TraceInformation(StringTable.bzt(638507187), ((ArrayList)realTimeChanges.changes).Count);
+							Trace.TraceInformation(StringTable.bzt(638507187), realTimeChanges.changes.Count);
 							if (isADObjectPropertiesStorePopulated && IsVerboseTrace())
 							{
 								Trace.TraceInformation(StringTable.bzt(638507103));
-								for (int i = 0; i < ((ArrayList)realTimeChanges.changes).Count; i++)
+								for (int i = 0; i < realTimeChanges.changes.Count; i++)
 								{
-									EllaVanLib.DataBase.AD.ADChangeElem changeElem = (EllaVanLib.DataBase.AD.ADChangeElem)((ArrayList)realTimeChanges.changes)[i];
+									EllaVanLib.DataBase.AD.ADChangeElem changeElem = (EllaVanLib.DataBase.AD.ADChangeElem)realTimeChanges.changes[i];
 									Trace.TraceInformation(StringTable.bzt(638507070), i);
 									Trace.TraceInformation(StringTable.bzt(638507009), changeElem.strObjectType);
 									Trace.TraceInformation(StringTable.bzt(638507498), changeElem.strObjectPath_New);
@@ -670,7 +670,7 @@ internal sealed class ReportCoordinator
 							EllaVanLib.DataBase.AD.ADChanges pocketChanges = realTimePocketManager.ReadChanges(realTimePath, true);
 							if (pocketChanges != null)
 							{
-								((ArrayList)realTimeChanges.changes).AddRange((ICollection)pocketChanges.changes);
+								realTimeChanges.changes.AddRange(pocketChanges.changes);
 							}
 							Trace.TraceInformation(StringTable.bzt(638502576));
 							try
@@ -686,14 +686,14 @@ internal sealed class ReportCoordinator
 							}
 							catch (System.Exception ex)
 							{
-								Trace.TraceError(StringTable.bzt(638502500), ex.Message, ex.StackTrace.ToString());
+								Trace.TraceError(StringTable.bzt(638502500), ex.Message, ex.StackTrace);
 								// An import failure is rethrown to the outer catch. That skips the
 								// saving, the cookies and the report dump, so this window is read
 								// again on the next run.
 								throw;
 							}
 							Trace.TraceInformation(StringTable.bzt(638502437));
-							if (((ArrayList)realTimeChanges.changes).Count > 0)
+							if (realTimeChanges.changes.Count > 0)
 							{
 								try
 								{
@@ -707,16 +707,16 @@ internal sealed class ReportCoordinator
 									// compare will cover them.
 									if (!isFullOrFastCollection)
 									{
-										Trace.TraceInformation(StringTable.bzt(638502909), ((ArrayList)realTimeChanges.changes).Count);
+										Trace.TraceInformation(StringTable.bzt(638502909), realTimeChanges.changes.Count);
 										realTimePocketManager.GetProblematicChangesAndSave(realTimeChanges, new ADCRLib.RealTime.RepeatProcessing.etalonADChangeDetail(ADCRLib.RealTime.RepeatProcessing.NWBool.NW_NOT_VALID, ADCRLib.RealTime.RepeatProcessing.NWBool.NW_NOT_VALID, ADCRLib.RealTime.RepeatProcessing.NWBool.NW_DONT_CARE), new ADCRLib.RealTime.RepeatProcessing.etalonADChangeElem(ADCRLib.RealTime.RepeatProcessing.NWBool.NW_NOT_VALID), realTimePath, bDoDelete: true);
-										Trace.TraceInformation(StringTable.bzt(638502835), ((ArrayList)realTimeChanges.changes).Count);
+										Trace.TraceInformation(StringTable.bzt(638502835), realTimeChanges.changes.Count);
 									}
-									Trace.TraceInformation(StringTable.bzt(638502763), ((ArrayList)realTimeChanges.changes).Count);
+									Trace.TraceInformation(StringTable.bzt(638502763), realTimeChanges.changes.Count);
 									EllaVanLib.DataBase.AD.ADChanges problematicChanges = realTimePocketManager.GetProblematicChanges(realTimeChanges, new ADCRLib.RealTime.RepeatProcessing.etalonADChangeDetail(ADCRLib.RealTime.RepeatProcessing.NWBool.NW_DONT_CARE, ADCRLib.RealTime.RepeatProcessing.NWBool.NW_NOT_VALID, ADCRLib.RealTime.RepeatProcessing.NWBool.NW_RETURN_TRUE), new ADCRLib.RealTime.RepeatProcessing.etalonADChangeElem(ADCRLib.RealTime.RepeatProcessing.NWBool.NW_DONT_CARE), bDelete: false);
-									Trace.TraceInformation(StringTable.bzt(638502704), ((ArrayList)realTimeChanges.changes).Count, ((ArrayList)problematicChanges.changes).Count);
-									if (((ArrayList)problematicChanges.changes).Count > 0)
+									Trace.TraceInformation(StringTable.bzt(638502704), realTimeChanges.changes.Count, problematicChanges.changes.Count);
+									if (problematicChanges.changes.Count > 0)
 									{
-										Trace.TraceInformation(StringTable.bzt(638502081), ((ArrayList)problematicChanges.changes).Count);
+										Trace.TraceInformation(StringTable.bzt(638502081), problematicChanges.changes.Count);
 										SaveReportDump(lastReportDumpName, reportDumpName, realTimePath, problematicChanges);
 										tempFile.sLastReportDumpFileName = reportDumpName;
 										tempFileManager.sLastReportDumpFileName = reportDumpName;
@@ -728,7 +728,7 @@ internal sealed class ReportCoordinator
 									Trace.TraceError(StringTable.bzt(638502064), ex.ToString());
 								}
 							}
-							if (((ArrayList)realTimeChanges.changes).Count > 0)
+							if (realTimeChanges.changes.Count > 0)
 							{
 								try
 								{
@@ -736,11 +736,11 @@ internal sealed class ReportCoordinator
 								}
 								catch (System.Exception ex)
 								{
-									Trace.TraceError(StringTable.bzt(638501985), ex.Message, ex.StackTrace.ToString());
+									Trace.TraceError(StringTable.bzt(638501985), ex.Message, ex.StackTrace);
 									errors.Add(new sessioninterfaces.ErrorProcessing.EllaVanError(sessioninterfaces.ErrorProcessing.ErrorTypes.Error, ex.Message, taskInfo.strDomainName));
 								}
 							}
-							if (((ArrayList)realTimeChanges.changes).Count > 0)
+							if (realTimeChanges.changes.Count > 0)
 							{
 								ADCRLib.ADChangeBuilder propsChangeBuilder = new ADCRLib.ADChangeBuilder(taskInfo);
 								propsChangeBuilder.FakeADDumper();
@@ -751,13 +751,13 @@ internal sealed class ReportCoordinator
 								try
 								{
 									propsChangeBuilder.ProcessPropNames(realTimeChanges);
-									Trace.TraceInformation(StringTable.bzt(638502354), ((ArrayList)realTimeChanges.changes).Count);
+									Trace.TraceInformation(StringTable.bzt(638502354), realTimeChanges.changes.Count);
 									if (IsVerboseTrace())
 									{
-										for (int i = 0; i < ((ArrayList)realTimeChanges.changes).Count; i++)
+										for (int i = 0; i < realTimeChanges.changes.Count; i++)
 										{
 											Trace.TraceInformation(StringTable.bzt(638502249));
-											EllaVanLib.DataBase.AD.ADChangeElem changeElem = (EllaVanLib.DataBase.AD.ADChangeElem)((ArrayList)realTimeChanges.changes)[i];
+											EllaVanLib.DataBase.AD.ADChangeElem changeElem = (EllaVanLib.DataBase.AD.ADChangeElem)realTimeChanges.changes[i];
 											Trace.TraceInformation(StringTable.bzt(638507070), i);
 											Trace.TraceInformation(StringTable.bzt(638507009), changeElem.strObjectType);
 											Trace.TraceInformation(StringTable.bzt(638507498), changeElem.strObjectPath_New);
@@ -785,12 +785,12 @@ internal sealed class ReportCoordinator
 								}
 								catch (System.Exception ex)
 								{
-									Trace.TraceError(StringTable.bzt(638502159), ex.Message, ex.StackTrace.ToString());
+									Trace.TraceError(StringTable.bzt(638502159), ex.Message, ex.StackTrace);
 									throw;
 								}
 								Trace.TraceInformation(StringTable.bzt(638501623));
 								ADCRLib.ProcessChangesMethods.UpdateADChangesWhoFromDetails(realTimeChanges);
-								if (((ArrayList)realTimeChanges.changes).Count > 0)
+								if (realTimeChanges.changes.Count > 0)
 								{
 									string[] enabledRules = ADCRLib.RealTime.CheckRealTimeRules.GetEnabledRules(ruleStorageFolder);
 									if (enabledRules.Length != 0)
@@ -805,13 +805,13 @@ internal sealed class ReportCoordinator
 										}
 										catch (System.Exception ex)
 										{
-											Trace.TraceError(StringTable.bzt(638501482), ex.ToString(), ex.StackTrace.ToString());
+											Trace.TraceError(StringTable.bzt(638501482), ex.ToString(), ex.StackTrace);
 											errors.Add(new sessioninterfaces.ErrorProcessing.EllaVanError(sessioninterfaces.ErrorProcessing.ErrorTypes.Error, ex.Message, taskInfo.strDomainName));
 										}
 									}
 								}
 							}
-							if (((ArrayList)realTimeChanges.changes).Count > 0 && ((ADCRLib.EllaVanRegistry.RegistryClasses.DatabaseSettingsKeys)sessioninterfaces.Common.Singleton<ADCRLib.EllaVanRegistry.RegistryClasses.RegistryKeysManager>.Instance.ManagementObjectKeys.DatabaseSettings).Ar_enabled && IsDbSettingEnabled(StringTable.bzt(638501413)))
+							if (realTimeChanges.changes.Count > 0 && ((ADCRLib.EllaVanRegistry.RegistryClasses.DatabaseSettingsKeys)sessioninterfaces.Common.Singleton<ADCRLib.EllaVanRegistry.RegistryClasses.RegistryKeysManager>.Instance.ManagementObjectKeys.DatabaseSettings).Ar_enabled && IsDbSettingEnabled(StringTable.bzt(638501413)))
 							{
 								try
 								{
@@ -825,7 +825,7 @@ internal sealed class ReportCoordinator
 									if (bulkCopyManager.IfZeroSessionExists(Program.FirstIntervalValue))
 									{
 										ADCRLib.ADChangeCompare changeComparer = new ADCRLib.ADChangeCompare();
-										((ArrayList)realTimeChanges.changes).Sort(changeComparer);
+										realTimeChanges.changes.Sort(changeComparer);
 										ADCRLib.DBReporting.ChangesToDB changesToDB = new ADCRLib.DBReporting.ChangesToDB(currentStartTime, taskInfo);
 										List<sessioninterfaces.SRSConfigurationReporting.IConfRepChanges> confRepChanges = new List<sessioninterfaces.SRSConfigurationReporting.IConfRepChanges>();
 										confRepChanges = changesToDB.GetChangesList(realTimeChanges);
@@ -845,14 +845,14 @@ internal sealed class ReportCoordinator
 								}
 							}
 							WriteAdChangesToScom(realTimeChanges);
-							if (((ArrayList)realTimeChanges.changes).Count > 0)
+							if (realTimeChanges.changes.Count > 0)
 							{
-								Trace.TraceInformation(StringTable.bzt(638501725), ((ArrayList)realTimeChanges.changes).Count);
+								Trace.TraceInformation(StringTable.bzt(638501725), realTimeChanges.changes.Count);
 								// Removes from the set the problematic changes that were already
 								// written to the report dump above, so the final dump does not
 								// hold them twice.
 								realTimePocketManager.GetProblematicChanges(realTimeChanges, new ADCRLib.RealTime.RepeatProcessing.etalonADChangeDetail(ADCRLib.RealTime.RepeatProcessing.NWBool.NW_DONT_CARE, ADCRLib.RealTime.RepeatProcessing.NWBool.NW_NOT_VALID, ADCRLib.RealTime.RepeatProcessing.NWBool.NW_RETURN_TRUE), new ADCRLib.RealTime.RepeatProcessing.etalonADChangeElem(ADCRLib.RealTime.RepeatProcessing.NWBool.NW_DONT_CARE), bDelete: true);
-								Trace.TraceInformation(StringTable.bzt(638501648), ((ArrayList)realTimeChanges.changes).Count);
+								Trace.TraceInformation(StringTable.bzt(638501648), realTimeChanges.changes.Count);
 							}
 							SaveReportDump(lastReportDumpName, reportDumpName, realTimePath, realTimeChanges);
 							try
@@ -1427,7 +1427,7 @@ internal sealed class ReportCoordinator
 				{
 					days = Convert.ToInt32(registryKey);
 				}
-				result = days == 0 || timeSpan.TotalDays > (double)days;
+				result = days == 0 || timeSpan.TotalDays > days;
 			}
 			return result;
 		}
@@ -1493,12 +1493,12 @@ internal sealed class ReportCoordinator
 	{
 		string connectName = Program.AppProductName + StringTable.bzt(638457612) + sessioninterfaces.Shared_Methods.ConvertNormalToEncodedManObjName(taskInfo.strDomainName);
 		Trace.TraceInformation(StringTable.bzt(638503475));
-		Trace.TraceInformation(StringTable.bzt(638503441), (adChanges != null) ? ((ArrayList)adChanges.changes).Count : 0, (gpChanges != null) ? gpChanges.changes.Count : 0, (ecrChanges != null) ? ((ArrayList)ecrChanges.changes).Count : 0);
+		Trace.TraceInformation(StringTable.bzt(638503441), (adChanges != null) ? adChanges.changes.Count : 0, (gpChanges != null) ? gpChanges.changes.Count : 0, (ecrChanges != null) ? ecrChanges.changes.Count : 0);
 		ADCRLib.DBReporting.DBSaverEngine.DatabaseSaver databaseSaver = new ADCRLib.DBReporting.DBSaverEngine.DatabaseSaver();
 		try
 		{
 			ADCRLib.DBReporting.ChangesToDatabaseIssues.PrepareChanges(adChanges, taskInfo);
-			if (IsProviderLicensed(sessioninterfaces.eSessionProvider.spAdcr) && adChanges != null && ((ArrayList)adChanges.changes).Count > 0)
+			if (IsProviderLicensed(sessioninterfaces.eSessionProvider.spAdcr) && adChanges != null && adChanges.changes.Count > 0)
 			{
 				databaseSaver.SaveToDB(adChanges, sessionTime, Program.FirstIntervalValue, connectName, taskInfo.strDomainName);
 			}
@@ -1506,7 +1506,7 @@ internal sealed class ReportCoordinator
 			{
 				databaseSaver.SaveToDB(gpChanges, sessionTime, Program.SecondIntervalValue, connectName, taskInfo.strDomainName);
 			}
-			if (taskInfo.bCollectExchange && Program.IsEcrEnabled && Program.IsFullVersion && IsProviderLicensed(sessioninterfaces.eSessionProvider.spECR) && ecrChanges != null && ((ArrayList)ecrChanges.changes).Count > 0)
+			if (taskInfo.bCollectExchange && Program.IsEcrEnabled && Program.IsFullVersion && IsProviderLicensed(sessioninterfaces.eSessionProvider.spECR) && ecrChanges != null && ecrChanges.changes.Count > 0)
 			{
 				databaseSaver.SaveToDB(ecrChanges, sessionTime, Program.ThirdIntervalValue, connectName, taskInfo.strDomainName);
 			}
@@ -1705,17 +1705,17 @@ internal sealed class ReportCoordinator
 		{
 			// An empty change list is returned as it is. Note that the reference list drives the
 			// loop, so any change with no matching reference entry is dropped from the result.
-			if (((ArrayList)changes.changes).Count == 0)
+			if (changes.changes.Count == 0)
 			{
 				return changes;
 			}
 			EllaVanLib.DataBase.AD.ADChanges merged = new EllaVanLib.DataBase.AD.ADChanges();
-			foreach (EllaVanLib.DataBase.AD.ADChangeElem item in (ArrayList)referenceChanges.changes)
+			foreach (EllaVanLib.DataBase.AD.ADChangeElem item in referenceChanges.changes)
 			{
 				int index = 0;
-				while (index < ((ArrayList)changes.changes).Count)
+				while (index < changes.changes.Count)
 				{
-					EllaVanLib.DataBase.AD.ADChangeElem changeElem = (EllaVanLib.DataBase.AD.ADChangeElem)((ArrayList)changes.changes)[index];
+					EllaVanLib.DataBase.AD.ADChangeElem changeElem = (EllaVanLib.DataBase.AD.ADChangeElem)changes.changes[index];
 					// Two entries match when they have the same SID, the same GUID and the same
 					// change type. The entry that lists more "who changed" names keeps that list.
 					if (changeElem.ObjectSid == item.ObjectSid && changeElem.strObjectGuid == item.strObjectGuid && changeElem.ctChangeType == item.ctChangeType)
@@ -1724,7 +1724,7 @@ internal sealed class ReportCoordinator
 						{
 							changeElem.hWhoChanged = item.hWhoChanged;
 						}
-						((ArrayList)merged.changes).Add(changeElem);
+						merged.changes.Add(changeElem);
 						break;
 					}
 					index++;
@@ -1732,9 +1732,9 @@ internal sealed class ReportCoordinator
 				// Removes the matched entry so that a later reference item with the same key
 				// matches the next duplicate instead. When nothing matched, index equals Count and
 				// nothing is removed.
-				if (index < ((ArrayList)changes.changes).Count)
+				if (index < changes.changes.Count)
 				{
-					((ArrayList)changes.changes).RemoveAt(index);
+					changes.changes.RemoveAt(index);
 				}
 			}
 			// On an exception the original, possibly partly consumed, list is returned, because
@@ -1997,7 +1997,7 @@ internal sealed class ReportCoordinator
 
 	private void AddUserGroups(EllaVanLib.DataBase.AD.ADChanges changes, ADCRLib.ADChangeBuilder changeBuilder)
 	{
-		foreach (EllaVanLib.DataBase.AD.ADChangeElem item in (ArrayList)changes.changes)
+		foreach (EllaVanLib.DataBase.AD.ADChangeElem item in changes.changes)
 		{
 			foreach (string key in item.hWhoChanged.Keys)
 			{
