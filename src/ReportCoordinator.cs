@@ -182,9 +182,9 @@ internal sealed class ReportCoordinator
 			}
 			Trace.TraceInformation(StringTable.bzt(638508555));
 		}
-		catch (System.Exception ex2)
+		catch (System.Exception ex)
 		{
-			Trace.TraceError(ex2.ToString());
+			Trace.TraceError(ex.ToString());
 			errorText = errorText + StringTable.bzt(638508631) + taskInfo.strErrorEcr;
 		}
 		if (!string.IsNullOrEmpty(errorText))
@@ -1392,9 +1392,9 @@ internal sealed class ReportCoordinator
 		{
 			EllaVanLib.DataBase.AD.ADChanges scomChanges = ChangeListUtil.CloneChangesAndApply(changes, taskInfo.strDomainName, false);
 			ADCRLib.AlertEngine.ChangesToAlertsIssues.PrepareChanges(scomChanges);
-			ADCRLib.EllaVanSCOMLog.ADCRSCOMEventLog aDCRSCOMEventLog = new ADCRLib.EllaVanSCOMLog.ADCRSCOMEventLog();
-			aDCRSCOMEventLog.LoadFilters(scomFiltersPath, StringTable.bzt(638508943));
-			aDCRSCOMEventLog.WriteChangesToEventLog(scomChanges, taskInfo.strDomainName, ADCRLib.ResourceEx.SCOM_ADCR);
+			ADCRLib.EllaVanSCOMLog.ADCRSCOMEventLog scomLog = new ADCRLib.EllaVanSCOMLog.ADCRSCOMEventLog();
+			scomLog.LoadFilters(scomFiltersPath, StringTable.bzt(638508943));
+			scomLog.WriteChangesToEventLog(scomChanges, taskInfo.strDomainName, ADCRLib.ResourceEx.SCOM_ADCR);
 			Trace.TraceInformation(StringTable.bzt(638504256));
 		}
 	}
@@ -1688,8 +1688,8 @@ internal sealed class ReportCoordinator
 			Trace.TraceInformation(StringTable.bzt(638503061));
 			Trace.TraceInformation(StringTable.bzt(638503028), reportDumpPath);
 			adChanges = ADCRLib.ChangesMerger.GetADChangesFromFiles(new string[1] { reportDumpPath });
-			ADCRLib.ADChangeCompare aDChangeCompare = new ADCRLib.ADChangeCompare();
-			aDChangeCompare.FilterDuplicateChanges(adChanges);
+			ADCRLib.ADChangeCompare comparer = new ADCRLib.ADChangeCompare();
+			comparer.FilterDuplicateChanges(adChanges);
 			if (adChanges != null || previousDump == null)
 			{
 				adContent = reportGenerator.CompareAdChanges(errorFile, taskInfo.strError, ref reportAttachment, rootDomainName, reportOption, auditErrors, adChanges);
@@ -1783,15 +1783,15 @@ internal sealed class ReportCoordinator
 
 	public ADCRLib.one_session CreateSession(DateTime generatedTime, string errorText, sessioninterfaces.eSessionProvider provider)
 	{
-		ADCRLib.one_session one_session = new ADCRLib.one_session();
-		one_session.DateTimeGenerated = generatedTime;
-		one_session.Provider = provider;
-		one_session.ErrorText = errorText;
+		ADCRLib.one_session session = new ADCRLib.one_session();
+		session.DateTimeGenerated = generatedTime;
+		session.Provider = provider;
+		session.ErrorText = errorText;
 		// Sessions built here always carry Error status. They stand in for a collection that
 		// produced no usable dump.
-		one_session.Status = sessioninterfaces.SessionStatus.Error;
-		ADCRLib.ADSnaps_Shared_functions.FillCollectionFields(one_session, taskInfo.strDomainName);
-		return one_session;
+		session.Status = sessioninterfaces.SessionStatus.Error;
+		ADCRLib.ADSnaps_Shared_functions.FillCollectionFields(session, taskInfo.strDomainName);
+		return session;
 	}
 
 	private ScanTask RunExchangeScan(string adDumpFile)
@@ -2089,19 +2089,19 @@ internal sealed class ReportCoordinator
 	private void UpgradeDatabase()
 	{
 		string connectString = Program.AppProductName + StringTable.bzt(638457612) + sessioninterfaces.Shared_Methods.ConvertNormalToEncodedManObjName(taskInfo.strDomainName);
-		string sQLServer = EllaVanLib.DB_Utils.GetSQLServer(StringTable.bzt(638467965), connectString);
-		string sQLDatabase = EllaVanLib.DB_Utils.GetSQLDatabase(StringTable.bzt(638467965), connectString);
-		bool dBIntegratedSecurity = EllaVanLib.DB_Utils.GetDBIntegratedSecurity(StringTable.bzt(638467965), connectString);
-		string dBUserName = EllaVanLib.DB_Utils.GetDBUserName(StringTable.bzt(638467965), connectString);
-		string dBPassword = EllaVanLib.DB_Utils.GetDBPassword(StringTable.bzt(638467965), connectString);
+		string sqlServer = EllaVanLib.DB_Utils.GetSQLServer(StringTable.bzt(638467965), connectString);
+		string sqlDatabase = EllaVanLib.DB_Utils.GetSQLDatabase(StringTable.bzt(638467965), connectString);
+		bool integratedSecurity = EllaVanLib.DB_Utils.GetDBIntegratedSecurity(StringTable.bzt(638467965), connectString);
+		string userName = EllaVanLib.DB_Utils.GetDBUserName(StringTable.bzt(638467965), connectString);
+		string password = EllaVanLib.DB_Utils.GetDBPassword(StringTable.bzt(638467965), connectString);
 		// The stored password is kept encoded and must be decoded before the upgrade call.
-		dBPassword = EllaVanLib.AD_Utils.DecodeString(dBPassword);
+		password = EllaVanLib.AD_Utils.DecodeString(password);
 		string path = Path.Combine(sessioninterfaces.Shared_Methods.GetProviderIntallPath(sessioninterfaces.eSessionProvider.spAdcr), StringTable.bzt(638514743));
-		List<EllaVanLib.Database.ProductDatabaseInfo> list = new List<EllaVanLib.Database.ProductDatabaseInfo>();
-		list.Add(new EllaVanLib.Database.ProductDatabaseInfo(Program.FirstIntervalValue, Program.AppProductName));
-		list.Add(new EllaVanLib.Database.ProductDatabaseInfo(Program.SecondIntervalValue, Program.LogFileName));
-		list.Add(new EllaVanLib.Database.ProductDatabaseInfo(Program.ThirdIntervalValue, Program.ProductCompanyName));
-		EllaVanLib.DatabaseManager.CheckAndUpgradeDatabase(sQLServer, sQLDatabase, dBIntegratedSecurity, dBUserName, dBPassword, Program.FourthIntervalValue, list, path);
+		List<EllaVanLib.Database.ProductDatabaseInfo> products = new List<EllaVanLib.Database.ProductDatabaseInfo>();
+		products.Add(new EllaVanLib.Database.ProductDatabaseInfo(Program.FirstIntervalValue, Program.AppProductName));
+		products.Add(new EllaVanLib.Database.ProductDatabaseInfo(Program.SecondIntervalValue, Program.LogFileName));
+		products.Add(new EllaVanLib.Database.ProductDatabaseInfo(Program.ThirdIntervalValue, Program.ProductCompanyName));
+		EllaVanLib.DatabaseManager.CheckAndUpgradeDatabase(sqlServer, sqlDatabase, integratedSecurity, userName, password, Program.FourthIntervalValue, products, path);
 	}
 
 	private void OpenConnections()
