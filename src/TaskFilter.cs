@@ -9,9 +9,9 @@ internal sealed class TaskFilter
 	/// Returns a new list of the events that pass cmdletFilter.Predicate. The input list is not
 	/// changed.
 	/// </summary>
-	public static List<_Event> FilterEvents( List<_Event> result, ICmdletFilter cmdletFilter )
+	public static List<_Event> FilterEvents( List<_Event> events, ICmdletFilter cmdletFilter )
 	{
-		List<_Event> list = new List<_Event>( result );
+		List<_Event> list = new List<_Event>( events );
 		list.RemoveAll(
 			delegate( _Event ev )
 			{
