@@ -827,8 +827,7 @@ internal sealed class ReportCoordinator
 										ADCRLib.ADChangeCompare changeComparer = new ADCRLib.ADChangeCompare();
 										realTimeChanges.changes.Sort(changeComparer);
 										ADCRLib.DBReporting.ChangesToDB changesToDB = new ADCRLib.DBReporting.ChangesToDB(currentStartTime, taskInfo);
-										List<sessioninterfaces.SRSConfigurationReporting.IConfRepChanges> confRepChanges = new List<sessioninterfaces.SRSConfigurationReporting.IConfRepChanges>();
-										confRepChanges = changesToDB.GetChangesList(realTimeChanges);
+										List<sessioninterfaces.SRSConfigurationReporting.IConfRepChanges> confRepChanges = changesToDB.GetChangesList(realTimeChanges);
 										bulkCopyManager.InitializeChangesStoringSession();
 										bulkCopyManager.SaveChangesToDatabase(confRepChanges);
 									}
@@ -1119,17 +1118,15 @@ internal sealed class ReportCoordinator
 						{
 							if (IsProviderLicensed(sessioninterfaces.eSessionProvider.spAdcr))
 							{
-								bool zeroSessionExists = false;
 								ADCRLib.DBReporting.BulkCopyManager bulkCopyManager = new ADCRLib.DBReporting.BulkCopyManager(dbConnectString, taskInfo.strDomainName, true);
-								zeroSessionExists = bulkCopyManager.IfZeroSessionExists(Program.FirstIntervalValue);
+								bool zeroSessionExists = bulkCopyManager.IfZeroSessionExists(Program.FirstIntervalValue);
 								// Refreshes the directory baseline when the forced setting is on,
 								// or when the real-time setting is on and no zero session exists
 								// yet.
 								if (IsDbSettingEnabled(StringTable.bzt(638504511)) || (IsDbSettingEnabled(StringTable.bzt(638501413)) && !zeroSessionExists))
 								{
 									DateTime snapshotTime = EllaVanLib.AD_Utils.ParseDateTime(adDumpFile, string.Empty);
-									DateTime zeroSessionTime = DateTime.MinValue;
-									zeroSessionTime = bulkCopyManager.GetZeroSessionFullDateTime(Program.FirstIntervalValue);
+									DateTime zeroSessionTime = bulkCopyManager.GetZeroSessionFullDateTime(Program.FirstIntervalValue);
 									bool refreshNeeded = IsSnapshotRefreshNeeded(snapshotTime, zeroSessionTime);
 									if (refreshNeeded)
 									{
@@ -1154,9 +1151,8 @@ internal sealed class ReportCoordinator
 						{
 							try
 							{
-								bool zeroSessionExists = false;
 								ADCRLib.DBReportingGPO.BulkCopyManagerGPO bulkCopyManagerGPO = new ADCRLib.DBReportingGPO.BulkCopyManagerGPO(dbConnectString, taskInfo.strDomainName, true);
-								zeroSessionExists = bulkCopyManagerGPO.IfZeroSessionExists(Program.SecondIntervalValue);
+								bool zeroSessionExists = bulkCopyManagerGPO.IfZeroSessionExists(Program.SecondIntervalValue);
 								// Rebuilds the whole group policy baseline when none exists or the
 								// setting flag is 0. Otherwise only created, modified and deleted
 								// policies are rewritten.
@@ -1681,8 +1677,7 @@ internal sealed class ReportCoordinator
 		adContent = reportGenerator.BuildReport(previousDump, currentDump, errorFile, taskInfo.strError, taskInfo.strErrorGP, ref reportAttachment, rootDomainName, ref adChanges, ref gpChanges, ref ecrChanges, ref gpContent, reportOption, auditErrors);
 		adReport.Content = adContent;
 		gpReport.Content = gpContent;
-		string ecrContent = reportGenerator.exchangeReport.ToString();
-		ecrReport.Content = ecrContent;
+		ecrReport.Content = reportGenerator.exchangeReport.ToString();
 		if (taskInfo.mbFullVersion)
 		{
 			Trace.TraceInformation(StringTable.bzt(638503061));
