@@ -1755,12 +1755,12 @@ internal sealed class ChangeReportGenerator
         if (reportType == StringTable.bzt(638513232))
             hiddenText = MessageText.beu();
 
-        string taskPath = Path.Combine(Program.AppProductName, Shared_Methods.ConvertNormalToEncodedManObjName(Program.CurrentTaskInfo.strDomainName));
+        string taskPath = Path.Combine(Program.DirectoryProductName, Shared_Methods.ConvertNormalToEncodedManObjName(Program.CurrentTaskInfo.strDomainName));
 
         if (reportType == StringTable.bzt(638513232))
-            report.Append(DB_Utils.GetReportsInfo2(Program.IsFullVersion, taskPath, hiddenText, Program.ProductCompanyName, Program.CurrentTaskInfo.strDomainName));
+            report.Append(DB_Utils.GetReportsInfo2(Program.IsFullVersion, taskPath, hiddenText, Program.MailServerProductName, Program.CurrentTaskInfo.strDomainName));
         else
-            report.Append(DB_Utils.GetReportsInfo2(Program.IsFullVersion, taskPath, hiddenText, Program.AppProductName, Program.CurrentTaskInfo.strDomainName));
+            report.Append(DB_Utils.GetReportsInfo2(Program.IsFullVersion, taskPath, hiddenText, Program.DirectoryProductName, Program.CurrentTaskInfo.strDomainName));
 
         if (reportType == StringTable.bzt(638513232))
         {
@@ -2117,12 +2117,12 @@ internal sealed class ChangeReportGenerator
         if (reportType == StringTable.bzt(638516870))
             hiddenText = MessageText.bev();
 
-        string taskPath = Path.Combine(Program.AppProductName, Shared_Methods.ConvertNormalToEncodedManObjName(Program.CurrentTaskInfo.strDomainName));
+        string taskPath = Path.Combine(Program.DirectoryProductName, Shared_Methods.ConvertNormalToEncodedManObjName(Program.CurrentTaskInfo.strDomainName));
 
         if (reportType == StringTable.bzt(638516870))
-            report.Append(DB_Utils.GetReportsInfo2(Program.IsFullVersion, taskPath, hiddenText, Program.LogFileName, Program.CurrentTaskInfo.strDomainName));
+            report.Append(DB_Utils.GetReportsInfo2(Program.IsFullVersion, taskPath, hiddenText, Program.GroupPolicyProductName, Program.CurrentTaskInfo.strDomainName));
         else
-            report.Append(DB_Utils.GetReportsInfo2(Program.IsFullVersion, taskPath, hiddenText, Program.AppProductName, Program.CurrentTaskInfo.strDomainName));
+            report.Append(DB_Utils.GetReportsInfo2(Program.IsFullVersion, taskPath, hiddenText, Program.DirectoryProductName, Program.CurrentTaskInfo.strDomainName));
 
         summary = UseAlternativeSummary()
             ? BuildAlternativeSummaryTable(StringTable.bzt(638509723), StringTable.bzt(638509693), (int)gpChanges.added, (int)gpChanges.modified, (int)gpChanges.removed)

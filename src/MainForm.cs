@@ -742,7 +742,7 @@ public sealed class MainForm : Form
 					Test_AnotherForm_OpenOnDemand();
 
 					EllaVanLib.TaskScheduler.ScheduledTasks st = new EllaVanLib.TaskScheduler.ScheduledTasks();
-					st.DeleteTask(Program.AppProductName);
+					st.DeleteTask(Program.DirectoryProductName);
 
 					try
 					{
@@ -901,20 +901,20 @@ public sealed class MainForm : Form
 
 		List<string> addresses = new List<string>(m_tbAdminEmail.Text.Split(new char[] { ',', ';', ' ' }, StringSplitOptions.RemoveEmptyEntries));
 		foreach (string address in addresses)
-			SendTestMail(address, Program.AppProductName);
+			SendTestMail(address, Program.DirectoryProductName);
 
 		addresses = new List<string>(txtPolicy.Text.Split(new char[] { ',', ';', ' ' }, StringSplitOptions.RemoveEmptyEntries));
 		foreach (string address in addresses)
 		{
 			if (cbGroupPolicyReport.Checked)
-				SendTestMail(address, Program.LogFileName);
+				SendTestMail(address, Program.GroupPolicyProductName);
 		}
 
 		addresses = new List<string>(txtExchange.Text.Split(new char[] { ',', ';', ' ' }, StringSplitOptions.RemoveEmptyEntries));
 		foreach (string address in addresses)
 		{
 			if (cbExchangeReport.Checked)
-				SendTestMail(address, Program.ProductCompanyName);
+				SendTestMail(address, Program.MailServerProductName);
 		}
 	}
 
@@ -1065,17 +1065,17 @@ public sealed class MainForm : Form
 
 			Trace.TraceInformation("btnDB_Conn_Click" + m_tbADDomain.Text);
 			
-			taskPath = System.IO.Path.Combine(Program.AppProductName, sessioninterfaces.Shared_Methods.ConvertNormalToEncodedManObjName(m_tbADDomain.Text));
+			taskPath = System.IO.Path.Combine(Program.DirectoryProductName, sessioninterfaces.Shared_Methods.ConvertNormalToEncodedManObjName(m_tbADDomain.Text));
 			
 			// A topmost form uses the wizard variant. Otherwise the plain configuration dialog is
 			// used.
 			if (this.TopMost)
 			{
-				EllaVanLib.DB_Utils.ConfigureDB_Wizard(MessageText.InternalDBName, taskPath, this.m_TaskInfo.bTopmost, Program.FirstIntervalValue, Program.FourthIntervalValue, this, false);
+				EllaVanLib.DB_Utils.ConfigureDB_Wizard(MessageText.InternalDBName, taskPath, this.m_TaskInfo.bTopmost, Program.DirectoryProductId, Program.DatabaseVersion, this, false);
 			}
 			else
 			{
-				EllaVanLib.DB_Utils.ConfigureDB(MessageText.InternalDBName, taskPath, this.m_TaskInfo.bTopmost, Program.FirstIntervalValue, Program.FourthIntervalValue, this, false);
+				EllaVanLib.DB_Utils.ConfigureDB(MessageText.InternalDBName, taskPath, this.m_TaskInfo.bTopmost, Program.DirectoryProductId, Program.DatabaseVersion, this, false);
 			}
 		}
 		else

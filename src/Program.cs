@@ -14,18 +14,18 @@ using ADCRLib.ConfigFileEngine;
 public static class Program
 {
 	/// <summary>Names of the three reports (directory, group policy, mail server); also their database folders.</summary>
-	public static readonly string AppProductName = "Directory Changes";
-	public static readonly string LogFileName = "Group Policy Changes";
-	public static readonly string ProductCompanyName = "Mail Server Changes";
+	public static readonly string DirectoryProductName = "Directory Changes";
+	public static readonly string GroupPolicyProductName = "Group Policy Changes";
+	public static readonly string MailServerProductName = "Mail Server Changes";
 
 	/// <summary>Name of the scheduled task of a domain; {0} is the encoded domain name.</summary>
 	public static readonly string TaskNameSuffix = "Security change collection {0}";
 
 	/// <summary>Database ids of the three reports and the database version they need.</summary>
-	public const int FirstIntervalValue = 1;
-	public const int SecondIntervalValue = 2;
-	public const int ThirdIntervalValue = 3;
-	public const int FourthIntervalValue = 1;
+	public const int DirectoryProductId = 1;
+	public const int GroupPolicyProductId = 2;
+	public const int MailServerProductId = 3;
+	public const int DatabaseVersion = 1;
 
 	private static EllaVanLib.LicenseHelper license;
 

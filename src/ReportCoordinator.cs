@@ -299,7 +299,7 @@ internal sealed class ReportCoordinator
 					forceFullCollection = sessioninterfaces.Shared_Methods.GetProviderRegistryValue(sessioninterfaces.Shared_Methods.GetProviderProductCode(sessioninterfaces.eSessionProvider.spAdcr), StringTable.bzt(638508265), StringTable.bzt(638452344)) == StringTable.bzt(638461191);
 				}
 			}
-			string connectString = Program.AppProductName + StringTable.bzt(638457612) + sessioninterfaces.Shared_Methods.ConvertNormalToEncodedManObjName(taskInfo.strDomainName);
+			string connectString = Program.DirectoryProductName + StringTable.bzt(638457612) + sessioninterfaces.Shared_Methods.ConvertNormalToEncodedManObjName(taskInfo.strDomainName);
 			if (Program.IsFullVersion)
 			{
 				try
@@ -822,7 +822,7 @@ internal sealed class ReportCoordinator
 									// Real-time changes are stored only once a baseline session
 									// exists. Without one, the snapshot path fills the database
 									// first.
-									if (bulkCopyManager.IfZeroSessionExists(Program.FirstIntervalValue))
+									if (bulkCopyManager.IfZeroSessionExists(Program.DirectoryProductId))
 									{
 										ADCRLib.ADChangeCompare changeComparer = new ADCRLib.ADChangeCompare();
 										realTimeChanges.changes.Sort(changeComparer);
@@ -1112,26 +1112,26 @@ internal sealed class ReportCoordinator
 					// this check always sees the value set earlier.
 					if (databaseReady)
 					{
-						string dbConnectName = Program.AppProductName + StringTable.bzt(638457612) + sessioninterfaces.Shared_Methods.ConvertNormalToEncodedManObjName(taskInfo.strDomainName);
+						string dbConnectName = Program.DirectoryProductName + StringTable.bzt(638457612) + sessioninterfaces.Shared_Methods.ConvertNormalToEncodedManObjName(taskInfo.strDomainName);
 						string dbConnectString = EllaVanLib.DB_Utils.GetDBConnectString(StringTable.bzt(638467965), dbConnectName);
 						try
 						{
 							if (IsProviderLicensed(sessioninterfaces.eSessionProvider.spAdcr))
 							{
 								ADCRLib.DBReporting.BulkCopyManager bulkCopyManager = new ADCRLib.DBReporting.BulkCopyManager(dbConnectString, taskInfo.strDomainName, true);
-								bool zeroSessionExists = bulkCopyManager.IfZeroSessionExists(Program.FirstIntervalValue);
+								bool zeroSessionExists = bulkCopyManager.IfZeroSessionExists(Program.DirectoryProductId);
 								// Refreshes the directory baseline when the forced setting is on,
 								// or when the real-time setting is on and no zero session exists
 								// yet.
 								if (IsDbSettingEnabled(StringTable.bzt(638504511)) || (IsDbSettingEnabled(StringTable.bzt(638501413)) && !zeroSessionExists))
 								{
 									DateTime snapshotTime = EllaVanLib.AD_Utils.ParseDateTime(adDumpFile, string.Empty);
-									DateTime zeroSessionTime = bulkCopyManager.GetZeroSessionFullDateTime(Program.FirstIntervalValue);
+									DateTime zeroSessionTime = bulkCopyManager.GetZeroSessionFullDateTime(Program.DirectoryProductId);
 									bool refreshNeeded = IsSnapshotRefreshNeeded(snapshotTime, zeroSessionTime);
 									if (refreshNeeded)
 									{
 										Trace.TraceInformation(StringTable.bzt(638504459));
-										bulkCopyManager.DeleteZeroSession(Program.FirstIntervalValue);
+										bulkCopyManager.DeleteZeroSession(Program.DirectoryProductId);
 										ADCRLib.DBReporting.SnapshotProcessor snapshotProcessor = new ADCRLib.DBReporting.SnapshotProcessor(taskInfo, bulkCopyManager);
 										bulkCopyManager.InitializeDatabaseStoringSession();
 										snapshotProcessor.SnapshotToDatabase(adDumpFile);
@@ -1152,7 +1152,7 @@ internal sealed class ReportCoordinator
 							try
 							{
 								ADCRLib.DBReportingGPO.BulkCopyManagerGPO bulkCopyManagerGPO = new ADCRLib.DBReportingGPO.BulkCopyManagerGPO(dbConnectString, taskInfo.strDomainName, true);
-								bool zeroSessionExists = bulkCopyManagerGPO.IfZeroSessionExists(Program.SecondIntervalValue);
+								bool zeroSessionExists = bulkCopyManagerGPO.IfZeroSessionExists(Program.GroupPolicyProductId);
 								// Rebuilds the whole group policy baseline when none exists or the
 								// setting flag is 0. Otherwise only created, modified and deleted
 								// policies are rewritten.
@@ -1160,7 +1160,7 @@ internal sealed class ReportCoordinator
 								{
 									if (zeroSessionExists)
 									{
-										bulkCopyManagerGPO.DeleteZeroSession(Program.SecondIntervalValue);
+										bulkCopyManagerGPO.DeleteZeroSession(Program.GroupPolicyProductId);
 									}
 									ADCRLib.DBReportingGPO.SnapshotProcessorGPO snapshotProcessorGPO = new ADCRLib.DBReportingGPO.SnapshotProcessorGPO(taskInfo, bulkCopyManagerGPO);
 									bulkCopyManagerGPO.InitializeDatabaseStoringSession();
@@ -1487,7 +1487,7 @@ internal sealed class ReportCoordinator
 
 	private void SaveChangesToDatabase(EllaVanLib.DataBase.AD.ADChanges adChanges, EllaVanLib.DataBase.GP.GPChanges gpChanges, EllaVanLib.DataBase.AD.ADChanges ecrChanges, DateTime sessionTime)
 	{
-		string connectName = Program.AppProductName + StringTable.bzt(638457612) + sessioninterfaces.Shared_Methods.ConvertNormalToEncodedManObjName(taskInfo.strDomainName);
+		string connectName = Program.DirectoryProductName + StringTable.bzt(638457612) + sessioninterfaces.Shared_Methods.ConvertNormalToEncodedManObjName(taskInfo.strDomainName);
 		Trace.TraceInformation(StringTable.bzt(638503475));
 		Trace.TraceInformation(StringTable.bzt(638503441), (adChanges != null) ? adChanges.changes.Count : 0, (gpChanges != null) ? gpChanges.changes.Count : 0, (ecrChanges != null) ? ecrChanges.changes.Count : 0);
 		ADCRLib.DBReporting.DBSaverEngine.DatabaseSaver databaseSaver = new ADCRLib.DBReporting.DBSaverEngine.DatabaseSaver();
@@ -1496,15 +1496,15 @@ internal sealed class ReportCoordinator
 			ADCRLib.DBReporting.ChangesToDatabaseIssues.PrepareChanges(adChanges, taskInfo);
 			if (IsProviderLicensed(sessioninterfaces.eSessionProvider.spAdcr) && adChanges != null && adChanges.changes.Count > 0)
 			{
-				databaseSaver.SaveToDB(adChanges, sessionTime, Program.FirstIntervalValue, connectName, taskInfo.strDomainName);
+				databaseSaver.SaveToDB(adChanges, sessionTime, Program.DirectoryProductId, connectName, taskInfo.strDomainName);
 			}
 			if (taskInfo.bCollectGP && Program.buf && Program.IsFullVersion && IsProviderLicensed(sessioninterfaces.eSessionProvider.spGpcr) && gpChanges != null && gpChanges.changes.Count > 0)
 			{
-				databaseSaver.SaveToDB(gpChanges, sessionTime, Program.SecondIntervalValue, connectName, taskInfo.strDomainName);
+				databaseSaver.SaveToDB(gpChanges, sessionTime, Program.GroupPolicyProductId, connectName, taskInfo.strDomainName);
 			}
 			if (taskInfo.bCollectExchange && Program.IsEcrEnabled && Program.IsFullVersion && IsProviderLicensed(sessioninterfaces.eSessionProvider.spECR) && ecrChanges != null && ecrChanges.changes.Count > 0)
 			{
-				databaseSaver.SaveToDB(ecrChanges, sessionTime, Program.ThirdIntervalValue, connectName, taskInfo.strDomainName);
+				databaseSaver.SaveToDB(ecrChanges, sessionTime, Program.MailServerProductId, connectName, taskInfo.strDomainName);
 			}
 		}
 		catch (System.Exception ex)
@@ -1932,7 +1932,7 @@ internal sealed class ReportCoordinator
 
 	private bool IsDbSettingEnabled(string settingName)
 	{
-		string connectString = Program.AppProductName + StringTable.bzt(638457612) + sessioninterfaces.Shared_Methods.ConvertNormalToEncodedManObjName(taskInfo.strDomainName);
+		string connectString = Program.DirectoryProductName + StringTable.bzt(638457612) + sessioninterfaces.Shared_Methods.ConvertNormalToEncodedManObjName(taskInfo.strDomainName);
 		if (EllaVanLib.DB_Utils.GetAREnabled(StringTable.bzt(638467965), connectString))
 		{
 			object registryDBSetting = EllaVanLib.DB_Utils.GetRegistryDBSetting(StringTable.bzt(638467965), connectString, settingName);
@@ -1956,7 +1956,7 @@ internal sealed class ReportCoordinator
 
 	private void SetDbSetting(string settingName, int value)
 	{
-		string connectString = Program.AppProductName + StringTable.bzt(638457612) + sessioninterfaces.Shared_Methods.ConvertNormalToEncodedManObjName(taskInfo.strDomainName);
+		string connectString = Program.DirectoryProductName + StringTable.bzt(638457612) + sessioninterfaces.Shared_Methods.ConvertNormalToEncodedManObjName(taskInfo.strDomainName);
 		EllaVanLib.DB_Utils.SetRegistryDBSetting(StringTable.bzt(638467965), connectString, settingName, value);
 	}
 
@@ -2083,7 +2083,7 @@ internal sealed class ReportCoordinator
 
 	private void UpgradeDatabase()
 	{
-		string connectString = Program.AppProductName + StringTable.bzt(638457612) + sessioninterfaces.Shared_Methods.ConvertNormalToEncodedManObjName(taskInfo.strDomainName);
+		string connectString = Program.DirectoryProductName + StringTable.bzt(638457612) + sessioninterfaces.Shared_Methods.ConvertNormalToEncodedManObjName(taskInfo.strDomainName);
 		string sqlServer = EllaVanLib.DB_Utils.GetSQLServer(StringTable.bzt(638467965), connectString);
 		string sqlDatabase = EllaVanLib.DB_Utils.GetSQLDatabase(StringTable.bzt(638467965), connectString);
 		bool integratedSecurity = EllaVanLib.DB_Utils.GetDBIntegratedSecurity(StringTable.bzt(638467965), connectString);
@@ -2093,10 +2093,10 @@ internal sealed class ReportCoordinator
 		password = EllaVanLib.AD_Utils.DecodeString(password);
 		string path = Path.Combine(sessioninterfaces.Shared_Methods.GetProviderIntallPath(sessioninterfaces.eSessionProvider.spAdcr), StringTable.bzt(638514743));
 		List<EllaVanLib.Database.ProductDatabaseInfo> products = new List<EllaVanLib.Database.ProductDatabaseInfo>();
-		products.Add(new EllaVanLib.Database.ProductDatabaseInfo(Program.FirstIntervalValue, Program.AppProductName));
-		products.Add(new EllaVanLib.Database.ProductDatabaseInfo(Program.SecondIntervalValue, Program.LogFileName));
-		products.Add(new EllaVanLib.Database.ProductDatabaseInfo(Program.ThirdIntervalValue, Program.ProductCompanyName));
-		EllaVanLib.DatabaseManager.CheckAndUpgradeDatabase(sqlServer, sqlDatabase, integratedSecurity, userName, password, Program.FourthIntervalValue, products, path);
+		products.Add(new EllaVanLib.Database.ProductDatabaseInfo(Program.DirectoryProductId, Program.DirectoryProductName));
+		products.Add(new EllaVanLib.Database.ProductDatabaseInfo(Program.GroupPolicyProductId, Program.GroupPolicyProductName));
+		products.Add(new EllaVanLib.Database.ProductDatabaseInfo(Program.MailServerProductId, Program.MailServerProductName));
+		EllaVanLib.DatabaseManager.CheckAndUpgradeDatabase(sqlServer, sqlDatabase, integratedSecurity, userName, password, Program.DatabaseVersion, products, path);
 	}
 
 	private void OpenConnections()

@@ -258,7 +258,7 @@ sealed class ReportWriter
         catch
         {
         }
-        parameters.ProductName = customSubject ? MessageText.bji() : Program.AppProductName;
+        parameters.ProductName = customSubject ? MessageText.bji() : Program.DirectoryProductName;
         parameters.Header = ChangeReportGenerator.GetLicenseWarningHtml(Program.License);
         parameters.Footer = String.Format(MessageText.bia(), ChangeReportGenerator.ResolveHostAndDomain());
         // A sender without the separator text gets it and the domain name appended, so a bare user
@@ -278,7 +278,7 @@ sealed class ReportWriter
         SI.SubscriptionMailParameters    parameters = new SI.SubscriptionMailParameters();
         parameters.Provider = SI.eSessionProvider.spECR;
         parameters.ManagedObjectName = taskInfo.strDomainName;
-        parameters.ProductName = Program.ProductCompanyName;
+        parameters.ProductName = Program.MailServerProductName;
         parameters.Header = String.Format(ChangeReportGenerator.GetLicenseWarningHtml(Program.License),
                                           ChangeReportGenerator.ResolveHostAndDomain());
         parameters.Footer = String.Format(MessageText.bia(), ChangeReportGenerator.ResolveHostAndDomain());
@@ -293,7 +293,7 @@ sealed class ReportWriter
         SI.SubscriptionMailParameters    parameters = new SI.SubscriptionMailParameters();
         parameters.Provider = SI.eSessionProvider.spGpcr;
         parameters.ManagedObjectName = taskInfo.strDomainName;
-        parameters.ProductName = Program.LogFileName;
+        parameters.ProductName = Program.GroupPolicyProductName;
         parameters.Header = String.Format(ChangeReportGenerator.GetLicenseWarningHtml(Program.License),
                                           ChangeReportGenerator.ResolveHostAndDomain());
         parameters.Footer = String.Format(MessageText.bia(), ChangeReportGenerator.ResolveHostAndDomain());

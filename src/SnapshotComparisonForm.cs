@@ -155,8 +155,8 @@ public sealed class SnapshotComparisonForm : Form
 	{
 		// Built the same way as the path in the generate handler, so both act on the same report
 		// database.
-		string dbPath = Program.AppProductName + StringTable.Get(638457612) + Shared_Methods.ConvertNormalToEncodedManObjName(this.TaskInfo.strDomainName);
-		DB_Utils.ConfigureDB(StringTable.Get(638467965), dbPath, base.TopMost, Program.FirstIntervalValue, Program.FourthIntervalValue, this);
+		string dbPath = Program.DirectoryProductName + StringTable.Get(638457612) + Shared_Methods.ConvertNormalToEncodedManObjName(this.TaskInfo.strDomainName);
+		DB_Utils.ConfigureDB(StringTable.Get(638467965), dbPath, base.TopMost, Program.DirectoryProductId, Program.DatabaseVersion, this);
 	}
 
 	private void UpgradeLink_Click(object sender, EventArgs e)
@@ -382,8 +382,8 @@ public sealed class SnapshotComparisonForm : Form
 				{
 					int selectedIndex = this.firstSnapshotComboBox.SelectedIndex;
 					int selectedIndex2 = this.secondSnapshotComboBox.SelectedIndex;
-					string dbPath = Program.AppProductName + StringTable.Get(638457612) + Shared_Methods.ConvertNormalToEncodedManObjName(this.TaskInfo.strDomainName);
-					bool flag3 = DB_Utils.CheckDBVersionBeforeSaveProductChanges(StringTable.Get(638467965), dbPath, Program.FirstIntervalValue);
+					string dbPath = Program.DirectoryProductName + StringTable.Get(638457612) + Shared_Methods.ConvertNormalToEncodedManObjName(this.TaskInfo.strDomainName);
+					bool flag3 = DB_Utils.CheckDBVersionBeforeSaveProductChanges(StringTable.Get(638467965), dbPath, Program.DirectoryProductId);
 					if (flag3)
 					{
 						Cursor current = Cursor.Current;

@@ -266,9 +266,9 @@ namespace EllaVanLib
 				return true;
 			int version;
 			int.TryParse(GetTextSetting(dbName, connectName, DBVersionValue), out version);
-			if (version == Program.FourthIntervalValue)
+			if (version == Program.DatabaseVersion)
 				return true;
-			UncompatibleDB = string.Format(MessageText.GetStr_DBVersionMismatch(), GetSQLDatabase(dbName, connectName), version, Program.FourthIntervalValue);
+			UncompatibleDB = string.Format(MessageText.GetStr_DBVersionMismatch(), GetSQLDatabase(dbName, connectName), version, Program.DatabaseVersion);
 			System.Diagnostics.Trace.TraceWarning("Product {0}: {1}", productId, UncompatibleDB);
 			MessageBox.Show(UncompatibleDB, MessageText.GetStr_Warning_Title(), MessageBoxButtons.OK, MessageBoxIcon.Warning);
 			return false;

@@ -43,7 +43,7 @@ namespace EllaVan.NMCSynchronizationClass
 			{
 				"Domain=" + domain,
 				"Account=" + AccountName,
-				"Program=" + Program.AppProductName,
+				"Program=" + Program.DirectoryProductName,
 				"Stored=" + DateTime.Now.ToString("s")
 			});
 		}

@@ -52,7 +52,7 @@ namespace ADCRLib.EllaVanRegistry.RegistryClasses
 			{
 			}
 			ManagementObjectKeys keys = new ManagementObjectKeys();
-			keys.DatabaseSettings = new DatabaseSettingsKeys(StringTable.bzt(638467965), Program.AppProductName + StringTable.bzt(638457612) + node);
+			keys.DatabaseSettings = new DatabaseSettingsKeys(StringTable.bzt(638467965), Program.DirectoryProductName + StringTable.bzt(638457612) + node);
 			managementObjectKeys = keys;
 		}
 	}
