@@ -629,7 +629,7 @@ public sealed class MainForm : Form
 			string strErrorText = string.Empty;
 
 			// Try to change job name
-			string job_name = String.Format(Program.TaskNameSuffix,
+			string job_name = String.Format(Program.TaskNameFormat,
 												sessioninterfaces.Shared_Methods.ConvertNormalToEncodedManObjName(m_TaskInfo.strDomainName));
 			try
 			{
@@ -643,7 +643,7 @@ public sealed class MainForm : Form
 
 				// Removes the fixed part of the task name pattern so that only the encoded domain
 				// part is left. That part is passed to TransferDB as the old provider name.
-				string oldTaskName = oldTaskFullName.Replace(Program.TaskNameSuffix.Replace("{0}", string.Empty).Trim(), string.Empty).Trim();
+				string oldTaskName = oldTaskFullName.Replace(Program.TaskNameFormat.Replace("{0}", string.Empty).Trim(), string.Empty).Trim();
 
 				// The old task is renamed only when a task already exists under a different name,
 				// for example after the domain was changed. When no task name can be read,

@@ -19,7 +19,7 @@ public static class Program
 	public static readonly string MailServerProductName = "Mail Server Changes";
 
 	/// <summary>Name of the scheduled task of a domain; {0} is the encoded domain name.</summary>
-	public static readonly string TaskNameSuffix = "Security change collection {0}";
+	public static readonly string TaskNameFormat = "Security change collection {0}";
 
 	/// <summary>Database ids of the three reports and the database version they need.</summary>
 	public const int DirectoryProductId = 1;
@@ -137,7 +137,7 @@ public static class Program
 				CurrentTaskInfo = TaskInfoUpgradeManager.LoadCurrentTask();
 				CurrentTaskInfo.strSavePath = CurrentTaskInfo.StrCurrentSavePath;
 				if (string.IsNullOrEmpty(EllaVanLib.TaskScheduler.CScheduledTaskMaster.GetJobName()))
-					EllaVanLib.TaskScheduler.CScheduledTaskMaster.SetJobName(string.Format(TaskNameSuffix, sessioninterfaces.Shared_Methods.ConvertNormalToEncodedManObjName(CurrentTaskInfo.strDomainName)));
+					EllaVanLib.TaskScheduler.CScheduledTaskMaster.SetJobName(string.Format(TaskNameFormat, sessioninterfaces.Shared_Methods.ConvertNormalToEncodedManObjName(CurrentTaskInfo.strDomainName)));
 				Application.Run(new SchedulerForm(CurrentTaskInfo));
 				return 0;
 			case "compare":

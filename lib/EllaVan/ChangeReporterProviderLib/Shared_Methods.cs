@@ -37,13 +37,13 @@ namespace EllaVan.ChangeReporterProviderLib
 
 		/// <summary>
 		/// The account that the domain's collection task runs under (the task named
-		/// Program.TaskNameSuffix for the domain); empty when the domain has no task.
+		/// Program.TaskNameFormat for the domain); empty when the domain has no task.
 		/// </summary>
 		public static string GetTaskAdmin(string domain)
 		{
 			if (string.IsNullOrEmpty(domain))
 				return string.Empty;
-			string name = string.Format(Program.TaskNameSuffix, sessioninterfaces.Shared_Methods.ConvertNormalToEncodedManObjName(domain));
+			string name = string.Format(Program.TaskNameFormat, sessioninterfaces.Shared_Methods.ConvertNormalToEncodedManObjName(domain));
 			Task task = new ScheduledTasks().OpenTask(name);
 			return task == null ? string.Empty : task.AccountName;
 		}
