@@ -24,22 +24,20 @@ public static class RealTimeFileProcessor
 	/// Reads names of saved event files and then passes them to methods which check the validity of these files.
 	/// </summary>
 	/// <param name="task"></param>
-	/// <param name="empty"></param>
-	public static void ProcessRealTimeFiles(CTaskInfo task, TempFile empty)
+	/// <param name="tempFile"></param>
+	public static void ProcessRealTimeFiles(CTaskInfo task, TempFile tempFile)
 	{
-		DateTime dtSnapshotDateTimeLast = DateTime.MinValue;
-		DateTime dtSnapshotDateTimeFirst = DateTime.MinValue;
-        // The last snapshot time is passed before the first one, and both helpers below keep that
-        // argument order.
-        FileFunctions.GetSnapshotsDateTime(task.strSavePath, task.strDomainName, out dtSnapshotDateTimeFirst, out dtSnapshotDateTimeLast);
+		DateTime previousSnapshotTime = DateTime.MinValue;
+		DateTime latestSnapshotTime = DateTime.MinValue;
+        FileFunctions.GetSnapshotsDateTime(task.strSavePath, task.strDomainName, out latestSnapshotTime, out previousSnapshotTime);
 
-        GetNewEventsFilesNames(task, empty, dtSnapshotDateTimeLast, dtSnapshotDateTimeFirst);
-        GetNewMonitoringPlanEventsFilesNames(task, empty, dtSnapshotDateTimeLast, dtSnapshotDateTimeFirst);
+        GetNewEventsFilesNames(task, tempFile, previousSnapshotTime, latestSnapshotTime);
+        GetNewMonitoringPlanEventsFilesNames(task, tempFile, previousSnapshotTime, latestSnapshotTime);
     }
 
-    private static void GetNewEventsFilesNames(CTaskInfo task, TempFile empty, DateTime dtSnapshotDateTimeLast, DateTime dtSnapshotDateTimeFirst)
+    private static void GetNewEventsFilesNames(CTaskInfo task, TempFile tempFile, DateTime previousSnapshotTime, DateTime latestSnapshotTime)
     {
-        String[] eventLogNames = FileFunctions.GetEventLogNames(task.strSavePath, task.strDomainName, dtSnapshotDateTimeLast, dtSnapshotDateTimeFirst);
+        String[] eventLogNames = FileFunctions.GetEventLogNames(task.strSavePath, task.strDomainName, previousSnapshotTime, latestSnapshotTime);
         // A null or empty result skips the filter, so the stored list of last-saved files is left
         // as it was.
         if (eventLogNames != null && eventLogNames.Length > 0)
@@ -48,21 +46,21 @@ public static class RealTimeFileProcessor
             f.FilterFilesForRealTime(
                 new List<string>(eventLogNames)
                 , new AdevtFileConverter()
-				, ref empty.lastSavedAdevtFiles
+				, ref tempFile.lastSavedAdevtFiles
 				);
         }
     }
 
-    private static void GetNewMonitoringPlanEventsFilesNames(CTaskInfo task, TempFile empty, DateTime dtSnapshotDateTimeLast, DateTime dtSnapshotDateTimeFirst)
+    private static void GetNewMonitoringPlanEventsFilesNames(CTaskInfo task, TempFile tempFile, DateTime previousSnapshotTime, DateTime latestSnapshotTime)
     {
-        List<String> monitoringPlanNames = ExchangeSnapshotManager.GetFilesInDateRange(task, dtSnapshotDateTimeLast, dtSnapshotDateTimeFirst, null, false);
+        List<String> monitoringPlanNames = ExchangeSnapshotManager.GetFilesInDateRange(task, previousSnapshotTime, latestSnapshotTime, null, false);
         if (monitoringPlanNames != null && monitoringPlanNames.Count > 0)
         {
             LatestFileFilter f = new LatestFileFilter();
             f.FilterFilesForRealTime(
                 monitoringPlanNames
                 , new AALFileConverter()
-				, ref empty.lastSavedAALFiles
+				, ref tempFile.lastSavedAALFiles
 				);
         }
     }
