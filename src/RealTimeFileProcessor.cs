@@ -78,22 +78,18 @@ public sealed class ScanOptions
     private int NumOfDays_History = -5;
     private int NumOfDays_Monitoring = -5;
 
-    /// <summary>
-    /// These accessors read and write fields whose names differ from their own; callers depend on
-    /// the pairing shown here, not on the field names.
-    /// </summary>
-    public bool GetSkipEmptyFiles() { return CheckChanges; }
-    public void SetSkipEmptyFiles(bool val) { CheckChanges = val; }
-    public bool GetIncludeDeleted() { return CheckHistory; }
-    public void SetIncludeDeleted(bool val) { CheckHistory = val; }
-    public bool GetForceRefresh() { return CheckMonitoring; }
-    public void SetForceRefresh(bool val) { CheckMonitoring = val; }
-    public int GetSortColumn() { return NumOfDays_Changes; }
-    public void SetSortColumn(int val) { NumOfDays_Changes = val; }
-    public int GetGroupColumn() { return NumOfDays_History; }
-    public void SetGroupColumn(int val) { NumOfDays_History = val; }
-    public int GetFilterColumn() { return NumOfDays_Monitoring; }
-    public void SetFilterColumn(int val) { NumOfDays_Monitoring = val; }
+    public bool GetCheckChanges() { return CheckChanges; }
+    public void SetCheckChanges(bool val) { CheckChanges = val; }
+    public bool GetCheckHistory() { return CheckHistory; }
+    public void SetCheckHistory(bool val) { CheckHistory = val; }
+    public bool GetCheckMonitoring() { return CheckMonitoring; }
+    public void SetCheckMonitoring(bool val) { CheckMonitoring = val; }
+    public int GetNumOfDaysChanges() { return NumOfDays_Changes; }
+    public void SetNumOfDaysChanges(int val) { NumOfDays_Changes = val; }
+    public int GetNumOfDaysHistory() { return NumOfDays_History; }
+    public void SetNumOfDaysHistory(int val) { NumOfDays_History = val; }
+    public int GetNumOfDaysMonitoring() { return NumOfDays_Monitoring; }
+    public void SetNumOfDaysMonitoring(int val) { NumOfDays_Monitoring = val; }
 }
 
 internal sealed class LdapConnectionPool: IDisposable
