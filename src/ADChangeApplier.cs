@@ -104,7 +104,7 @@ internal sealed class ADChangeApplier
     {
         string csPDCPath = GetDomainFromDN(ADPath);
         StringBuilder searchRootPath = new StringBuilder();
-        searchRootPath.AppendFormat("LDAP://{0}/{1}", mWrongOrder_OrOtherProblem_GUIDs.GetDomainName(csPDCPath), ADPath);
+        searchRootPath.AppendFormat("LDAP://{0}/{1}", mWrongOrder_OrOtherProblem_GUIDs.GetDomainController(csPDCPath), ADPath);
         bool isExist = false;
         try
         {
@@ -112,15 +112,15 @@ internal sealed class ADChangeApplier
         }
         catch (System.Runtime.InteropServices.COMException e)
         {
-            Trace.TraceInformation(string.Format("Current DC is corrupt {0} {1}", mWrongOrder_OrOtherProblem_GUIDs.GetDomainName(csPDCPath), e.Message));
+            Trace.TraceInformation(string.Format("Current DC is corrupt {0} {1}", mWrongOrder_OrOtherProblem_GUIDs.GetDomainController(csPDCPath), e.Message));
         }
         if (!isExist)
         {
-            Trace.TraceInformation(String.Format("Exist operation fails for {0}, change it", mWrongOrder_OrOtherProblem_GUIDs.GetDomainName(csPDCPath)));
-            mWrongOrder_OrOtherProblem_GUIDs.SetDomainName(csPDCPath);
+            Trace.TraceInformation(String.Format("Exist operation fails for {0}, change it", mWrongOrder_OrOtherProblem_GUIDs.GetDomainController(csPDCPath)));
+            mWrongOrder_OrOtherProblem_GUIDs.RediscoverDomainController(csPDCPath);
             searchRootPath.Remove(0, searchRootPath.Length);
-            searchRootPath.AppendFormat("LDAP://{0}/{1}", mWrongOrder_OrOtherProblem_GUIDs.GetDomainName(csPDCPath), ADPath);
-            Trace.TraceInformation(string.Format("This have to work {0}", mWrongOrder_OrOtherProblem_GUIDs.GetDomainName(csPDCPath)));
+            searchRootPath.AppendFormat("LDAP://{0}/{1}", mWrongOrder_OrOtherProblem_GUIDs.GetDomainController(csPDCPath), ADPath);
+            Trace.TraceInformation(string.Format("This have to work {0}", mWrongOrder_OrOtherProblem_GUIDs.GetDomainController(csPDCPath)));
         }
         return new DirectoryEntry(searchRootPath.ToString());
     }
@@ -364,7 +364,7 @@ internal sealed class ADChangeApplier
                 else
                 {
                     Trace.TraceInformation(StringTable.bzt(638453686));
-                    result = iADDumperObj.RollbackRemoveOperation2(sDeletedDN, sParentPath, mWrongOrder_OrOtherProblem_GUIDs.GetDomainName(GetDomainFromDN(sParentPath)));
+                    result = iADDumperObj.RollbackRemoveOperation2(sDeletedDN, sParentPath, mWrongOrder_OrOtherProblem_GUIDs.GetDomainController(GetDomainFromDN(sParentPath)));
                     Trace.TraceInformation(string.Format(StringTable.bzt(638453635), result));
 
                     SearchResult restored = null;

@@ -106,14 +106,14 @@ internal sealed class LdapConnectionPool: IDisposable
             m_LdapConnection.SessionOptions.AutoReconnect = true;
         }
 
-        public string GetDomainName()
+        public string GetDomainController()
         {
-            return m_domain;
+            return m_domainController;
         }
 
-        public void SetDomainName(string domain)
+        public void SetDomainController(string domainController)
         {
-            m_domain = domain;
+            m_domainController = domainController;
         }
 
         public void BindConnection()
@@ -121,7 +121,7 @@ internal sealed class LdapConnectionPool: IDisposable
             m_LdapConnection.Bind();
             // Once the bind succeeds, the stored name is replaced with the value the locator
             // returns for the session's domain.
-            m_domain = DomainControllerLocator.FindDomainController(m_LdapConnection.SessionOptions.DomainName, false);
+            m_domainController = DomainControllerLocator.FindDomainController(m_LdapConnection.SessionOptions.DomainName, false);
         }
 
         public void Dispose()
@@ -137,14 +137,14 @@ internal sealed class LdapConnectionPool: IDisposable
             if (disposing)
             {
                 m_LdapConnection.Dispose();
-                m_domain = string.Empty;
+                m_domainController = string.Empty;
             }
             disposed = true;
         }
 
         private bool disposed = false;
         private readonly LdapConnection m_LdapConnection;
-        private string m_domain;
+        private string m_domainController;
     }
 
     private bool m_disposed = false;
@@ -152,53 +152,53 @@ internal sealed class LdapConnectionPool: IDisposable
 
     #endregion
 
-    public string GetDomainName(string strDomainNetBIOSName)
+    public string GetDomainController(string strDomainNetBIOSName)
     {
-        PooledConnection lce;
-        CheckCacheForDomain(strDomainNetBIOSName, out lce);
+        PooledConnection pooled;
+        CheckCacheForDomain(strDomainNetBIOSName, out pooled);
         // A failed bind leaves nothing in the cache, so the caller gets an empty string, and the
         // next call for the same key tries to bind again.
-        return (null != lce) ? lce.GetDomainName() : string.Empty;
+        return (null != pooled) ? pooled.GetDomainController() : string.Empty;
     }
 
     public void EnsureConnection(string strDomainNetBIOSName)
     {
-        PooledConnection lce;
-        CheckCacheForDomain(strDomainNetBIOSName, out lce);
+        PooledConnection pooled;
+        CheckCacheForDomain(strDomainNetBIOSName, out pooled);
     }
 
-    public void SetDomainName(string netBIOSDistinguishedName)
+    public void RediscoverDomainController(string netBIOSDistinguishedName)
     {
-        PooledConnection lce;
-        CheckCacheForDomain(netBIOSDistinguishedName, out lce);
-        if (null != lce)
-            lce.SetDomainName(DomainControllerLocator.FindDomainController(netBIOSDistinguishedName, true));
+        PooledConnection pooled;
+        CheckCacheForDomain(netBIOSDistinguishedName, out pooled);
+        if (null != pooled)
+            pooled.SetDomainController(DomainControllerLocator.FindDomainController(netBIOSDistinguishedName, true));
     }
 
     /// <summary>
     /// Only connections that bound successfully are cached; on an LdapException the new connection
-    /// is disposed and lce comes back null.
+    /// is disposed and pooled comes back null.
     /// </summary>
-    private void CheckCacheForDomain(string strDomainNetBIOSName, out PooledConnection lce)
+    private void CheckCacheForDomain(string strDomainNetBIOSName, out PooledConnection pooled)
     {
-        bool alreadyInPool = m_cache.TryGetValue(strDomainNetBIOSName, out lce);
+        bool alreadyInPool = m_cache.TryGetValue(strDomainNetBIOSName, out pooled);
         if (!alreadyInPool)
         {
             //first construct
-            lce = new PooledConnection(new LdapConnection(strDomainNetBIOSName));
+            pooled = new PooledConnection(new LdapConnection(strDomainNetBIOSName));
             //then add to cache and connect
             try
             {
-                lce.BindConnection();
-                m_cache.Add(strDomainNetBIOSName, lce);
+                pooled.BindConnection();
+                m_cache.Add(strDomainNetBIOSName, pooled);
             }
             catch (LdapException e)
             {
                 System.Diagnostics.Trace.TraceInformation(string.Format("Failed to bind to domain due to {0}. "
 					+ "Full info for bind error is stored in REG_KEYS.NTDOMAIN in registry. "
 					+ "It is achieved by getting encoded dn and using it as a property key.", e.ToString()));
-                lce.Dispose();
-                lce = null;
+                pooled.Dispose();
+                pooled = null;
             }
         }
     }
@@ -219,8 +219,8 @@ internal sealed class LdapConnectionPool: IDisposable
         {
             // Each pooled connection is disposed once; its own disposed flag makes a repeated call
             // harmless.
-            foreach (var lce in m_cache.Values)
-                lce.Dispose();
+            foreach (var pooled in m_cache.Values)
+                pooled.Dispose();
             m_cache.Clear();
         }
         m_disposed = true;
