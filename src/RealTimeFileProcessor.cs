@@ -292,18 +292,17 @@ public sealed class ChangeLogProcessor
             // StopUsing is only called when BeginUsing gave back a temporary file.
             if (!string.IsNullOrEmpty(temporaryFile))
             {
-                string evtname;
-                uint number;
+                string serverName;
+                uint firstRecord;
                 DateTime firstTime;
-                uint index;
-                DateTime secondTime;
-                // Only the event name from the parse is used; it is passed on as the domainName
-                // argument of ProcessLogEntry.
-                AdevtFileManager.ParseEventFileName(fileFullPath, out evtname, out number, out firstTime, out index, out secondTime);
+                uint lastRecord;
+                DateTime lastTime;
+                // Only the server name from the parse is used; it is passed on to ProcessLogEntry.
+                AdevtFileManager.ParseEventFileName(fileFullPath, out serverName, out firstRecord, out firstTime, out lastRecord, out lastTime);
 
                 try
                 {
-                    ProcessLogFile(adcs, temporaryFile, evtname);
+                    ProcessLogFile(adcs, temporaryFile, serverName);
                 }
                 finally
                 {
@@ -313,14 +312,14 @@ public sealed class ChangeLogProcessor
         }
     }
 
-    public void ProcessLogFile(EllaVanLib.DataBase.AD.ADChanges adcs, string strFileFullPath, string strFilename)
+    public void ProcessLogFile(EllaVanLib.DataBase.AD.ADChanges adcs, string strFileFullPath, string serverName)
     {
-        using var obj = new PositionableStreamReader(strFileFullPath, System.Text.Encoding.UTF8);
+        using var reader = new PositionableStreamReader(strFileFullPath, System.Text.Encoding.UTF8);
         string strLineBufferCsvLogEventsData = string.Empty;
 
         while (true)
         {
-            strLineBufferCsvLogEventsData = obj.ReadLine();
+            strLineBufferCsvLogEventsData = reader.ReadLine();
             if (null == strLineBufferCsvLogEventsData)
             {
                 break;
@@ -341,13 +340,13 @@ public sealed class ChangeLogProcessor
             // The window is half-open: a record at exactly m_dtStart is included and one at
             // m_dtEnd is not.
             if (m_dtStart <= lastchangeeventdata.ChangeTime && lastchangeeventdata.ChangeTime < m_dtEnd)
-                ProcessLogEntry(adcs, lastchangeeventdata, strFilename);
+                ProcessLogEntry(adcs, lastchangeeventdata, serverName);
         }
 
-        obj.Close();
+        reader.Close();
     }
 
-    public void ProcessLogEntry(EllaVanLib.DataBase.AD.ADChanges adcs, AdChangeRecord lastchangelogrow, string domainName)
+    public void ProcessLogEntry(EllaVanLib.DataBase.AD.ADChanges adcs, AdChangeRecord lastchangelogrow, string serverName)
     {
         // A negative event id marks a record that should not be applied.
         if (lastchangelogrow.EventId < 0) {
@@ -366,7 +365,7 @@ public sealed class ChangeLogProcessor
                     // The keys are copied first because removing entries from a Hashtable while
                     // enumerating its Keys throws.
                     ArrayList userKeys = new ArrayList(detail.hWhoChanged.Keys); //We need this since we are deleting entries in the loop
-					string indexEntryWhoChanged = string.Format(StringTable.GetString(638468113), CommonSharedFunctions.GetComputerName(domainName));
+					string indexEntryWhoChanged = string.Format(StringTable.GetString(638468113), CommonSharedFunctions.GetComputerName(serverName));
 					string keyWhoChanged = string.Format(StringTable.GetString(638468580), lastchangelogrow.DomainName, lastchangelogrow.ServerName);
                     foreach (string userKey in userKeys)
                     {
@@ -380,7 +379,7 @@ public sealed class ChangeLogProcessor
                         detail.hWhoChanged.Add(keyWhoChanged, lastchangelogrow.ChangeTime);
 
                     // The where-changed entry is rebuilt only when it is missing, and then holds
-                    // the single file name passed in.
+                    // the single server name passed in.
                     if (!detail.hWhereChanged.ContainsKey(keyWhoChanged))
                     {
                         ArrayList userKeysCopy = new ArrayList(detail.hWhereChanged.Keys); //Need this copy because of delete
@@ -389,9 +388,9 @@ public sealed class ChangeLogProcessor
                             if (userKey.EndsWith(indexEntryWhoChanged, StringComparison.OrdinalIgnoreCase))
                                 detail.hWhereChanged.Remove(userKey);
                         }
-                        List<string> files = new List<string>(1);
-                        files.Add(domainName);
-                        detail.hWhereChanged.Add(keyWhoChanged, files);
+                        List<string> servers = new List<string>(1);
+                        servers.Add(serverName);
+                        detail.hWhereChanged.Add(keyWhoChanged, servers);
                     }
                 }
             }
