@@ -14,9 +14,9 @@ using ADCRLib.RealTime;
 /// </summary>
 public sealed class EventFileMerger
 {
-    private readonly List<string> failList = new List<string>();
+    private readonly List<string> mergedFiles = new List<string>();
     private readonly List<string> newlyCreatedFile = new List<string>();
-    private readonly long percentDevider;
+    private readonly long maxFileSize;
 
     /// <summary>
     /// Source files of this size (20971520 bytes, 20 MiB) or larger are skipped and never merged.
@@ -34,21 +34,20 @@ public sealed class EventFileMerger
     private string StatusText = string.Empty;
 
     public EventFileMerger(string aSourcePath, string aUniqueName, List<AdevtFile> aToBeMergedList,
-        long aPercentDevider)
+        long aMaxFileSize)
     {
         SourcePath = aSourcePath;
         UniqueName = aUniqueName;
         toBeMergedList = aToBeMergedList;
-        percentDevider = aPercentDevider;
+        maxFileSize = aMaxFileSize;
     }
 
     /// <summary>
-    /// Returns the divider passed to the constructor. It serves as the size at which a merged file
-    /// is closed and gzipped.
+    /// Returns the size passed to the constructor at which a merged file is closed and gzipped.
     /// </summary>
     public long GetMaxFileSize()
     {
-        return percentDevider;
+        return maxFileSize;
     }
 
     public string GetFolderPath()
@@ -126,7 +125,7 @@ public sealed class EventFileMerger
                 if ((finalAdevtFile.LongSize != 0) || ((finalAdevtFile.StartDT != DateTime.MinValue) &&
                     (finalAdevtFile.EndDT != DateTime.MinValue)))
                     GZipFile(finalAdevtFile);
-                foreach (var file in failList)
+                foreach (var file in mergedFiles)
                 {
                     try
                     {
@@ -163,7 +162,7 @@ public sealed class EventFileMerger
                         ex.Message, ex.StackTrace);
                 }
             }
-            failList.Clear();
+            mergedFiles.Clear();
         }
     }
 
@@ -208,7 +207,7 @@ public sealed class EventFileMerger
             File.Delete(Path.Combine(outFile.FilePath, outFile.FileName));
             // Sources are deleted only after the archive was written. On failure the list is
             // cleared instead, so those sources stay on disk.
-            foreach (var file in failList)
+            foreach (var file in mergedFiles)
             {
                 try
                 {
@@ -224,7 +223,7 @@ public sealed class EventFileMerger
         catch (Exception ex)
         {
             Trace.TraceError(@"{0}, {1}", ex.Message, ex.StackTrace);
-            failList.Clear();
+            mergedFiles.Clear();
         }
         finally
         {
@@ -241,7 +240,7 @@ public sealed class EventFileMerger
                         ex.Message, ex.StackTrace);
                 }
             }
-            failList.Clear();
+            mergedFiles.Clear();
         }
     }
 
@@ -274,15 +273,15 @@ public sealed class EventFileMerger
                 var outStr = new StreamWriter(Path.Combine(outFile.FilePath, outFile.FileName), true);
                 try
                 {
-                    var str = tmpCF.BeginUsing();
-                    var inFileInfo = new FileInfo(str);
+                    var extractedFile = tmpCF.BeginUsing();
+                    var inFileInfo = new FileInfo(extractedFile);
                     // If a source alone is at or above the limit and starts an empty batch, its
                     // lines are still written, but it is not counted as merged and is not deleted.
                     if (outFile.LongSize == 0 && inFileInfo.Length >= GetMaxFileSize())
                     {
                         merged = false;
                     }
-                    var inStr = new StreamReader(str);
+                    var inStr = new StreamReader(extractedFile);
                     try
                     {
                         outStr.AutoFlush = true;
@@ -317,7 +316,7 @@ public sealed class EventFileMerger
                     // the limit.
                     outFile.LongSize = fileInfo.Length;
 
-                    failList.Add(Path.Combine(inFile.FilePath, inFile.FileName));
+                    mergedFiles.Add(Path.Combine(inFile.FilePath, inFile.FileName));
                 }
                 else
                 {
