@@ -29,7 +29,7 @@ namespace EllaVanLib
 		public static DirectoryEntry GetDomainEntry(string domain, string dn)
 		{
 			if (string.IsNullOrEmpty(dn))
-				dn = DomainNameToDN(domain);
+				dn = GetDomainDN(domain);
 			string path = "LDAP://" + GetLdapServer(domain) + (dn.Length > 0 ? "/" + dn : string.Empty);
 			string user = GetDomainSetting("LdapUser", domain);
 			if (string.IsNullOrEmpty(user))
@@ -37,7 +37,8 @@ namespace EllaVanLib
 			return new DirectoryEntry(path, user, GetDomainSetting("LdapPassword", domain), AuthenticationTypes.None);
 		}
 
-		static string DomainNameToDN(string domain)
+		/// <summary>The domain's own DN made from its name ("test.local" gives "dc=test,dc=local").</summary>
+		public static string GetDomainDN(string domain)
 		{
 			StringBuilder dn = new StringBuilder();
 			foreach (string part in (domain ?? string.Empty).Split(new char[] { '.' }, StringSplitOptions.RemoveEmptyEntries))
@@ -229,7 +230,7 @@ namespace EllaVanLib
 		{
 			if (string.IsNullOrEmpty(domain) || domain.Trim().Length == 0)
 				throw new ArgumentException("No domain name given.", "domain");
-			string dn = domain.IndexOf('=') >= 0 ? domain.Trim() : DomainNameToDN(domain.Trim());
+			string dn = domain.IndexOf('=') >= 0 ? domain.Trim() : GetDomainDN(domain.Trim());
 			string dns = ADCRLib.DirectoryDumper.DomainOfDN(dn).ToLowerInvariant();
 			using (DirectoryEntry root = GetDomainEntry(dns, dn))
 			using (DirectorySearcher searcher = new DirectorySearcher(root, "(objectClass=*)", new string[] { "objectClass" }, SearchScope.Base))
@@ -273,12 +274,6 @@ namespace EllaVanLib
 					return false;
 			}
 			return true;
-		}
-
-		/// <summary>The domain's own DN made from its name ("test.local" gives "dc=test,dc=local").</summary>
-		public static string GetDomainDN(string domain)
-		{
-			return DomainNameToDN(domain);
 		}
 	}
 }
