@@ -1225,8 +1225,7 @@ internal sealed class ChangeReportGenerator
     {
         try
         {
-            ADObject adObject = new ADObject();
-            Hashtable monitoredTypes = adObject.LoadProperties(StringTable.bzt(638516399), Program.CurrentTaskInfo.strDomainName);
+            Hashtable monitoredTypes = ADObject.LoadProperties(StringTable.bzt(638516399), Program.CurrentTaskInfo.strDomainName);
             int count = changeList.Count;
 
             for (int i = count - 1; i >= 0; i--)
@@ -1386,8 +1385,7 @@ internal sealed class ChangeReportGenerator
     private void RemoveUnmonitoredDetails(ArrayList changeList)
     {
         Trace.TraceInformation(StringTable.bzt(638516586));
-        ADObject adObject = new ADObject();
-        Hashtable listedProperties = adObject.LoadProperties(StringTable.bzt(638516399), Program.CurrentTaskInfo.strDomainName);
+        Hashtable listedProperties = ADObject.LoadProperties(StringTable.bzt(638516399), Program.CurrentTaskInfo.strDomainName);
         int count = changeList.Count;
 
         for (int i = count - 1; i >= 0; i--)

@@ -744,9 +744,9 @@ internal sealed class ReportCoordinator
 							{
 								ADCRLib.ADChangeBuilder propsChangeBuilder = new ADCRLib.ADChangeBuilder(taskInfo);
 								propsChangeBuilder.FakeADDumper();
-								ADCRLib.ADObject.m_OmitProps = ADCRLib.ADObject.LoadPropertiesStaticMethod(StringTable.bzt(638501921), taskInfo.strDomainName);
-								ADCRLib.ADObject.m_OmitStoreProps = ADCRLib.ADObject.LoadPropertiesStaticMethod(StringTable.bzt(638501897), taskInfo.strDomainName);
-								ADCRLib.ADObject.m_OmitOnRenameProps = ADCRLib.ADObject.LoadPropertiesStaticMethod(StringTable.bzt(638501906), taskInfo.strDomainName);
+								ADCRLib.ADObject.m_OmitProps = ADCRLib.ADObject.LoadProperties(StringTable.bzt(638501921), taskInfo.strDomainName);
+								ADCRLib.ADObject.m_OmitStoreProps = ADCRLib.ADObject.LoadProperties(StringTable.bzt(638501897), taskInfo.strDomainName);
+								ADCRLib.ADObject.m_OmitOnRenameProps = ADCRLib.ADObject.LoadProperties(StringTable.bzt(638501906), taskInfo.strDomainName);
 								Trace.TraceInformation(StringTable.bzt(638502390));
 								try
 								{

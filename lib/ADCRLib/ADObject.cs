@@ -41,16 +41,11 @@ namespace ADCRLib
 		/// A property list (ADChangeBuilder.GetFilePathByExecModule: the domain's own copy, else the
 		/// common one) as a table of its entries ("type.property" patterns) under their lower case text.
 		/// </summary>
-		public static Hashtable LoadPropertiesStaticMethod(string listName, string domainName)
+		public static Hashtable LoadProperties(string listName, string domainName)
 		{
 			Hashtable properties = new Hashtable();
 			ADChangeBuilder.OmitElementsToHash(ADChangeBuilder.GetFilePathByExecModule(listName, domainName), properties);
 			return properties;
-		}
-
-		public Hashtable LoadProperties(string listName, string domainName)
-		{
-			return LoadPropertiesStaticMethod(listName, domainName);
 		}
 	}
 }
