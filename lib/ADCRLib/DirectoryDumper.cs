@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.DirectoryServices;
 using System.IO;
+using ResultCode = System.DirectoryServices.Protocols.ResultCode;
 
 namespace ADCRLib
 {
@@ -124,9 +125,9 @@ namespace ADCRLib
 			try
 			{
 				if (Exists(domain, rdn + "," + parentDN))
-					return 68;
+					return (int)ResultCode.EntryAlreadyExists;
 				if (!Exists(domain, deletedDN))
-					return 32;
+					return (int)ResultCode.NoSuchObject;
 				using (DirectoryEntry entry = EllaVanLib.AD_Utils.GetDomainEntry(domain, deletedDN))
 				using (DirectoryEntry parent = EllaVanLib.AD_Utils.GetDomainEntry(domain, parentDN))
 				{
@@ -137,7 +138,7 @@ namespace ADCRLib
 			catch (Exception e)
 			{
 				System.Diagnostics.Trace.TraceWarning("Restoring {0} under {1} (controller {2}) failed: {3}", deletedDN, parentDN, server, e.Message);
-				return 1;
+				return (int)ResultCode.OperationsError;
 			}
 		}
 
@@ -163,7 +164,7 @@ namespace ADCRLib
 			catch (Exception e)
 			{
 				System.Diagnostics.Trace.TraceWarning("Share path of restored {0} not set: {1}", deletedDN, e.Message);
-				return 1;
+				return (int)ResultCode.OperationsError;
 			}
 		}
 
