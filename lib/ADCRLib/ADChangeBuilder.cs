@@ -21,8 +21,6 @@ namespace ADCRLib
 	/// </summary>
 	public class ADChangeBuilder
 	{
-		/// <summary>Separator of the values of a multi-valued attribute in a detail.</summary>
-		public const string MultiValueSeparator = EllaVanCommon.Common.C_STR_NWValSep;
 		/// <summary>Values longer than this are shortened for display (not in the restore wizard).</summary>
 		public const int MaxShownValueLength = 1024;
 		/// <summary>List file of the monitored groups (one name a line) beside the program.</summary>
@@ -270,7 +268,7 @@ namespace ADCRLib
 		/// <summary>
 		/// A detail for one attribute. With at most one value on each side the old and new values
 		/// are those values; otherwise (bMulti) the old value lists the values removed and the new
-		/// one the values added, joined by MultiValueSeparator.
+		/// one the values added, joined by EllaVanCommon.Common.C_STR_NWValSep.
 		/// </summary>
 		ADChangeDetails MakeDetail(string name, List<string> oldValues, List<string> newValues)
 		{
@@ -288,8 +286,8 @@ namespace ADCRLib
 				detail.bMulti = true;
 				List<string> removed = oldValues.FindAll(v => !newValues.Contains(v));
 				List<string> added = newValues.FindAll(v => !oldValues.Contains(v));
-				oldText = string.Join(MultiValueSeparator, removed.ToArray());
-				newText = string.Join(MultiValueSeparator, added.ToArray());
+				oldText = string.Join(EllaVanCommon.Common.C_STR_NWValSep, removed.ToArray());
+				newText = string.Join(EllaVanCommon.Common.C_STR_NWValSep, added.ToArray());
 			}
 			detail.bOldEmpty = oldValues.Count == 0;
 			detail.bNewEmpty = newValues.Count == 0;
@@ -415,7 +413,7 @@ namespace ADCRLib
 				if (string.Equals(detail.strPropName_Full, "objectclass", StringComparison.OrdinalIgnoreCase))
 				{
 					string values = detail.strNewValOrigin.Length > 0 ? detail.strNewValOrigin : detail.strOldValOrigin;
-					string[] classes = values.Split(new string[] { MultiValueSeparator }, StringSplitOptions.RemoveEmptyEntries);
+					string[] classes = values.Split(new string[] { EllaVanCommon.Common.C_STR_NWValSep }, StringSplitOptions.RemoveEmptyEntries);
 					if (classes.Length > 0)
 						return classes[classes.Length - 1];
 				}
