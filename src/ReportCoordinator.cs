@@ -83,7 +83,7 @@ internal sealed class ReportCoordinator
 	private ICollection<ScanTask.OutputLine> ReadOutputLines(string fileName)
 	{
 		string line = null;
-		List<ScanTask.OutputLine> list = new List<ScanTask.OutputLine>();
+		List<ScanTask.OutputLine> lines = new List<ScanTask.OutputLine>();
 		using (StreamReader streamReader = new StreamReader(new System.IO.FileStream(fileName, FileMode.Open, FileAccess.Read, FileShare.Read)))
 		{
 			while (!streamReader.EndOfStream)
@@ -93,11 +93,11 @@ internal sealed class ReportCoordinator
 				line = streamReader.ReadLine().Trim();
 				if (!string.IsNullOrEmpty(line))
 				{
-					list.Add(new ScanTask.OutputLine(line, 0));
+					lines.Add(new ScanTask.OutputLine(line, 0));
 				}
 			}
 		}
-		return list;
+		return lines;
 	}
 
 	private void CollectExchange(string adDumpFile, ADCRLib.EllaVanLog.ISCOMEventWriterWrapper scomWriter, DateTime startTime, ref string ecrErrorFile, ref ADCRLib.one_session ecrSession)
@@ -1074,10 +1074,10 @@ internal sealed class ReportCoordinator
 						taskInfo.strErrorEcr = string.Format(MessageText.bgo(), ex.Message);
 						EllaVanLib.CEventLog.GetInstance().LogEvent(StringTable.bzt(638476015), taskInfo.strErrorEcr);
 					}
-					sessioninterfaces.ErrorProcessing.EllaVanError item = new sessioninterfaces.ErrorProcessing.EllaVanError(sessioninterfaces.ErrorProcessing.ErrorTypes.Error, taskInfo.strError, taskInfo.strDomainName);
-					errors.Add(item);
-					ecrReport.Errors.Add(item);
-					gpReport.Errors.Add(item);
+					sessioninterfaces.ErrorProcessing.EllaVanError error = new sessioninterfaces.ErrorProcessing.EllaVanError(sessioninterfaces.ErrorProcessing.ErrorTypes.Error, taskInfo.strError, taskInfo.strDomainName);
+					errors.Add(error);
+					ecrReport.Errors.Add(error);
+					gpReport.Errors.Add(error);
 				}
 				Trace.TraceInformation(StringTable.bzt(638504665));
 				string provider = string.Empty;
@@ -1705,7 +1705,7 @@ internal sealed class ReportCoordinator
 				return changes;
 			}
 			EllaVanLib.DataBase.AD.ADChanges merged = new EllaVanLib.DataBase.AD.ADChanges();
-			foreach (EllaVanLib.DataBase.AD.ADChangeElem item in referenceChanges.changes)
+			foreach (EllaVanLib.DataBase.AD.ADChangeElem reference in referenceChanges.changes)
 			{
 				int index = 0;
 				while (index < changes.changes.Count)
@@ -1713,11 +1713,11 @@ internal sealed class ReportCoordinator
 					EllaVanLib.DataBase.AD.ADChangeElem changeElem = (EllaVanLib.DataBase.AD.ADChangeElem)changes.changes[index];
 					// Two entries match when they have the same SID, the same GUID and the same
 					// change type. The entry that lists more "who changed" names keeps that list.
-					if (changeElem.ObjectSid == item.ObjectSid && changeElem.strObjectGuid == item.strObjectGuid && changeElem.ctChangeType == item.ctChangeType)
+					if (changeElem.ObjectSid == reference.ObjectSid && changeElem.strObjectGuid == reference.strObjectGuid && changeElem.ctChangeType == reference.ctChangeType)
 					{
-						if (changeElem.hWhoChanged.Count < item.hWhoChanged.Count)
+						if (changeElem.hWhoChanged.Count < reference.hWhoChanged.Count)
 						{
-							changeElem.hWhoChanged = item.hWhoChanged;
+							changeElem.hWhoChanged = reference.hWhoChanged;
 						}
 						merged.changes.Add(changeElem);
 						break;
@@ -1745,12 +1745,12 @@ internal sealed class ReportCoordinator
 
 	private void AddExchangeErrors(List<ScanTask.OutputLine> lines)
 	{
-		foreach (ScanTask.OutputLine item in lines)
+		foreach (ScanTask.OutputLine line in lines)
 		{
-			if (!string.IsNullOrEmpty(item.Text.Trim()))
+			if (!string.IsNullOrEmpty(line.Text.Trim()))
 			{
 				bool isError = true;
-				string text = item.Text;
+				string text = line.Text;
 				// Lines that begin with the marker string become warnings, with the first eight
 				// characters cut off. Every other non-blank line is reported as an error.
 				if (text.StartsWith(StringTable.bzt(638502942)))
@@ -1765,15 +1765,15 @@ internal sealed class ReportCoordinator
 
 	private void LoadErrorsFromFiles(string domainName, string errorFile)
 	{
-		List<sessioninterfaces.ErrorProcessing.EllaVanError> list = errorsManager.LoadErrorsFromFiles(domainName, new string[1] { errorFile });
+		List<sessioninterfaces.ErrorProcessing.EllaVanError> loadedErrors = errorsManager.LoadErrorsFromFiles(domainName, new string[1] { errorFile });
 		// Loaded errors take the severity of any in-memory error with the same message text. When
 		// several messages match, the last one wins.
-		SyncErrorTypes(ref list);
+		SyncErrorTypes(ref loadedErrors);
 		// The same error instances are added to all three reports, so a later change to one entry
 		// shows up in every report.
-		adReport.Errors.AddRange(list);
-		gpReport.Errors.AddRange(list);
-		ecrReport.Errors.AddRange(list);
+		adReport.Errors.AddRange(loadedErrors);
+		gpReport.Errors.AddRange(loadedErrors);
+		ecrReport.Errors.AddRange(loadedErrors);
 	}
 
 	public ADCRLib.one_session CreateSession(DateTime generatedTime, string errorText, sessioninterfaces.eSessionProvider provider)
@@ -1992,16 +1992,16 @@ internal sealed class ReportCoordinator
 
 	private void AddUserGroups(EllaVanLib.DataBase.AD.ADChanges changes, ADCRLib.ADChangeBuilder changeBuilder)
 	{
-		foreach (EllaVanLib.DataBase.AD.ADChangeElem item in changes.changes)
+		foreach (EllaVanLib.DataBase.AD.ADChangeElem change in changes.changes)
 		{
-			foreach (string key in item.hWhoChanged.Keys)
+			foreach (string key in change.hWhoChanged.Keys)
 			{
 				try
 				{
 					string userName = key.Substring(key.IndexOf('\\') + 1);
 					string domainName = key.Substring(0, key.IndexOf('\\'));
 					List<string> userGroupMembership = changeSecure.GetUserGroupMembership(domainName, userName);
-					List<string> list = new List<string>();
+					List<string> monitoredGroups = new List<string>();
 					foreach (string group in userGroupMembership)
 					{
 						foreach (string memberOfKey in changeBuilder.MemberOftxt.Keys)
@@ -2011,13 +2011,13 @@ internal sealed class ReportCoordinator
 							// not the one from the directory.
 							if (string.Compare(memberOfKey, group, ignoreCase: true) == 0)
 							{
-								list.Add(memberOfKey);
+								monitoredGroups.Add(memberOfKey);
 							}
 						}
 					}
-					if (list.Count > 0)
+					if (monitoredGroups.Count > 0)
 					{
-						item.htObjProps[StringTable.bzt(638514796)] = list;
+						change.htObjProps[StringTable.bzt(638514796)] = monitoredGroups;
 					}
 				}
 				catch
@@ -2069,13 +2069,13 @@ internal sealed class ReportCoordinator
 
 	private void SyncErrorTypes(ref List<sessioninterfaces.ErrorProcessing.EllaVanError> loadedErrors)
 	{
-		foreach (sessioninterfaces.ErrorProcessing.EllaVanError item in loadedErrors)
+		foreach (sessioninterfaces.ErrorProcessing.EllaVanError loadedError in loadedErrors)
 		{
 			for (int i = 0; i < errors.Count; i++)
 			{
-				if (errors[i].Message == item.Message)
+				if (errors[i].Message == loadedError.Message)
 				{
-					item.Type = errors[i].Type;
+					loadedError.Type = errors[i].Type;
 				}
 			}
 		}
