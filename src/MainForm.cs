@@ -78,8 +78,8 @@ public sealed class MainForm : Form
 
 	#region Form fierlds
 
-	private bool bDisableScheduler = false;
-	private bool bLightVersion = true;
+	private bool bHistoryOptionsDisabled = false;
+	private bool bCloseAfterSave = true;
 
 	private Mutex m_adcrMutex = null;
 
@@ -144,7 +144,7 @@ public sealed class MainForm : Form
 			lblPortComment.Visible              = false;
 		}
 
-		// Recipient lists are joined with the same separator that Get_Email_for_INI splits on, so
+		// Recipient lists are joined with the same separator that SplitAddresses splits on, so
 		// loading and saving the same text gives back the same list.
 		string[] adminEmails = (string[])m_TaskInfo.lstAdminAddrs.ToArray(typeof(string));
 		m_tbAdminEmail.Text = string.Join(AddressSeparator, adminEmails);
@@ -236,7 +236,7 @@ public sealed class MainForm : Form
 
 		// Once DisableHistoryOptions has run, the history controls stay off no matter which way
 		// the schedule box is set.
-		if (this.bDisableScheduler)
+		if (this.bHistoryOptionsDisabled)
 		{
 			this.DisableHistoryOptions();
 		}
@@ -261,11 +261,11 @@ public sealed class MainForm : Form
 	#region DisableHistoryOptions
 
 	/// <summary>
-	/// Sets bDisableScheduler, so later calls to SetControlsEnabled keep these controls disabled.
+	/// Sets bHistoryOptionsDisabled, so later calls to SetControlsEnabled keep these controls disabled.
 	/// </summary>
 	public void DisableHistoryOptions()
 	{
-		bDisableScheduler = true;
+		bHistoryOptionsDisabled = true;
 		chkMonthsToSave.Enabled = false;
 		tbMonthsToSave.Enabled = false;
 		lblWrixECP.Enabled = false;
@@ -378,12 +378,12 @@ public sealed class MainForm : Form
 	}
 	#endregion
 
-	#region Test_AnotherForm_OpenOnDemand
-	void Test_AnotherForm_OpenOnDemand ()
+	#region ShowAfterSaveInfo
+	void ShowAfterSaveInfo ()
 	{
-		if (ShowHideNextStepsCaption())
+		if (ShouldShowNextSteps())
 		{
-			this.ShowNextStepsLinkLablel(EllaVanLib.TaskScheduler.CScheduledTaskMaster.GetJobName());
+			this.ShowNextStepsDialog(EllaVanLib.TaskScheduler.CScheduledTaskMaster.GetJobName());
 		}				
 		else
 		{
@@ -405,18 +405,18 @@ public sealed class MainForm : Form
 
 	/// <summary>
 	/// Writes 1 when the dialog should be shown again and 0 when it should not.
-	/// ShowHideNextStepsCaption reads this value back and treats anything other than 0 as show.
+	/// ShouldShowNextSteps reads this value back and treats anything other than 0 as show.
 	/// </summary>
 	private void WriteDoNotShowFlag(bool DisplayDialogEveryTime)
 	{
-		WriteNSReg("DisplayDialog_7.1", (DisplayDialogEveryTime ? 1 : 0));
+		WriteRegistryValue(ADChangeReporterKeys.ShowNextStepsDialogName, (DisplayDialogEveryTime ? 1 : 0));
 	}
 
 	#endregion
 
-	#region ShowNextStepsLinkLablel
+	#region ShowNextStepsDialog
 
-	private void ShowNextStepsLinkLablel(string taskName)
+	private void ShowNextStepsDialog(string taskName)
 	{
 		HelpDialogInfo dialogInfo = new HelpDialogInfo();
 
@@ -450,24 +450,24 @@ public sealed class MainForm : Form
 
 	#endregion
 
-	#region ShowHideNextStepsCaption
+	#region ShouldShowNextSteps
 
-	bool ShowHideNextStepsCaption()
+	bool ShouldShowNextSteps()
 	{
 		ADCRLib.EllaVanRegistry.RegistryClasses.ADChangeReporterKeys keys = new ADChangeReporterKeys();
 
-		return (keys.ShowNextStepsDialog == 0) ? false : true;
+		return keys.ShowNextStepsDialog != 0;
 	}
 
 	#endregion
 
-	#region WriteNSReg
+	#region WriteRegistryValue
 
 	/// <summary>
 	/// Null keys or values are ignored, and registry errors are swallowed, so the dialog's flow
 	/// does not depend on this write.
 	/// </summary>
-	private static void WriteNSReg(string key, object val)
+	private static void WriteRegistryValue(string key, object val)
 	{
 		if (key == null || val == null)
 			return;
@@ -504,10 +504,10 @@ public sealed class MainForm : Form
 
 			// int.Parse throws when the text is not a number. That exception is caught by the
 			// handler at the end of this method.
-			int v = int.Parse(this.cbSMTPPort.Text);
+			int port = int.Parse(this.cbSMTPPort.Text);
 
-			if (v < 0)
-				this.cbSMTPPort.Text = (-v).ToString();
+			if (port < 0)
+				this.cbSMTPPort.Text = (-port).ToString();
 
 			if (this.m_chkTaskScheduled.Checked && !Test_Form_Save())
 				return;
@@ -520,9 +520,9 @@ public sealed class MainForm : Form
 			m_tbSavePath.Text = m_tbSavePath.Text.TrimEnd(new char[] { '\\' });
 			m_TaskInfo.strSavePath = System.IO.Path.Combine(m_tbSavePath.Text, MessageText.GetStr_MonthString());
 
-			m_TaskInfo.lstAdminAddrs = Get_Email_for_INI(m_tbAdminEmail.Text);
-			m_TaskInfo.lstPolicyAdminAddrs = Get_Email_for_INI(txtPolicy.Text);
-			m_TaskInfo.lstExchangeAdminAddrs = Get_Email_for_INI(txtExchange.Text);
+			m_TaskInfo.lstAdminAddrs = SplitAddresses(m_tbAdminEmail.Text);
+			m_TaskInfo.lstPolicyAdminAddrs = SplitAddresses(txtPolicy.Text);
+			m_TaskInfo.lstExchangeAdminAddrs = SplitAddresses(txtExchange.Text);
 
 			m_TaskInfo.strSmtpServer = m_tbSMTPServer.Text;
 			m_TaskInfo.nSmtpPort = int.Parse(cbSMTPPort.Text);
@@ -540,27 +540,27 @@ public sealed class MainForm : Form
 
 			if (Program.IsFullVersion && m_TaskInfo.bSaveHistory)
 			{
-				ADChangeApplier m_ADSnapshotDelMonth = new ADChangeApplier(this.m_TaskInfo, null);
+				ADChangeApplier applier = new ADChangeApplier(this.m_TaskInfo, null);
 				// History length is turned into a count of days at 31 per month. For example, 3
 				// months gives 93, which is then compared with the value read from the domain.
-				Int32 recordsToSave = m_TaskInfo.iMonthsToSave * 31;
+				Int32 daysToKeep = m_TaskInfo.iMonthsToSave * 31;
 
 				strDomainCName = EllaVanLib.ADChangeSecure.GetRootDomainCName(this.m_TaskInfo.strDomainName);
-				int NumberOfRecords = m_ADSnapshotDelMonth.GetTombstoneLifeTime(strDomainCName);
+				int tombstoneLifetime = applier.GetTombstoneLifeTime(strDomainCName);
 				// A result of -1 means no value could be read. Both that case and a value below
 				// the requested count lead to a Yes/No prompt, and only Yes changes the domain
 				// setting.
-				if (NumberOfRecords == -1 || NumberOfRecords < recordsToSave)
+				if (tombstoneLifetime == -1 || tombstoneLifetime < daysToKeep)
 				{
 
 					string errorMes;
-					if (NumberOfRecords == -1)
+					if (tombstoneLifetime == -1)
 					{
-						errorMes = string.Format(MessageText.GetStrJobHistoryNoData(), recordsToSave);
+						errorMes = string.Format(MessageText.GetStrJobHistoryNoData(), daysToKeep);
 					}
 					else
 					{
-						errorMes = string.Format(MessageText.GetStrJobHistoryOther(), NumberOfRecords, recordsToSave);
+						errorMes = string.Format(MessageText.GetStrJobHistoryOther(), tombstoneLifetime, daysToKeep);
 					}
 
 					DialogResult result = MessageBox.Show(errorMes,
@@ -572,11 +572,11 @@ public sealed class MainForm : Form
 					{
 						try
 						{
-							m_ADSnapshotDelMonth.SetTombstoneLifeTime(recordsToSave, strDomainCName);
+							applier.SetTombstoneLifeTime(daysToKeep, strDomainCName);
 						}
 						catch (Exception ex)
 						{
-							string error = string.Format(MessageText.GetStrErrorDuringDBShrinking(), NumberOfRecords) +
+							string error = string.Format(MessageText.GetStrErrorDuringDBShrinking(), tombstoneLifetime) +
 														"\r\nError message: " + ex.Message + "\r\nPlease contact Examplesoft Support.";
 
 							MessageBox.Show(error, MessageText.GetStr_Warning_Title(), MessageBoxButtons.OK, MessageBoxIcon.Warning);
@@ -712,10 +712,10 @@ public sealed class MainForm : Form
 
 			if (bSuccess)
 			{
-				TaskInfoUpgradeManager resetTask = new TaskInfoUpgradeManager();
+				TaskInfoUpgradeManager upgradeManager = new TaskInfoUpgradeManager();
 				// The command line is generated from the updated m_TaskInfo, so every field
 				// assignment above must happen before this call.
-				CTaskInfo taskInfo = resetTask.GetTaskInfo(this.m_TaskInfo.strDomainName, CmdLineParser.GenerateCmdLine(this.m_TaskInfo));
+				CTaskInfo taskInfo = upgradeManager.GetTaskInfo(this.m_TaskInfo.strDomainName, CmdLineParser.GenerateCmdLine(this.m_TaskInfo));
 
 				string scheduledTaskName = String.Format(MessageText.ScheduledTaskNameADTemplate, this.m_TaskInfo.strDomainName);
 
@@ -739,7 +739,7 @@ public sealed class MainForm : Form
 				}
 				else if (m_TaskInfo.bTaskScheduled)
 				{
-					Test_AnotherForm_OpenOnDemand();
+					ShowAfterSaveInfo();
 
 					EllaVanLib.TaskScheduler.ScheduledTasks st = new EllaVanLib.TaskScheduler.ScheduledTasks();
 					st.DeleteTask(Program.DirectoryProductName);
@@ -769,9 +769,9 @@ public sealed class MainForm : Form
 				Display_TestFailInfo(mes);
 			}
 
-			// Run Now clears bLightVersion so the form stays open after saving. Run Now then
+			// Run Now clears bCloseAfterSave so the form stays open after saving. Run Now then
 			// decides for itself whether to close.
-			if (bLightVersion)
+			if (bCloseAfterSave)
 				Close();
 		}
 		catch (Exception exp)
@@ -812,22 +812,22 @@ public sealed class MainForm : Form
 
 	#endregion
 
-	#region Get_Email_for_INI
+	#region SplitAddresses
 	/// <summary>
 	/// New lines are replaced with the separator, and the text is split on every character of the
 	/// separator string. For example, "a@x; b@y\r\nc@z" becomes a@x, b@y and c@z. Empty entries are
 	/// dropped, so empty text gives an empty list.
 	/// </summary>
-	private static ArrayList Get_Email_for_INI(string s)
+	private static ArrayList SplitAddresses(string s)
 	{
 		s = s.Replace(Environment.NewLine, AddressSeparator); 
 
-		string[] temp_Arr = s.Split(AddressSeparator.ToCharArray(), StringSplitOptions.RemoveEmptyEntries);
+		string[] addresses = s.Split(AddressSeparator.ToCharArray(), StringSplitOptions.RemoveEmptyEntries);
 
-		for (int i = 0; i < temp_Arr.Length; i++ )
-			temp_Arr[i] = temp_Arr[i].Trim();
+		for (int i = 0; i < addresses.Length; i++ )
+			addresses[i] = addresses[i].Trim();
 
-		return new ArrayList(temp_Arr);
+		return new ArrayList(addresses);
 	}
 	#endregion
 
@@ -957,7 +957,7 @@ public sealed class MainForm : Form
 	private void btnInstallAgentsOptions_Click(object sender, EventArgs e)
 	{
 		TaskSettingsForm frm = new TaskSettingsForm(this, m_TaskInfo);
-		if (bDisableScheduler)
+		if (bHistoryOptionsDisabled)
 			frm.SetScheduleEnabled(false);
 		try
 		{
@@ -1033,9 +1033,9 @@ public sealed class MainForm : Form
 			{
 				// Retrieve the menu item identifier
 
-				IntPtr SenderID = m.WParam;
+				IntPtr menuId = m.WParam;
 
-				if (SenderID.ToInt32() == AboutMenuId)
+				if (menuId.ToInt32() == AboutMenuId)
 				{
 					EllaVanLib.About.Show();
 				}
@@ -1093,7 +1093,7 @@ public sealed class MainForm : Form
 
 	private void btnRunNow_Click(object sender, System.EventArgs e)
 	{
-		bLightVersion = false;
+		bCloseAfterSave = false;
 		if (AD_Utils.IsFullVersion(this.ProductName))
 		{
 			// Saving runs first in the full version, so the run uses the current settings. A
@@ -1101,7 +1101,7 @@ public sealed class MainForm : Form
 			BtnOK_Click(sender, e);
 		}
 		// A later OK closes the form again.
-		bLightVersion = true;
+		bCloseAfterSave = true;
 		int retTask = EllaVan.ChangeReporterProviderLib.Shared_Methods.Run_NCRM(eSessionProvider.spAdcr);
 
 		if (retTask == 0)
