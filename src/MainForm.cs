@@ -91,9 +91,6 @@ public sealed class MainForm : Form
 	public static string AddressSeparator = string.Concat(CmdLineParser.SEPARATOR, " ");
 	private static string sAdcrMutexName = "ADCR_Configuration_Mutex";
 
-	private const int WM_SYSCOMMAND = 0x0112;
-	private const int AboutMenuId = 775;
-
 	#endregion
 
 	#region Constructors
@@ -1029,13 +1026,13 @@ public sealed class MainForm : Form
 		{
 			base.WndProc(ref m);
 
-			if (m.Msg == WM_SYSCOMMAND)
+			if (m.Msg == EllaVanLib.About.WM_SYSCOMMAND)
 			{
 				// Retrieve the menu item identifier
 
 				IntPtr menuId = m.WParam;
 
-				if (menuId.ToInt32() == AboutMenuId)
+				if (menuId.ToInt32() == EllaVanLib.About.MenuId)
 				{
 					EllaVanLib.About.Show();
 				}

@@ -605,10 +605,10 @@ public sealed class SchedulerForm : System.Windows.Forms.Form
         {
             base.WndProc(ref m);
 
-            if (m.Msg == 274)
+            if (m.Msg == EllaVanLib.About.WM_SYSCOMMAND)
             {
-                IntPtr firstParam = m.WParam;
-                if (firstParam.ToInt32() == 775)
+                IntPtr menuId = m.WParam;
+                if (menuId.ToInt32() == EllaVanLib.About.MenuId)
                     EllaVanLib.About.Show();
                 return;
             }

@@ -184,12 +184,10 @@ public sealed class SnapshotComparisonForm : Form
 			// The base handler runs first, so default system-menu handling still happens.
 			base.WndProc(ref m);
 			// 274 is WM_SYSCOMMAND; one command id from it opens the About box.
-			bool flag = m.Msg == 274;
-			if (flag)
+			if (m.Msg == About.WM_SYSCOMMAND)
 			{
-				int wparam = (int)m.WParam;
-				bool flag2 = wparam == 775;
-				if (flag2)
+				int menuId = (int)m.WParam;
+				if (menuId == About.MenuId)
 				{
 					About.Show();
 				}

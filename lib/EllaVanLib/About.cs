@@ -11,6 +11,8 @@ namespace EllaVanLib
 	{
 		/// <summary>Menu id of the About item; the window's WndProc answers it.</summary>
 		public const int MenuId = 775;
+		/// <summary>The window message of a system menu command; its WParam is the item's menu id.</summary>
+		public const int WM_SYSCOMMAND = 0x0112;
 		private const int MF_SEPARATOR = 0x0800;
 		private const int MF_STRING = 0x0000;
 
