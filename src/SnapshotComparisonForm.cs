@@ -81,8 +81,7 @@ public sealed class SnapshotComparisonForm : Form
 			this.InitializeComponent();
 			// Reading Handle forces the window to be created so its system menu exists before it
 			// is extended.
-			IntPtr hWnd = base.Handle;
-			About.AppendSystemMenu(hWnd.ToInt32());
+			About.AppendSystemMenu(base.Handle.ToInt32());
 			bool flag = Program.IsFullVersion;
 			if (flag)
 			{
@@ -93,11 +92,9 @@ public sealed class SnapshotComparisonForm : Form
 			base.AcceptButton = this.generateButton;
 			base.CancelButton = this.closeButton;
 			this.iconPictureBox.Image = MessageText.AppIcon().ToBitmap();
-			bool flag2 = taskNames == null || taskNames.Count == 0;
-			if (flag2)
+			if (taskNames == null || taskNames.Count == 0)
 			{
-				string txt = CScheduledTaskMaster.GetReportWarningNoSnapshots();
-				MessageBox.Show(txt, MessageText.WarningCaption(), MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
+				MessageBox.Show(CScheduledTaskMaster.GetReportWarningNoSnapshots(), MessageText.WarningCaption(), MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
 				this.CanProceed = false;
 				base.Close();
 			}
@@ -106,9 +103,9 @@ public sealed class SnapshotComparisonForm : Form
 				// Task info comes from the first task, but the selection change raised at
 				// SelectedIndex = 0 may replace it if that task is skipped.
 				this.TaskInfo = Program.GetTaskInfo(taskNames[0]);
-				string[] array = new string[taskNames.Count];
-				taskNames.CopyTo(array, 0);
-				this.taskComboBox.Items.AddRange(array);
+				string[] names = new string[taskNames.Count];
+				taskNames.CopyTo(names, 0);
+				this.taskComboBox.Items.AddRange(names);
 				this.taskComboBox.SelectedIndex = 0;
 				// Cleared only after SelectedIndex = 0, so the selection handler raised by that
 				// line still runs in loading mode.
@@ -118,8 +115,7 @@ public sealed class SnapshotComparisonForm : Form
 				// Text is used, not taskNames[0], because loading mode may have moved the
 				// selection to a later task.
 				this.snapshotDates = ADSnapshot.GetAvailableSnapshots(this.TaskInfo.strSavePath, this.taskComboBox.Text);
-				int num = (this.snapshotDates.Count < 2) ? 1 : 0;
-				if (num == 0)
+				if (this.snapshotDates.Count >= 2)
 				{
 					foreach (DateTime dateTime in this.snapshotDates)
 					{
@@ -133,8 +129,7 @@ public sealed class SnapshotComparisonForm : Form
 				}
 				else
 				{
-					string txt2 = CScheduledTaskMaster.GetReportWarningNoSnapshots();
-					MessageBox.Show(txt2, MessageText.WarningCaption(), MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
+					MessageBox.Show(CScheduledTaskMaster.GetReportWarningNoSnapshots(), MessageText.WarningCaption(), MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
 					this.CanProceed = false;
 					base.Close();
 				}
@@ -144,8 +139,7 @@ public sealed class SnapshotComparisonForm : Form
 		{
 			// The first format argument is left empty, so only the exception message fills the
 			// error text.
-			string txt3 = string.Format(MessageText.ErrorFormat(), string.Empty, ex.Message);
-			MessageBox.Show(txt3, MessageText.ProductCaption(), MessageBoxButtons.OK, MessageBoxIcon.Hand);
+			MessageBox.Show(string.Format(MessageText.ErrorFormat(), string.Empty, ex.Message), MessageText.ProductCaption(), MessageBoxButtons.OK, MessageBoxIcon.Hand);
 			this.CanProceed = false;
 			base.Close();
 		}
@@ -202,8 +196,7 @@ public sealed class SnapshotComparisonForm : Form
 	{
 		this.TaskInfo = Program.GetTaskInfo(this.taskComboBox.Text);
 		this.snapshotDates = ADSnapshot.GetAvailableSnapshots(this.TaskInfo.strSavePath, this.taskComboBox.Text);
-		bool flag = this.snapshotDates.Count >= 2;
-		if (flag)
+		if (this.snapshotDates.Count >= 2)
 		{
 			this.firstSnapshotComboBox.Items.Clear();
 			this.secondSnapshotComboBox.Items.Clear();
@@ -219,20 +212,17 @@ public sealed class SnapshotComparisonForm : Form
 		{
 			// After loading, the lists are cleared and the user is warned, but the task stays
 			// selected.
-			bool flag2 = !this.loading;
-			if (flag2)
+			if (!this.loading)
 			{
 				this.firstSnapshotComboBox.Items.Clear();
 				this.secondSnapshotComboBox.Items.Clear();
-				string txt = CScheduledTaskMaster.GetReportWarningNoSnapshots();
-				MessageBox.Show(txt, MessageText.WarningCaption(), MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
+				MessageBox.Show(CScheduledTaskMaster.GetReportWarningNoSnapshots(), MessageText.WarningCaption(), MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
 			}
 			else
 			{
 				// While loading, a task with fewer than two snapshots is skipped for the next one.
 				// If it is the last task, the snapshot lists stay as they were.
-				bool flag3 = this.taskComboBox.SelectedIndex + 1 < this.taskComboBox.Items.Count;
-				if (flag3)
+				if (this.taskComboBox.SelectedIndex + 1 < this.taskComboBox.Items.Count)
 				{
 					this.taskComboBox.SelectedIndex++;
 				}
@@ -242,8 +232,7 @@ public sealed class SnapshotComparisonForm : Form
 
 	protected override void Dispose(bool disposing)
 	{
-		bool flag = disposing && this.components != null;
-		if (flag)
+		if (disposing && this.components != null)
 		{
 			this.components.Dispose();
 		}
@@ -361,37 +350,31 @@ public sealed class SnapshotComparisonForm : Form
 		this.generateButton.UseVisualStyleBackColor = true;
 		this.generateButton.Click += delegate(object sender, EventArgs e)
 		{
-			List<DateTime> list = new List<DateTime>();
-			list = ADSnapshot.GetAvailableSnapshots(this.TaskInfo.strSavePath, this.taskComboBox.Text);
-			bool flag = list.Count < 2;
-			if (flag)
+			List<DateTime> snapshots = ADSnapshot.GetAvailableSnapshots(this.TaskInfo.strSavePath, this.taskComboBox.Text);
+			if (snapshots.Count < 2)
 			{
-				string txt = CScheduledTaskMaster.GetReportWarningNoSnapshots();
-				MessageBox.Show(txt, MessageText.WarningCaption(), MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
+				MessageBox.Show(CScheduledTaskMaster.GetReportWarningNoSnapshots(), MessageText.WarningCaption(), MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
 			}
 			else
 			{
-				bool flag2 = this.firstSnapshotComboBox.SelectedIndex >= this.secondSnapshotComboBox.SelectedIndex;
-				if (flag2)
+				if (this.firstSnapshotComboBox.SelectedIndex >= this.secondSnapshotComboBox.SelectedIndex)
 				{
 					MessageBox.Show(MessageText.SnapshotOrderError() + MessageText.SnapshotOrderHint(), MessageText.ProductCaption(), MessageBoxButtons.OK, MessageBoxIcon.Hand);
 				}
 				else
 				{
-					int selectedIndex = this.firstSnapshotComboBox.SelectedIndex;
-					int selectedIndex2 = this.secondSnapshotComboBox.SelectedIndex;
+					int olderIndex = this.firstSnapshotComboBox.SelectedIndex;
+					int newerIndex = this.secondSnapshotComboBox.SelectedIndex;
 					string dbPath = Program.DirectoryProductName + StringTable.Get(638457612) + Shared_Methods.ConvertNormalToEncodedManObjName(this.TaskInfo.strDomainName);
-					bool flag3 = DB_Utils.CheckDBVersionBeforeSaveProductChanges(StringTable.Get(638467965), dbPath, Program.DirectoryProductId);
-					if (flag3)
+					if (DB_Utils.CheckDBVersionBeforeSaveProductChanges(StringTable.Get(638467965), dbPath, Program.DirectoryProductId))
 					{
-						Cursor current = Cursor.Current;
+						Cursor oldCursor = Cursor.Current;
 						Cursor.Current = Cursors.WaitCursor;
 						ComparisonTask comparisonTask = new ComparisonTask();
 						try
 						{
-							SnapshotComparer.Compare(comparisonTask, selectedIndex, selectedIndex2, list, this.TaskInfo);
-							bool flag4 = !comparisonTask.Failed() && !comparisonTask.Progress.doCancel;
-							if (flag4)
+							SnapshotComparer.Compare(comparisonTask, olderIndex, newerIndex, snapshots, this.TaskInfo);
+							if (!comparisonTask.Failed() && !comparisonTask.Progress.doCancel)
 							{
 								MessageBox.Show(MessageText.ReportCompleted(), MessageText.ProductCaption(), MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
 							}
@@ -404,13 +387,11 @@ public sealed class SnapshotComparisonForm : Form
 						{
 							MessageBox.Show(MessageText.ReportFailed() + StringTable.Get(638457965) + ex.Message, MessageText.ProductCaption(), MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
 						}
-						Cursor.Current = current;
+						Cursor.Current = oldCursor;
 					}
 					else
 					{
-						string text = DB_Utils.UncompatibleDB;
-						bool flag5 = !string.IsNullOrEmpty(text);
-						if (flag5)
+						if (!string.IsNullOrEmpty(DB_Utils.UncompatibleDB))
 						{
 							MessageBox.Show(MessageText.ReportFailed() + StringTable.Get(638457965) + DB_Utils.UncompatibleDB, StringTable.Get(638467909), MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
 						}
