@@ -18,7 +18,7 @@ using ADCRLib;
 /// </summary>
 public sealed class SchedulerForm : System.Windows.Forms.Form
 {
-    #region ds
+    #region Fields
 
     private Button btnOk;
     private Button btnCancel;
@@ -85,7 +85,7 @@ public sealed class SchedulerForm : System.Windows.Forms.Form
 
     }
 
-    #region sys fnc
+    #region Form setup
     public static string ArgumentSeparator = CmdLineParser.SEPARATOR + StringTable.bzt(638456865);
 
     protected override void Dispose(bool disposing)
@@ -395,7 +395,7 @@ public sealed class SchedulerForm : System.Windows.Forms.Form
     }
     #endregion
 
-    #region funcs
+    #region Helpers
 
     // Check UserList
     private static ArrayList SplitUserList(string userList)
@@ -410,10 +410,10 @@ public sealed class SchedulerForm : System.Windows.Forms.Form
     /// Returns false and sets errMsg when auditing is not enabled or any step throws; the wait
     /// cursor is restored on both paths because the catch swallows the exception.
     /// </summary>
-    private bool checkDomainModeReports(string domainName, ref string errMsg)
+    private bool IsDomainAuditEnabled(string domainName, ref string errMsg)
     {
         ADDUMPLib.IADDumper dump = null;
-        bool bok = false;
+        bool auditEnabled = false;
         errMsg = string.Empty;
 
         Cursor wait_cursor = Cursor.Current;
@@ -432,7 +432,7 @@ public sealed class SchedulerForm : System.Windows.Forms.Form
             dump.GetDomainSecurity(adsrcRoot, out strADDSrcRoot, out strADDPassword, out strADDCheckPass, out strMessage, out strMode);
 
             // Only the returned root is used; the other outputs are ignored.
-            bok = ChangeReportGenerator.IsAuditEnabledForObject(strADDSrcRoot, domainName, ref errMsg, true);
+            auditEnabled = ChangeReportGenerator.IsAuditEnabledForObject(strADDSrcRoot, domainName, ref errMsg, true);
         }
         catch (Exception exc)
         {
@@ -441,7 +441,7 @@ public sealed class SchedulerForm : System.Windows.Forms.Form
         }
         Cursor.Current = wait_cursor;
 
-        return bok;
+        return auditEnabled;
     }
 
     #endregion
@@ -465,14 +465,14 @@ public sealed class SchedulerForm : System.Windows.Forms.Form
         }
 
         string errMsg = string.Empty;
-        bool bok;
+        bool auditEnabled;
 
 
         // check if the service can be run for this domain, othewise - message
-        bok = checkDomainModeReports(m_taskSettings.strDomainName, ref errMsg);
+        auditEnabled = IsDomainAuditEnabled(m_taskSettings.strDomainName, ref errMsg);
 
         // A failed audit check only warns; saving continues.
-        if (!bok)
+        if (!auditEnabled)
         {
             string strMessage = string.IsNullOrEmpty(errMsg) ? MessageText.bfh() : errMsg;
             MessageBox.Show(strMessage, MessageText.bmu(), MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
@@ -541,10 +541,9 @@ public sealed class SchedulerForm : System.Windows.Forms.Form
         return ret;
     }
 
-    private void ShowSimpleErrorMessage(string ErrorText)
+    private void ShowSimpleErrorMessage(string errorText)
     {
-        string message = ErrorText;
-        MessageBox.Show(message, MessageText.bhe(), MessageBoxButtons.OK, MessageBoxIcon.Hand);
+        MessageBox.Show(errorText, MessageText.bhe(), MessageBoxButtons.OK, MessageBoxIcon.Hand);
     }
 
     private void linkLabel6_LinkClicked(object sender, System.Windows.Forms.LinkLabelLinkClickedEventArgs e)
