@@ -41,7 +41,7 @@ public sealed class TaskSettingsForm : Form
 
 	private CTaskInfo m_taskInfo;
 	private DateTime defaultDateTime;
-	private MainForm m_tskSchDlg;
+	private MainForm m_owner;
 
 	#endregion
 
@@ -102,7 +102,7 @@ public sealed class TaskSettingsForm : Form
         this.button1.TabIndex = 9;
         this.button1.Text = EllaVanLib.ResourceEx.STR_BTN_OK;
         this.button1.UseVisualStyleBackColor = true;
-        this.button1.Click += new System.EventHandler(this.ErrOkClick);
+        this.button1.Click += new System.EventHandler(this.OkClick);
         // 
         // button2
         // 
@@ -114,7 +114,7 @@ public sealed class TaskSettingsForm : Form
         this.button2.TabIndex = 10;
         this.button2.Text = EllaVanLib.ResourceEx.STR_BTN_CANCEL;
         this.button2.UseVisualStyleBackColor = true;
-        this.button2.Click += new System.EventHandler(this.ErrCancelClick);
+        this.button2.Click += new System.EventHandler(this.CancelClick);
         // 
         // label5
         // 
@@ -344,7 +344,7 @@ public sealed class TaskSettingsForm : Form
 	public TaskSettingsForm( MainForm owner, CTaskInfo taskInfo )
 	{
 		InitializeComponent();
-		m_tskSchDlg = owner;
+		m_owner = owner;
 		defaultDateTime = TimeOfDayDateTimePicker.MinDate.AddYears( 100 ).AddMinutes( new CTaskInfo().dReportingTime );
 		SetParams( taskInfo );
 	}
@@ -459,15 +459,15 @@ public sealed class TaskSettingsForm : Form
 		EnableAlternativeAccount( checkBoxUseAuth.Checked );
 	}
 
-	private void ErrCancelClick( object sender, System.EventArgs e )
+	private void CancelClick( object sender, System.EventArgs e )
 	{
 		this.Close();
 	}
 
-	private void ErrOkClick( object sender, System.EventArgs e )
+	private void OkClick( object sender, System.EventArgs e )
 	{
 		// When validation fails the dialog stays open and m_taskInfo is left unchanged.
-		if( !VerifyAndApplyChanges() )
+		if( !VerifyFields() )
 		{
 			return;
 		}
@@ -487,7 +487,7 @@ public sealed class TaskSettingsForm : Form
 		this.Close();
 	}
 
-	private bool VerifyAndApplyChanges()
+	private bool VerifyFields()
 	{
 		bool formIsCorrect = false;
 		// The loop runs once and break is its early exit, so the first failing check shows its
@@ -496,14 +496,14 @@ public sealed class TaskSettingsForm : Form
 		{
 			if( this.checkBoxUseAuth.Checked && this.textBoxUserName.Text.Length == 0 )
 			{
-				ShowStandartMsgBox( MessageText.GetNoUserMessage() );
+				ShowErrorMessage( MessageText.GetNoUserMessage() );
 				textBoxUserName.Focus();
 				break;
 			}
 
 			if( this.checkBoxUseAuth.Checked && this.textBoxPassword.Text.Length == 0 )
 			{
-				ShowStandartMsgBox( MessageText.GetNoPasswordMessage() );
+				ShowErrorMessage( MessageText.GetNoPasswordMessage() );
 				textBoxPassword.Focus();
 				break;
 			}
@@ -518,13 +518,13 @@ public sealed class TaskSettingsForm : Form
 			
 			if( this.tbSecondPeriodUserName.Text.Length == 0 )
 			{
-				ShowStandartMsgBox( MessageText.GetSecondaryUserNameWarning() );
+				ShowErrorMessage( MessageText.GetSecondaryUserNameWarning() );
 				this.tbSecondPeriodUserName.Focus();
 				break;
 			}
 			if( this.tbSecondPeriodPassword.Text.Length == 0 )
 			{
-				ShowStandartMsgBox( MessageText.GetSecondaryPasswordWarning() );
+				ShowErrorMessage( MessageText.GetSecondaryPasswordWarning() );
 				this.tbSecondPeriodPassword.Focus();
 				break;
 			}
@@ -535,7 +535,7 @@ public sealed class TaskSettingsForm : Form
 		return formIsCorrect;
 	}
 
-	private void ShowStandartMsgBox( string text )
+	private void ShowErrorMessage( string text )
 	{
 		MessageBox.Show( text, MessageText.GetErrorTitle(), MessageBoxButtons.OK, MessageBoxIcon.Error );
 	}
@@ -584,8 +584,8 @@ public sealed class TaskSettingsForm : Form
 	public void SetScheduleEnabled( bool enable )
 	{
 		// The owner form is notified whatever the value of enable.
-		if( m_tskSchDlg != null )
-			m_tskSchDlg.DisableHistoryOptions();
+		if( m_owner != null )
+			m_owner.DisableHistoryOptions();
 
 		this.labelTimeOfDay.Enabled = enable;
 		this.TimeOfDayDateTimePicker.Enabled = enable;
