@@ -273,15 +273,15 @@ public sealed class ADChangesForm : BaseForm
 
 				this.rootDomainCName = EllaVanLib.ADChangeSecure.GetRootDomainCName( domainName );
 
-				bool hasChanges = !( this.GetWizard().GetSelectedItems().Count == 0 ); //array with changes is not empty
+				bool hasChanges = !( this.GetWizard().GetChangeList().Count == 0 ); //array with changes is not empty
 
 				if( !hasChanges )
 				{
 					this.GetWizard().SetHasChanges( true );
 
-					if( this.GetWizard().GetPendingItems().Count != 0 )
-						this.GetWizard().GetPendingItems().Clear();
-					this.GetWizard().GetPendingItems().Add( AppInfo.GetObjectUnavailableText() );
+					if( this.GetWizard().GetSummaryLines().Count != 0 )
+						this.GetWizard().GetSummaryLines().Clear();
+					this.GetWizard().GetSummaryLines().Add( AppInfo.GetObjectUnavailableText() );
 					this.GetWizard().ApplyButtonFlags( ButtonFlags.None );
 					this.GetWizard().NavigateToTarget( NavigationTarget.ADFinish );
 					return;
@@ -296,7 +296,7 @@ public sealed class ADChangesForm : BaseForm
 				this.labelNewValue.Visible = false;
 				this.labelOldValue.Visible = false;
 
-				foreach( ADChangeElem change in this.GetWizard().GetSelectedItems() )
+				foreach( ADChangeElem change in this.GetWizard().GetChangeList() )
 				{
 					System.Windows.Forms.TreeNode objectNode = this.AddObjectNode( change );
 					if( change.arrDetails.Count > 0 )
@@ -335,10 +335,10 @@ public sealed class ADChangesForm : BaseForm
 					objectNode.Tag = change;
 				}
 				ExpandSingleChildren( this.treeChanges.Nodes );
-				this.labelSchedule.Text = string.Format( AppInfo.GetScheduleFormat() , Shared_Methods.GetDateTimeStringRegional( this.GetWizard().GetDeadlineDate().ToLocalTime() ) ,
-					( this.GetWizard().GetIsAutoRun() ) ? StringTable.GetString( 638469738 ) :
-					( ( this.GetWizard().GetIsPaused() ) ? StringTable.GetString( 638469756 ) :
-						Shared_Methods.GetDateTimeStringRegional( this.GetWizard().GetModifiedDate().ToLocalTime() ) ) );
+				this.labelSchedule.Text = string.Format( AppInfo.GetScheduleFormat() , Shared_Methods.GetDateTimeStringRegional( this.GetWizard().GetFromTime().ToLocalTime() ) ,
+					( this.GetWizard().GetIsUpToNow() ) ? StringTable.GetString( 638469738 ) :
+					( ( this.GetWizard().GetIsToSnapshotMissing() ) ? StringTable.GetString( 638469756 ) :
+						Shared_Methods.GetDateTimeStringRegional( this.GetWizard().GetToTime().ToLocalTime() ) ) );
 				this.treeBuilder.RegisterNodes( this.treeChanges.Nodes );
 				if( WizardForm.skipConfirmation )
 				{
@@ -354,7 +354,7 @@ public sealed class ADChangesForm : BaseForm
 				System.Diagnostics.Trace.TraceError( ex.Message );
 				MessageBox.Show( ex.Message , MessageText.GetErrorCaption() , MessageBoxButtons.OK , MessageBoxIcon.Error );
 
-				this.GetWizard().GetPendingItems().Add( ex.Message );
+				this.GetWizard().GetSummaryLines().Add( ex.Message );
 				this.GetWizard().ApplyButtonFlags( ButtonFlags.None );
 				this.GetWizard().NavigateToTarget( NavigationTarget.ADFinish );
 			}
@@ -624,7 +624,7 @@ public sealed class ADChangesForm : BaseForm
 		((ArrayList)(this.selectedChanges.changes)).Clear();
 		this.CollectChanges( this.treeChanges , null );
 		ADChangeProcessor.MarkDeletedProperties( this.selectedChanges );
-		this.GetWizard().SetExcludedItems( this.selectedChanges.changes );
+		this.GetWizard().SetChangesToRollBack( this.selectedChanges.changes );
 	}
 	/// <summary>
 	/// State image 2 means checked and 0 unchecked; 1 is only set by UpdateParentState for a mixed

@@ -22,7 +22,7 @@ public sealed class DateRangeForm : BaseForm3
             base.GetWizard().SetEndDate(this.toNowRadioButton.Checked ? DateTime.Now : this.endDatePicker.Value);
             // The radio buttons report only their changes; "to now", checked from the start, is
             // taken here as well.
-            base.GetWizard().SetIsAutoRun(this.toNowRadioButton.Checked);
+            base.GetWizard().SetIsUpToNow(this.toNowRadioButton.Checked);
             // Warns when the end lies in the future or, for a chosen end date, precedes the start
             // or is under 24 hours old, so an end of today always warns.
             if (!((!this.toDateRadioButton.Checked || ((base.GetWizard().GetStartDate() <= base.GetWizard().GetEndDate()) && ((DateTime.Now - base.GetWizard().GetEndDate()) >= new TimeSpan(0x18, 0, 0)))) && (base.GetWizard().GetEndDate() <= DateTime.Now)))
@@ -35,10 +35,10 @@ public sealed class DateRangeForm : BaseForm3
             DateTime time;
             // The start is cut to local midnight so its whole first day counts.
             time = new DateTime(value.Year, value.Month, value.Day, 0, 0, 0);
-            base.GetWizard().SetDeadlineDate(time.ToUniversalTime());
-            if (base.GetWizard().GetIsAutoRun())
+            base.GetWizard().SetFromTime(time.ToUniversalTime());
+            if (base.GetWizard().GetIsUpToNow())
             {
-                base.GetWizard().SetModifiedDate(DateTime.Now.ToUniversalTime());
+                base.GetWizard().SetToTime(DateTime.Now.ToUniversalTime());
                 base.GetWizard().SetEndDate(DateTime.Now);
             }
             else
@@ -46,7 +46,7 @@ public sealed class DateRangeForm : BaseForm3
                 // The end is widened to its day's last second before UTC conversion, so an end of
                 // 5 May covers up to 23:59:59 local.
                 time = new DateTime(base.GetWizard().GetEndDate().Year, base.GetWizard().GetEndDate().Month, base.GetWizard().GetEndDate().Day, 23, 59, 59);
-                base.GetWizard().SetModifiedDate(time.ToUniversalTime());
+                base.GetWizard().SetToTime(time.ToUniversalTime());
             }
         }
     }
@@ -54,7 +54,7 @@ public sealed class DateRangeForm : BaseForm3
     private void OnToDateCheckedChanged(object sender, EventArgs e)
     {
         this.endDatePicker.Enabled = ((RadioButton) sender).Checked;
-        base.GetWizard().SetIsAutoRun(!((RadioButton) sender).Checked);
+        base.GetWizard().SetIsUpToNow(!((RadioButton) sender).Checked);
     }
 
     protected override void Dispose(bool disposing)

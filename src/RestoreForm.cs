@@ -327,8 +327,8 @@ public sealed class RestoreForm : BaseForm
 			// Keeps only snapshots with deadline <= date <= modified date, with both ends
 			// inclusive. For example, with deadline 10:00, modified date 12:00 and snapshots at
 			// 9:00, 10:00 and 12:00, the 10:00 and 12:00 snapshots stay.
-			dt = GetDatesInRange(dt, GetWizard().GetDeadlineDate(),
-				GetWizard().GetModifiedDate(), true, true);
+			dt = GetDatesInRange(dt, GetWizard().GetFromTime(),
+				GetWizard().GetToTime(), true, true);
 
 			snapshotDates = dt;
 
@@ -376,15 +376,15 @@ public sealed class RestoreForm : BaseForm
 	private void SetDates()
 	{
 		string filePathFrom = ADSnapshot.GetDataPath(taskInfo_.strSavePath, taskInfo_.strDomainName);
-		GetWizard().SetTaskName(filePathFrom + StringTable.Get(638457612) +
-			ADSnapshot.ConstructFileName(GetWizard().GetDeadlineDate()));
+		GetWizard().SetFromSnapshotPath(filePathFrom + StringTable.Get(638457612) +
+			ADSnapshot.ConstructFileName(GetWizard().GetFromTime()));
 
 		// In auto-run the description path is left as already set, and only the task name path is
 		// rebuilt from the deadline.
-		bool IsRestoreFromFilled = GetWizard().GetIsAutoRun();
+		bool IsRestoreFromFilled = GetWizard().GetIsUpToNow();
 		if (!IsRestoreFromFilled)
-			GetWizard().SetTaskDescription(filePathFrom + StringTable.Get(638457612) +
-				ADSnapshot.ConstructFileName(GetWizard().GetModifiedDate()));
+			GetWizard().SetToSnapshotPath(filePathFrom + StringTable.Get(638457612) +
+				ADSnapshot.ConstructFileName(GetWizard().GetToTime()));
 	}
 	/// <summary>
 	/// Проверка правильности выбора настроек и наката с возможностью выбора только самого последнего снепшота.
@@ -399,7 +399,7 @@ public sealed class RestoreForm : BaseForm
 		WizardForm wizard = GetWizard();
 		List<DateTime> dt = ADSnapshot.GetAvailableSnapshots(taskInfo_.strSavePath,
 			taskInfo_.strDomainName);
-		wizard.SetScheduledDates(dt);
+		wizard.SetSnapshotTimes(dt);
 
 		List<DateTime> snapshotDates = dt;
 		snapshotDates.Sort();
@@ -414,44 +414,44 @@ public sealed class RestoreForm : BaseForm
 		// restoreFrom is 5. A field stays MinValue when no snapshot matches.
 		for (i = 0; i < snapshotDates.Count; i++)
 		{
-			if (snapshotDates[i] <= GetWizard().GetDeadlineDate() &&
-				(i == snapshotDates.Count - 1 || snapshotDates[i + 1] >= GetWizard().GetDeadlineDate()))
+			if (snapshotDates[i] <= GetWizard().GetFromTime() &&
+				(i == snapshotDates.Count - 1 || snapshotDates[i + 1] >= GetWizard().GetFromTime()))
 				restoreToDateServerTime_ = snapshotDates[i];
 
-			if (snapshotDates[i] >= GetWizard().GetDeadlineDate() &&
-			   (i == 0 || snapshotDates[i - 1] < GetWizard().GetDeadlineDate()))
+			if (snapshotDates[i] >= GetWizard().GetFromTime() &&
+			   (i == 0 || snapshotDates[i - 1] < GetWizard().GetFromTime()))
 				restoreFromDateServerTime_ = snapshotDates[i];
 		}
 
-		if (!GetWizard().GetIsAutoRun())
+		if (!GetWizard().GetIsUpToNow())
 		{
 			// The modified date is used only outside auto-run; in auto-run it is not recalculated
 			// here.
 			for (i = 0; i < snapshotDates.Count; i++)
 			{
-				if (snapshotDates[i] <= GetWizard().GetModifiedDate() &&
-					(i == snapshotDates.Count - 1 || snapshotDates[i + 1] >= GetWizard().GetModifiedDate()))
+				if (snapshotDates[i] <= GetWizard().GetToTime() &&
+					(i == snapshotDates.Count - 1 || snapshotDates[i + 1] >= GetWizard().GetToTime()))
 					restoreToFactDateServerTime_ = snapshotDates[i];
 
-				if (snapshotDates[i] >= GetWizard().GetModifiedDate() &&
-				   (i == 0 || snapshotDates[i - 1] < GetWizard().GetModifiedDate()))
+				if (snapshotDates[i] >= GetWizard().GetToTime() &&
+				   (i == 0 || snapshotDates[i - 1] < GetWizard().GetToTime()))
 					restoreFromFactDateServerTime_ = snapshotDates[i];
 			}
 
 		}
 		// When no snapshot exists at or after the modified date, the modified date falls back to
 		// today's local midnight in UTC and the wizard is paused.
-		if (restoreFromFactDateServerTime_ == DateTime.MinValue && !GetWizard().GetIsAutoRun())
+		if (restoreFromFactDateServerTime_ == DateTime.MinValue && !GetWizard().GetIsUpToNow())
 		{
-			GetWizard().SetModifiedDate(DateTime.Now.Date.ToUniversalTime());
-			GetWizard().SetIsPaused(true);
+			GetWizard().SetToTime(DateTime.Now.Date.ToUniversalTime());
+			GetWizard().SetIsToSnapshotMissing(true);
 		}
 		else
-			if (!GetWizard().GetIsAutoRun())
-				GetWizard().SetModifiedDate(restoreFromFactDateServerTime_);
+			if (!GetWizard().GetIsUpToNow())
+				GetWizard().SetToTime(restoreFromFactDateServerTime_);
 
 		// If rollback end time exceeds rollback interval and interval is not empty - show warning
-		if ((GetWizard().GetDeadlineDate() - restoreToDateServerTime_ > new TimeSpan(24, 0, 0) &&
+		if ((GetWizard().GetFromTime() - restoreToDateServerTime_ > new TimeSpan(24, 0, 0) &&
 			restoreToDateServerTime_ != DateTime.MinValue))
 		{
 			string date = GetWizard().GetStartDate().Date.ToShortDateString();
@@ -462,11 +462,11 @@ public sealed class RestoreForm : BaseForm
 				MessageBoxButtons.YesNo, MessageBoxIcon.Warning) == DialogResult.No)
 				backflag = false;
 			else
-				GetWizard().SetDeadlineDate(restoreToDateServerTime_);
+				GetWizard().SetFromTime(restoreToDateServerTime_);
 		}
 		// View warning if single snapshot will restored and it is located not newer than rollback end time
 		else
-			if (restoreToDateServerTime_ == DateTime.MinValue && restoreFromDateServerTime_ < GetWizard().GetModifiedDate())
+			if (restoreToDateServerTime_ == DateTime.MinValue && restoreFromDateServerTime_ < GetWizard().GetToTime())
 			{
 				string date = GetWizard().GetStartDate().Date.ToShortDateString();
 				string time = Shared_Methods.GetDateTimeStringRegional(restoreFromDateServerTime_.ToLocalTime());
@@ -476,11 +476,11 @@ public sealed class RestoreForm : BaseForm
 					MessageBoxButtons.YesNo, MessageBoxIcon.Warning) == DialogResult.No)
 					backflag = false;
 				else
-					GetWizard().SetDeadlineDate(restoreFromDateServerTime_);
+					GetWizard().SetFromTime(restoreFromDateServerTime_);
 			}
 			// If NO snapshots found - show warning
 			else
-				if (restoreToDateServerTime_ == DateTime.MinValue && (restoreFromDateServerTime_ >= GetWizard().GetModifiedDate() ||
+				if (restoreToDateServerTime_ == DateTime.MinValue && (restoreFromDateServerTime_ >= GetWizard().GetToTime() ||
 					restoreFromDateServerTime_ == DateTime.MinValue))
 				{
 					if (MessageBox.Show(MessageText.GetNoSnapshotFoundMessage(),
@@ -489,7 +489,7 @@ public sealed class RestoreForm : BaseForm
 						backflag = false;
 				}
 				else
-					GetWizard().SetDeadlineDate(restoreToDateServerTime_);
+					GetWizard().SetFromTime(restoreToDateServerTime_);
 
 		return backflag;
 	}
@@ -569,14 +569,14 @@ public sealed class RestoreForm : BaseForm
 			DateTime time = DateTime.Now;
 			time = time.Date;
 			latestSnapshot = time.ToUniversalTime();
-			GetWizard().SetIsPaused(true);
+			GetWizard().SetIsToSnapshotMissing(true);
 		}
 		else
 			latestSnapshot = GetLatestDate(dt);
 
-		GetWizard().SetScheduledDates(snapshotDates);
-		GetWizard().SetDeadlineDate(chosenSnapshot);
-		GetWizard().SetModifiedDate(latestSnapshot);
+		GetWizard().SetSnapshotTimes(snapshotDates);
+		GetWizard().SetFromTime(chosenSnapshot);
+		GetWizard().SetToTime(latestSnapshot);
 	}
 	/// <summary>
 	/// Установка путей к файлам снимков домена по умолчанию.
@@ -589,10 +589,10 @@ public sealed class RestoreForm : BaseForm
 				CTaskInfo.GetDefaultRepositoryPath(GetWizard().GetTaskInfo().mbFullVersion), WizardForm.defaultDomain);
 			GetWizard().GetTaskInfo().strDomainName = WizardForm.defaultDomain;
 			Trace.TraceInformation(StringTable.Get(638456970) + constructPath);
-			GetWizard().SetTaskName(constructPath + StringTable.Get(638457612) +
-					ADSnapshot.ConstructFileName(GetWizard().GetDeadlineDate()));
-			GetWizard().SetTaskDescription(constructPath + StringTable.Get(638457612) +
-					ADSnapshot.ConstructFileName(GetWizard().GetModifiedDate()));
+			GetWizard().SetFromSnapshotPath(constructPath + StringTable.Get(638457612) +
+					ADSnapshot.ConstructFileName(GetWizard().GetFromTime()));
+			GetWizard().SetToSnapshotPath(constructPath + StringTable.Get(638457612) +
+					ADSnapshot.ConstructFileName(GetWizard().GetToTime()));
 		}
 		catch (Exception e)
 		{
@@ -605,7 +605,7 @@ public sealed class RestoreForm : BaseForm
 	private bool SetDataForRollback()
 	{
 		bool validSettings = true;
-		GetWizard().SetNavigationState(RestoreSource.RestoreFromSnapshots);
+		GetWizard().SetRestoreSource(RestoreSource.RestoreFromSnapshots);
 		selectedDomain_ = cboADBD.Text;
 		GetWizard().SetTaskInfo(Program.GetSnapshotSettings(selectedDomain_));
 		taskInfo_ = GetWizard().GetTaskInfo();
@@ -623,15 +623,15 @@ public sealed class RestoreForm : BaseForm
 
 			// Configure paths for data file and controls log file
 			SetDates();
-			Trace.TraceInformation(StringTable.Get(638457285), GetWizard().GetNavigationState());
-			Trace.TraceInformation("Path to control log file is {0}", GetWizard().GetTaskDescription());
-			Trace.TraceInformation("Path to control log file is {0}", GetWizard().GetTaskName());
+			Trace.TraceInformation(StringTable.Get(638457285), GetWizard().GetRestoreSource());
+			Trace.TraceInformation("Path to control log file is {0}", GetWizard().GetToSnapshotPath());
+			Trace.TraceInformation("Path to control log file is {0}", GetWizard().GetFromSnapshotPath());
 			Trace.TraceInformation("Domain is {0}", GetWizard().GetTaskInfo().strDomainName);
 		}
 		catch (Exception e)
 		{
 			Trace.TraceError(e.Message);
-			GetWizard().GetPendingItems().Add(MessageText.GetOperationErrorMessage() + e.Message);
+			GetWizard().GetSummaryLines().Add(MessageText.GetOperationErrorMessage() + e.Message);
 			GetWizard().SetHasChanges(false);
 			MessageBox.Show(MessageText.GetOperationErrorMessage() + e.Message, MessageText.GetErrorTitle(),
 					MessageBoxButtons.OK, MessageBoxIcon.Error);
@@ -644,7 +644,7 @@ public sealed class RestoreForm : BaseForm
 	private bool TestTombstoneRestore()
 	{
 		bool validSettings = true;
-		GetWizard().SetNavigationState(RestoreSource.RestoreFromTombstone);
+		GetWizard().SetRestoreSource(RestoreSource.RestoreFromTombstone);
 		selectedDomain_ = comboTombstone.Text;
 
 		// An empty domain name skips the directory lookup entirely.
@@ -693,7 +693,7 @@ public sealed class RestoreForm : BaseForm
 
 		if (validSettings)
 		{
-			Trace.TraceInformation(StringTable.Get(638457285), GetWizard().GetNavigationState());
+			Trace.TraceInformation(StringTable.Get(638457285), GetWizard().GetRestoreSource());
 			Trace.TraceInformation("Domain is {0}", GetWizard().GetTaskInfo().strDomainName);
 		}
 		return validSettings;
@@ -706,7 +706,7 @@ public sealed class RestoreForm : BaseForm
 		firstOpen_ = true;
 		SynchronizeSnapshotTables();
 		// Clears any pause left by an earlier pass through CheckTimes or CorrectTimes.
-		GetWizard().SetIsPaused(false);
+		GetWizard().SetIsToSnapshotMissing(false);
 	}
 
 	private void OnEntered(object sender, CancelEventArgs e)

@@ -131,7 +131,7 @@ public sealed class RestoreProgressPanel: BaseForm
 		this.labelWizardWelcome.Text = AppInfo.GetRestoreProgressText();
 		// Only the two listed sources create a thread; any other navigation state leaves the field
 		// null and the Start call below throws.
-		switch (GetWizard().GetNavigationState())
+		switch (GetWizard().GetRestoreSource())
 		{
 			case RestoreSource.RestoreFromSnapshots:
 				this.thread = new Thread( 
@@ -152,7 +152,7 @@ public sealed class RestoreProgressPanel: BaseForm
 								// Files alone are used only for an interactive run that is not
 								// paused; an auto-run or a paused run takes a fresh snapshot from
 								// the domain controller first.
-								bool fAccessFilesOnly = !GetWizard().GetIsAutoRun() && !GetWizard().GetIsPaused();
+								bool fAccessFilesOnly = !GetWizard().GetIsUpToNow() && !GetWizard().GetIsToSnapshotMissing();
 
 								if (!fAccessFilesOnly)
 								{
@@ -167,7 +167,7 @@ public sealed class RestoreProgressPanel: BaseForm
 								}
 								else
 								{
-									strDataFile = GetWizard().GetTaskDescription();
+									strDataFile = GetWizard().GetToSnapshotPath();
 								}
 
 								ADChangeBuilder adcb = new ADChangeBuilder(GetWizard().GetTaskInfo());
@@ -175,7 +175,7 @@ public sealed class RestoreProgressPanel: BaseForm
 
 								ADChanges changes = null;
                                 adcb.PropertiesFilter = new DatabaseModifiedPropertiesFilter();
-                                changes = adcb.Compare2(GetWizard().GetTaskName(), strDataFile);
+                                changes = adcb.Compare2(GetWizard().GetFromSnapshotPath(), strDataFile);
 
                                 // The field keeps the builder's own list, so sorting it also sorts
                                 // changes.changes in place.
@@ -216,7 +216,7 @@ public sealed class RestoreProgressPanel: BaseForm
 								// This runs on the worker thread, so the message box is shown
 								// without an owning form.
 								MessageBox.Show(MessageText.GetRestoreErrorText() + ex.Message, MessageText.GetErrorCaption(), MessageBoxButtons.OK, MessageBoxIcon.Error);
-								GetWizard().GetPendingItems().Add(MessageText.GetRestoreErrorText() + ex.Message);
+								GetWizard().GetSummaryLines().Add(MessageText.GetRestoreErrorText() + ex.Message);
 								EllaVanLib.CEventLog.GetInstance().LogEvent(StringTable.GetString(638476015), MessageText.GetRestoreFinishedText());
 								fLastSnapshot_WasDone = false;
 								return;
@@ -240,7 +240,7 @@ public sealed class RestoreProgressPanel: BaseForm
 								ADChangeBuilder adcb = new ADChangeBuilder(GetWizard().GetTaskInfo());
 								ADChanges changes = new ADChanges();
 								ChangeHistoryQuery deleted = new ChangeHistoryQuery(GetWizard().GetTaskInfo().strDomainName);
-								m_arrChanges = deleted.GetDeletedObjectChanges(GetWizard().GetDeadlineDate(), GetWizard().GetModifiedDate());
+								m_arrChanges = deleted.GetDeletedObjectChanges(GetWizard().GetFromTime(), GetWizard().GetToTime());
 								((ArrayList)changes.changes).AddRange(m_arrChanges);
 
                                 ADChangeCompare cmp = new ADChangeCompare();
@@ -271,7 +271,7 @@ public sealed class RestoreProgressPanel: BaseForm
 							catch (Exception ex)
 							{
 								MessageBox.Show(MessageText.GetRestoreErrorText() + ex.Message, MessageText.GetErrorCaption(), MessageBoxButtons.OK, MessageBoxIcon.Error);
-								GetWizard().GetPendingItems().Add(MessageText.GetRestoreErrorText() + ex.Message);
+								GetWizard().GetSummaryLines().Add(MessageText.GetRestoreErrorText() + ex.Message);
 								EllaVanLib.CEventLog.GetInstance().LogEvent(StringTable.GetString(638476015), MessageText.GetRestoreFinishedText());
 								fLastSnapshot_WasDone = false;
 								return;
@@ -292,7 +292,7 @@ public sealed class RestoreProgressPanel: BaseForm
 		SetButtons(ButtonFlags.None);
 		// The page hands over whatever list the worker last stored; after a failed run this is the
 		// list from before the failure, or the empty initial list.
-		GetWizard().SetSelectedItems(m_arrChanges);
+		GetWizard().SetChangeList(m_arrChanges);
 	}
 
 	protected override void Dispose( bool disposing )

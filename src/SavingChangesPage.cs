@@ -109,7 +109,7 @@ public sealed class SavingChangesPage : dr, AuditSession
         {
             this.resultMessages.Clear();
         }
-        System.Collections.ArrayList    changes = this.GetWizard().GetExcludedItems();
+        System.Collections.ArrayList    changes = this.GetWizard().GetChangesToRollBack();
         SavingChangesPage.ObjectTypeComparer    comparer = new SavingChangesPage.ObjectTypeComparer();
         // Sorting groups changes by object type, with the types the comparer ranks first placed
         // ahead of the rest.
@@ -167,7 +167,7 @@ public sealed class SavingChangesPage : dr, AuditSession
         }
         else
         {
-            this.GetWizard().SetPendingItems(this.resultMessages);
+            this.GetWizard().SetSummaryLines(this.resultMessages);
             this.GetWizard().NavigateToTarget(NavigationTarget.ADFinish);
         }
     }

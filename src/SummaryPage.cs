@@ -20,8 +20,8 @@ public sealed class SummaryPage : BaseForm
 	private void OnShown(object sender, CancelEventArgs e)
 	{
 		resultsTextBox.Clear();
-		if (GetWizard().GetPendingItems() != null)
-			foreach (object item in GetWizard().GetPendingItems())
+		if (GetWizard().GetSummaryLines() != null)
+			foreach (object item in GetWizard().GetSummaryLines())
 				resultsTextBox.AppendText(item + System.Environment.NewLine);
 		SetButtons(ButtonFlags.Finish | ButtonFlags.Cancel);
 	}

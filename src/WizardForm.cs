@@ -16,20 +16,20 @@ public sealed class WizardForm : System.Windows.Forms.Form
     private IPluginPage currentPage;
     private CTaskInfo taskInfo;
     private bool hasChanges;
-    private RestoreSource navigationState;
+    private RestoreSource restoreSource;
     private DateTime startDate;
     private DateTime endDate;
-    private DateTime deadlineDate;
-    private DateTime modifiedDate;
-    private bool isAutoRun;
-    private bool isPaused;
+    private DateTime fromTime;
+    private DateTime toTime;
+    private bool isUpToNow;
+    private bool isToSnapshotMissing;
     private bool isConfirmed;
-    private List<DateTime> scheduledDates;
-    private string taskName;
-    private string taskDescription;
-    private System.Collections.ArrayList selectedItems;
-    private System.Collections.ArrayList excludedItems;
-    private System.Collections.ArrayList pendingItems;
+    private List<DateTime> snapshotTimes;
+    private string fromSnapshotPath;
+    private string toSnapshotPath;
+    private System.Collections.ArrayList changeList;
+    private System.Collections.ArrayList changesToRollBack;
+    private System.Collections.ArrayList summaryLines;
     private List<string> itemNames;
     private System.ComponentModel.IContainer components;
     private System.Windows.Forms.Panel buttonPanel;
@@ -57,17 +57,17 @@ public sealed class WizardForm : System.Windows.Forms.Form
     {
         InitializeComponent();
         this.pages = pages;
-        selectedItems = new System.Collections.ArrayList();
-        excludedItems = new System.Collections.ArrayList();
-        pendingItems = new System.Collections.ArrayList();
-        scheduledDates = new List<DateTime>();
+        changeList = new System.Collections.ArrayList();
+        changesToRollBack = new System.Collections.ArrayList();
+        summaryLines = new System.Collections.ArrayList();
+        snapshotTimes = new List<DateTime>();
     }
 
     public bool GetIsConfirmed() { return isConfirmed; }
     public void SetIsConfirmed(bool value) { isConfirmed = value; }
 
-    public List<DateTime> GetScheduledDates() { return scheduledDates; }
-    public void SetScheduledDates(List<DateTime> value) { scheduledDates = value; }
+    public List<DateTime> GetSnapshotTimes() { return snapshotTimes; }
+    public void SetSnapshotTimes(List<DateTime> value) { snapshotTimes = value; }
 
     public DateTime GetStartDate() { return startDate; }
     public void SetStartDate(DateTime value) { startDate = value; }
@@ -75,20 +75,20 @@ public sealed class WizardForm : System.Windows.Forms.Form
     public DateTime GetEndDate() { return endDate; }
     public void SetEndDate(DateTime value) { endDate = value; }
 
-    public DateTime GetDeadlineDate() { return deadlineDate; }
-    public void SetDeadlineDate(DateTime value) { deadlineDate = value; }
+    public DateTime GetFromTime() { return fromTime; }
+    public void SetFromTime(DateTime value) { fromTime = value; }
 
-    public DateTime GetModifiedDate() { return modifiedDate; }
-    public void SetModifiedDate(DateTime value) { modifiedDate = value; }
+    public DateTime GetToTime() { return toTime; }
+    public void SetToTime(DateTime value) { toTime = value; }
 
-    public bool GetIsAutoRun() { return isAutoRun; }
-    public void SetIsAutoRun(bool value) { isAutoRun = value; }
+    public bool GetIsUpToNow() { return isUpToNow; }
+    public void SetIsUpToNow(bool value) { isUpToNow = value; }
 
-    public bool GetIsPaused() { return isPaused; }
-    public void SetIsPaused(bool value) { isPaused = value; }
+    public bool GetIsToSnapshotMissing() { return isToSnapshotMissing; }
+    public void SetIsToSnapshotMissing(bool value) { isToSnapshotMissing = value; }
 
-    public RestoreSource GetNavigationState() { return navigationState; }
-    public void SetNavigationState(RestoreSource value) { navigationState = value; }
+    public RestoreSource GetRestoreSource() { return restoreSource; }
+    public void SetRestoreSource(RestoreSource value) { restoreSource = value; }
 
     public IList<IPluginPage> GetPageList() { return pages; }
     public CTaskInfo GetTaskInfo() { return taskInfo; }
@@ -97,20 +97,20 @@ public sealed class WizardForm : System.Windows.Forms.Form
     public bool GetHasChanges() { return hasChanges; }
     public void SetHasChanges(bool value) { hasChanges = value; }
 
-    public string GetTaskName() { return taskName; }
-    public void SetTaskName(string value) { taskName = value; }
+    public string GetFromSnapshotPath() { return fromSnapshotPath; }
+    public void SetFromSnapshotPath(string value) { fromSnapshotPath = value; }
 
-    public string GetTaskDescription() { return taskDescription; }
-    public void SetTaskDescription(string value) { taskDescription = value; }
+    public string GetToSnapshotPath() { return toSnapshotPath; }
+    public void SetToSnapshotPath(string value) { toSnapshotPath = value; }
 
-    public System.Collections.ArrayList GetSelectedItems() { return selectedItems; }
-    public void SetSelectedItems(System.Collections.ArrayList value) { selectedItems = value; }
+    public System.Collections.ArrayList GetChangeList() { return changeList; }
+    public void SetChangeList(System.Collections.ArrayList value) { changeList = value; }
 
-    public System.Collections.ArrayList GetExcludedItems() { return excludedItems; }
-    public void SetExcludedItems(System.Collections.ArrayList value) { excludedItems = value; }
+    public System.Collections.ArrayList GetChangesToRollBack() { return changesToRollBack; }
+    public void SetChangesToRollBack(System.Collections.ArrayList value) { changesToRollBack = value; }
 
-    public System.Collections.ArrayList GetPendingItems() { return pendingItems; }
-    public void SetPendingItems(System.Collections.ArrayList value) { pendingItems = value; }
+    public System.Collections.ArrayList GetSummaryLines() { return summaryLines; }
+    public void SetSummaryLines(System.Collections.ArrayList value) { summaryLines = value; }
 
     public void NavigateToTarget(NavigationTarget target)
     {

@@ -38,7 +38,7 @@ public class RestoreWizardTests
 			wizard.HandleNextClick(null, null);
 
 			ADChangeElem change = null;
-			foreach (ADChangeElem listed in wizard.GetSelectedItems())
+			foreach (ADChangeElem listed in wizard.GetChangeList())
 				if (listed.strObjectPath == "test.local/Computers/Restore Probe")
 					change = listed;
 			Assert.NotNull(change);
@@ -53,9 +53,9 @@ public class RestoreWizardTests
 				if (node.Tag == change || node.Tag == detail)
 					node.StateImageIndex = 2;
 			wizard.HandleNextClick(null, null);
-			PumpUntil(() => wizard.GetPendingItems().Count > 0);
+			PumpUntil(() => wizard.GetSummaryLines().Count > 0);
 
-			string result = (string)Assert.Single(wizard.GetPendingItems());
+			string result = (string)Assert.Single(wizard.GetSummaryLines());
 			Assert.StartsWith("test.local/Computers/Restore Probe", result);
 		}
 	}
@@ -75,9 +75,9 @@ public class RestoreWizardTests
 			wizard.HandleNextClick(null, null);
 			wizard.HandleNextClick(null, null);
 
-			Assert.Equal(time.AddHours(1), wizard.GetModifiedDate());
-			Assert.EndsWith(Path.GetFileName(second), wizard.GetTaskDescription());
-			Assert.EndsWith(Path.GetFileName(first), wizard.GetTaskName());
+			Assert.Equal(time.AddHours(1), wizard.GetToTime());
+			Assert.EndsWith(Path.GetFileName(second), wizard.GetToSnapshotPath());
+			Assert.EndsWith(Path.GetFileName(first), wizard.GetFromSnapshotPath());
 			PumpUntil(() => ((Button)wizard.AcceptButton).Enabled);
 		}
 	}
@@ -101,13 +101,13 @@ public class RestoreWizardTests
 			Button back = Find<Button>(wizard, "aah");
 			back.PerformClick();
 			back.PerformClick();
-			wizard.SetDeadlineDate(time.AddHours(1.5));
-			wizard.SetModifiedDate(time.AddHours(2));
+			wizard.SetFromTime(time.AddHours(1.5));
+			wizard.SetToTime(time.AddHours(2));
 			wizard.HandleNextClick(null, null);
 			wizard.HandleNextClick(null, null);
 
-			Assert.True(wizard.GetIsPaused());
-			Assert.Equal(DateTime.Now.Date.ToUniversalTime(), wizard.GetModifiedDate());
+			Assert.True(wizard.GetIsToSnapshotMissing());
+			Assert.Equal(DateTime.Now.Date.ToUniversalTime(), wizard.GetToTime());
 			// Paused, the list is made against a fresh snapshot of the directory.
 			PumpUntil(() => ((Button)wizard.AcceptButton).Enabled);
 		}
@@ -127,7 +127,7 @@ public class RestoreWizardTests
 				changes.Add(change);
 			}
 			WizardForm wizard = setting.Start(setting.EmptySnapshot(DateTime.UtcNow), setting.EmptySnapshot(DateTime.UtcNow.AddSeconds(1)));
-			wizard.SetExcludedItems(changes);
+			wizard.SetChangesToRollBack(changes);
 			// The rollback page, which sorts the changes before rolling them back.
 			wizard.NavigateToTarget((NavigationTarget)4);
 
@@ -196,8 +196,8 @@ public class RestoreWizardTests
 			Application.DoEvents();
 			wizard.SetStartDate(ADSnapshot.ParseFileName(first).ToLocalTime());
 			wizard.SetEndDate(ADSnapshot.ParseFileName(second).ToLocalTime());
-			wizard.SetDeadlineDate(ADSnapshot.ParseFileName(first));
-			wizard.SetModifiedDate(ADSnapshot.ParseFileName(second));
+			wizard.SetFromTime(ADSnapshot.ParseFileName(first));
+			wizard.SetToTime(ADSnapshot.ParseFileName(second));
 			return wizard;
 		}
 
