@@ -4,7 +4,7 @@ using System.Windows.Forms;
 
 /// <summary>
 /// The restore wizard's last page (NavigationTarget.Summary, ADFinish): shows the lines that the
-/// other pages left in the wizard's pending items (results of the rollback, or why nothing was
+/// other pages left in the wizard's summary lines (results of the rollback, or why nothing was
 /// done) and lets the wizard be finished.
 /// </summary>
 public sealed class SummaryPage : BaseForm

@@ -108,7 +108,7 @@ public class RestoreWizardTests
 
 			Assert.True(wizard.GetIsToSnapshotMissing());
 			Assert.Equal(DateTime.Now.Date.ToUniversalTime(), wizard.GetToTime());
-			// Paused, the list is made against a fresh snapshot of the directory.
+			// With no snapshot at its end, the list is made against a fresh snapshot of the directory.
 			PumpUntil(() => ((Button)wizard.AcceptButton).Enabled);
 		}
 	}
