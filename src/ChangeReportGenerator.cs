@@ -481,7 +481,7 @@ internal sealed class ChangeReportGenerator
                         events = eventProvider.GetSucceededEvents(fromDate, toDate, null);
                         aalEvents = events;
                         List<_Event> domainEvents = TaskFilter.FilterEvents(events, new DomainEventFilter(Program.CurrentTaskInfo.strDomainName));
-                        ExchangeChangesWriter.btt(adChanges, domainEvents, Program.CurrentTaskInfo, true);
+                        ExchangeChangesWriter.WriteEvents(adChanges, domainEvents, Program.CurrentTaskInfo, true);
                         ExchangeAccountRemover.RemoveExchange2010ComputerAccountsADCR(adChanges, domainName);
 
                         try

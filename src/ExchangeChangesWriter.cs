@@ -15,7 +15,7 @@ internal static class ExchangeChangesWriter
 	/// audit log. With addUnmatched an event that explains no change becomes a change of its own,
 	/// marked as read from the audit log (so it is reported with the mail-server changes).
 	/// </summary>
-	public static void btt(ADChanges changes, List<_Event> events, CTaskInfo taskInfo, bool addUnmatched)
+	public static void WriteEvents(ADChanges changes, List<_Event> events, CTaskInfo taskInfo, bool addUnmatched)
 	{
 		if (changes == null || events == null)
 			return;

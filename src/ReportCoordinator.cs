@@ -1373,7 +1373,7 @@ internal sealed class ReportCoordinator
 		EventQueryProvider queryProvider = new EventQueryProvider(taskInfo);
 		List<ADCRLib.Exchange2010.AALResult._Event> events = queryProvider.GetEvents(startTime, endTime, savedFiles, true);
 		events = TaskFilter.FilterEvents(events, new DomainEventFilter(taskInfo.strDomainName));
-		ExchangeChangesWriter.btt(changes, events, taskInfo, true);
+		ExchangeChangesWriter.WriteEvents(changes, events, taskInfo, true);
 	}
 
 	private void RemoveExchangeChanges(EllaVanLib.DataBase.AD.ADChanges changes, string domainName)
