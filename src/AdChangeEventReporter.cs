@@ -94,7 +94,7 @@ public sealed class AdChangeEventReporter
         {
             Trace.TraceInformation("     No AD Changes for the object.");
         }
-        else if (((ArrayList) this._adchanges.changes).Count == 0)
+        else if (this._adchanges.changes.Count == 0)
         {
             Trace.TraceInformation("     No change elements defined.");
         }
@@ -115,65 +115,65 @@ public sealed class AdChangeEventReporter
             Trace.TraceInformation("SetofAALUniqueObjects.Count: " + SetofAALUniqueObjects.Count);
             Dictionary<string, int> dicAALObjProps = this._oAALPropProcessor.GetListOfAALPropsFromADAndAALMapper();
             Trace.TraceInformation("listOfUniqueAALProps.Count: " + dicAALObjProps.Count);
-            foreach (AALResult._Event event2 in this._EventsList)
+            foreach (AALResult._Event aalEvent in this._EventsList)
             {
-                string ADObjectPath = event2.ObjectModified;
+                string ADObjectPath = aalEvent.ObjectModified;
                 // For events whose modified object is given in name form, the object path is
                 // converted first, so its keys use the same path form as the directory side.
-                if (event2.FormatMO(true) == FormatModifiedObject.Name)
+                if (aalEvent.FormatMO(true) == FormatModifiedObject.Name)
                 {
-                    ADObjectPath = event2.ConvertAALObjectNameToADCRPath();
+                    ADObjectPath = aalEvent.ConvertAALObjectNameToADCRPath();
                 }
                 // Exclusion does not stop indexing. An excluded event is recorded here and is
                 // still added to the index below.
-                if (this._ADCRChangeDetailsProcessor.IsObjectExcluded(event2.Cmdlet))
+                if (this._ADCRChangeDetailsProcessor.IsObjectExcluded(aalEvent.Cmdlet))
                 {
-                    if (!ReferencedEvents.ContainsKey(event2))
+                    if (!ReferencedEvents.ContainsKey(aalEvent))
                     {
-                        ReferencedEvents.Add(event2, new List<string>());
+                        ReferencedEvents.Add(aalEvent, new List<string>());
                     }
-                    ReferencedEvents[event2].Add(string.Empty);
-                    Trace.TraceInformation("Action Cmdlet: " + event2.Cmdlet);
+                    ReferencedEvents[aalEvent].Add(string.Empty);
+                    Trace.TraceInformation("Action Cmdlet: " + aalEvent.Cmdlet);
                 }
                 // Remove-/Disable- cmdlets are indexed as whole-object deletions, except the two
                 // distribution-group Disable- cmdlets, which go through the property branch below.
                 // Keys use the form "path|changetype|cmdlet". For example, a matching remove
                 // cmdlet on path P gives "p|deleted|remove-…" when GetChangeTypeFromCmdlet returns
                 // the Deleted text for it.
-                if (((event2.Cmdlet.StartsWith("Remove-") || event2.Cmdlet.StartsWith("Disable-")) && (event2.Cmdlet != "Disable-DistributionGroup")) && (event2.Cmdlet != "Disable-DistributionGroupMember"))
+                if (((aalEvent.Cmdlet.StartsWith("Remove-") || aalEvent.Cmdlet.StartsWith("Disable-")) && (aalEvent.Cmdlet != "Disable-DistributionGroup")) && (aalEvent.Cmdlet != "Disable-DistributionGroupMember"))
                 {
                     // Only cmdlets that the mapper lists as object-level (lower-cased) are
                     // indexed. Any other remove cmdlet is dropped here.
-                    if (SetofAALUniqueObjects.ContainsKey(event2.Cmdlet.ToLower()))
+                    if (SetofAALUniqueObjects.ContainsKey(aalEvent.Cmdlet.ToLower()))
                     {
-                        string strDN = this.GetChangeTypeFromCmdlet(event2.Cmdlet);
-                        string strKey = (ADObjectPath + "|" + strDN + "|" + event2.Cmdlet).ToLower();
+                        string strChangeType = this.GetChangeTypeFromCmdlet(aalEvent.Cmdlet);
+                        string strKey = (ADObjectPath + "|" + strChangeType + "|" + aalEvent.Cmdlet).ToLower();
                         Trace.TraceInformation("dicEventsByADEventPath += key: " + strKey);
                         if (!dicEventsByADEventPath.ContainsKey(strKey))
                         {
                             dicEventsByADEventPath[strKey] = new List<AALResult._Event>();
                         }
-                        dicEventsByADEventPath[strKey].Add(event2);
+                        dicEventsByADEventPath[strKey].Add(aalEvent);
                     }
                 }
                 else
                 {
-                    foreach (AALResult._Event._ModifiedProperties._Property oProperty in event2.ModifiedProperties.Properties)
+                    foreach (AALResult._Event._ModifiedProperties._Property oProperty in aalEvent.ModifiedProperties.Properties)
                     {
                         string strPropName = oProperty.Name;
-                        string str4 = event2.Cmdlet + "." + strPropName;
-                        if (this._ADCRChangeDetailsProcessor.IsPropertyExcluded(event2.Cmdlet, strPropName))
+                        string strCmdletProp = aalEvent.Cmdlet + "." + strPropName;
+                        if (this._ADCRChangeDetailsProcessor.IsPropertyExcluded(aalEvent.Cmdlet, strPropName))
                         {
-                            if (!ReferencedEvents.ContainsKey(event2))
+                            if (!ReferencedEvents.ContainsKey(aalEvent))
                             {
-                                ReferencedEvents.Add(event2, new List<string>());
+                                ReferencedEvents.Add(aalEvent, new List<string>());
                             }
-                            ReferencedEvents[event2].Add(strPropName);
-                            Trace.TraceInformation("Action Cmdlet: " + str4);
+                            ReferencedEvents[aalEvent].Add(strPropName);
+                            Trace.TraceInformation("Action Cmdlet: " + strCmdletProp);
                         }
                         // A property is indexed only when the mapper knows its lower-cased
                         // "cmdlet.property" pair.
-                        if (dicAALObjProps.ContainsKey(event2.Cmdlet.ToLower() + "." + strPropName.ToLower()))
+                        if (dicAALObjProps.ContainsKey(aalEvent.Cmdlet.ToLower() + "." + strPropName.ToLower()))
                         {
                             // The property is skipped when both values are empty, or when they are
                             // equal once surrounding spaces are trimmed. An " a" to "a" change
@@ -181,94 +181,93 @@ public sealed class AdChangeEventReporter
                             if (((oProperty.NewValue.Length != 0) || (oProperty.OldValue.Length != 0)) && (oProperty.NewValue.Trim() != oProperty.OldValue.Trim()))
                             {
                                 string strOldProp = oProperty.OldValue;
-                                string str6 = oProperty.NewValue;
+                                string strNewProp = oProperty.NewValue;
                                 // Registers the property three ways: the raw value pair, the
                                 // resolved value pair, and a value-less key made with empty
                                 // values. The value-less key is what the modify lookup's fallback
                                 // attempts (i == 2 and 3) find when the values do not match
                                 // exactly.
-                                this.UpdateDictionaryOfEvents1(dicEventsByADEventPath, event2, strPropName, strOldProp, str6, ADObjectPath, "ORIGINAL CHANGE ELEMENT", false);
-                                this.UpdateDictionaryOfEvents2(dicEventsByADEventPath, event2, strPropName, strOldProp, str6, ADObjectPath, "ORIGINAL CHANGE ELEMENT");
-                                this.UpdateDictionaryOfEvents1(dicEventsByADEventPath, event2, strPropName, string.Empty, string.Empty, ADObjectPath, "ORIGINAL", false);
-                                if ((event2.Cmdlet == "Set-DistributionGroup") && (strPropName == "ManagedBy"))
+                                this.UpdateDictionaryOfEvents(dicEventsByADEventPath, aalEvent, strPropName, strOldProp, strNewProp, ADObjectPath, "ORIGINAL CHANGE ELEMENT", false);
+                                this.UpdateDictionaryOfEventsResolved(dicEventsByADEventPath, aalEvent, strPropName, strOldProp, strNewProp, ADObjectPath, "ORIGINAL CHANGE ELEMENT");
+                                this.UpdateDictionaryOfEvents(dicEventsByADEventPath, aalEvent, strPropName, string.Empty, string.Empty, ADObjectPath, "ORIGINAL", false);
+                                if ((aalEvent.Cmdlet == "Set-DistributionGroup") && (strPropName == "ManagedBy"))
                                 {
                                     strOldProp = oProperty.OldValue;
-                                    str6 = oProperty.NewValue;
+                                    strNewProp = oProperty.NewValue;
                                     // ManagedBy lists are reduced to what actually differs before
                                     // indexing. For example, old "a b" and new "b c" become old
                                     // "a" and new "c".
-                                    this.ReplaceDuplicates(ref strOldProp, ref str6);
-                                    this.UpdateDictionaryOfEvents2(dicEventsByADEventPath, event2, strPropName, strOldProp, str6, ADObjectPath, string.Empty);
+                                    this.ReplaceDuplicates(ref strOldProp, ref strNewProp);
+                                    this.UpdateDictionaryOfEventsResolved(dicEventsByADEventPath, aalEvent, strPropName, strOldProp, strNewProp, ADObjectPath, string.Empty);
                                 }
-                                else if ((event2.Cmdlet == "Disable-DistributionGroup") && (strPropName == "ManagedBy"))
+                                else if ((aalEvent.Cmdlet == "Disable-DistributionGroup") && (strPropName == "ManagedBy"))
                                 {
                                     strOldProp = oProperty.OldValue;
-                                    str6 = oProperty.NewValue;
-                                    this.ReplaceDuplicates(ref strOldProp, ref str6);
+                                    strNewProp = oProperty.NewValue;
+                                    this.ReplaceDuplicates(ref strOldProp, ref strNewProp);
                                     // The new value is blanked so the key records only removals.
-                                    str6 = string.Empty;
-                                    strOldProp = UserAliasResolver.ResolveNt4Aliases(strOldProp, event2);
-                                    this.UpdateDictionaryOfEvents2(dicEventsByADEventPath, event2, strPropName, strOldProp, str6, ADObjectPath, string.Empty);
+                                    strNewProp = string.Empty;
+                                    strOldProp = UserAliasResolver.ResolveNt4Aliases(strOldProp, aalEvent);
+                                    this.UpdateDictionaryOfEventsResolved(dicEventsByADEventPath, aalEvent, strPropName, strOldProp, strNewProp, ADObjectPath, string.Empty);
                                 }
-                                else if ((event2.Cmdlet == "New-DistributionGroup") && (strPropName == "ManagedBy"))
+                                else if ((aalEvent.Cmdlet == "New-DistributionGroup") && (strPropName == "ManagedBy"))
                                 {
-                                    str6 = oProperty.NewValue;
+                                    strNewProp = oProperty.NewValue;
                                     // Each address in the new list is indexed as a separate
                                     // single-value addition. Each address in the old list is
                                     // indexed twice as a removal: once as given and once after NT4
                                     // alias resolution.
-                                    string[] strDNs = UserAliasResolver.SplitAddresses(str6);
-                                    foreach (string str7 in strDNs)
+                                    string[] strNewDNs = UserAliasResolver.SplitAddresses(strNewProp);
+                                    foreach (string strNewDN in strNewDNs)
                                     {
-                                        this.UpdateDictionaryOfEvents2(dicEventsByADEventPath, event2, strPropName, string.Empty, str7, ADObjectPath, string.Empty);
+                                        this.UpdateDictionaryOfEventsResolved(dicEventsByADEventPath, aalEvent, strPropName, string.Empty, strNewDN, ADObjectPath, string.Empty);
                                     }
                                     strOldProp = oProperty.OldValue;
-                                    string[] strArray2 = UserAliasResolver.SplitAddresses(strOldProp);
-                                    foreach (string str8 in strArray2)
+                                    string[] strOldDNs = UserAliasResolver.SplitAddresses(strOldProp);
+                                    foreach (string strOldDN in strOldDNs)
                                     {
-                                        this.UpdateDictionaryOfEvents2(dicEventsByADEventPath, event2, strPropName, str8, string.Empty, ADObjectPath, "New- section");
-                                        strOldProp = UserAliasResolver.ResolveNt4Aliases(str8, event2);
-                                        this.UpdateDictionaryOfEvents2(dicEventsByADEventPath, event2, strPropName, strOldProp, string.Empty, ADObjectPath, string.Empty);
+                                        this.UpdateDictionaryOfEventsResolved(dicEventsByADEventPath, aalEvent, strPropName, strOldDN, string.Empty, ADObjectPath, "New- section");
+                                        strOldProp = UserAliasResolver.ResolveNt4Aliases(strOldDN, aalEvent);
+                                        this.UpdateDictionaryOfEventsResolved(dicEventsByADEventPath, aalEvent, strPropName, strOldProp, string.Empty, ADObjectPath, string.Empty);
                                     }
                                 }
                             }
                         }
                     }
-                    foreach (AALResult._Event._CmdletParameters._Parameter oParam in event2.CmdletParameters.Parameters)
+                    foreach (AALResult._Event._CmdletParameters._Parameter oParam in aalEvent.CmdletParameters.Parameters)
                     {
                         string strParamName = oParam.Name;
-                        string str11 = event2.Cmdlet + "." + strParamName;
+                        string strCmdletParam = aalEvent.Cmdlet + "." + strParamName;
                         // Member parameters are turned into keys whose new value is the object
                         // path, plus a separator, plus the member value. Group-membership changes
                         // found on the directory side can then meet them.
-                        if ((str11 == "New-DistributionGroupMember.Member") || (str11 == "Add-DistributionGroupMember.Member"))
+                        if ((strCmdletParam == "New-DistributionGroupMember.Member") || (strCmdletParam == "Add-DistributionGroupMember.Member"))
                         {
-                            string str12 = string.Empty;
-                            string str13 = ADObjectPath;
+                            string strOldVal = string.Empty;
+                            string strNewVal = ADObjectPath;
                             if (strParamName == "Name")
                             {
-                                str13 = str13 + StringTable.bzt(638495567);
+                                strNewVal = strNewVal + StringTable.bzt(638495567);
                             }
                             else
                             {
-                                str13 = str13 + StringTable.bzt(638495582);
+                                strNewVal = strNewVal + StringTable.bzt(638495582);
                             }
-                            string str14 = oParam.Value;
-                            str13 = str13 + str14;
-                            this.UpdateDictionaryOfEvents2(dicEventsByADEventPath, event2, strParamName, str12, str13, ADObjectPath, StringTable.bzt(638495531));
-                            this.UpdateDictionaryOfEvents1(dicEventsByADEventPath, event2, strParamName, string.Empty, string.Empty, ADObjectPath, "PARAM-Section ADD", false);
+                            strNewVal = strNewVal + oParam.Value;
+                            this.UpdateDictionaryOfEventsResolved(dicEventsByADEventPath, aalEvent, strParamName, strOldVal, strNewVal, ADObjectPath, StringTable.bzt(638495531));
+                            this.UpdateDictionaryOfEvents(dicEventsByADEventPath, aalEvent, strParamName, string.Empty, string.Empty, ADObjectPath, "PARAM-Section ADD", false);
                             // Parameters other than the member ones fall through with no key.
                             continue;
                         }
-                        if (str11 == "Remove-DistributionGroupMember.Member")
+                        if (strCmdletParam == "Remove-DistributionGroupMember.Member")
                         {
                             string strNewVal = string.Empty;
                             // For removals the member is alias-resolved first and placed in the
                             // old value, because it is leaving the group.
-                            string strDN = UserAliasResolver.ResolveNt4Aliases(oParam.Value, event2);
-                            string str12 = ADObjectPath + StringTable.bzt(638495582) + strDN;
-                            this.UpdateDictionaryOfEvents2(dicEventsByADEventPath, event2, strParamName, str12, strNewVal, ADObjectPath, StringTable.bzt(638494923));
-                            this.UpdateDictionaryOfEvents1(dicEventsByADEventPath, event2, strParamName, string.Empty, string.Empty, ADObjectPath, "PARAM-Section Remove", false);
+                            string strDN = UserAliasResolver.ResolveNt4Aliases(oParam.Value, aalEvent);
+                            string strOldVal = ADObjectPath + StringTable.bzt(638495582) + strDN;
+                            this.UpdateDictionaryOfEventsResolved(dicEventsByADEventPath, aalEvent, strParamName, strOldVal, strNewVal, ADObjectPath, StringTable.bzt(638494923));
+                            this.UpdateDictionaryOfEvents(dicEventsByADEventPath, aalEvent, strParamName, string.Empty, string.Empty, ADObjectPath, "PARAM-Section Remove", false);
                         }
                     }
                 }
@@ -276,7 +275,7 @@ public sealed class AdChangeEventReporter
             List<ADChangeElem> AALEventsToRemove = new List<ADChangeElem>();
             // Only changes with no author, or with an author key ending in "$", are matched.
             // Changes that already have a real author are left untouched.
-            foreach (ADChangeElem change in (ArrayList) this._adchanges.changes)
+            foreach (ADChangeElem change in this._adchanges.changes)
             {
                 if (this.HasPendingWhoChanges(change))
                 {
@@ -310,9 +309,9 @@ public sealed class AdChangeEventReporter
         return StringTable.bzt(638469835);
     }
 
-    private void UpdateDictionaryOfEvents2(Dictionary<string, List<AALResult._Event>> dicEventsByADEventPath, AALResult._Event oEvent, string strPropName, string strOldVal, string strNewVal, string strObjectPath, string strTag)
+    private void UpdateDictionaryOfEventsResolved(Dictionary<string, List<AALResult._Event>> dicEventsByADEventPath, AALResult._Event oEvent, string strPropName, string strOldVal, string strNewVal, string strObjectPath, string strTag)
     {
-        this.UpdateDictionaryOfEvents1(dicEventsByADEventPath, oEvent, strPropName, strOldVal, strNewVal, strObjectPath, strTag, true);
+        this.UpdateDictionaryOfEvents(dicEventsByADEventPath, oEvent, strPropName, strOldVal, strNewVal, strObjectPath, strTag, true);
     }
 
     /// <summary>
@@ -321,7 +320,7 @@ public sealed class AdChangeEventReporter
     /// value resolution is requested but gives no pairs, the raw pair is used so the event is still
     /// indexed.
     /// </summary>
-    private void UpdateDictionaryOfEvents1(Dictionary<string, List<AALResult._Event>> dicEventsByADEventPath, AALResult._Event oEvent, string strPropName, string strOldVal, string strNewVal, string strObjectPath, string strTag, bool bResolveValues)
+    private void UpdateDictionaryOfEvents(Dictionary<string, List<AALResult._Event>> dicEventsByADEventPath, AALResult._Event oEvent, string strPropName, string strOldVal, string strNewVal, string strObjectPath, string strTag, bool bResolveValues)
     {
         string strCmdletProp = oEvent.Cmdlet + "." + strPropName;
         string strKey;
@@ -425,7 +424,7 @@ public sealed class AdChangeEventReporter
 
     private void ProcessAnnotateCreateDeleteChanges(ADChangeElem oADChange, Dictionary<string, List<AALResult._Event>> dicEventsByADEventPath)
     {
-        string oADChangeDet = string.Empty;
+        string strLastWho = string.Empty;
         Trace.TraceInformation("         Processing Create or Delete  change");
         // Object types the mapper does not know are only traced. Their existing authors are left
         // as they are.
@@ -435,9 +434,9 @@ public sealed class AdChangeEventReporter
             // author appears is arbitrary.
             foreach (string who in oADChange.hWhoChanged.Keys)
             {
-                oADChangeDet = who;
+                strLastWho = who;
             }
-            Trace.TraceWarning("             This change-type($objectClass) does not need any annotation objectClass = {0}. objectPath= {1}. WhoChanged= {2}.", new object[] { oADChange.strObjectType, oADChange.strObjectPath, oADChangeDet });
+            Trace.TraceWarning("             This change-type($objectClass) does not need any annotation objectClass = {0}. objectPath= {1}. WhoChanged= {2}.", new object[] { oADChange.strObjectType, oADChange.strObjectPath, strLastWho });
             Trace.TraceInformation("         Processing Create or Delete  change Completed.");
         }
         else
@@ -446,9 +445,8 @@ public sealed class AdChangeEventReporter
             if (this.HasPendingWhoChanges(oADChange))
             {
                 this.TraceChangeKey(oADChange, null);
-                List<string> propsToBeAnnotated = new List<string>();
                 string ADObjType = oADChange.strObjectType;
-                propsToBeAnnotated = this._oAALPropProcessor.MapADAndAALProps(ADObjType);
+                List<string> propsToBeAnnotated = this._oAALPropProcessor.MapADAndAALProps(ADObjType);
                 AALEventsOnADChanges[oADChange] = new List<AALResult._Event>();
                 string strDN_MapFromAALList = string.Empty;
                 foreach (string ADObjProp in propsToBeAnnotated)
@@ -462,8 +460,7 @@ public sealed class AdChangeEventReporter
                         string strEvKeyADChanges = string.Empty;
                         if (i == 0)
                         {
-                            object[] textArray1 = new object[] { AD_Utils.UnescapeString(oADChange.strObjectPath), "|", oADChange.ctChangeType.ToString(), "|", ADObjProp };
-                            strEvKeyADChanges = string.Concat(textArray1);
+                            strEvKeyADChanges = string.Concat(new object[] { AD_Utils.UnescapeString(oADChange.strObjectPath), "|", oADChange.ctChangeType.ToString(), "|", ADObjProp });
                             strEvKeyADChanges = strEvKeyADChanges.ToLower();
                             strDN_MapFromAALList = strDN_MapFromAALList + "\t" + i + "\t" + strEvKeyADChanges + System.Environment.NewLine;
                         }
@@ -545,18 +542,17 @@ public sealed class AdChangeEventReporter
                 string ADObjTypeWithProp = oADChange.strObjectType + "." + oChangeDetails.strPropName_Full;
                 if (!this.IsMappedProperty(ADObjTypeWithProp))
                 {
-                    string oADChangeDet = string.Empty;
+                    string strLastWho = string.Empty;
                     foreach (string who in oADChange.hWhoChanged.Keys)
                     {
-                        oADChangeDet = who;
+                        strLastWho = who;
                     }
-                    Trace.TraceWarning(StringTable.bzt(638506511), new object[] { oADChange.strObjectType, oADChange.strObjectPath, oADChangeDet, ADObjTypeWithProp });
+                    Trace.TraceWarning(StringTable.bzt(638506511), new object[] { oADChange.strObjectType, oADChange.strObjectPath, strLastWho, ADObjTypeWithProp });
                 }
                 else
                 {
                     this.TraceChangeKey(oADChange, oChangeDetails);
-                    List<string> propsToBeAnnotated = new List<string>();
-                    propsToBeAnnotated = this._oAALPropProcessor.MapADAndAALProps(ADObjTypeWithProp);
+                    List<string> propsToBeAnnotated = this._oAALPropProcessor.MapADAndAALProps(ADObjTypeWithProp);
                     AALEventsByADChangesDetails[oChangeDetails] = new List<AALResult._Event>();
                     string strDN_MapFromAALList = string.Empty;
                     foreach (string ADObjProp in propsToBeAnnotated)
@@ -743,19 +739,19 @@ public sealed class AdChangeEventReporter
                 oldVal = oADChangeDet.strOldVal;
                 newVal = oADChangeDet.strNewVal;
                 this.ReplaceDuplicates(ref oldVal, ref newVal);
-                string[] strArray = UserAliasResolver.SplitAddresses(newVal);
-                for (int i = 0; i < strArray.Length; i++)
+                string[] strNewAddresses = UserAliasResolver.SplitAddresses(newVal);
+                for (int i = 0; i < strNewAddresses.Length; i++)
                 {
-                    string str6 = strArray[i];
-                    string str5 = oldVal;
-                    this.PreOperation(strPrefix, ref str5, ref str6);
-                    objectsToFind.Add(new ChangeValuePair(string.Empty, str6));
+                    string strNewAddress = strNewAddresses[i];
+                    string strOldValues = oldVal;
+                    this.PreOperation(strPrefix, ref strOldValues, ref strNewAddress);
+                    objectsToFind.Add(new ChangeValuePair(string.Empty, strNewAddress));
                 }
-                foreach (string str7 in UserAliasResolver.SplitAddresses(oldVal))
+                foreach (string strAddress in UserAliasResolver.SplitAddresses(oldVal))
                 {
-                    string str8 = str7;
-                    this.PreOperation(strPrefix, ref str8, ref newVal);
-                    objectsToFind.Add(new ChangeValuePair(str8, string.Empty));
+                    string strOldAddress = strAddress;
+                    this.PreOperation(strPrefix, ref strOldAddress, ref newVal);
+                    objectsToFind.Add(new ChangeValuePair(strOldAddress, string.Empty));
                 }
             }
         }
@@ -892,12 +888,10 @@ public sealed class AdChangeEventReporter
                 eventResult = e;
                 continue;
             }
-            string runDateUTC = e.RunDateUTC;
             // RunDateUTC is parsed with Convert.ToDateTime under the current culture. Text it
             // cannot parse throws.
-            DateTime dateUtc = Convert.ToDateTime(runDateUTC).ToUniversalTime();
-            runDateUTC = eventResult.RunDateUTC;
-            DateTime dateUtcBest = Convert.ToDateTime(runDateUTC).ToUniversalTime();
+            DateTime dateUtc = Convert.ToDateTime(e.RunDateUTC).ToUniversalTime();
+            DateTime dateUtcBest = Convert.ToDateTime(eventResult.RunDateUTC).ToUniversalTime();
             DateTime adChangeData = this.GetDateFromADChange(oADChanges);
             if (adChangeData.Subtract(dateUtc) < adChangeData.Subtract(dateUtcBest))
             {
@@ -920,10 +914,8 @@ public sealed class AdChangeEventReporter
                 eventResult = e;
                 continue;
             }
-            string runDateUTC = e.RunDateUTC;
-            DateTime dateUtc = Convert.ToDateTime(runDateUTC).ToUniversalTime();
-            runDateUTC = eventResult.RunDateUTC;
-            DateTime dateUtcBest = Convert.ToDateTime(runDateUTC).ToUniversalTime();
+            DateTime dateUtc = Convert.ToDateTime(e.RunDateUTC).ToUniversalTime();
+            DateTime dateUtcBest = Convert.ToDateTime(eventResult.RunDateUTC).ToUniversalTime();
             DateTime adChangeDateData = this.GetDateFromADChange(oADChangeDetInfo);
             if (adChangeDateData.Subtract(dateUtc) < adChangeDateData.Subtract(dateUtcBest))
             {
@@ -983,8 +975,7 @@ public sealed class AdChangeEventReporter
     private string TruncateValue(string strValue)
     {
         int iLength = (strValue.Length < 20) ? strValue.Length : 20;
-        strValue = strValue.Substring(0, iLength);
-        return strValue;
+        return strValue.Substring(0, iLength);
     }
 
     private void TraceMatch(ADChangeElem oADChange, ADChangeDetails oADChangeDet, AALResult._Event oEvent)
@@ -1004,18 +995,14 @@ public sealed class AdChangeEventReporter
     /// </summary>
     private bool IsMappedObjectType(string strObjectType)
     {
-        bool bResult = false;
         Dictionary<string, int> dicADKeys = this._oAALPropProcessor.GetListOfADKeysFromADAndAALMapper();
-        bResult = dicADKeys.ContainsKey(strObjectType.ToLower());
-        return bResult;
+        return dicADKeys.ContainsKey(strObjectType.ToLower());
     }
 
     private bool IsMappedProperty(string strObjectTypeWithProp)
     {
-        bool bResult = false;
         Dictionary<string, int> dicADKeys = this._oAALPropProcessor.GetListOfADKeysFromADAndAALMapper();
-        bResult = dicADKeys.ContainsKey(strObjectTypeWithProp.ToLower());
-        return bResult;
+        return dicADKeys.ContainsKey(strObjectTypeWithProp.ToLower());
     }
 
     private DateTime GetDateFromADChange(ADChangeElem oADChange)
@@ -1062,15 +1049,15 @@ public sealed class AdChangeEventReporter
         // as it was.
         foreach (ADChangeDetails whatDet in change.arrDetails)
         {
-            Hashtable hTempWho = this.GetWhat(whatDet);
-            if (hTempWho.Count > 0)
+            Hashtable hWho = this.GetWhoChanged(whatDet);
+            if (hWho.Count > 0)
             {
-                whatDet.hWhoChanged = hTempWho;
+                whatDet.hWhoChanged = hWho;
             }
-            Hashtable hnew = this.GetWhereWhatChanged(whatDet);
-            if (hnew.Count > 0)
+            Hashtable hWhere = this.GetWhereChanged(whatDet);
+            if (hWhere.Count > 0)
             {
-                whatDet.hWhereChanged = hnew;
+                whatDet.hWhereChanged = hWhere;
             }
             if ((strWho.Length > 0) && change.hWhoChanged.Contains(strWho))
             {
@@ -1084,27 +1071,27 @@ public sealed class AdChangeEventReporter
     /// </summary>
     public void AttachEventToDetails(ADChangeDetails oADChangeDetInfo, AALResult._Event oBestEvent)
     {
-        Hashtable hnew = this.GetWhat(oADChangeDetInfo);
-        string strNew = string.Empty + oBestEvent.Caller;
-        hnew[strNew] = this.GetDateFromADChange(oADChangeDetInfo);
-        if (hnew.Count > 0)
+        Hashtable hWho = this.GetWhoChanged(oADChangeDetInfo);
+        string strWho = string.Empty + oBestEvent.Caller;
+        hWho[strWho] = this.GetDateFromADChange(oADChangeDetInfo);
+        if (hWho.Count > 0)
         {
-            oADChangeDetInfo.hWhoChanged = hnew;
+            oADChangeDetInfo.hWhoChanged = hWho;
         }
-        Hashtable h3 = this.GetWhereWhatChanged(oADChangeDetInfo);
-        if (!h3.Contains(strNew))
+        Hashtable hWhere = this.GetWhereChanged(oADChangeDetInfo);
+        if (!hWhere.Contains(strWho))
         {
-            h3[strNew] = new List<string>();
+            hWhere[strWho] = new List<string>();
         }
-        ((List<string>) h3[strNew]).Add(oBestEvent.OriginatingServer);
-        oADChangeDetInfo.hWhereChanged = h3;
+        ((List<string>) hWhere[strWho]).Add(oBestEvent.OriginatingServer);
+        oADChangeDetInfo.hWhereChanged = hWhere;
     }
 
     /// <summary>
     /// The Get* helpers return new tables without "$"-suffixed keys. They never change the source
     /// table.
     /// </summary>
-    private Hashtable GetWhereWhatChanged(ADChangeDetails oADChangeDetInfo)
+    private Hashtable GetWhereChanged(ADChangeDetails oADChangeDetInfo)
     {
         Hashtable hResultInfo2 = new Hashtable();
         foreach (string strKey in oADChangeDetInfo.hWhereChanged.Keys)
@@ -1117,7 +1104,7 @@ public sealed class AdChangeEventReporter
         return hResultInfo2;
     }
 
-    private Hashtable GetWhat(ADChangeDetails oADChangeDetInfo)
+    private Hashtable GetWhoChanged(ADChangeDetails oADChangeDetInfo)
     {
         Hashtable hResultInfo2 = new Hashtable();
         foreach (string strKey in oADChangeDetInfo.hWhoChanged.Keys)
