@@ -33,11 +33,11 @@ internal sealed class ChangeEventProcessor
     private ADCmdletProcessorFactory factory;
     private ICmdletProcessor processor;
 
-    public ChangeEventProcessor(AdChangeEventReporter wrapper, string cmdletName)
+    public ChangeEventProcessor(AdChangeEventReporter wrapper, string domainName)
     {
         oBackEnd = wrapper;
         factory = new ADCmdletProcessorFactory();
-        processor = factory.GetCmdletProcessor(cmdletName);
+        processor = factory.GetCmdletProcessor(domainName);
     }
     /// <summary>
     /// Функция возвращает true если указанная реплика должна быть проигнорирована
@@ -144,17 +144,13 @@ internal sealed class ChangeEventProcessor
     /// </summary>
     private bool ParsePropertyValues(_Event _event, string strPropertyName, ref string strOldValue, ref string strNewValue)
     {
-        _Event._ModifiedProperties._Property _propExchangePropNames = null;
-
         bool _bResult = false;
         foreach (_Event._ModifiedProperties._Property _prop in _event.ModifiedProperties.Properties)
         {
-            _propExchangePropNames = _prop;
-
-            if (_propExchangePropNames.Name.ToLower() == strPropertyName.ToLower())
+            if (_prop.Name.ToLower() == strPropertyName.ToLower())
             {
-                strOldValue = _propExchangePropNames.OldValue;
-                strNewValue = _propExchangePropNames.NewValue;
+                strOldValue = _prop.OldValue;
+                strNewValue = _prop.NewValue;
 
                 _bResult = true;
 
@@ -294,7 +290,7 @@ internal sealed class ChangeEventProcessor
             if (!bExchangePropertiesMatch) {
                 string strObjectPath = AD_Utils.CNToObjectPath(_curAALEvent.ObjectModified).ToLower();
                 ADChanges changes = oBackEnd.GetAdChanges();
-                foreach (ADChangeElem rep in (ArrayList)changes.changes) {
+                foreach (ADChangeElem rep in changes.changes) {
                     if ((rep.ctChangeType == ChangeType.Added || rep.ctChangeType == ChangeType.Deleted) && rep.strObjectPath.ToLower() == strObjectPath) {
                         bExchangePropertiesMatch = true;
                         break;
@@ -402,13 +398,13 @@ internal sealed class ChangeEventProcessor
     /// Marks as deleted any detail not taken from an event whose value shows this DN being removed
     /// or added in the given direction. It does nothing when the DN is empty.
     /// </summary>
-    private void MarkReplicaIfWorthToCompareDetails(bool IsRegValueMeaningRemoved, string _RegValue)
+    private void MarkReplicaIfWorthToCompareDetails(bool bIsRemoval, string _strUserDN)
     {
-        if (_RegValue.Length == 0)
+        if (_strUserDN.Length == 0)
             return;
 
         ADChanges changes = oBackEnd.GetAdChanges();
-        foreach (ADChangeElem _replica in (ArrayList)changes.changes)
+        foreach (ADChangeElem _replica in changes.changes)
         {
             foreach (ADChangeDetails _detail in _replica.arrDetails)
             {
@@ -420,12 +416,12 @@ internal sealed class ChangeEventProcessor
                 if (_detail.strPropName_Full.ToLower() != "msexchpawdbpath")
                     continue;
 
-                if (IsRegValueMeaningRemoved)
+                if (bIsRemoval)
                 {
-                    if (_detail.strOldVal.ToLower().Contains(_RegValue.ToLower()) && !_detail.strNewVal.ToLower().Contains(_RegValue.ToLower()))
+                    if (_detail.strOldVal.ToLower().Contains(_strUserDN.ToLower()) && !_detail.strNewVal.ToLower().Contains(_strUserDN.ToLower()))
                         _detail.bDeleted = true;
                 }
-                else if (!_detail.strOldVal.ToLower().Contains(_RegValue.ToLower()) && _detail.strNewVal.ToLower().Contains(_RegValue.ToLower()))
+                else if (!_detail.strOldVal.ToLower().Contains(_strUserDN.ToLower()) && _detail.strNewVal.ToLower().Contains(_strUserDN.ToLower()))
                     _detail.bDeleted = true;
             }
         }
