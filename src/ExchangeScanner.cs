@@ -29,14 +29,14 @@ using ADCRLib.Exchange2010;
         /// <summary>
         /// server names collected per site
         /// </summary>
-        private Hashtable htProperties = new Hashtable();
+        private Hashtable htServerNamesBySite = new Hashtable();
         /// <summary>
         /// Contains not visible property list which should be omitted in event viewing table
         /// </summary>
         private Hashtable htNotVisibleAttributes = new Hashtable();
         
         private bool detectedRecipientUpdateService_wasNotDetected = false;
-        private string scanDataWith = string.Empty;
+        private string serverName = string.Empty;
         private string strDomainNameManagedKey = string.Empty;
 
 
@@ -44,19 +44,19 @@ using ADCRLib.Exchange2010;
         /// <summary>
         /// Connects to the WMI scope of the domain
         /// </summary>
-        /// <param name="sDomainName">domain to connect to</param>
-        internal ExchangeScanner( string sDomainName )
+        /// <param name="sServerName">server to connect to</param>
+        internal ExchangeScanner( string sServerName )
         {
             string exception_LOCATION = String.Empty;
 
             try
             {
-                scanDataWith = sDomainName;
+                serverName = sServerName;
 
                 // The managed key joins the scanned name with the task's domain name; the same
-                // key, lowercased, is looked up in htProperties when directory access records
+                // key, lowercased, is looked up in htServerNamesBySite when directory access records
                 // build dcName.
-                strDomainNameManagedKey = sDomainName + StringTable.bzt(638451881) + taskInfoXml.strDomainName;
+                strDomainNameManagedKey = sServerName + StringTable.bzt(638451881) + taskInfoXml.strDomainName;
 
                 // DomainPath wraps the managed key, so it changes whenever either the scanned name
                 // or the task's domain name changes.
@@ -180,12 +180,12 @@ using ADCRLib.Exchange2010;
         /// </summary>
         private static string CreateExtendedDescription(
             Exception ex, string strEvent
-            , string taskConstHashValue
-            , string strDomainLocalWhereProblemOccured)
+            , string targetType
+            , string strServerWhereProblemOccured)
         {
-            string shortExDescription = StringTable.bzt(638522206) + taskConstHashValue
+            string shortExDescription = StringTable.bzt(638522206) + targetType
                 + StringTable.bzt(638522158)
-                + strDomainLocalWhereProblemOccured + Environment.NewLine
+                + strServerWhereProblemOccured + Environment.NewLine
                 ;
 
             System.Diagnostics.Trace.TraceError( shortExDescription + StringTable.bzt(638522119) + strEvent + Environment.NewLine + ex.ToString() );
@@ -336,7 +336,7 @@ using ADCRLib.Exchange2010;
                     hasError = true;
                     errorLog = errorLog + (errorLog.Length == 0 ? String.Empty : Environment.NewLine ) + ExchangeScanner.CreateExtendedDescription(ex, strQuery
                         , ExchangeTargetType.Exchange_Mailbox.ToString()
-                        , parentClass.scanDataWith);
+                        , parentClass.serverName);
 
                     // currentData is non-null only when the failure happened while a record was
                     // being filled.
@@ -421,7 +421,7 @@ using ADCRLib.Exchange2010;
                 {
                     // The scanned name is escaped because it is placed between quotes inside the
                     // WQL text.
-                    strQuery = StringTable.bzt(638523063) + ExchangeScanner.EscapeWqlValue(parentClass.scanDataWith) + StringTable.bzt(638486595);
+                    strQuery = StringTable.bzt(638523063) + ExchangeScanner.EscapeWqlValue(parentClass.serverName) + StringTable.bzt(638486595);
 
                     System.Diagnostics.Trace.TraceInformation(strQuery);
 
@@ -546,7 +546,7 @@ using ADCRLib.Exchange2010;
                         arrEntries.Add(currentData);
 
                         // This inner try keeps a status or site lookup failure out of the record.
-                        // A hidden status leaves status null, ToLower throws, and htProperties is
+                        // A hidden status leaves status null, ToLower throws, and htServerNamesBySite is
                         // then not updated.
                         try
                         {
@@ -560,7 +560,7 @@ using ADCRLib.Exchange2010;
                             // The site value, lowercased, is the key; the directory access
                             // collector reads this table with the lowercased managed key, so those
                             // two values must match for dcName to get a prefix.
-                            parentClass.htProperties[GrabValue(WmiObject[StringTable.bzt(638499986)]).ToLower()] = currentData.serverNames;
+                            parentClass.htServerNamesBySite[GrabValue(WmiObject[StringTable.bzt(638499986)]).ToLower()] = currentData.serverNames;
                         }
                         catch (Exception ex)
                         {
@@ -570,7 +570,7 @@ using ADCRLib.Exchange2010;
                         currentData = null;
                         extraDiagnostics += StringTable.bzt(638522808);
                         // The break stops after one record; removing it would let later servers
-                        // overwrite both the flag and the htProperties entries.
+                        // overwrite both the flag and the htServerNamesBySite entries.
                         break;
                     }
                 }
@@ -579,7 +579,7 @@ using ADCRLib.Exchange2010;
                     hasError = true;
                     errorLog = errorLog + (errorLog.Length == 0 ? String.Empty : Environment.NewLine ) + ExchangeScanner.CreateExtendedDescription(ex, strQuery
                         , ExchangeTargetType.Exchange_Server.ToString()
-                        , parentClass.scanDataWith);
+                        , parentClass.serverName);
 
                     if (currentData != null)
                     {
@@ -876,7 +876,7 @@ using ADCRLib.Exchange2010;
                     string strEvent = strQuery + Environment.NewLine + StringTable.bzt(638521956) + folderId;
                     string add = ExchangeScanner.CreateExtendedDescription(ex, strEvent
                         , ExchangeTargetType.Exchange_PublicFolder.ToString()
-                        , parentClass.scanDataWith);
+                        , parentClass.serverName);
 
                     // An ignored error neither sets hasError nor adds the partial record, but the
                     // full exception is still traced inside CreateExtendedDescription.
@@ -1028,7 +1028,7 @@ using ADCRLib.Exchange2010;
                         // failure during the lookup.
                         try
                         {
-                            currentData.dcName = GrabValue(parentClass.htProperties[parentClass.strDomainNameManagedKey.ToLower()]) + StringTable.bzt(638457612);
+                            currentData.dcName = GrabValue(parentClass.htServerNamesBySite[parentClass.strDomainNameManagedKey.ToLower()]) + StringTable.bzt(638457612);
                         }
                         catch (Exception ex)
                         {
@@ -1057,7 +1057,7 @@ using ADCRLib.Exchange2010;
                     hasError = true;
                     errorLog = errorLog + (errorLog.Length == 0 ? String.Empty : Environment.NewLine ) + ExchangeScanner.CreateExtendedDescription(ex, strQuery
                         , ExchangeTargetType.Exchange_DSAccessDC.ToString()
-                        , parentClass.scanDataWith);
+                        , parentClass.serverName);
 
                     if (currentData != null)
                     {
