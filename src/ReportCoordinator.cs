@@ -165,7 +165,7 @@ internal sealed class ReportCoordinator
 			// A null scan task, missing output files, or a missing dump folder all mark the
 			// Exchange collection as failed. The message text is the first scan line if there is
 			// one, otherwise strErrorEcr.
-			if (scanTask == null || scanTask.GetOutputFiles() == null || !System.IO.File.Exists(scanTask.dumpFolder))
+			if (scanTask == null || scanTask.GetOutputFiles() == null || !System.IO.File.Exists(scanTask.dumpFile))
 			{
 				errorText = StringTable.bzt(638508631) + ((scanTask != null && scanTask.GetOutputLines() != null && scanTask.GetOutputLines().Count > 0) ? scanTask.GetOutputLines()[0].Text : taskInfo.strErrorEcr) + StringTable.bzt(638456865);
 				ecrReport.Errors.Add(new sessioninterfaces.ErrorProcessing.EllaVanError(sessioninterfaces.ErrorProcessing.ErrorTypes.Error, errorText, taskInfo.strDomainName));

@@ -19,7 +19,7 @@ public sealed class ScanTask
 {
     private CTaskInfo taskInfo;
 
-    public string dumpFolder;
+    public string dumpFile;
 
     private List<string> outputFiles = new List<string>();
 
@@ -27,12 +27,12 @@ public sealed class ScanTask
 
     private OmitContainer omitList = new OmitContainer();
 
-    public ScanTask(CTaskInfo ti, string pt)
+    public ScanTask(CTaskInfo taskInfo, string dumpFile)
     {
 
         this.outputFiles.Clear();
-        this.taskInfo = ti;
-        this.dumpFolder = pt;
+        this.taskInfo = taskInfo;
+        this.dumpFile = dumpFile;
     }
 
     private static bool powerShell2Installed = EcrPowerShell.PowerShell2IsInstalled();
@@ -67,7 +67,7 @@ public sealed class ScanTask
             DateTime t = DateTime.Now;
             Trace.TraceInformation(time + t.ToLongTimeString());
 
-            ScanTask.ResultProcessor processor = new ScanTask.ResultProcessor(this.dumpFolder, this.taskInfo, this.omitList);
+            ScanTask.ResultProcessor processor = new ScanTask.ResultProcessor(this.dumpFile, this.taskInfo, this.omitList);
 
             processor.RunChecks();
 
@@ -85,10 +85,10 @@ public sealed class ScanTask
                 Trace.TraceInformation(StringTable.Get(638511942) + GetOutputFiles()[0] + StringTable.Get(638472590));
                 if (File.Exists(GetOutputFiles()[0] + StringTable.Get(638472590)))
                 {
-                    using (StreamReader dumpAAlTestResult = new StreamReader(GetOutputFiles()[0] + StringTable.Get(638472590), EcrGlobals.EncodingDumpErrorFile))
+                    using (StreamReader errorReader = new StreamReader(GetOutputFiles()[0] + StringTable.Get(638472590), EcrGlobals.EncodingDumpErrorFile))
                     {
                         String line;
-                        while ((line = dumpAAlTestResult.ReadLine()) != null)
+                        while ((line = errorReader.ReadLine()) != null)
                         {
                             // ReadLine already strips line breaks, so this replacement only
                             // matters for a newline sequence embedded inside a line; every line is
@@ -97,7 +97,7 @@ public sealed class ScanTask
                             outputLines.Add(new OutputLine(line, 0));
                             Trace.TraceInformation(StringTable.Get(638511919) + line);
                         }
-                        dumpAAlTestResult.Close();
+                        errorReader.Close();
                     }
                 }
                 else
@@ -176,12 +176,12 @@ public sealed class ScanTask
     /// forms and replaces OriginatingServer with an FQDN. The processor gets an empty output path
     /// because nothing is written here.
     /// </summary>
-    public static void ProcessEvents(AALResult ms_GeneralFile, CTaskInfo ms_Tinfo)
+    public static void ProcessEvents(AALResult result, CTaskInfo taskInfo)
     {
         OmitContainer omit = new OmitContainer();
 
-        ScanTask.ResultProcessor instance = new ScanTask.ResultProcessor(string.Empty, ms_Tinfo, omit);
-        foreach (AALResult._Event aalEvent in ms_GeneralFile.Events)
+        ScanTask.ResultProcessor instance = new ScanTask.ResultProcessor(string.Empty, taskInfo, omit);
+        foreach (AALResult._Event aalEvent in result.Events)
         {
             // Null is passed for the PowerShell object; ProcessModifiedProperties never uses that
             // parameter.
@@ -219,9 +219,9 @@ public sealed class ScanTask
         return StringTable.Get(638487711).Substring(1);
     }
 
-    public static List<DateTime> GetAvailableSnapshots(string folder, string extension, bool flag)
+    public static List<DateTime> GetAvailableSnapshots(string folder, string extension, bool newestFirst)
     {
-        return ADSnaps_Shared_functions.GetAvailableSnapshots(folder, extension, flag);
+        return ADSnaps_Shared_functions.GetAvailableSnapshots(folder, extension, newestFirst);
     }
 
     public static List<DateTime> GetEcrAvailableSnapshots(string folder)
@@ -508,10 +508,10 @@ public sealed class ScanTask
         internal String domainName = string.Empty;
         internal OmitContainer omitList = new OmitContainer();
 
-        internal ResultProcessor(string valPath, CTaskInfo ti, OmitContainer omitList)
+        internal ResultProcessor(string outputPath, CTaskInfo ti, OmitContainer omitList)
         {
             this.domainName = ti.strDomainName;
-            this.OutputPath = valPath;
+            this.OutputPath = outputPath;
             this.omitList = omitList;
             this.ti = ti;
 
@@ -520,10 +520,10 @@ public sealed class ScanTask
             this.dictContainADPropForAAL = this.objADPropProcessor.GetListOfAALPropsPrefixesFromADAndAALMapper();
         }
 
-        private bool CheckFileName(string fileName)
+        private bool IsErrorOmitted(string errorText)
         {
-            fileName = AD_Utils.EscapeString(fileName);
-            return this.omitList.IsOmit(fileName);
+            errorText = AD_Utils.EscapeString(errorText);
+            return this.omitList.IsOmit(errorText);
 
         }
 
@@ -542,9 +542,9 @@ public sealed class ScanTask
 
                 List<ServerCatalog> servers = Singleton<ExchangeConfiguration2>.Instance.GetForestExchangeServers(this.domainName, new ADCRLib.Configurations.Exchange.ExchangeFilters.Exchange2003FilterWithOmitList(this.domainName));
 
-                string ver = Shared_Methods.GetProviderProductCode(eSessionProvider.Exchange2010);
+                string productCode = Shared_Methods.GetProviderProductCode(eSessionProvider.Exchange2010);
 
-                string trackTokenLogon = Shared_Methods.GetProviderRegistryValue(ver, StringTable.Get(638512998), StringTable.Get(638452344));
+                string trackTokenLogon = Shared_Methods.GetProviderRegistryValue(productCode, StringTable.Get(638512998), StringTable.Get(638452344));
                 // Convert.ToInt32 throws on a non-numeric registry value, which ends the whole
                 // scan through the catch below. The resulting flag is not read again in this
                 // method.
@@ -609,7 +609,7 @@ public sealed class ScanTask
                 ExchangeScanner.ServerCollector serverCollector = new ExchangeScanner.ServerCollector(scanner);
                 List<ExchangeScanner.ServerCollector.ServerRecord> serverRecords = serverCollector.CollectServers();
                 logger.WriteServers(serverRecords);
-                if (serverCollector.hasError && !this.CheckFileName(serverCollector.errorLog))
+                if (serverCollector.hasError && !this.IsErrorOmitted(serverCollector.errorLog))
                 {
                     logger.Writer.WriteLine(serverCollector.errorLog);
                 }
@@ -619,7 +619,7 @@ public sealed class ScanTask
                 ExchangeScanner.DsAccessCollector dsAccessCollector = new ExchangeScanner.DsAccessCollector(scanner);
                 List<ExchangeScanner.DsAccessCollector.DsAccessRecord> dsAccessRecords = dsAccessCollector.CollectDirectoryAccess();
                 logger.WriteDsAccess(dsAccessRecords);
-                if (dsAccessCollector.hasError && !this.CheckFileName(dsAccessCollector.errorLog))
+                if (dsAccessCollector.hasError && !this.IsErrorOmitted(dsAccessCollector.errorLog))
                 {
                     logger.Writer.WriteLine(dsAccessCollector.errorLog);
                 }
@@ -629,7 +629,7 @@ public sealed class ScanTask
                 ExchangeScanner.MailboxCollector mailboxCollector = new ExchangeScanner.MailboxCollector(scanner);
                 List<ExchangeScanner.MailboxCollector.MailboxRecord> mailboxRecords = mailboxCollector.CollectMailboxes();
                 logger.WriteMailboxes(mailboxRecords);
-                if (mailboxCollector.hasError && !this.CheckFileName(mailboxCollector.errorLog))
+                if (mailboxCollector.hasError && !this.IsErrorOmitted(mailboxCollector.errorLog))
                 {
                     logger.Writer.WriteLine(mailboxCollector.errorLog);
                 }
@@ -639,7 +639,7 @@ public sealed class ScanTask
                 ExchangeScanner.PublicFolderCollector publicFolderCollector = new ExchangeScanner.PublicFolderCollector(scanner);
                 List<ExchangeScanner.PublicFolderCollector.PublicFolderRecord> publicFolderRecords = publicFolderCollector.CollectPublicFolders();
                 logger.WritePublicFolders(publicFolderRecords);
-                if (publicFolderCollector.hasError && !this.CheckFileName(publicFolderCollector.errorLog))
+                if (publicFolderCollector.hasError && !this.IsErrorOmitted(publicFolderCollector.errorLog))
                 {
                     logger.Writer.WriteLine(publicFolderCollector.errorLog);
                 }
@@ -670,18 +670,18 @@ public sealed class ScanTask
 
         public void SetOriginatingServer(AALResult._Event aalEvent)
         {
-            aalEvent.OriginatingServer = GetFQDNByDN(aalEvent);
+            aalEvent.OriginatingServer = GetFQDNByNetBiosName(aalEvent);
         }
 
         /// <summary>
         /// Falls back to the lowered, trimmed NetBIOS text from the dump when no forest server
         /// matches, so OriginatingServer is never set to null.
         /// </summary>
-        private string GetFQDNByDN(AALResult._Event aalEvent)
+        private string GetFQDNByNetBiosName(AALResult._Event aalEvent)
         {
             ServerCatalog server = null;
             ServerMatcher matcher = new ServerMatcher();
-            matcher.ServerNetBiosName = GetFQDNFromAALDump(aalEvent.OriginatingServer);
+            matcher.ServerNetBiosName = GetNetBiosNameFromAALDump(aalEvent.OriginatingServer);
             server = Singleton<ExchangeConfiguration2>.Instance.GetForestExchangeServers(this.ti.strDomainName).Find(matcher.MatchesNetBiosName);
 
             if (server == null)
@@ -690,21 +690,18 @@ public sealed class ScanTask
                 Trace.TraceError(err, matcher.ServerNetBiosName);
             }
 
-            String name = server == null ? matcher.ServerNetBiosName : server.ServerFQDN;
-            return name;
+            return server == null ? matcher.ServerNetBiosName : server.ServerFQDN;
         }
 
-        private static String GetFQDNFromAALDump(string aalDump)
+        private static String GetNetBiosNameFromAALDump(string aalDump)
         {
-            int idxSharp = aalDump.IndexOf('(');
-            if (idxSharp > -1)
+            int idxBracket = aalDump.IndexOf('(');
+            if (idxBracket > -1)
             {
-                aalDump = aalDump.Substring(0, idxSharp);
+                aalDump = aalDump.Substring(0, idxBracket);
             }
 
-            String result = aalDump.ToLower().Trim();
-
-            return result;
+            return aalDump.ToLower().Trim();
         }
 
         public void ProcessModifiedProperties(AALResult._Event dumpData, EcrPowerShell ecrPs)
