@@ -13,8 +13,8 @@ internal sealed class CanonicalNameFilter : ADCRLib.Exchange2010.ICmdletFilter
 	/// Returns true when the modified object's path is not canonical, so that record is dropped
 	/// from the mailbox-change results.
 	/// </summary>
-	public bool Predicate(AALResult._Event as_)
+	public bool Predicate(AALResult._Event aalEvent)
 	{
-		return !ADsPathDetector.IsCanonicalName(as_.ObjectModified);
+		return !ADsPathDetector.IsCanonicalName(aalEvent.ObjectModified);
 	}
 }

@@ -386,9 +386,7 @@ public sealed class ExchangeSnapshotManager : IDisposable
 
 		try
 		{
-			List<ServerCatalog> tmp = GetServerConfigurations(_task.strDomainName);
-
-			servers = tmp;
+			servers = GetServerConfigurations(_task.strDomainName);
 
 			result = servers != null && servers.Count > 0;
 		}

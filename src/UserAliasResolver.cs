@@ -10,7 +10,7 @@ public sealed class UserAliasResolver
     /// Replaces each address with its NT4 value; an address with no match keeps its original text,
     /// so the output never loses entries.
     /// </summary>
-    public static string ResolveNt4Aliases(string value, AALResult._Event _result)
+    public static string ResolveNt4Aliases(string value, AALResult._Event aalEvent)
     {
         var oldval = value;
 
@@ -19,7 +19,7 @@ public sealed class UserAliasResolver
         for (int i = 0; i < lst.Count; i++)
         {
             var item = lst[i];
-            item = ResolveNt4Alias(_result, item);
+            item = ResolveNt4Alias(aalEvent, item);
             if (!String.IsNullOrEmpty(item))
                 lst[i] = item;
         }
@@ -35,7 +35,7 @@ public sealed class UserAliasResolver
     /// <summary>
     /// Same as ResolveNt4Aliases but looks up UserDN.
     /// </summary>
-    public static string ResolveDnAliases(string value, AALResult._Event _result)
+    public static string ResolveDnAliases(string value, AALResult._Event aalEvent)
     {
         var oldval = value;
 
@@ -44,7 +44,7 @@ public sealed class UserAliasResolver
         for (int i = 0; i < lst.Count; i++)
         {
             var item = lst[i];
-            item = ResolveDnAlias(_result, item);
+            item = ResolveDnAlias(aalEvent, item);
             if (!String.IsNullOrEmpty(item))
                 lst[i] = item;
         }
@@ -59,12 +59,12 @@ public sealed class UserAliasResolver
     /// Returns the value of the first user whose name matches ignoring case, or an empty string
     /// when UserNT4 is null or nothing matches; callers treat empty as "keep the input".
     /// </summary>
-    private static string ResolveNt4Alias(AALResult._Event _result, string value)
+    private static string ResolveNt4Alias(AALResult._Event aalEvent, string value)
     {
         var oldval = value;
         bool fnd = false;
-        if (_result.UserNT4 != null)
-        foreach (var item in _result.UserNT4.Users)
+        if (aalEvent.UserNT4 != null)
+        foreach (var item in aalEvent.UserNT4.Users)
         {
             if (item.Name.ToLower() == value.ToLower())
             {
@@ -86,12 +86,12 @@ public sealed class UserAliasResolver
     /// <summary>
     /// Same contract as ResolveNt4Alias against UserDN.
     /// </summary>
-    private static string ResolveDnAlias(AALResult._Event _result, string value)
+    private static string ResolveDnAlias(AALResult._Event aalEvent, string value)
     {
         var oldval = value;
         bool fnd = false;
-        if (_result.UserDN != null)
-            foreach (var item in _result.UserDN.Users)
+        if (aalEvent.UserDN != null)
+            foreach (var item in aalEvent.UserDN.Users)
             {
                 if (item.Name.ToLower() == value.ToLower())
                 {
@@ -116,7 +116,6 @@ public sealed class UserAliasResolver
     public static string[] SplitAddresses(string value)
     {
         string[] _delim = new string[] { StringTable.bzt(638458072) };
-        var res = (value.Split(_delim, StringSplitOptions.RemoveEmptyEntries));
-        return res;
+        return value.Split(_delim, StringSplitOptions.RemoveEmptyEntries);
     }
 }
