@@ -11,7 +11,7 @@ using ADCRLib.ADUtils;
 /// <summary>
 /// Задает загружает снапшоты и запускает отчет
 /// </summary>
-public sealed class GpoComparisonProgressForm : dr
+public sealed class GpoComparisonProgressForm : BackgroundJobPage
 {
 	#region Private fields
 

@@ -6,7 +6,7 @@ using System.Text;
 using ADCRLib;
 using EllaVanLib.DataBase.Shared;
 
-/// <summary>What a wizard page waits for (dr.SetWizardState sets the wizard's buttons after it).</summary>
+/// <summary>What a wizard page waits for (BackgroundJobPage.SetWizardState sets the wizard's buttons after it).</summary>
 public enum WizardState
 {
 	/// <summary>The page is working or its work was handed on: only Cancel.</summary>

@@ -11,7 +11,7 @@ using EllaVanLib.DataBase.AD;
 /// Wizard page that counts, shows and collects the outcome of undoing each selected change and each
 /// of its property details.
 /// </summary>
-public sealed class SavingChangesPage : dr, AuditSession
+public sealed class SavingChangesPage : BackgroundJobPage, AuditSession
 {
     private delegate void ApplyResultsCallback();
 
