@@ -7,7 +7,7 @@ using System.DirectoryServices;
 using System.Management;
 using System.Windows.Forms;
 
-public sealed class PolicyAssignmentForm : BaseForm2
+public sealed class PolicyAssignmentForm : PolicyWizardPage
 {
     #region Private fields and variables
 

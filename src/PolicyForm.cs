@@ -11,7 +11,7 @@ using EllaVanLib.GPO;
 /// <summary>
 /// Question about the policy locations.
 /// </summary>
-public sealed class PolicyForm : BaseForm2
+public sealed class PolicyForm : PolicyWizardPage
 {
     #region Fields
 

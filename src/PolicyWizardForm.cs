@@ -5,7 +5,7 @@ using System.Text;
 using System.Windows.Forms;
 
 /// <summary>
-/// The policy wizard: shows its pages (BaseForm2) one at a time with Back and Next, raising their
+/// The policy wizard: shows its pages (PolicyWizardPage) one at a time with Back and Next, raising their
 /// handlers. Next shows the page whose name the handlers left in the navigation message, or else
 /// the page the current page named with SetNextPage; Back the page shown before. The step list on
 /// the left shows the pages in the order their navigation implies (the rights page names the
@@ -14,10 +14,10 @@ using System.Windows.Forms;
 public sealed class PolicyWizardForm : Form
 {
 	private readonly PolicyWizardData data;
-	private readonly List<BaseForm2> pages = new List<BaseForm2>();
-	private readonly Dictionary<PageId, BaseForm2> pageIds = new Dictionary<PageId, BaseForm2>();
-	private readonly Stack<BaseForm2> history = new Stack<BaseForm2>();
-	private BaseForm2 current;
+	private readonly List<PolicyWizardPage> pages = new List<PolicyWizardPage>();
+	private readonly Dictionary<PageId, PolicyWizardPage> pageIds = new Dictionary<PageId, PolicyWizardPage>();
+	private readonly Stack<PolicyWizardPage> history = new Stack<PolicyWizardPage>();
+	private PolicyWizardPage current;
 	private ListBox steps;
 	private Panel pagePanel;
 	private Button backButton;
@@ -38,9 +38,9 @@ public sealed class PolicyWizardForm : Form
 	}
 
 	public PolicyWizardData GetData() { return data; }
-	public BaseForm2 GetCurrentPage() { return current; }
+	public PolicyWizardPage GetCurrentPage() { return current; }
 
-	private void AddPage(BaseForm2 page, string step, PageId? id)
+	private void AddPage(PolicyWizardPage page, string step, PageId? id)
 	{
 		page.SetWizardData(data);
 		page.Location = new Point(0, 0);
@@ -53,7 +53,7 @@ public sealed class PolicyWizardForm : Form
 	}
 
 	/// <summary>Shows the page and raises its activation handlers; back pops the page left from the history.</summary>
-	public void ShowPage(BaseForm2 page, bool back)
+	public void ShowPage(PolicyWizardPage page, bool back)
 	{
 		showing = true;
 		if (current != null && current != page)
@@ -78,17 +78,17 @@ public sealed class PolicyWizardForm : Form
 		showing = false;
 	}
 
-	private BaseForm2 FindPage(string name)
+	private PolicyWizardPage FindPage(string name)
 	{
-		foreach (BaseForm2 page in pages)
+		foreach (PolicyWizardPage page in pages)
 			if (page.Name == name)
 				return page;
 		return null;
 	}
 
-	private BaseForm2 PageFor(PageId id)
+	private PolicyWizardPage PageFor(PageId id)
 	{
-		BaseForm2 page;
+		PolicyWizardPage page;
 		return pageIds.TryGetValue(id, out page) ? page : pageIds[PageId.Finish];
 	}
 
@@ -106,7 +106,7 @@ public sealed class PolicyWizardForm : Form
 	{
 		if (history.Count == 0)
 			return;
-		BaseForm2 previous = history.Peek();
+		PolicyWizardPage previous = history.Peek();
 		ValidationCancelEventArgs e = current.RaiseBack(previous.Name);
 		Navigate(e, previous.Name, previous, true);
 	}
@@ -116,14 +116,14 @@ public sealed class PolicyWizardForm : Form
 	/// when a handler changed it to one of the wizard's pages; otherwise the fallback page (for a
 	/// message naming a page outside this wizard: the page the current page named with SetNextPage).
 	/// </summary>
-	private void Navigate(ValidationCancelEventArgs e, string proposed, BaseForm2 fallback, bool back)
+	private void Navigate(ValidationCancelEventArgs e, string proposed, PolicyWizardPage fallback, bool back)
 	{
 		if (e.Cancel)
 			return;
 		string target = e.GetValidationMessage();
 		if (target == current.Name)
 			return;
-		BaseForm2 page = fallback;
+		PolicyWizardPage page = fallback;
 		if (target != proposed)
 		{
 			page = FindPage(target);
@@ -231,7 +231,7 @@ public sealed class PolicyWizardForm : Form
 }
 
 /// <summary>The last page of the policy wizard: what the pages did.</summary>
-public sealed class PolicySummaryPage : BaseForm2
+public sealed class PolicySummaryPage : PolicyWizardPage
 {
 	private Label title;
 	private TextBox outcome;

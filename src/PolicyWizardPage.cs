@@ -7,7 +7,7 @@ using System.Windows.Forms;
 /// the page is shown, next and validate when the user moves on, back when the user goes back. The
 /// pages register them under several names; each name adds to the list the wizard raises.
 /// </summary>
-public class BaseForm2 : UserControl
+public class PolicyWizardPage : UserControl
 {
 	private PolicyWizardData wizardData;
 	private PageId nextPage = PageId.Finish;
@@ -16,7 +16,7 @@ public class BaseForm2 : UserControl
 	private OperationHandler backHandlers;
 	private CancelEventHandler activateHandlers;
 
-	public BaseForm2()
+	public PolicyWizardPage()
 	{
 	}
 
