@@ -1,8 +1,8 @@
 /// <summary>
 /// The base of the wizard pages that run a background job and show its progress (SavingChangesPage,
-/// GpoComparisonProgressForm): a BaseForm3 page.
+/// GpoComparisonProgressForm): a RoutingPage.
 /// </summary>
-public class BackgroundJobPage : BaseForm3
+public class BackgroundJobPage : RoutingPage
 {
 	private GpoWizardSettings settings;
 

@@ -2,7 +2,7 @@ using System;
 using System.ComponentModel;
 using System.Windows.Forms;
 
-public sealed class DateRangeForm : BaseForm3
+public sealed class DateRangeForm : RoutingPage
 {
     public DateRangeForm()
     {

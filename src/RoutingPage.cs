@@ -4,7 +4,7 @@ using System.ComponentModel;
 /// A wizard page whose Next handlers take LabelCancelEventArgs: the label is the name of the page
 /// to go to, so a handler that sets it to its own page's name keeps the wizard there.
 /// </summary>
-public class BaseForm3 : BaseForm
+public class RoutingPage : BaseForm
 {
 	private ChangeHandler nextHandlers;
 
