@@ -273,16 +273,16 @@ public sealed class AdChangeRecord
 
             if (!found)
             {
-                foreach (ADChangeDetails xChangeDetail in adChangeElem.arrDetails)
+                foreach (ADChangeDetails existing in adChangeElem.arrDetails)
                 {
-                    if (strPropertyName == xChangeDetail.strPropName)
+                    if (strPropertyName == existing.strPropName)
                     {
                         found = true;
                         break;
                     }
                     // This alias pair counts as a match even though the two property names differ.
                     if (String.Compare(strPropertyName, StringTable.bzt(638455786)) == 0
-                        && String.Compare(xChangeDetail.strPropName, StringTable.bzt(638455718)) == 0)
+                        && String.Compare(existing.strPropName, StringTable.bzt(638455718)) == 0)
                     {
                         found = true;
                         break;
@@ -294,17 +294,17 @@ public sealed class AdChangeRecord
             // which attribute changed but not its old or new value.
             if (!found)
             {
-                ADChangeDetails dtTmp = new ADChangeDetails();
+                ADChangeDetails placeholder = new ADChangeDetails();
                 // The who-changed key is DomainName, then a separator, then ServerName. If either
                 // name is null, Concat treats it as empty.
-                dtTmp.hWhoChanged[(string.Concat(DomainName, StringTable.bzt(638457612), ServerName))] = ChangeTime;
-                dtTmp.ww_timespamp = HexTimestamp;
-                dtTmp.when = ADSnapshot.ParseDateTime(ChangeTimeText);
-                dtTmp.strPropName = strPropertyName;
-                dtTmp.strPropName_Full = dtTmp.strPropName;
-                dtTmp.bNewEmpty = dtTmp.bOldEmpty
-                    = dtTmp.bValuesUnknown = true;
-                adChangeElem.arrDetails.Add(dtTmp);
+                placeholder.hWhoChanged[(string.Concat(DomainName, StringTable.bzt(638457612), ServerName))] = ChangeTime;
+                placeholder.ww_timespamp = HexTimestamp;
+                placeholder.when = ADSnapshot.ParseDateTime(ChangeTimeText);
+                placeholder.strPropName = strPropertyName;
+                placeholder.strPropName_Full = placeholder.strPropName;
+                placeholder.bNewEmpty = placeholder.bOldEmpty
+                    = placeholder.bValuesUnknown = true;
+                adChangeElem.arrDetails.Add(placeholder);
             }
         }
     }
@@ -358,16 +358,16 @@ public sealed class AdChangeRecord
 
     /// <summary>
     /// A second entry point for two record shapes: source-kind records and security-descriptor
-    /// records. Any other text returns a record with ChangeKind NoData and EventId -1. cfgPath is
+    /// records. Any other text returns a record with ChangeKind NoData and EventId -1. searchRoot is
     /// used only by the security-descriptor lookup.
     /// </summary>
-    public static AdChangeRecord Parse(String fakeConstructor, string cfgPath)
+    public static AdChangeRecord Parse(String rawText, string searchRoot)
     {
         // Null arguments are rejected before any parsing.
-        if (fakeConstructor == null || cfgPath == null) throw new NullReferenceException();
+        if (rawText == null || searchRoot == null) throw new NullReferenceException();
 
         AdChangeRecord p = new AdChangeRecord();
-        p.RawText = fakeConstructor;
+        p.RawText = rawText;
 
         p.Values = new List<String>();
 
@@ -382,7 +382,7 @@ public sealed class AdChangeRecord
         }
         else if (p.RawText.Contains(StringTable.bzt(638468372)))
         {
-            p.ParseSecurityDescriptorJob(cfgPath);
+            p.ParseSecurityDescriptorJob(searchRoot);
         }
         return p;
     }
@@ -888,7 +888,7 @@ public sealed class AdChangeRecord
     /// text. The domain line must come before the descriptor line, or the readable conversion is
     /// skipped.
     /// </summary>
-    private void ParseSecurityDescriptorJob(string cfgPath)
+    private void ParseSecurityDescriptorJob(string searchRoot)
     {
         string[] strLNArray = this.RawText.Split(new[] { StringTable.bzt(638471089) }, StringSplitOptions.None);
 
@@ -916,7 +916,7 @@ public sealed class AdChangeRecord
                         {
                             Dictionary<string, string> searchParameters = new Dictionary<string, string>();
                             searchParameters.Add(StringTable.bzt(638470213), elms[1]);
-                            List<string> guids = LDAPQueries.GetGuidsBySearchParameres(cfgPath, searchParameters);
+                            List<string> guids = LDAPQueries.GetGuidsBySearchParameres(searchRoot, searchParameters);
                             // The object name is set only when the search returns exactly one
                             // GUID. No result or several results leave it unchanged. Lookup errors
                             // are traced and do not stop parsing.
