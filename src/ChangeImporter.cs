@@ -80,11 +80,11 @@ internal sealed class ChangeImporter
 
   public bool IsExcludedProperty(string propertyName)
   {
-    List<string> str = new List<string>();
-    str.Add(StringTable.Get(638451873));
+    List<string> excludedNames = new List<string>();
+    excludedNames.Add(StringTable.Get(638451873));
 
     bool excluded = false;
-    foreach (string name in str)
+    foreach (string name in excludedNames)
     {
       if (string.Compare(name, propertyName) == 0)
       {
@@ -597,7 +597,7 @@ internal sealed class ChangeImporter
     while (true)
     {
 
-      line = ((StreamReader)reader).ReadLine();
+      line = reader.ReadLine();
 
 
       if (null == line)
@@ -791,8 +791,7 @@ internal sealed class ChangeImporter
   {
     ADChangeBuilder builder = new ADChangeBuilder(Program.CurrentTaskInfo);
 
-    List<DateTime> snapshots = new List<DateTime>();
-    snapshots = ADSnapshot.GetAvailableSnapshots(Program.CurrentTaskInfo.strSavePath, Program.CurrentTaskInfo.strDomainName);
+    List<DateTime> snapshots = ADSnapshot.GetAvailableSnapshots(Program.CurrentTaskInfo.strSavePath, Program.CurrentTaskInfo.strDomainName);
 
     if (snapshots.Count < 2)
       return;
@@ -2106,8 +2105,7 @@ internal sealed class ChangeImporter
 
     public PathEntry CreateEntry(string path)
     {
-      PathEntry entry = new PathEntry();
-      return entry;
+      return new PathEntry();
     }
 
 
