@@ -10,9 +10,9 @@ using EllaVanLib.IO;
 /// </summary>
 public sealed class EventFileParser : IRecordReader
 {
-	public void ReadRecord(ref AdChangeRecord name, AdChangeRecord.SourceKind alternativeLoc, string path, PositionableStreamReader reader)
+	public void ReadRecord(ref AdChangeRecord record, AdChangeRecord.SourceKind source, string path, PositionableStreamReader reader)
 	{
-		ReadContinuation(ref name, alternativeLoc, path, reader);
+		ReadContinuation(ref record, source, path, reader);
 	}
 
 	/// <summary>
