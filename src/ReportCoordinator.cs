@@ -275,7 +275,7 @@ internal sealed class ReportCoordinator
 			string domainFilter = string.Empty;
 			string rootDomainFilter = string.Empty;
 			string dataFileName = ADCRLib.ADSnapshot.GetDataFileName(taskInfo.strSavePath, taskInfo.strDomainName);
-			string errorFile = ADCRLib.RealTime.StringFunctions.GetErrorFileExstension(dataFileName);
+			string errorFile = ADCRLib.RealTime.StringFunctions.GetErrorFileName(dataFileName);
 			string alertDumpFile = ADCRLib.RealTime.StringFunctions.MakeAlertDumpFileName(realTimePath);
 			string currentDataFile = ADCRLib.ADSnapshot.GetDataFileName(taskInfo.strSavePath, taskInfo.strDomainName);
 			ADCRLib.RealTime.TempFile tempFile = new ADCRLib.RealTime.TempFile();

@@ -80,7 +80,7 @@ namespace ADCRLib.RealTime
 		}
 
 		/// <summary>Error file that goes with a data file.</summary>
-		public static string GetErrorFileExstension(string dataFileName)
+		public static string GetErrorFileName(string dataFileName)
 		{
 			return ADSnapshot.GetErrorFileName(dataFileName);
 		}
