@@ -431,7 +431,7 @@ internal sealed class ReportCoordinator
 						// pass.
 						if (lastStartTime != currentStartTime)
 						{
-							ADCRLib.RealTime.FileFunctions.CreateRealTimeDirectory(realTimePath);
+							ADCRLib.RealTime.FileFunctions.CheckAndCreateWorkDirectory(realTimePath);
 							string[] strAttributes = new string[1] { StringTable.bzt(638460796) };
 							List<ADCRLib.RealTime.DirSyncChangesObject> arOnScreenChanges = new List<ADCRLib.RealTime.DirSyncChangesObject>();
 							List<ADCRLib.RealTime.DirSyncChangesObject> arOnScreenChanges_Configuration = new List<ADCRLib.RealTime.DirSyncChangesObject>();

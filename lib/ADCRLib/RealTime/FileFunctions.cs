@@ -53,11 +53,6 @@ namespace ADCRLib.RealTime
 				System.IO.Directory.CreateDirectory(path);
 		}
 
-		public static void CreateRealTimeDirectory(string path)
-		{
-			CheckAndCreateWorkDirectory(path);
-		}
-
 		/// <summary>A saved directory-synchronisation cookie; null when none is saved.</summary>
 		public static byte[] GetCookie(string file)
 		{
