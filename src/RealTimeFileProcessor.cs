@@ -235,7 +235,7 @@ public sealed class ChangeLogProcessor
     private DateTime m_dtEnd;
     private string m_domainName;
     private string m_registryValue;
-    private ProgressBarF pb;
+    private ProgressBarF progress;
 
     public ChangeLogProcessor(DateTime dtStart, DateTime dtEnd, string domainName)
     {
@@ -246,31 +246,31 @@ public sealed class ChangeLogProcessor
 
     public ProgressBarF GetProgressReporter()
     {
-        return pb;
+        return progress;
     }
 
     public void SetProgressReporter(ProgressBarF val)
     {
-        pb = val;
+        progress = val;
     }
 
-    public void ProcessFiles(EllaVanLib.DataBase.AD.ADChanges adcs, List<string> listFilesPathes)
+    public void ProcessFiles(EllaVanLib.DataBase.AD.ADChanges changes, List<string> listFilesPathes)
     {
         int counter = 0;
         int step = 1;
-        if (null != pb)
+        if (null != progress)
         {
-            pb.current = 0;
-            pb.min = 0;
-            pb.max = listFilesPathes.Count;
+            progress.current = 0;
+            progress.min = 0;
+            progress.max = listFilesPathes.Count;
             // The maximum is raised to at least 1 so the progress reporter never gets an empty
             // range.
-            if (pb.max < 1)
-                pb.max = 1;
-            counter = pb.current;
+            if (progress.max < 1)
+                progress.max = 1;
+            counter = progress.current;
             // Progress is reported every max/100 files, at least every file: for example 250 files
             // give a step of 2, and 50 files a step of 1.
-            step = pb.max / 100;
+            step = progress.max / 100;
             if (step < 1)
                 step = 1;
         }
@@ -280,12 +280,12 @@ public sealed class ChangeLogProcessor
             // not be reached.
             if (!File.Exists(fileFullPath))
                 continue;
-            if (null != pb)
+            if (null != progress)
             {
                 CheckForCancel();
                 counter++;
-                if (0 == counter % step || counter == pb.max)
-                    pb.ShowProgress(counter, string.Format(MessageText.GetProgressFormat(), counter.ToString(), pb.max.ToString()));
+                if (0 == counter % step || counter == progress.max)
+                    progress.ShowProgress(counter, string.Format(MessageText.GetProgressFormat(), counter.ToString(), progress.max.ToString()));
             }
             CompressedFile cf = new CompressedFile(fileFullPath);
             string temporaryFile = cf.BeginUsing();
@@ -302,7 +302,7 @@ public sealed class ChangeLogProcessor
 
                 try
                 {
-                    ProcessLogFile(adcs, temporaryFile, serverName);
+                    ProcessLogFile(changes, temporaryFile, serverName);
                 }
                 finally
                 {
@@ -312,7 +312,7 @@ public sealed class ChangeLogProcessor
         }
     }
 
-    public void ProcessLogFile(EllaVanLib.DataBase.AD.ADChanges adcs, string strFileFullPath, string serverName)
+    public void ProcessLogFile(EllaVanLib.DataBase.AD.ADChanges changes, string strFileFullPath, string serverName)
     {
         using var reader = new PositionableStreamReader(strFileFullPath, System.Text.Encoding.UTF8);
         string strLineBufferCsvLogEventsData = string.Empty;
@@ -340,20 +340,20 @@ public sealed class ChangeLogProcessor
             // The window is half-open: a record at exactly m_dtStart is included and one at
             // m_dtEnd is not.
             if (m_dtStart <= lastchangeeventdata.ChangeTime && lastchangeeventdata.ChangeTime < m_dtEnd)
-                ProcessLogEntry(adcs, lastchangeeventdata, serverName);
+                ProcessLogEntry(changes, lastchangeeventdata, serverName);
         }
 
         reader.Close();
     }
 
-    public void ProcessLogEntry(EllaVanLib.DataBase.AD.ADChanges adcs, AdChangeRecord lastchangelogrow, string serverName)
+    public void ProcessLogEntry(EllaVanLib.DataBase.AD.ADChanges changes, AdChangeRecord lastchangelogrow, string serverName)
     {
         // A negative event id marks a record that should not be applied.
         if (lastchangelogrow.EventId < 0) {
             return;
         }
 
-        foreach (ADChangeElem elem in adcs.changes)
+        foreach (ADChangeElem elem in changes.changes)
         {
             foreach (ADChangeDetails detail in elem.arrDetails)
             {
@@ -399,7 +399,7 @@ public sealed class ChangeLogProcessor
 
     private void CheckForCancel()
     {
-        if (null != pb && pb.doCancel)
+        if (null != progress && progress.doCancel)
         {
             // Throwing here stops ProcessFiles midway; the caller has to catch it to tell a cancel
             // apart from other failures.
