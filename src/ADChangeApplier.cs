@@ -1191,7 +1191,7 @@ internal sealed class ADChangeApplier
                 // whatever phases 1 and 2 left.
                 if (phase == 1 && !detail.bDeleted)
                 {
-                    if (mAttributeMapper != null && mAttributeMapper.aol(detail.strPropName_Full))
+                    if (mAttributeMapper != null && mAttributeMapper.IsMapped(detail.strPropName_Full))
                     {
                         TraceChangeDetails(detail, StringTable.bzt(638455350));
                         // The flag is cleared before the copy is made, so the mapped copy starts
@@ -1200,7 +1200,7 @@ internal sealed class ADChangeApplier
                         // otherwise empty change.
                         detail.bDeleted = false;
                         ADChangeDetails mappedDetail = new ADChangeDetails(detail);
-                        mappedDetail.strPropName_Full = mAttributeMapper.aom(detail.strPropName_Full);
+                        mappedDetail.strPropName_Full = mAttributeMapper.GetMappedAttribute(detail.strPropName_Full);
                         EllaVanLib.DataBase.AD.ADChangeElem mappedChange = new EllaVanLib.DataBase.AD.ADChangeElem();
                         mappedChange.arrDetails.Add(mappedDetail);
                         ApplyChangeDetails(de, mappedChange, false, phase);

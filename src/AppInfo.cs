@@ -1,6 +1,6 @@
 /// <summary>
-/// Texts of the restore wizard. Members with readable names return the short plain text their name
-/// says; those with short meaningless names stand for hidden texts and return their own name as key.
+/// Texts of the restore wizard. Members return the short plain text their name says, except
+/// GetWizardTitle, which stands for a hidden text and returns its key.
 /// </summary>
 public static class AppInfo
 {
@@ -12,5 +12,5 @@ public static class AppInfo
 	public static string GetRestoreProgressText() { return "Building the list of changes..."; }
 	public static string GetRestoreToLatestText() { return "Restore to a chosen snapshot"; }
 	public static string GetScheduleFormat() { return "Changes from {0} to {1}"; }
-	public static string cuh() { return "cuh"; }
+	public static string GetWizardTitle() { return "cuh"; }
 }

@@ -16,13 +16,13 @@ public sealed class AttributeMapper
 	}
 
 	/// <summary>Whether the property is kept under another attribute in the directory.</summary>
-	public bool aol(string propName)
+	public bool IsMapped(string propName)
 	{
 		return propName != null && attributes.ContainsKey(propName);
 	}
 
 	/// <summary>The directory attribute of a mapped property.</summary>
-	public string aom(string propName)
+	public string GetMappedAttribute(string propName)
 	{
 		return attributes[propName];
 	}

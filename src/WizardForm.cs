@@ -191,7 +191,7 @@ public sealed class WizardForm : System.Windows.Forms.Form
         // would throw on an empty list.
         if (pages.Count == 0)
         {
-            ApplyButtonFlags(0);
+            ApplyButtonFlags(ButtonFlags.None);
         }
         else
         {
@@ -517,7 +517,7 @@ public sealed class WizardForm : System.Windows.Forms.Form
         this.MinimizeBox = false;
         this.Name = "APP_FORM";
         this.StartPosition = System.Windows.Forms.FormStartPosition.CenterScreen;
-        this.Text = AppInfo.cuh();
+        this.Text = AppInfo.GetWizardTitle();
         this.Load += new System.EventHandler(this.HandleLoad);
         this.FormClosing += new System.Windows.Forms.FormClosingEventHandler((object sender, FormClosingEventArgs e) =>
         {
