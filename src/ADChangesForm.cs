@@ -256,9 +256,9 @@ public sealed class ADChangesForm : BaseForm
 		{
 			this.SetButtons( ButtonFlags.None );
 
-			//wizard should move to the previos screen (change account)
+			//wizard should move to the previous screen (source and domain)
 			e.Cancel = true;
-			this.GetWizard().NavigateToTarget( NavigationTarget.ChangeAccount );
+			this.GetWizard().NavigateToTarget( NavigationTarget.SourceAndDomain );
 		} );
 		this.Leaving += new NotificationHandler( this.OnNextLink );
 		this.Entered += new System.ComponentModel.CancelEventHandler( ( object sender , System.ComponentModel.CancelEventArgs e ) =>
@@ -283,7 +283,7 @@ public sealed class ADChangesForm : BaseForm
 						this.GetWizard().GetSummaryLines().Clear();
 					this.GetWizard().GetSummaryLines().Add( AppInfo.GetObjectUnavailableText() );
 					this.GetWizard().ApplyButtonFlags( ButtonFlags.None );
-					this.GetWizard().NavigateToTarget( NavigationTarget.ADFinish );
+					this.GetWizard().NavigateToTarget( NavigationTarget.Summary );
 					return;
 				}
 				if( this.treeChanges.Nodes.Count != 0 )
@@ -342,11 +342,11 @@ public sealed class ADChangesForm : BaseForm
 				this.treeBuilder.RegisterNodes( this.treeChanges.Nodes );
 				if( WizardForm.skipConfirmation )
 				{
-					this.SetButtons( ButtonFlags.Reset );
+					this.SetButtons( ButtonFlags.NextCancel );
 				}
 				else
 				{
-					this.SetButtons( ButtonFlags.PreviousEnabled );
+					this.SetButtons( ButtonFlags.BackNextCancel );
 				}
 			}
 			catch( Exception ex )
@@ -356,7 +356,7 @@ public sealed class ADChangesForm : BaseForm
 
 				this.GetWizard().GetSummaryLines().Add( ex.Message );
 				this.GetWizard().ApplyButtonFlags( ButtonFlags.None );
-				this.GetWizard().NavigateToTarget( NavigationTarget.ADFinish );
+				this.GetWizard().NavigateToTarget( NavigationTarget.Summary );
 			}
 		} );
 		this.ResumeLayout( false );

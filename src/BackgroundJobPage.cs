@@ -21,6 +21,6 @@ public class BackgroundJobPage : RoutingPage
 	public void SetWizardState(WizardState state)
 	{
 		if (GetWizard() != null)
-			SetButtons(state == WizardState.PreProcessGPO_wait ? ButtonFlags.PreviousEnabled : ButtonFlags.Cancel);
+			SetButtons(state == WizardState.PreProcessGPO_wait ? ButtonFlags.BackNextCancel : ButtonFlags.Cancel);
 	}
 }

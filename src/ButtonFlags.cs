@@ -15,7 +15,7 @@ public enum ButtonFlags
 	/// <summary>Only the two moves; the wizard cannot be cancelled.</summary>
 	BackNext = Back | Next,
 	/// <summary>A page in the middle of the wizard: back, on and cancel.</summary>
-	PreviousEnabled = Back | Next | Cancel,
+	BackNextCancel = Back | Next | Cancel,
 	/// <summary>A page with nothing before it: on and cancel.</summary>
-	Reset = Next | Cancel
+	NextCancel = Next | Cancel
 }

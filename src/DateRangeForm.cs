@@ -126,7 +126,7 @@ public sealed class DateRangeForm : RoutingPage
         base.Size = new System.Drawing.Size(0x1f1, 0x13b);
         base.AddNextHandler(new ChangeHandler(this.OnPageCommit));
         base.AddShowHandler(delegate (object sender, CancelEventArgs e) {
-            base.SetButtons(ButtonFlags.Reset);
+            base.SetButtons(ButtonFlags.NextCancel);
             if (!ChangeListForm.RunInTestMode)
             {
                 base.GetWizard().HandleNextClick(null, null);

@@ -6,7 +6,6 @@
 public enum NavigationTarget
 {
 	Start = 0,
-	ChangeAccount = 1,
-	Summary = 5,
-	ADFinish = Summary
+	SourceAndDomain = 1,
+	Summary = 5
 }

@@ -168,7 +168,7 @@ public sealed class SavingChangesPage : BackgroundJobPage, AuditSession
         else
         {
             this.GetWizard().SetSummaryLines(this.resultMessages);
-            this.GetWizard().NavigateToTarget(NavigationTarget.ADFinish);
+            this.GetWizard().NavigateToTarget(NavigationTarget.Summary);
         }
     }
 

@@ -3,7 +3,7 @@ using System.Drawing;
 using System.Windows.Forms;
 
 /// <summary>
-/// The restore wizard's last page (NavigationTarget.Summary, ADFinish): shows the lines that the
+/// The restore wizard's last page (NavigationTarget.Summary): shows the lines that the
 /// other pages left in the wizard's summary lines (results of the rollback, or why nothing was
 /// done) and lets the wizard be finished.
 /// </summary>
