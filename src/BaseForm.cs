@@ -44,7 +44,7 @@ public class BaseForm : UserControl, IPluginPage
 	/// <summary>
 	/// Runs the page's Next handlers; they may cancel the move or rename its target.
 	/// </summary>
-	public virtual void FireOnRestore(MessageCancelEventArgs eventargs)
+	public virtual void FireOnNext(MessageCancelEventArgs eventargs)
 	{
 		if (Leaving != null)
 			Leaving(this, eventargs);
@@ -58,7 +58,7 @@ public class BaseForm : UserControl, IPluginPage
 
 	public void OnNext(MessageCancelEventArgs e)
 	{
-		FireOnRestore(e);
+		FireOnNext(e);
 	}
 
 	public void OnBack(MessageCancelEventArgs e)

@@ -39,11 +39,6 @@ public sealed class RestoreProgressPanel: BaseForm
         InitializeComponent();
 	}
 
-	public override void FireOnRestore(MessageCancelEventArgs eventargs)
-	{
-		base.FireOnRestore (eventargs);
-	}
-
     private void MapPropertyValuesForAll(ADChangeBuilder adcb, ADChanges changes)
     {
         foreach (ADChangeElem cm in changes.changes)

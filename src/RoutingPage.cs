@@ -27,7 +27,7 @@ public class RoutingPage : BaseForm
 			nextHandlers(this, e);
 	}
 
-	public override void FireOnRestore(MessageCancelEventArgs eventargs)
+	public override void FireOnNext(MessageCancelEventArgs eventargs)
 	{
 		LabelCancelEventArgs e = new LabelCancelEventArgs();
 		e.SetLabel(eventargs.GetMessage());
@@ -35,6 +35,6 @@ public class RoutingPage : BaseForm
 		ProcessRequest(e);
 		eventargs.SetMessage(e.GetLabel());
 		eventargs.Cancel = e.Cancel;
-		base.FireOnRestore(eventargs);
+		base.FireOnNext(eventargs);
 	}
 }
