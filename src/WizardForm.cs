@@ -209,25 +209,25 @@ public sealed class WizardForm : System.Windows.Forms.Form
         ActivatePage(toShow);
     }
 
-    private void ActivatePage(IPluginPage add)
+    private void ActivatePage(IPluginPage page)
     {
-        IPluginPage oldcur = currentPage;
+        IPluginPage previousPage = currentPage;
 
         // A page is added to the panel only on its first activation, so showing a page again
         // reuses the same control instead of stacking duplicates.
-        if (!pagePanel.Controls.Contains((Control)add))
-            pagePanel.Controls.Add((Control)add);
-        add.Visible = true;
-        currentPage = add;
+        if (!pagePanel.Controls.Contains((Control)page))
+            pagePanel.Controls.Add((Control)page);
+        page.Visible = true;
+        currentPage = page;
 
         // The page may refuse activation through Cancel; it is then hidden and the previous page
         // becomes current again, so a refused Next or Back leaves the user where they were.
         CancelEventArgs e = new CancelEventArgs();
-        add.OnActivate(e);
+        page.OnActivate(e);
         if (e.Cancel)
         {
-            add.Visible = false;
-            currentPage = oldcur;
+            page.Visible = false;
+            currentPage = previousPage;
         }
 
         // Every page other than the current one is hidden, including the one that was showing
@@ -257,11 +257,9 @@ public sealed class WizardForm : System.Windows.Forms.Form
 
         ////////////
 
-        var pnlSize = toSet;
-
         // Every page gets the same size, so switching pages never changes the layout.
         foreach (IPluginPage pnl in pages)
-            pnl.Size = pnlSize;
+            pnl.Size = toSet;
 
         ////////////
 
@@ -269,9 +267,9 @@ public sealed class WizardForm : System.Windows.Forms.Form
         // The chrome around the page panel is kept: with a 497x316 panel in a 513x394 form, the
         // extra is 16x78, so a 600x400 page gives a 616x478 form.
         formSize -= pagePanel.Size;
-        pnlSize += formSize;
+        toSet += formSize;
 
-        this.Size = pnlSize;
+        this.Size = toSet;
     }
 
     public void HandleNextClick(Object sender, EventArgs args)
@@ -284,17 +282,11 @@ public sealed class WizardForm : System.Windows.Forms.Form
 
     private int GetCurrentPageIndex()
     {
-        IPluginPage cur = GetCurrentPage();
         for (int i = 0; i < pages.Count; i++)
-            if (cur == pages[i])
+            if (currentPage == pages[i])
                 return i;      //index of the current panel was found
 
         return -1;
-    }
-
-    private IPluginPage GetCurrentPage()
-    {
-        return currentPage;
     }
 
     private IPluginPage FindPage(string name)
@@ -315,20 +307,20 @@ public sealed class WizardForm : System.Windows.Forms.Form
         ActivatePage(cur);
     }
 
-    private MessageCancelEventArgs CreateNavigationArgs(int index) //moving
+    private MessageCancelEventArgs CreateNavigationArgs(int offset) //moving
     {
         // The offset is relative to the current page. When the target would fall outside the list,
         // the current page is targeted instead, so navigation shows it again rather than throwing.
         // With index -1 (no current page) and offset 0, pages[-1] would throw.
-        int ind = GetCurrentPageIndex();     //source -> target
-        int targ = ind + index;
+        int currentIndex = GetCurrentPageIndex();     //source -> target
+        int targetIndex = currentIndex + offset;
         IPluginPage target;
-        if (targ >= 0 && targ < pages.Count)   //transition is permited
-            target = pages[targ];
+        if (targetIndex >= 0 && targetIndex < pages.Count)   //transition is permited
+            target = pages[targetIndex];
         else                                //transition not prmited -> null transition = no movecnahge
         {
-            targ = ind;
-            target = pages[targ];
+            targetIndex = currentIndex;
+            target = pages[targetIndex];
         }
 
         MessageCancelEventArgs args = new MessageCancelEventArgs();
