@@ -615,7 +615,7 @@ public sealed class MainForm : Form
 
 			CredentialForm form = new CredentialForm(MessageText.GetStr_Get_Account(),
 				MessageText.GetStr_Alert());
-			form.BtmLabel = true;
+			form.ShowAccountHint = true;
 			DialogResult dr = form.ShowDialog(this);
 			// Cancelling the credential prompt stops the save at this point. By then m_TaskInfo
 			// already holds the new values, but no scheduled task has been created.

@@ -479,7 +479,7 @@ public sealed class SchedulerForm : System.Windows.Forms.Form
         }
 
         CredentialForm credentialForm = new CredentialForm(MessageText.bez(), MessageText.bey());
-        credentialForm.BtmLabel = true;
+        credentialForm.ShowAccountHint = true;
         // Cancelling the credentials leaves the dialog open, but m_taskSettings was already
         // changed above.
         if (credentialForm.ShowDialog(this) == DialogResult.OK)

@@ -45,7 +45,7 @@ namespace EllaVanLib
 		}
 
 		/// <summary>Shows the note below the boxes: the account needs the rights to run the task.</summary>
-		public bool BtmLabel
+		public bool ShowAccountHint
 		{
 			get { return lblBottom.Visible; }
 			set { lblBottom.Visible = value; }
