@@ -678,7 +678,7 @@ public sealed class MainForm : Form
 			int interval = 10;
 
 			//get scheduler's interval
-			if (CScheduledTaskMaster.IsCreated && CScheduledTaskMaster.GetTaskSheduledStatus())
+			if (CScheduledTaskMaster.IsCreated && CScheduledTaskMaster.GetTaskScheduledStatus())
 			{
 				EllaVanLib.TaskScheduler.Trigger[] triggers = CScheduledTaskMaster.GetTaskTriggersList();
 				if(triggers.Length == 1)

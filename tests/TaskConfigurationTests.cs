@@ -72,7 +72,7 @@ public class TaskConfigurationTests : TaskStoreTest
 
 		Trigger[] triggers = new ScheduledTasks().OpenTask("job test.local").Triggers.ToArray();
 		Assert.Equal(new object[] { 1, 23, 45, 0 }, new object[] { triggers.Length, triggers[0].StartHour, triggers[0].StartMinute, triggers[0].IntervalMinutes });
-		Assert.False(CScheduledTaskMaster.GetTaskSheduledStatus());
+		Assert.False(CScheduledTaskMaster.GetTaskScheduledStatus());
 		Assert.Equal("job test.local", ADCRLib.EllaVanRegistry.RegistryMethods.GetRegistryKey(null, null, CScheduledTaskMaster.JobNameValue));
 	}
 }

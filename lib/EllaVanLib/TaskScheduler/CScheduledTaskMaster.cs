@@ -46,7 +46,7 @@ namespace EllaVanLib.TaskScheduler
 		}
 
 		/// <summary>The job is enabled (its triggers start it); false when it does not exist.</summary>
-		public static bool GetTaskSheduledStatus()
+		public static bool GetTaskScheduledStatus()
 		{
 			Task task = new ScheduledTasks().OpenTask(GetJobName());
 			return task != null && task.Enabled;
