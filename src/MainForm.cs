@@ -786,7 +786,7 @@ public sealed class MainForm : Form
 	{
 		NCM_Synchronization ObjSynch = new NCM_Synchronization();
 		ObjSynch.AccountName = login;
-		ObjSynch.Accpass = pasw;
+		ObjSynch.AccountPassword = pasw;
 		ObjSynch.ProcessStoringConfiguration();
 	}
 

@@ -30,7 +30,7 @@ namespace EllaVan.NMCSynchronizationClass
 	{
 		/// <summary>The account the console reaches the collector with.</summary>
 		public string AccountName = string.Empty;
-		public string Accpass = string.Empty;
+		public string AccountPassword = string.Empty;
 
 		/// <summary>Stores the collector of the current task (Program.CurrentTaskInfo) as a console source under AccountName.</summary>
 		public void ProcessStoringConfiguration()
