@@ -45,9 +45,9 @@ public sealed class PolicyAssignmentForm : PolicyWizardPage
         {
             this.m_assigned = false;
             this.m_checked = false;
-            this.GetRepository().ComputerEntries.Clear();
+            this.GetWizardData().ComputerEntries.Clear();
             this.labelStatus.Text = MessageText.ReadyStatus();
-            this.repositoryVolume = this.GetRepository().GetVolumes();
+            this.repositoryVolume = this.GetWizardData().GetVolumes();
 
             this.m_policyValid = false;
             this.buttonAssign.Enabled = false;
@@ -57,7 +57,7 @@ public sealed class PolicyAssignmentForm : PolicyWizardPage
             bool hasTaskAdmin = this.HasTaskAdmin();
             if (hasTaskAdmin)
             {
-                adminName = EllaVan.ChangeReporterProviderLib.Shared_Methods.GetTaskAdmin(this.GetRepository().ComputerDomain);
+                adminName = EllaVan.ChangeReporterProviderLib.Shared_Methods.GetTaskAdmin(this.GetWizardData().ComputerDomain);
             }
             else
             {
@@ -83,7 +83,7 @@ public sealed class PolicyAssignmentForm : PolicyWizardPage
 
     private bool HasTaskAdmin()
     {
-        string result = EllaVan.ChangeReporterProviderLib.Shared_Methods.GetTaskAdmin(this.GetRepository().ComputerDomain);
+        string result = EllaVan.ChangeReporterProviderLib.Shared_Methods.GetTaskAdmin(this.GetWizardData().ComputerDomain);
         return !string.IsNullOrEmpty(result);
     }
 
@@ -91,8 +91,8 @@ public sealed class PolicyAssignmentForm : PolicyWizardPage
     {
         if (!(this.m_checked || this.m_assigned))
         {
-            this.GetRepository().PolicyAssignmentSkipped = true;
-            this.GetRepository().PolicyPageCompleted = true;
+            this.GetWizardData().PolicyAssignmentSkipped = true;
+            this.GetWizardData().PolicyPageCompleted = true;
             this.SetNextPage(PageId.Finish);
             return;
         }
@@ -109,16 +109,16 @@ public sealed class PolicyAssignmentForm : PolicyWizardPage
             if (this.ConfirmAccount(this.textBoxAccount.Text))
             {
                 this.SetNextPage(PageId.Finish);
-                this.GetRepository().PolicyPageCompleted = true;
+                this.GetWizardData().PolicyPageCompleted = true;
             }
             return;
         }
 
         if (!this.m_policyValid)
         {
-            this.GetRepository().PolicyAssignmentSkipped = true;
+            this.GetWizardData().PolicyAssignmentSkipped = true;
         }
-        this.GetRepository().PolicyPageCompleted = true;
+        this.GetWizardData().PolicyPageCompleted = true;
         this.SetNextPage(PageId.Finish);
     }
 
@@ -148,7 +148,7 @@ public sealed class PolicyAssignmentForm : PolicyWizardPage
             return false;
         }
 
-        succeeded = this.FindAccount(account, this.GetRepository().ComputerDomainPath, ref notFound);
+        succeeded = this.FindAccount(account, this.GetWizardData().ComputerDomainPath, ref notFound);
         if (!notFound)
         {
             return true;
@@ -159,9 +159,9 @@ public sealed class PolicyAssignmentForm : PolicyWizardPage
             return false;
         }
 
-        if (!this.GetRepository().SingleDomain)
+        if (!this.GetWizardData().SingleDomain)
         {
-            succeeded = this.FindAccount(account, this.GetRepository().UserDomainPath, ref notFound);
+            succeeded = this.FindAccount(account, this.GetWizardData().UserDomainPath, ref notFound);
             if (!notFound)
             {
                 return true;
@@ -179,15 +179,15 @@ public sealed class PolicyAssignmentForm : PolicyWizardPage
 
     private void AbortWizard(string message)
     {
-        this.GetRepository().SetRunning(false);
-        this.GetRepository().PolicyAssigned = false;
-        this.GetRepository().InstallPending = false;
-        this.GetRepository().ConfigurePending = false;
-        this.GetRepository().HasError = true;
-        this.GetRepository().ErrorMessage = message;
-        this.GetRepository().ErrorPage = StringTable.Get(638464410);
+        this.GetWizardData().SetRunning(false);
+        this.GetWizardData().PolicyAssigned = false;
+        this.GetWizardData().InstallPending = false;
+        this.GetWizardData().ConfigurePending = false;
+        this.GetWizardData().HasError = true;
+        this.GetWizardData().ErrorMessage = message;
+        this.GetWizardData().ErrorPage = StringTable.Get(638464410);
         this.SetNextPage(PageId.Finish);
-        this.GetRepository().SetAction(ActionKind.Abort);
+        this.GetWizardData().SetAction(ActionKind.Abort);
     }
 
     private string GetOsDescription(string computerName)
@@ -349,21 +349,21 @@ public sealed class PolicyAssignmentForm : PolicyWizardPage
 
             if (!this.m_computerCheckResult)
             {
-                computerResult = this.ApplyPolicy(this.GetRepository().ComputerDomain, this.textBoxAccount.Text, this.GetRepository().ComputerPolicyData,
-                    this.GetRepository().ComputerEntries, this.GetRepository().ErrorList, this.GetRepository().WarningList, ref computerUpdated, this.GetRepository().ComputerPolicy);
+                computerResult = this.ApplyPolicy(this.GetWizardData().ComputerDomain, this.textBoxAccount.Text, this.GetWizardData().ComputerPolicyData,
+                    this.GetWizardData().ComputerEntries, this.GetWizardData().ErrorList, this.GetWizardData().WarningList, ref computerUpdated, this.GetWizardData().ComputerPolicy);
                 this.m_computerCriticalError = PolicyHelper.CriticalError;
                 this.m_computerError = PolicyHelper.CriticalErrorMessage;
             }
 
-            if (!this.m_computerCriticalError && !this.GetRepository().SingleDomain && this.GetRepository().UserPolicyEnabled && !this.m_userCheckResult)
+            if (!this.m_computerCriticalError && !this.GetWizardData().SingleDomain && this.GetWizardData().UserPolicyEnabled && !this.m_userCheckResult)
             {
-                userResult = this.ApplyPolicy(this.GetRepository().UserDomain, this.textBoxAccount.Text, this.GetRepository().UserPolicyData,
-                    this.GetRepository().UserEntries, this.GetRepository().ErrorList, this.GetRepository().WarningList, ref userUpdated, this.GetRepository().UserPolicy);
+                userResult = this.ApplyPolicy(this.GetWizardData().UserDomain, this.textBoxAccount.Text, this.GetWizardData().UserPolicyData,
+                    this.GetWizardData().UserEntries, this.GetWizardData().ErrorList, this.GetWizardData().WarningList, ref userUpdated, this.GetWizardData().UserPolicy);
                 this.m_userCriticalError = PolicyHelper.CriticalError;
                 this.m_userError = PolicyHelper.CriticalErrorMessage;
             }
 
-            if (!this.GetRepository().SingleDomain && this.GetRepository().UserPolicyEnabled)
+            if (!this.GetWizardData().SingleDomain && this.GetWizardData().UserPolicyEnabled)
             {
                 computerResult = computerResult && userResult;
             }
@@ -372,14 +372,14 @@ public sealed class PolicyAssignmentForm : PolicyWizardPage
             {
                 MessageBox.Show(this, MessageText.PolicyAssigned(), StringTable.Get(638466507), MessageBoxButtons.OK, MessageBoxIcon.Asterisk, MessageBoxDefaultButton.Button1);
                 this.m_policyValid = true;
-                this.GetRepository().PolicyAssigned = true;
+                this.GetWizardData().PolicyAssigned = true;
                 this.buttonAssign.Enabled = false;
             }
             else if (this.m_computerCriticalError)
             {
                 this.AbortWizard(this.m_computerError);
             }
-            else if (!this.GetRepository().SingleDomain && this.GetRepository().UserPolicyEnabled && this.m_userCriticalError)
+            else if (!this.GetWizardData().SingleDomain && this.GetWizardData().UserPolicyEnabled && this.m_userCriticalError)
             {
                 this.AbortWizard(this.m_userError);
             }
@@ -387,7 +387,7 @@ public sealed class PolicyAssignmentForm : PolicyWizardPage
             {
                 this.buttonAssign.Enabled = false;
                 this.m_policyValid = false;
-                this.GetRepository().PolicyAssigned = false;
+                this.GetWizardData().PolicyAssigned = false;
                 MessageBox.Show(MessageText.PolicyAssignFailed(), StringTable.Get(638467909), MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
             }
 
@@ -511,31 +511,31 @@ public sealed class PolicyAssignmentForm : PolicyWizardPage
         Cursor cursor = Cursor.Current;
         Cursor.Current = Cursors.WaitCursor;
 
-        string computerPolicyId = this.GetRepository().ComputerPolicy.Policy_ID;
+        string computerPolicyId = this.GetWizardData().ComputerPolicy.Policy_ID;
         string userPolicyId = string.Empty;
-        if (!this.GetRepository().SingleDomain && this.GetRepository().UserPolicyEnabled)
+        if (!this.GetWizardData().SingleDomain && this.GetWizardData().UserPolicyEnabled)
         {
-            userPolicyId = this.GetRepository().UserPolicy.Policy_ID;
+            userPolicyId = this.GetWizardData().UserPolicy.Policy_ID;
         }
 
         this.m_checked = true;
         this.m_assigned = false;
 
-        this.m_computerCheckResult = PolicyHelper.CheckPolicy(this.GetRepository().ComputerDomain, computerPolicyId, this.textBoxAccount.Text, this.GetRepository().ComputerEntries,
-            this.GetRepository().ComputerPolicyData, this.GetRepository().ComputerCheckData, this.GetRepository().ErrorList, this.GetRepository().WarningList);
+        this.m_computerCheckResult = PolicyHelper.CheckPolicy(this.GetWizardData().ComputerDomain, computerPolicyId, this.textBoxAccount.Text, this.GetWizardData().ComputerEntries,
+            this.GetWizardData().ComputerPolicyData, this.GetWizardData().ComputerCheckData, this.GetWizardData().ErrorList, this.GetWizardData().WarningList);
         this.m_computerCriticalError = PolicyHelper.CriticalError;
         this.m_computerError = PolicyHelper.CriticalErrorMessage;
 
-        if (!this.m_computerCriticalError && !this.GetRepository().SingleDomain && this.GetRepository().UserPolicyEnabled)
+        if (!this.m_computerCriticalError && !this.GetWizardData().SingleDomain && this.GetWizardData().UserPolicyEnabled)
         {
-            this.m_userCheckResult = PolicyHelper.CheckPolicy(this.GetRepository().UserDomain, userPolicyId, this.textBoxAccount.Text, this.GetRepository().UserEntries,
-                this.GetRepository().UserPolicyData, this.GetRepository().UserCheckData, this.GetRepository().ErrorList, this.GetRepository().WarningList);
+            this.m_userCheckResult = PolicyHelper.CheckPolicy(this.GetWizardData().UserDomain, userPolicyId, this.textBoxAccount.Text, this.GetWizardData().UserEntries,
+                this.GetWizardData().UserPolicyData, this.GetWizardData().UserCheckData, this.GetWizardData().ErrorList, this.GetWizardData().WarningList);
             this.m_userCriticalError = PolicyHelper.CriticalError;
             this.m_userError = PolicyHelper.CriticalErrorMessage;
         }
 
         this.m_policyValid = this.m_computerCheckResult;
-        if (!this.m_computerCriticalError && !this.GetRepository().SingleDomain && this.GetRepository().UserPolicyEnabled)
+        if (!this.m_computerCriticalError && !this.GetWizardData().SingleDomain && this.GetWizardData().UserPolicyEnabled)
         {
             this.m_policyValid = this.m_computerCheckResult && this.m_userCheckResult;
         }
@@ -543,7 +543,7 @@ public sealed class PolicyAssignmentForm : PolicyWizardPage
         if (this.m_policyValid)
         {
             MessageBox.Show(this, MessageText.PolicyCheckPassed(), StringTable.Get(638466507), MessageBoxButtons.OK, MessageBoxIcon.Asterisk, MessageBoxDefaultButton.Button1);
-            this.GetRepository().PolicyAssigned = true;
+            this.GetWizardData().PolicyAssigned = true;
             this.buttonAssign.Enabled = false;
         }
         else if (this.m_computerCriticalError)
@@ -552,12 +552,12 @@ public sealed class PolicyAssignmentForm : PolicyWizardPage
         }
         else
         {
-            if (this.NeedsAssignment(this.GetRepository().ComputerEntries))
+            if (this.NeedsAssignment(this.GetWizardData().ComputerEntries))
             {
                 this.buttonAssign.Enabled = true;
             }
 
-            if (!this.GetRepository().SingleDomain && this.GetRepository().UserPolicyEnabled)
+            if (!this.GetWizardData().SingleDomain && this.GetWizardData().UserPolicyEnabled)
             {
                 if (this.m_userCriticalError)
                 {
@@ -565,7 +565,7 @@ public sealed class PolicyAssignmentForm : PolicyWizardPage
                     return;
                 }
 
-                if (this.NeedsAssignment(this.GetRepository().UserEntries))
+                if (this.NeedsAssignment(this.GetWizardData().UserEntries))
                 {
                     this.buttonAssign.Enabled = true;
                 }
@@ -573,17 +573,17 @@ public sealed class PolicyAssignmentForm : PolicyWizardPage
 
             string title = MessageText.CheckReportTitle();
             ReportDialog dialog;
-            if (!this.GetRepository().SingleDomain && this.GetRepository().UserPolicyEnabled)
+            if (!this.GetWizardData().SingleDomain && this.GetWizardData().UserPolicyEnabled)
             {
                 List<PolicyEntry> allEntries = new List<PolicyEntry>();
-                allEntries.AddRange(this.GetRepository().ComputerEntries);
-                allEntries.AddRange(this.GetRepository().UserEntries);
+                allEntries.AddRange(this.GetWizardData().ComputerEntries);
+                allEntries.AddRange(this.GetWizardData().UserEntries);
                 dialog = new ReportDialog(allEntries, title);
                 dialog.ShowDialog(this);
             }
             else
             {
-                dialog = new ReportDialog(this.GetRepository().ComputerEntries, title);
+                dialog = new ReportDialog(this.GetWizardData().ComputerEntries, title);
                 dialog.ShowDialog(this);
             }
             dialog.Dispose();

@@ -22,8 +22,6 @@ public class PolicyWizardPage : UserControl
 
 	/// <summary>The wizard's shared data (set by the wizard before the page is shown).</summary>
 	public PolicyWizardData GetWizardData() { return wizardData; }
-	/// <summary>The wizard's shared data, under the rights page's name.</summary>
-	public PolicyWizardData GetRepository() { return wizardData; }
 	public void SetWizardData(PolicyWizardData value) { wizardData = value; }
 
 	/// <summary>The page that Next leads to unless a handler names another.</summary>
