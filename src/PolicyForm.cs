@@ -598,8 +598,8 @@ public sealed class PolicyForm : PolicyWizardPage
         this.Controls.Add(this.uxNotLinked);
         this.Name = StringTable.Get(638469864);
         this.Size = new System.Drawing.Size(497, 314);
-        this.SetValidateHandler(new OperationHandler(this.OnValidate));
-        this.SetActivateHandler(new CancelEventHandler(this.OnActivate));
+        this.RegisterValidateHandler(new OperationHandler(this.OnValidate));
+        this.RegisterActivateHandler(new CancelEventHandler(this.OnActivate));
         this.ResumeLayout(false);
     }
     #endregion

@@ -254,7 +254,7 @@ public sealed class PolicySummaryPage : PolicyWizardPage
 		this.Controls.Add(this.outcome);
 		this.Name = "PolicySummaryPage";
 		this.Size = new Size(497, 314);
-		this.SetActivateHandler((sender, e) =>
+		this.RegisterActivateHandler((sender, e) =>
 		{
 			PolicyWizardForm wizard = FindForm() as PolicyWizardForm;
 			if (wizard != null)

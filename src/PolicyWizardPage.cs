@@ -4,8 +4,8 @@ using System.Windows.Forms;
 /// <summary>
 /// A page of the policy wizard (PolicyWizardForm). It reaches the wizard's shared data, names the
 /// page to follow it, and holds the handlers that the wizard raises on navigation: activation when
-/// the page is shown, next and validate when the user moves on, back when the user goes back. The
-/// pages register them under several names; each name adds to the list the wizard raises.
+/// the page is shown, next and validate when the user moves on, back when the user goes back. Each
+/// handler registered adds to the list the wizard raises.
 /// </summary>
 public class PolicyWizardPage : UserControl
 {
@@ -28,10 +28,9 @@ public class PolicyWizardPage : UserControl
 	public void SetNextPage(PageId page) { nextPage = page; }
 	public PageId GetNextPage() { return nextPage; }
 
-	public void SetValidateHandler(OperationHandler handler) { validateHandlers += handler; }
+	public void RegisterValidateHandler(OperationHandler handler) { validateHandlers += handler; }
 	public void RegisterNextHandler(OperationHandler handler) { nextHandlers += handler; }
 	public void RegisterBackHandler(OperationHandler handler) { backHandlers += handler; }
-	public void SetActivateHandler(CancelEventHandler handler) { activateHandlers += handler; }
 	public void RegisterActivateHandler(CancelEventHandler handler) { activateHandlers += handler; }
 
 	/// <summary>Raised when the page is shown; false when a handler cancelled.</summary>
