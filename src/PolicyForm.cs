@@ -86,14 +86,14 @@ public sealed class PolicyForm : PolicyWizardPage
         linkPressed = true;
 
         // The computer GPO ID is always read; the user GPO ID stays empty unless the user
-        // configuration is deployed too (IsUConfigure false and IsConfigure true), matching the
+        // configuration is deployed too (SingleDomain false and UserPolicyEnabled true), matching the
         // condition used for the user pass below.
-        string cGPOID = GetWizardData().GPO_Created.Policy_ID;
+        string cGPOID = GetWizardData().ComputerPolicy.Policy_ID;
         string uGPOID = string.Empty;
-        if (!GetWizardData().IsUConfigure)
+        if (!GetWizardData().SingleDomain)
         {
-            if (GetWizardData().IsConfigure)
-                uGPOID = GetWizardData().DeployToOneGPO.Policy_ID;
+            if (GetWizardData().UserPolicyEnabled)
+                uGPOID = GetWizardData().UserPolicy.Policy_ID;
         }
 
         // Locations already confirmed as linked by the check button are not linked again; in that
@@ -101,10 +101,10 @@ public sealed class PolicyForm : PolicyWizardPage
         if (!computerLinked)
         {
             // check if these ones are linked
-            computerpageActive = CheckLinks(GetWizardData().Computer_Safe_Container_Locations,
-                GetWizardData().Computer_DC_Locations, GetWizardData().ComputerDCLocationList,
-                GetWizardData().CPolicy, cGPOID, ref computerlinkStatus, GetWizardData().OtherLabels_Computers,
-                GetWizardData().OtherName_Computers);
+            computerpageActive = CheckLinks(GetWizardData().ComputerDomain,
+                GetWizardData().ComputerLocations, GetWizardData().ComputerLocationItems,
+                GetWizardData().ComputerRecords, cGPOID, ref computerlinkStatus, GetWizardData().LocationNotes,
+                GetWizardData().OtherNames);
             // PolicyHelper reports errors through shared static state, so HasError and
             // ErrorMessage must be read right after each call, before the next call overwrites
             // them.
@@ -116,16 +116,16 @@ public sealed class PolicyForm : PolicyWizardPage
         // hidden by a later user result.
         if (!computerError)
         {
-            if (!GetWizardData().IsUConfigure)
+            if (!GetWizardData().SingleDomain)
             {
-                if (GetWizardData().IsConfigure)
+                if (GetWizardData().UserPolicyEnabled)
                 {
                     if (!userLinked)
                     {
-                        userpageActive = CheckLinks(GetWizardData().User_Safe_Container_Locations, 
-                            GetWizardData().User_DC_Locations, GetWizardData().UserDCLocationList,
-                            GetWizardData().UPolicy, uGPOID, ref userlinkStatus,
-                            GetWizardData().OtherLabels_Computers, GetWizardData().OtherName_Computers);
+                        userpageActive = CheckLinks(GetWizardData().UserDomain, 
+                            GetWizardData().UserLocations, GetWizardData().UserLocationItems,
+                            GetWizardData().UserRecords, uGPOID, ref userlinkStatus,
+                            GetWizardData().LocationNotes, GetWizardData().OtherNames);
                         userError = PolicyHelper.HasError;
                         strUserError = PolicyHelper.ErrorMessage;
                     }
@@ -135,7 +135,7 @@ public sealed class PolicyForm : PolicyWizardPage
 
         // Overall success needs both passes only when the user configuration is deployed;
         // otherwise the computer result alone decides.
-        if (!GetWizardData().IsUConfigure && GetWizardData().IsConfigure)
+        if (!GetWizardData().SingleDomain && GetWizardData().UserPolicyEnabled)
         {
             computerpageActive = computerpageActive && userpageActive;
         }
@@ -160,7 +160,7 @@ public sealed class PolicyForm : PolicyWizardPage
             {
                 GoToErrorPage(strConfigError);
             }
-            else if (!GetWizardData().IsUConfigure && GetWizardData().IsConfigure && userError)
+            else if (!GetWizardData().SingleDomain && GetWizardData().UserPolicyEnabled && userError)
             {
                 GoToErrorPage(strUserError);
             }
@@ -189,10 +189,10 @@ public sealed class PolicyForm : PolicyWizardPage
         GetWizardData().AssignUrls(false);
         GetWizardData().LinkSuccess = false;
         GetWizardData().HasError = true;
-        GetWizardData().AssignedLabel = message;
-        GetWizardData().ErrorSource = StringTable.Get(638469864);
+        GetWizardData().ErrorMessage = message;
+        GetWizardData().ErrorPage = StringTable.Get(638469864);
         SetNextPage(PageId.Finish);
-        GetWizardData().SetHistory(ActionKind.Finish);
+        GetWizardData().SetAction(ActionKind.Finish);
     }
 
     /// <summary>
@@ -357,28 +357,28 @@ public sealed class PolicyForm : PolicyWizardPage
         checkPressed = true;
         Cursor origCursor = Cursor.Current;
         Cursor.Current = Cursors.WaitCursor;
-        string cGPOID = GetWizardData().GPO_Created.Policy_ID;
+        string cGPOID = GetWizardData().ComputerPolicy.Policy_ID;
         string uGPOID = string.Empty;
-        if (!GetWizardData().IsUConfigure && GetWizardData().IsConfigure)
+        if (!GetWizardData().SingleDomain && GetWizardData().UserPolicyEnabled)
         {
-            uGPOID = GetWizardData().DeployToOneGPO.Policy_ID;
+            uGPOID = GetWizardData().UserPolicy.Policy_ID;
         }
 
         // The validation fills the location lists and label lists that the report dialog and
         // OnLinkClick later use, so it must run before either of them.
-        computerLinked = PolicyHelper.ValidateLocations(GetWizardData().Computer_Safe_Container_Locations,
-            GetWizardData().ComputerDCLocationList, GetWizardData().CPolicy, GetWizardData().Computer_DC_Locations,
-            GetWizardData().ComputerLinkOptions, GetWizardData().OtherLabels_Computers,
-            GetWizardData().OtherName_Computers, cGPOID);
+        computerLinked = PolicyHelper.ValidateLocations(GetWizardData().ComputerDomain,
+            GetWizardData().ComputerLocationItems, GetWizardData().ComputerRecords, GetWizardData().ComputerLocations,
+            GetWizardData().ComputerLinkOptions, GetWizardData().LocationNotes,
+            GetWizardData().OtherNames, cGPOID);
         computerError = PolicyHelper.HasError;
         strConfigError = PolicyHelper.ErrorMessage;
-        bool bothConfigured = !GetWizardData().IsUConfigure && GetWizardData().IsConfigure;
+        bool bothConfigured = !GetWizardData().SingleDomain && GetWizardData().UserPolicyEnabled;
         if (!computerError && bothConfigured)
         {
-            userLinked = PolicyHelper.ValidateLocations(GetWizardData().User_Safe_Container_Locations,
-                GetWizardData().UserDCLocationList, GetWizardData().UPolicy, GetWizardData().User_DC_Locations,
-                GetWizardData().UserLinkOptions, GetWizardData().OtherLabels_Computers,
-                GetWizardData().OtherName_Computers, uGPOID);
+            userLinked = PolicyHelper.ValidateLocations(GetWizardData().UserDomain,
+                GetWizardData().UserLocationItems, GetWizardData().UserRecords, GetWizardData().UserLocations,
+                GetWizardData().UserLinkOptions, GetWizardData().LocationNotes,
+                GetWizardData().OtherNames, uGPOID);
             userError = PolicyHelper.HasError;
             strUserError = PolicyHelper.ErrorMessage;
         }
@@ -408,7 +408,7 @@ public sealed class PolicyForm : PolicyWizardPage
             }
             // The link button is turned on only when some item can be fixed; it is never turned
             // off here, so an earlier enable stays in place.
-            if (CanLinkAny(GetWizardData().ComputerDCLocationList))
+            if (CanLinkAny(GetWizardData().ComputerLocationItems))
                 uxLink.Enabled = true;
 
             if (bothConfigured)
@@ -418,7 +418,7 @@ public sealed class PolicyForm : PolicyWizardPage
                     GoToErrorPage(strUserError);
                     return;
                 }
-                if (CanLinkAny(GetWizardData().UserDCLocationList))
+                if (CanLinkAny(GetWizardData().UserLocationItems))
                     uxLink.Enabled = true;
             }
 
@@ -429,13 +429,13 @@ public sealed class PolicyForm : PolicyWizardPage
                 // With both configurations deployed, the report shows computer and user items
                 // together in one list.
                 List<PolicyItem> items = new List<PolicyItem>();
-                items.AddRange(GetWizardData().ComputerDCLocationList);
-                items.AddRange(GetWizardData().UserDCLocationList);
+                items.AddRange(GetWizardData().ComputerLocationItems);
+                items.AddRange(GetWizardData().UserLocationItems);
                 report = new ReportDialog(items, title);
             }
             else
             {
-                report = new ReportDialog(GetWizardData().ComputerDCLocationList, title);
+                report = new ReportDialog(GetWizardData().ComputerLocationItems, title);
             }
             report.ShowDialog(this);
             report.Dispose();
@@ -487,8 +487,8 @@ public sealed class PolicyForm : PolicyWizardPage
             _locations = GetWizardData().GetLocations();
             // The policy records are cleared on every activation so results from an earlier visit
             // are not mixed with the new check.
-            GetWizardData().CPolicy.Clear();
-            GetWizardData().UPolicy.Clear();
+            GetWizardData().ComputerRecords.Clear();
+            GetWizardData().UserRecords.Clear();
             linkPressed = false;
             checkPressed = false;
             locationsLinked = false;

@@ -27,9 +27,7 @@ public enum ActionKind
 /// <summary>
 /// What the policy wizard's pages share: the GPO it deploys, its computer and user parts (a
 /// domain, the locations and the results of the last check there), the account the GPO gives its
-/// rights to, and the outcome that the finish page shows. The locations page (PolicyForm) and the
-/// rights page (PolicyAssignmentForm) name some of these values in their own words; those names
-/// are properties over the same fields.
+/// rights to, and the outcome that the finish page shows.
 /// </summary>
 public sealed class PolicyWizardData
 {
@@ -37,30 +35,30 @@ public sealed class PolicyWizardData
 	public const string WizardPolicyName = "Security audit policy";
 
 	// The computer part.
-	public Policy GPO_Created = new Policy();
+	public Policy ComputerPolicy = new Policy();
 	/// <summary>The domain of the computer locations.</summary>
-	public string Computer_Safe_Container_Locations = string.Empty;
+	public string ComputerDomain = string.Empty;
 	/// <summary>The locations (DNs) that the computer part must apply to.</summary>
-	public ArrayList Computer_DC_Locations = new ArrayList();
-	public List<PolicyItem> ComputerDCLocationList = new List<PolicyItem>();
-	public List<PolicyRecord> CPolicy = new List<PolicyRecord>();
+	public ArrayList ComputerLocations = new ArrayList();
+	public List<PolicyItem> ComputerLocationItems = new List<PolicyItem>();
+	public List<PolicyRecord> ComputerRecords = new List<PolicyRecord>();
 	public ArrayList ComputerLinkOptions = new ArrayList();
 	/// <summary>Notes on locations the GPO does not reach, and refresh errors.</summary>
-	public ArrayList OtherLabels_Computers = new ArrayList();
+	public ArrayList LocationNotes = new ArrayList();
 	/// <summary>Other GPOs linked at the locations, and locations that failed to link.</summary>
-	public ArrayList OtherName_Computers = new ArrayList();
+	public ArrayList OtherNames = new ArrayList();
 
-	// The user part, deployed only when IsUConfigure is false and IsConfigure true.
-	public Policy DeployToOneGPO = new Policy();
-	public string User_Safe_Container_Locations = string.Empty;
-	public ArrayList User_DC_Locations = new ArrayList();
-	public List<PolicyItem> UserDCLocationList = new List<PolicyItem>();
-	public List<PolicyRecord> UPolicy = new List<PolicyRecord>();
+	// The user part, deployed only when SingleDomain is false and UserPolicyEnabled true.
+	public Policy UserPolicy = new Policy();
+	public string UserDomain = string.Empty;
+	public ArrayList UserLocations = new ArrayList();
+	public List<PolicyItem> UserLocationItems = new List<PolicyItem>();
+	public List<PolicyRecord> UserRecords = new List<PolicyRecord>();
 	public ArrayList UserLinkOptions = new ArrayList();
 	/// <summary>True when the user part goes with the computer part (one GPO, one domain).</summary>
-	public bool IsUConfigure = true;
+	public bool SingleDomain = true;
 	/// <summary>True when the user part is deployed at all.</summary>
-	public bool IsConfigure = false;
+	public bool UserPolicyEnabled = false;
 
 	// The rights page.
 	public List<PolicyEntry> ComputerEntries = new List<PolicyEntry>();
@@ -83,29 +81,19 @@ public sealed class PolicyWizardData
 	public bool InstallPending;
 	public bool ConfigurePending;
 	public bool HasError;
-	/// <summary>The error that ended the wizard (the locations page's word for it).</summary>
-	public string AssignedLabel = string.Empty;
+	/// <summary>The error that ended the wizard.</summary>
+	public string ErrorMessage = string.Empty;
 	/// <summary>The page that ended the wizard with an error.</summary>
-	public string ErrorSource = string.Empty;
+	public string ErrorPage = string.Empty;
 	/// <summary>The locations that the finish page links to; empty after a failure.</summary>
 	public List<string> ResultUrls = new List<string>();
 	public ActionKind LastAction = ActionKind.None;
 	bool running;
 
-	// The rights page's words for the values above.
-	public Policy ComputerPolicy { get { return GPO_Created; } set { GPO_Created = value; } }
-	public Policy UserPolicy { get { return DeployToOneGPO; } set { DeployToOneGPO = value; } }
-	public string ComputerDomain { get { return Computer_Safe_Container_Locations; } set { Computer_Safe_Container_Locations = value; } }
-	public string UserDomain { get { return User_Safe_Container_Locations; } set { User_Safe_Container_Locations = value; } }
-	public bool SingleDomain { get { return IsUConfigure; } set { IsUConfigure = value; } }
-	public bool UserPolicyEnabled { get { return IsConfigure; } set { IsConfigure = value; } }
-	public string ErrorMessage { get { return AssignedLabel; } set { AssignedLabel = value; } }
-	public string ErrorPage { get { return ErrorSource; } set { ErrorSource = value; } }
 	/// <summary>The computer domain's DN (dc=...), the base of account searches.</summary>
 	public string ComputerDomainPath { get { return DomainToDn(ComputerDomain); } }
 	public string UserDomainPath { get { return DomainToDn(UserDomain); } }
 
-	public void SetHistory(ActionKind action) { LastAction = action; }
 	public void SetAction(ActionKind action) { LastAction = action; }
 	public void SetRunning(bool value) { running = value; }
 	public bool IsRunning() { return running; }
@@ -122,10 +110,10 @@ public sealed class PolicyWizardData
 	public List<string> GetLocations()
 	{
 		List<string> locations = new List<string>();
-		foreach (object location in Computer_DC_Locations)
+		foreach (object location in ComputerLocations)
 			locations.Add(Convert.ToString(location));
-		if (!IsUConfigure && IsConfigure)
-			foreach (object location in User_DC_Locations)
+		if (!SingleDomain && UserPolicyEnabled)
+			foreach (object location in UserLocations)
 				locations.Add(Convert.ToString(location));
 		return locations;
 	}
@@ -160,10 +148,10 @@ public sealed class PolicyWizardData
 		string id = GpoStore.FindGpoByName(domain, WizardPolicyName);
 		if (id == null)
 			id = GpoStore.CreateGpo(domain, WizardPolicyName);
-		data.GPO_Created = new Policy(domain, id, WizardPolicyName);
-		data.DeployToOneGPO = data.GPO_Created;
-		data.Computer_DC_Locations.Add("ou=Computers," + DomainToDn(domain));
-		data.User_DC_Locations.Add("ou=Users," + DomainToDn(domain));
+		data.ComputerPolicy = new Policy(domain, id, WizardPolicyName);
+		data.UserPolicy = data.ComputerPolicy;
+		data.ComputerLocations.Add("ou=Computers," + DomainToDn(domain));
+		data.UserLocations.Add("ou=Users," + DomainToDn(domain));
 		data.SetRunning(true);
 		return data;
 	}

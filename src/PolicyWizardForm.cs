@@ -139,15 +139,15 @@ public sealed class PolicyWizardForm : Form
 	public string DescribeOutcome()
 	{
 		StringBuilder text = new StringBuilder();
-		text.AppendLine("GPO: " + data.GPO_Created.DisplayName + " " + data.GPO_Created.Policy_ID + " in " + data.ComputerDomain);
+		text.AppendLine("GPO: " + data.ComputerPolicy.DisplayName + " " + data.ComputerPolicy.Policy_ID + " in " + data.ComputerDomain);
 		text.AppendLine("Locations: " + string.Join("; ", data.GetLocations().ToArray()));
-		foreach (PolicyRecord record in data.CPolicy)
+		foreach (PolicyRecord record in data.ComputerRecords)
 			text.AppendLine("  " + record.Location + ": " + record.State);
 		text.AppendLine("Locations linked: " + data.LinkSuccess + (data.SkipLinking ? " (linking skipped)" : string.Empty));
 		text.AppendLine("Rights assigned: " + data.PolicyAssigned + (data.PolicyAssignmentSkipped ? " (assignment skipped)" : string.Empty));
 		if (data.HasError)
-			text.AppendLine("Error on page " + data.ErrorSource + ": " + data.AssignedLabel);
-		foreach (object line in data.OtherLabels_Computers)
+			text.AppendLine("Error on page " + data.ErrorPage + ": " + data.ErrorMessage);
+		foreach (object line in data.LocationNotes)
 			text.AppendLine("Note: " + line);
 		foreach (object line in data.ErrorList)
 			text.AppendLine("Error: " + line);

@@ -50,20 +50,20 @@ public class GroupPolicyTests
 	{
 		CopySeed();
 		PolicyWizardData data = PolicyWizardData.Create("test.local");
-		Assert.Equal(AuditGpo, data.GPO_Created.Policy_ID);
+		Assert.Equal(AuditGpo, data.ComputerPolicy.Policy_ID);
 		PolicyForm page = new PolicyForm();
 		page.SetWizardData(data);
 		page.CreateControl();
 		page.RaiseActivate();
 
 		Click(page, "uxCheck");
-		Assert.True(data.ComputerDCLocationList[0].GetLinkState().IsMissing());
+		Assert.True(data.ComputerLocationItems[0].GetLinkState().IsMissing());
 		Click(page, "uxLink");
 
 		Assert.True(data.LinkSuccess);
 		Assert.Contains(GpoStore.GetLinks("test.local", AuditGpo), l => l.Location == "ou=Computers,dc=test,dc=local" && l.IsEnabled());
 		Assert.Equal(3, GpoStore.GetVersion("test.local", AuditGpo));
 		// The refresh goes through WMI, which Mono lacks: its error is kept for the summary.
-		Assert.Contains(data.OtherLabels_Computers.ToArray(), l => l.ToString().Contains("dc1.test.local"));
+		Assert.Contains(data.LocationNotes.ToArray(), l => l.ToString().Contains("dc1.test.local"));
 	}
 }
