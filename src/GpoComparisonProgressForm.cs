@@ -19,7 +19,7 @@ public sealed class GpoComparisonProgressForm : BackgroundJobPage
 	System.Windows.Forms.ProgressBar progressBar;
 	System.Windows.Forms.Label labelPath;
 	System.Windows.Forms.Label labelWarningExchange;
-	ArrayList gpoTitles = new ArrayList();
+	ArrayList gpoChanges = new ArrayList();
 	System.Threading.Timer timerExport = null;
 	System.Threading.Thread threadExport = null;
 	bool saveSuccess = false;
@@ -82,11 +82,11 @@ public sealed class GpoComparisonProgressForm : BackgroundJobPage
 			EllaVanLib.DataBase.GP.GPChanges changes = changeBuilder.Compare(GetSettings().GetPreviousSnapshotName(), curTime);
 			ArrayList outChanges = new ArrayList();
 			outChanges.AddRange(changes.changes);
-			this.gpoTitles = outChanges;
+			this.gpoChanges = outChanges;
 			ADCRLib.GPChangeCompare comparer = new ADCRLib.GPChangeCompare();
 			// The sorted list is what OnNext hands to the next wizard step, so any change order
 			// there follows this comparer.
-			this.gpoTitles.Sort(comparer);
+			this.gpoChanges.Sort(comparer);
 
 		}
 		catch (Exception e)
@@ -183,7 +183,7 @@ public sealed class GpoComparisonProgressForm : BackgroundJobPage
 		// Clearing the wizard state before handing over the changes keeps the next step from
 		// seeing this page's waiting state.
 		SetWizardState(WizardState.None);
-		GetSettings().SetChanges(gpoTitles);
+		GetSettings().SetChanges(gpoChanges);
 	}
 	#endregion
 
