@@ -60,7 +60,7 @@ public sealed class GpoComparisonProgressForm : BackgroundJobPage
 	private void SaveNewSnapshot()
 	{
 		CEventLog.GetInstance().LogEvent(StringTable.Get(638472635), MessageText.BackgroundOperationStarted());
-		string curTime = string.Empty, dataBaseDir = string.Empty;
+		string snapshotName = string.Empty, dataBaseDir = string.Empty;
 		try
 		{
 			// A new snapshot is saved when loading or comparing; otherwise the snapshot already
@@ -69,17 +69,17 @@ public sealed class GpoComparisonProgressForm : BackgroundJobPage
                || GetSettings().IsCompareSnapshot())
 			{
 				//Save snapshots
-                ADCRLib.GPSnapshot.SaveSnapshot(GetSettings().GetExportedData(), DateTime.Now, out curTime, out dataBaseDir);
+                ADCRLib.GPSnapshot.SaveSnapshot(GetSettings().GetExportedData(), DateTime.Now, out snapshotName, out dataBaseDir);
 			}
 			else
 			{
-				curTime = GetSettings().GetCurrentSnapshotName();
+				snapshotName = GetSettings().GetCurrentSnapshotName();
 			}
 
 			ADCRLib.GPChangeBuilder changeBuilder = new ADCRLib.GPChangeBuilder(Program.CurrentTaskInfo);
 			// The previous snapshot is the base of the comparison and the current one the target,
 			// so swapping the arguments would reverse the changes.
-			EllaVanLib.DataBase.GP.GPChanges changes = changeBuilder.Compare(GetSettings().GetPreviousSnapshotName(), curTime);
+			EllaVanLib.DataBase.GP.GPChanges changes = changeBuilder.Compare(GetSettings().GetPreviousSnapshotName(), snapshotName);
 			ArrayList outChanges = new ArrayList();
 			outChanges.AddRange(changes.changes);
 			this.gpoChanges = outChanges;
