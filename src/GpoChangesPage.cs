@@ -90,7 +90,7 @@ public sealed class GpoChangesPage : BaseForm
 			settings.SetApplication(wizard.HandleNextClick);
 			Application.Run(wizard);
 		}
-		Console.WriteLine("Snapshots in " + settings.GetExportedData() + ": " + settings.GetPreviousSnapshotName() + " -> " + settings.GetCurrentSnapshotName());
+		Console.WriteLine("Snapshots in " + settings.GetDataPath() + ": " + settings.GetPreviousSnapshotName() + " -> " + settings.GetCurrentSnapshotName());
 		foreach (string message in settings.GetOutMessages())
 			Console.WriteLine(message);
 		Console.Write(Describe(settings.GetChanges()));

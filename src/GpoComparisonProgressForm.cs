@@ -69,7 +69,7 @@ public sealed class GpoComparisonProgressForm : BackgroundJobPage
                || GetSettings().IsCompareSnapshot())
 			{
 				//Save snapshots
-                ADCRLib.GPSnapshot.SaveSnapshot(GetSettings().GetExportedData(), DateTime.Now, out snapshotName, out dataBaseDir);
+                ADCRLib.GPSnapshot.SaveSnapshot(GetSettings().GetDataPath(), DateTime.Now, out snapshotName, out dataBaseDir);
 			}
 			else
 			{

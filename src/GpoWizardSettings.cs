@@ -54,7 +54,7 @@ public sealed class GpoWizardSettings
 	public bool IsCompareSnapshot() { return compareSnapshot; }
 
 	/// <summary>The folder the snapshots are exported to.</summary>
-	public string GetExportedData() { return dataPath; }
+	public string GetDataPath() { return dataPath; }
 
 	/// <summary>The snapshot (its folder) compared when no new one is taken: the newest.</summary>
 	public string GetCurrentSnapshotName()
