@@ -144,7 +144,7 @@ namespace ADCRLib
 		/// <summary>Group policy reporting is on: the GPCR setting EnableGPO is not 0.</summary>
 		public static bool EnableGPO()
 		{
-			return sessioninterfaces.Shared_Methods.GetProviderRegistryValue(sessioninterfaces.Shared_Methods.GetProviderProductCode(sessioninterfaces.eSessionProvider.spGpcr), "EnableGPO", "1") != "0";
+			return sessioninterfaces.Shared_Methods.GetProviderRegistryValue(sessioninterfaces.Shared_Methods.GetProviderProductCode(sessioninterfaces.eSessionProvider.spGpcr), EllaVanLib.GPSnap_Shared.EnabledValue, "1") != "0";
 		}
 
 		/// <summary>
