@@ -75,10 +75,10 @@ public sealed class PolicyForm : PolicyWizardPage
     {
         Cursor origCursor = Cursor.Current;
         Cursor.Current = Cursors.WaitCursor;
-        bool computerpageActive = true;
-        bool userpageActive = true;
-        bool computerlinkStatus = true;
-        bool userlinkStatus = true;
+        bool computerLinkResult = true;
+        bool userLinkResult = true;
+        bool computerRefreshResult = true;
+        bool userRefreshResult = true;
         computerError = false;
         userError = false;
         strConfigError = string.Empty;
@@ -97,13 +97,13 @@ public sealed class PolicyForm : PolicyWizardPage
         }
 
         // Locations already confirmed as linked by the check button are not linked again; in that
-        // case computerpageActive keeps its initial true and counts as success.
+        // case computerLinkResult keeps its initial true and counts as success.
         if (!computerLinked)
         {
             // check if these ones are linked
-            computerpageActive = CheckLinks(GetWizardData().ComputerDomain,
+            computerLinkResult = CheckLinks(GetWizardData().ComputerDomain,
                 GetWizardData().ComputerLocations, GetWizardData().ComputerLocationItems,
-                GetWizardData().ComputerRecords, cGPOID, ref computerlinkStatus, GetWizardData().LocationNotes,
+                GetWizardData().ComputerRecords, cGPOID, ref computerRefreshResult, GetWizardData().LocationNotes,
                 GetWizardData().OtherNames);
             // PolicyHelper reports errors through shared static state, so HasError and
             // ErrorMessage must be read right after each call, before the next call overwrites
@@ -122,9 +122,9 @@ public sealed class PolicyForm : PolicyWizardPage
                 {
                     if (!userLinked)
                     {
-                        userpageActive = CheckLinks(GetWizardData().UserDomain, 
+                        userLinkResult = CheckLinks(GetWizardData().UserDomain, 
                             GetWizardData().UserLocations, GetWizardData().UserLocationItems,
-                            GetWizardData().UserRecords, uGPOID, ref userlinkStatus,
+                            GetWizardData().UserRecords, uGPOID, ref userRefreshResult,
                             GetWizardData().LocationNotes, GetWizardData().OtherNames);
                         userError = PolicyHelper.HasError;
                         strUserError = PolicyHelper.ErrorMessage;
@@ -137,10 +137,10 @@ public sealed class PolicyForm : PolicyWizardPage
         // otherwise the computer result alone decides.
         if (!GetWizardData().SingleDomain && GetWizardData().UserPolicyEnabled)
         {
-            computerpageActive = computerpageActive && userpageActive;
+            computerLinkResult = computerLinkResult && userLinkResult;
         }
 
-        if (computerpageActive)
+        if (computerLinkResult)
         {
             MessageBox.Show(this, MessageText.LocationsLinked(), StringTable.Get(638466507), MessageBoxButtons.OK, 
                 MessageBoxIcon.Asterisk, MessageBoxDefaultButton.Button1);
@@ -199,20 +199,20 @@ public sealed class PolicyForm : PolicyWizardPage
     /// Checks selected locations, links them and updates the policy on a domain controller.
     /// </summary>
     /// <param name="domain">Domain of the locations.</param>
-    /// <param name="DCLoc">List of Domain Controllers.</param>
+    /// <param name="locations">Locations (DNs) to link.</param>
     /// <param name="items">Location items to check.</param>
     /// <param name="policies">Policy records.</param>
     /// <param name="GPO_ID">GP ID.</param>
-    /// <param name="bLinkResult">Policy update result.</param>
+    /// <param name="refreshResult">Policy update result.</param>
     /// <param name="otherlabel">Receives the policy update error.</param>
     /// <param name="othername">Remaining Assigned Policies.</param>
     /// <returns>Result of the location link check.</returns>
-    private bool CheckLinks(string domain, ArrayList DCLoc, List<PolicyItem> items,
-        List<PolicyRecord> policies, string GPO_ID, ref bool bLinkResult, ArrayList otherlabel, ArrayList othername)
+    private bool CheckLinks(string domain, ArrayList locations, List<PolicyItem> items,
+        List<PolicyRecord> policies, string GPO_ID, ref bool refreshResult, ArrayList otherlabel, ArrayList othername)
     {
         // The link check runs first; the remaining steps only push a policy refresh and never
-        // change the returned page status.
-        bool pageStatus = PolicyHelper.CheckLocationLinks(domain, items, policies, GPO_ID, otherlabel, othername);
+        // change the returned link result.
+        bool linkResult = PolicyHelper.CheckLocationLinks(domain, items, policies, GPO_ID, otherlabel, othername);
         string updateError = string.Empty;
         string domainController = string.Empty;
         // The first item still not linked after the check supplies the domain controller for the
@@ -243,20 +243,20 @@ public sealed class PolicyForm : PolicyWizardPage
             // standard refresh call; only a matching description selects the alternate refresh.
             string systemName = GetOperatingSystem(domainController);
             if (string.IsNullOrEmpty(systemName))
-                bLinkResult = GPOClass.GP_Update(domainController, ref updateError);
+                refreshResult = GPOClass.GP_Update(domainController, ref updateError);
             else if (systemName.Contains(StringTable.Get(638466544)))
-                bLinkResult = GPOClass.GP2000_Update(domainController, ref updateError);
+                refreshResult = GPOClass.GP2000_Update(domainController, ref updateError);
             else
-                bLinkResult = GPOClass.GP_Update(domainController, ref updateError);
+                refreshResult = GPOClass.GP_Update(domainController, ref updateError);
         }
 
-        // bLinkResult is passed by reference and starts true in the caller, so a message is added
+        // refreshResult is passed by reference and starts true in the caller, so a message is added
         // only when a refresh actually ran and failed.
-        if (!bLinkResult)
+        if (!refreshResult)
         {
             otherlabel.Add(updateError);
         }
-        return pageStatus;
+        return linkResult;
     }
 
     /// <summary>
