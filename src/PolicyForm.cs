@@ -28,7 +28,7 @@ public sealed class PolicyForm : PolicyWizardPage
     /// <summary>Button that checks the locations.</summary>
     private Button uxCheck;
     /// <summary>"One of the domains cannot be accessed." label.</summary>
-    private Label label1;
+    private Label uxNotAccessible;
 
     #endregion
 
@@ -527,7 +527,7 @@ public sealed class PolicyForm : PolicyWizardPage
         this.uxDoYouWant = new System.Windows.Forms.Label();
         this.uxLink = new System.Windows.Forms.Button();
         this.uxCheck = new System.Windows.Forms.Button();
-        this.label1 = new System.Windows.Forms.Label();
+        this.uxNotAccessible = new System.Windows.Forms.Label();
         this.SuspendLayout();
         //
         // uxNotLinked
@@ -578,19 +578,19 @@ public sealed class PolicyForm : PolicyWizardPage
         this.uxCheck.UseVisualStyleBackColor = true;
         this.uxCheck.Click += new System.EventHandler(this.OnCheckClick);
         //
-        // label1
+        // uxNotAccessible
         //
-        this.label1.Location = new System.Drawing.Point(171, 177);
-        this.label1.Name = StringTable.Get(638456060);
-        this.label1.Size = new System.Drawing.Size(313, 39);
-        this.label1.TabIndex = 43;
-        this.label1.Tag = MessageText.NotAccessible();
-        this.label1.Text = StringTable.Get(638492802);
+        this.uxNotAccessible.Location = new System.Drawing.Point(171, 177);
+        this.uxNotAccessible.Name = StringTable.Get(638456060);
+        this.uxNotAccessible.Size = new System.Drawing.Size(313, 39);
+        this.uxNotAccessible.TabIndex = 43;
+        this.uxNotAccessible.Tag = MessageText.NotAccessible();
+        this.uxNotAccessible.Text = StringTable.Get(638492802);
         //
         // PolicyForm
         //
         this.AutoScaleDimensions = new System.Drawing.SizeF(6F, 13F);
-        this.Controls.Add(this.label1);
+        this.Controls.Add(this.uxNotAccessible);
         this.Controls.Add(this.uxCheck);
         this.Controls.Add(this.uxLink);
         this.Controls.Add(this.uxDoYouWant);
