@@ -195,7 +195,7 @@ public sealed class RestoreForm : BaseForm
 					this.comboTombstone.Enabled = false;
 					this.cboADBD.Enabled = true;
 					if (this.comboBox.Items.Count > 0)
-						Selection(true);
+						EnableSnapshotChoice(true);
 				}
 			}
 		};
@@ -288,15 +288,13 @@ public sealed class RestoreForm : BaseForm
 	/// Only the date part of the end date is used. The time of day is dropped before the value is
 	/// converted from local time to UTC.
 	/// </summary>
-	private DateTime ConvertFromThisPageToServerBeg()
+	private DateTime GetEndDayStartUtc()
 	{
 		int year = GetWizard().GetEndDate().Year;
 		int month = GetWizard().GetEndDate().Month;
 		int day = GetWizard().GetEndDate().Day;
 		DateTime dt = new DateTime(year, month, day, 0, 0, 0);
-		DateTime res = dt.ToUniversalTime();
-
-		return res;
+		return dt.ToUniversalTime();
 	}
 
 	/// <summary>
@@ -309,11 +307,11 @@ public sealed class RestoreForm : BaseForm
 		// the page is ever entered, so no snapshot files are read at construction time.
 		if (cboADBD.Items.Count < 1 || !firstOpen_)
 		{
-			Selection(false);
+			EnableSnapshotChoice(false);
 			return;
 		}
 
-		Selection(true);				
+		EnableSnapshotChoice(true);				
 		string domainToShow = cboADBD.Text;
 
 		GetWizard().SetTaskInfo(Program.GetSnapshotSettings(domainToShow));
@@ -346,7 +344,7 @@ public sealed class RestoreForm : BaseForm
 			}
 			else
 			{
-				Selection(false);
+				EnableSnapshotChoice(false);
 				Trace.TraceInformation("No database snapshots to select");
 			}
 		}
@@ -354,12 +352,12 @@ public sealed class RestoreForm : BaseForm
 		catch (Exception e)
 		{
 			Trace.TraceError(e.ToString());
-			Selection(false);
+			EnableSnapshotChoice(false);
 		}
 	}
-	private void Selection(bool validate)
+	private void EnableSnapshotChoice(bool enable)
 	{
-		if (validate)
+		if (enable)
 		{
 			checkBox.Enabled = true;
 			if (!checkBox.Checked)
@@ -368,7 +366,7 @@ public sealed class RestoreForm : BaseForm
 		}
 		// A false argument also unchecks checkBox and disables both controls. A true argument
 		// enables only checkBox, and comboBox follows checkBox.Checked.
-		checkBox.Checked = comboBox.Enabled = checkBox.Enabled = validate;
+		checkBox.Checked = comboBox.Enabled = checkBox.Enabled = enable;
 	}
 	/// <summary>
 	/// Установка путей к файлам снимков по выбранным датам.
@@ -508,8 +506,8 @@ public sealed class RestoreForm : BaseForm
 	{
 		List<DateTime> foundTimes = new List<DateTime>();
 		foreach (DateTime date in snapshotTimes)
-			if ((snapshotRangeStart == null || DTEarlierThan(date, (DateTime)snapshotRangeStart, inclStart)) &&
-				(snapshotRangeEnd == null || DTLatterThan(date, (DateTime)snapshotRangeEnd, inclEnd)))
+			if ((snapshotRangeStart == null || IsAfter(date, (DateTime)snapshotRangeStart, inclStart)) &&
+				(snapshotRangeEnd == null || IsBefore(date, (DateTime)snapshotRangeEnd, inclEnd)))
 				foundTimes.Add(date);
 		return foundTimes;
 	}
@@ -517,13 +515,13 @@ public sealed class RestoreForm : BaseForm
 	{
 		return GetDatesInRange(snapshotTimes, snapshotRangeStart, null, inclStart, true);
 	}
-	private bool DTEarlierThan(DateTime snapshotTime, DateTime refTime, bool inclusive)
+	private bool IsAfter(DateTime snapshotTime, DateTime refTime, bool inclusive)
 	{
 		if (inclusive)
 			return snapshotTime >= refTime;
 		return snapshotTime > refTime;
 	}
-	private bool DTLatterThan(DateTime snapshotTime, DateTime refTime, bool inclusive)
+	private bool IsBefore(DateTime snapshotTime, DateTime refTime, bool inclusive)
 	{
 		if (inclusive)
 			return snapshotTime <= refTime;
@@ -532,13 +530,13 @@ public sealed class RestoreForm : BaseForm
 	/// <summary>
 	/// Returns the smallest date in the list, or DateTime.MaxValue for an empty list.
 	/// </summary>
-	private DateTime GetLatestDate(List<DateTime> dates)
+	private DateTime GetEarliestDate(List<DateTime> dates)
 	{
-		DateTime latest = System.DateTime.MaxValue;
+		DateTime earliest = System.DateTime.MaxValue;
 		foreach (DateTime date in dates)
-			if (date < latest)
-				latest = date;
-		return latest;
+			if (date < earliest)
+				earliest = date;
+		return earliest;
 	}
 
 	/// <summary>
@@ -548,17 +546,17 @@ public sealed class RestoreForm : BaseForm
 	{
 		Trace.TraceInformation("Correct times for current snapshot {0}",
 			snapshotDates[comboBox.SelectedIndex]);
-		DateTime latestSnapshot = DateTime.MaxValue;
+		DateTime nextSnapshot = DateTime.MaxValue;
 
 		DateTime chosenSnapshot = snapshotDates[comboBox.SelectedIndex];
 		List<DateTime> dt = ADSnapshot.GetAvailableSnapshots(taskInfo_.strSavePath,
 			selectedDomain_);
 		// This is the start of the end date's day (local midnight) expressed in UTC.
-		DateTime restoreToDate = ConvertFromThisPageToServerBeg();
+		DateTime restoreToDate = GetEndDayStartUtc();
 		// Keeps snapshots taken on or after that midnight.
 		dt = GetDatesInRange(dt, restoreToDate, true);
 		// Keeps snapshots strictly after the chosen one. Combined with the previous filter,
-		// GetLatestDate then yields the first snapshot that follows the chosen one.
+		// GetEarliestDate then yields the first snapshot that follows the chosen one.
 		dt = GetDatesInRange(dt, chosenSnapshot, false);
 		dt.Sort();
 		Trace.TraceInformation("Found {0} snaps before current snapshot", dt.Count);
@@ -568,20 +566,20 @@ public sealed class RestoreForm : BaseForm
 		{
 			DateTime time = DateTime.Now;
 			time = time.Date;
-			latestSnapshot = time.ToUniversalTime();
+			nextSnapshot = time.ToUniversalTime();
 			GetWizard().SetIsToSnapshotMissing(true);
 		}
 		else
-			latestSnapshot = GetLatestDate(dt);
+			nextSnapshot = GetEarliestDate(dt);
 
 		GetWizard().SetSnapshotTimes(snapshotDates);
 		GetWizard().SetFromTime(chosenSnapshot);
-		GetWizard().SetToTime(latestSnapshot);
+		GetWizard().SetToTime(nextSnapshot);
 	}
 	/// <summary>
 	/// Установка путей к файлам снимков домена по умолчанию.
 	/// </summary>
-	private void SetAgroupSnapshotDataFromPath()
+	private void SetDefaultSnapshotPaths()
 	{
 		try
 		{
@@ -729,7 +727,7 @@ public sealed class RestoreForm : BaseForm
 	private void OnLeaving(object sender, MessageCancelEventArgs e)
 	{
 		if (WizardForm.skipConfirmation)
-			SetAgroupSnapshotDataFromPath();
+			SetDefaultSnapshotPaths();
 		else
 			if (rbADBD.Checked == true)
 			{
@@ -752,7 +750,7 @@ public sealed class RestoreForm : BaseForm
 			cboADBD.Enabled = false;
 			// Choosing tombstone unchecks and disables the snapshot picker, so a later switch back
 			// starts with the latest-snapshot mode.
-			Selection(false);
+			EnableSnapshotChoice(false);
 		}
 
 	}
