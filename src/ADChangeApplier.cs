@@ -34,7 +34,7 @@ internal sealed class ADChangeApplier
     {
         mTaskInfo = taskInfo;
         mAuditSession = session;
-        mWrongOrder_OrOtherProblem_GUIDs.EnsureConnection(taskInfo.strDomainName);
+        mConnectionPool.EnsureConnection(taskInfo.strDomainName);
     }
 
     /// <summary>
@@ -44,11 +44,11 @@ internal sealed class ADChangeApplier
     public ADChangeApplier(CTaskInfo taskInfo)
     {
         mTaskInfo = taskInfo;
-        mWrongOrder_OrOtherProblem_GUIDs.EnsureConnection(taskInfo.strDomainName);
+        mConnectionPool.EnsureConnection(taskInfo.strDomainName);
     }
 
-    private static bool bObjAddingPhaze = false;
-    private static LdapConnectionPool mWrongOrder_OrOtherProblem_GUIDs = new LdapConnectionPool();
+    private static bool bFinalPhase = false;
+    private static LdapConnectionPool mConnectionPool = new LdapConnectionPool();
 
     /// <summary>
     /// Guid.ToByteArray stores the first three fields little-endian. For example,
@@ -102,9 +102,9 @@ internal sealed class ADChangeApplier
     /// </summary>
     private static DirectoryEntry GetDirectoryEntry(string ADPath)
     {
-        string csPDCPath = GetDomainFromDN(ADPath);
+        string domainName = GetDomainFromDN(ADPath);
         StringBuilder searchRootPath = new StringBuilder();
-        searchRootPath.AppendFormat("LDAP://{0}/{1}", mWrongOrder_OrOtherProblem_GUIDs.GetDomainController(csPDCPath), ADPath);
+        searchRootPath.AppendFormat("LDAP://{0}/{1}", mConnectionPool.GetDomainController(domainName), ADPath);
         bool isExist = false;
         try
         {
@@ -112,26 +112,25 @@ internal sealed class ADChangeApplier
         }
         catch (System.Runtime.InteropServices.COMException e)
         {
-            Trace.TraceInformation(string.Format("Current DC is corrupt {0} {1}", mWrongOrder_OrOtherProblem_GUIDs.GetDomainController(csPDCPath), e.Message));
+            Trace.TraceInformation(string.Format("Current DC is corrupt {0} {1}", mConnectionPool.GetDomainController(domainName), e.Message));
         }
         if (!isExist)
         {
-            Trace.TraceInformation(String.Format("Exist operation fails for {0}, change it", mWrongOrder_OrOtherProblem_GUIDs.GetDomainController(csPDCPath)));
-            mWrongOrder_OrOtherProblem_GUIDs.RediscoverDomainController(csPDCPath);
+            Trace.TraceInformation(String.Format("Exist operation fails for {0}, change it", mConnectionPool.GetDomainController(domainName)));
+            mConnectionPool.RediscoverDomainController(domainName);
             searchRootPath.Remove(0, searchRootPath.Length);
-            searchRootPath.AppendFormat("LDAP://{0}/{1}", mWrongOrder_OrOtherProblem_GUIDs.GetDomainController(csPDCPath), ADPath);
-            Trace.TraceInformation(string.Format("This have to work {0}", mWrongOrder_OrOtherProblem_GUIDs.GetDomainController(csPDCPath)));
+            searchRootPath.AppendFormat("LDAP://{0}/{1}", mConnectionPool.GetDomainController(domainName), ADPath);
+            Trace.TraceInformation(string.Format("This have to work {0}", mConnectionPool.GetDomainController(domainName)));
         }
         return new DirectoryEntry(searchRootPath.ToString());
     }
 
     private static SearchResult FindDeletedObjectInDomain(string filter, bool tombstone)
     {
-        string PDC = string.Empty;
-        string ConfigurationDN = string.Empty;
-        EllaVanLib.AD_Utils.GetDomainParameters(mTaskInfo.strDomainName, ref ConfigurationDN, ref PDC);
-        SearchResult sr = FindDeletedObject(PDC, filter, tombstone);
-        return sr;
+        string domainDN = string.Empty;
+        string dnsName = string.Empty;
+        EllaVanLib.AD_Utils.GetDomainParameters(mTaskInfo.strDomainName, ref dnsName, ref domainDN);
+        return FindDeletedObject(domainDN, filter, tombstone);
     }
 
     private static SearchResult FindDeletedObject(string ADPath, string filter, bool tombstone)
@@ -173,9 +172,9 @@ internal sealed class ADChangeApplier
     /// The live object found by GUID is removed together with its subtree. ProcessChanges uses this
     /// method for added objects.
     /// </summary>
-    private static void RollbackRenameOperation(EllaVanLib.DataBase.AD.ADChangeElem change)
+    private static void RollbackAddOperation(EllaVanLib.DataBase.AD.ADChangeElem change)
     {
-        Trace.TraceInformation("RollbackRenameOperation");
+        Trace.TraceInformation("RollbackAddOperation");
         Trace.TraceInformation(String.Format("change.strObjectPath {0} ; change.strObjectPath_New {1}", change.strObjectPath, change.strObjectPath_New));
         try
         {
@@ -204,14 +203,14 @@ internal sealed class ADChangeApplier
         }
         catch (Exception e)
         {
-            Trace.TraceInformation(String.Format("RollbackRenameOperation: {0}", e.ToString()));
+            Trace.TraceInformation(String.Format("RollbackAddOperation: {0}", e.ToString()));
             if (mOnRollbackCompleteDelegate != null)
             {
                 mOnRollbackCompleteDelegate(change, false, e.Message);
                 Trace.TraceInformation("Error event will be raised to ADCRService");
             }
         }
-        Trace.TraceInformation("Exit RollbackRenameOperation");
+        Trace.TraceInformation("Exit RollbackAddOperation");
     }
 
     /// <summary>
@@ -230,9 +229,9 @@ internal sealed class ADChangeApplier
         mOnRollbackCompleteDelegate -= newOnRollback;
     }
 
-    private static SearchResult RollbeckObjectAddingOperation(EllaVanLib.DataBase.AD.ADChangeElem change, int iTimerCounter)
+    private static SearchResult RollbackModifyOperation(EllaVanLib.DataBase.AD.ADChangeElem change, int phase)
     {
-        Trace.TraceInformation(String.Concat("RollbeckObjectAddingOperation at Timer ", iTimerCounter));
+        Trace.TraceInformation(String.Concat("RollbackModifyOperation at Timer ", phase));
         SearchResult sr = null;
         Trace.TraceInformation(String.Format("change.strObjectPath {0} ; change.strObjectPath_New {1}", change.strObjectPath, change.strObjectPath_New));
 
@@ -245,7 +244,7 @@ internal sealed class ADChangeApplier
                 string sName = (string)sr.Properties[StringTable.bzt(638458506)][0];
                 Trace.TraceError(String.Format("Found object with name {0}", sName));
                 DirectoryEntry de = sr.GetDirectoryEntry();
-                ApplyChange(de, change, iTimerCounter);
+                ApplyChange(de, change, phase);
             }
             else
             {
@@ -256,7 +255,7 @@ internal sealed class ADChangeApplier
         catch (Exception e)
         {
             sr = null;
-            Trace.TraceInformation(String.Format("RollbeckObjectAddingOperation: {0}", e.ToString()));
+            Trace.TraceInformation(String.Format("RollbackModifyOperation: {0}", e.ToString()));
             if (mOnRollbackCompleteDelegate != null)
             {
                 mOnRollbackCompleteDelegate(change, false, e.Message);
@@ -264,24 +263,24 @@ internal sealed class ADChangeApplier
             }
         }
 
-        Trace.TraceInformation("Exit RollbeckObjectAddingOperation at Timer ");
+        Trace.TraceInformation("Exit RollbackModifyOperation at Timer ");
 
         return sr;
     }
 
     /// <summary>
-    /// This returns an entry for the path GetDomainParameters gives as PDC, which serves as the
+    /// This returns an entry for the domain's DN that GetDomainParameters gives, which serves as the
     /// search root for the GUID reload.
     /// </summary>
-    private static DirectoryEntry GetRootDSE()
+    private static DirectoryEntry GetDomainRootEntry()
     {
-        string ConfigurationDN = String.Empty;
-        string PDC = string.Empty;
-        EllaVanLib.AD_Utils.GetDomainParameters(mTaskInfo.strDomainName, ref ConfigurationDN, ref PDC);
-        DirectoryEntry rootDSE = GetDirectoryEntry(PDC);
+        string dnsName = String.Empty;
+        string domainDN = string.Empty;
+        EllaVanLib.AD_Utils.GetDomainParameters(mTaskInfo.strDomainName, ref dnsName, ref domainDN);
+        DirectoryEntry root = GetDirectoryEntry(domainDN);
         Trace.TraceInformation("Domain Name:" + mTaskInfo.strDomainName);
-        Trace.TraceInformation("PDC:" + PDC);
-        return rootDSE;
+        Trace.TraceInformation("PDC:" + domainDN);
+        return root;
     }
 
     private static string GetSchemaAttributeValues(EllaVanLib.DataBase.AD.ADChangeElem change, string attributeName, string propertyName)
@@ -364,7 +363,7 @@ internal sealed class ADChangeApplier
                 else
                 {
                     Trace.TraceInformation(StringTable.bzt(638453686));
-                    result = iADDumperObj.RollbackRemoveOperation2(sDeletedDN, sParentPath, mWrongOrder_OrOtherProblem_GUIDs.GetDomainController(GetDomainFromDN(sParentPath)));
+                    result = iADDumperObj.RollbackRemoveOperation2(sDeletedDN, sParentPath, mConnectionPool.GetDomainController(GetDomainFromDN(sParentPath)));
                     Trace.TraceInformation(string.Format(StringTable.bzt(638453635), result));
 
                     SearchResult restored = null;
@@ -402,7 +401,7 @@ internal sealed class ADChangeApplier
                         throw new Exception(MessageText.bmr());
                     }
                     Trace.TraceInformation(string.Concat(StringTable.bzt(638453389), result));
-                    throw new Exception(EllaVanLib.LdapErrToString.GetError((long)result));
+                    throw new Exception(EllaVanLib.LdapErrToString.GetError(result));
                 }
             }
             else
@@ -655,7 +654,7 @@ internal sealed class ADChangeApplier
 
         foreach (EllaVanLib.DataBase.AD.ADChangeElem change in arrAdded)
         {
-            RollbackRenameOperation(change);
+            RollbackAddOperation(change);
         }
 
         Dictionary<EllaVanLib.DataBase.AD.ADChangeElem, SearchResult> found = new Dictionary<EllaVanLib.DataBase.AD.ADChangeElem, SearchResult>();
@@ -686,11 +685,11 @@ internal sealed class ADChangeApplier
         {
             // Success is reported to the audit session only while this flag is true, which is only
             // in the phase 3 loop. Failures are reported in every phase.
-            bObjAddingPhaze = false;
-            SearchResult sr = RollbeckObjectAddingOperation(change, 1);
+            bFinalPhase = false;
+            SearchResult sr = RollbackModifyOperation(change, 1);
             if (sr != null)
             {
-                sr = RollbeckObjectAddingOperation(change, 2);
+                sr = RollbackModifyOperation(change, 2);
             }
             if (sr != null)
             {
@@ -699,8 +698,8 @@ internal sealed class ADChangeApplier
         }
         foreach (EllaVanLib.DataBase.AD.ADChangeElem change in found.Keys)
         {
-            bObjAddingPhaze = true;
-            RollbeckObjectAddingOperation(change, 3);
+            bFinalPhase = true;
+            RollbackModifyOperation(change, 3);
         }
     }
 
@@ -1178,7 +1177,7 @@ internal sealed class ADChangeApplier
                 if (needReload)
                 {
                     SearchResult found;
-                    using (DirectoryEntry root = GetRootDSE())
+                    using (DirectoryEntry root = GetDomainRootEntry())
                     using (DirectorySearcher searcher = new DirectorySearcher(root, @"(&(objectClass=*)(objectGUID=" + GuidToBinaryString(change.strObjectGuid) + "))"))
                     {
                         found = searcher.FindOne();
@@ -1265,7 +1264,7 @@ internal sealed class ADChangeApplier
                 // A commit runs after every detail in every phase, even when that phase changed
                 // nothing for it.
                 de.CommitChanges();
-                if (bReport && bObjAddingPhaze)
+                if (bReport && bFinalPhase)
                 {
                     mAuditSession.ReportPropertyResult(change, detail, true, string.Empty);
                 }
