@@ -26,7 +26,7 @@ public sealed class RestoreProgressPanel: BaseForm
 	/// </summary>
 	private System.Threading.Timer timerProgress = null;
 	private System.Threading.Thread thread = null;
-	private bool fLastSnapshot_WasDone = false;
+	private bool fListBuilt = false;
 	/// <summary>
 	/// Required designer variable.
 	/// </summary>
@@ -74,7 +74,7 @@ public sealed class RestoreProgressPanel: BaseForm
 			
 			// The flag is written by the worker just before it exits, so it is settled by the time
 			// the thread is no longer alive.
-			if (this.fLastSnapshot_WasDone)
+			if (this.fListBuilt)
 			{
 				m_ProgressBar.Style = ProgressBarStyle.Blocks;
 				m_ProgressBar.Value = 100;
@@ -104,9 +104,9 @@ public sealed class RestoreProgressPanel: BaseForm
 	/// <summary>
 	/// Occures when this wizard page becomes visible
 	/// </summary>
-	private void RestoreRunning_VisibleChanged(object sender, CancelEventArgs e)
+	private void RestoreRunning_Entered(object sender, CancelEventArgs e)
 	{
-		Trace.TraceInformation("20170122--RestoreRunning_VisibleChanged");
+		Trace.TraceInformation("20170122--RestoreRunning_Entered");
 
 		if (WizardForm.skipConfirmation)
 		{
@@ -140,7 +140,7 @@ public sealed class RestoreProgressPanel: BaseForm
 							string strDataFile = string.Empty;
 							string strSaveTo = string.Empty;
 							string strDomainDnsName = string.Empty;
-							string strDomainController = string.Empty;
+							string strDomainDN = string.Empty;
 
 							try
 							{
@@ -151,13 +151,13 @@ public sealed class RestoreProgressPanel: BaseForm
 
 								if (!fAccessFilesOnly)
 								{
-									AD_Utils.GetDomainParameters(GetWizard().GetTaskInfo().strDomainName, ref strDomainDnsName, ref strDomainController);
+									AD_Utils.GetDomainParameters(GetWizard().GetTaskInfo().strDomainName, ref strDomainDnsName, ref strDomainDN);
 									dumper = ADSnapshot.CreateADDumper();
 									strDataFile = ADSnapshot.GetDataFileName(System.IO.Path.GetTempPath(), strDomainDnsName);
 									strSaveTo = strDataFile + StringTable.GetString(638472590);
 
 									System.Diagnostics.Trace.TraceInformation("Save temp snapshot to '{0}' for domain '{1}'.", strDataFile, strDomainDnsName);
-									dumper.SaveADDump( strDomainController, strDataFile, strSaveTo );
+									dumper.SaveADDump( strDomainDN, strDataFile, strSaveTo );
 									System.Diagnostics.Trace.TraceInformation("DONE saved temp snapshot to '{0}' for domain '{1}'.", strDataFile, strDomainDnsName);
 								}
 								else
@@ -213,12 +213,12 @@ public sealed class RestoreProgressPanel: BaseForm
 								MessageBox.Show(MessageText.GetRestoreErrorText() + ex.Message, MessageText.GetErrorCaption(), MessageBoxButtons.OK, MessageBoxIcon.Error);
 								GetWizard().GetSummaryLines().Add(MessageText.GetRestoreErrorText() + ex.Message);
 								EllaVanLib.CEventLog.GetInstance().LogEvent(StringTable.GetString(638476015), MessageText.GetRestoreFinishedText());
-								fLastSnapshot_WasDone = false;
+								fListBuilt = false;
 								return;
 							}
 
 							EllaVanLib.CEventLog.GetInstance().LogEvent("ADCR Restore", MessageText.GetRestoreFinishedText());
-							fLastSnapshot_WasDone = true;
+							fListBuilt = true;
 						}
 						)
 					);
@@ -268,12 +268,12 @@ public sealed class RestoreProgressPanel: BaseForm
 								MessageBox.Show(MessageText.GetRestoreErrorText() + ex.Message, MessageText.GetErrorCaption(), MessageBoxButtons.OK, MessageBoxIcon.Error);
 								GetWizard().GetSummaryLines().Add(MessageText.GetRestoreErrorText() + ex.Message);
 								EllaVanLib.CEventLog.GetInstance().LogEvent(StringTable.GetString(638476015), MessageText.GetRestoreFinishedText());
-								fLastSnapshot_WasDone = false;
+								fListBuilt = false;
 								return;
 							}
 
 							EllaVanLib.CEventLog.GetInstance().LogEvent("ADCR Restore", MessageText.GetRestoreFinishedText());
-							fLastSnapshot_WasDone = true;
+							fListBuilt = true;
 						}
 						)
 					);
@@ -282,7 +282,7 @@ public sealed class RestoreProgressPanel: BaseForm
 		this.thread.Start();
 	}
 
-	private void RestoreRunning_Notification(object sender, MessageCancelEventArgs e)
+	private void RestoreRunning_Leaving(object sender, MessageCancelEventArgs e)
 	{
 		SetButtons(ButtonFlags.None);
 		// The page hands over whatever list the worker last stored; after a failed run this is the
@@ -333,8 +333,8 @@ public sealed class RestoreProgressPanel: BaseForm
         this.Controls.Add(this.labelWizardWelcome);
         this.Name = "RestoreRunning";
         this.Size = new System.Drawing.Size(497, 314);
-        Leaving += new NotificationHandler(this.RestoreRunning_Notification);
-        Entered += new System.ComponentModel.CancelEventHandler(this.RestoreRunning_VisibleChanged);
+        Leaving += new NotificationHandler(this.RestoreRunning_Leaving);
+        Entered += new System.ComponentModel.CancelEventHandler(this.RestoreRunning_Entered);
         this.ResumeLayout(false);
     }
 	#endregion
