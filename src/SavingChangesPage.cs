@@ -15,7 +15,7 @@ public sealed class SavingChangesPage : BackgroundJobPage, AuditSession
 {
     private delegate void ApplyResultsCallback();
 
-    private delegate void AppendDetailsCallback(string p0);
+    private delegate void AppendDetailsCallback(string text);
 
     private Label warningLabel;
     private System.Windows.Forms.Label       progressLabel;
@@ -269,7 +269,7 @@ public sealed class SavingChangesPage : BackgroundJobPage, AuditSession
             if ((!string.IsNullOrEmpty(detail.strOldVal) &&
                  detail.strOldVal != StringTable.bzt(638467672)))
             {
-                message = AD_Utils.UnescapeString(((EllaVanLib.DataBase.AD.ADChangeElem)change).strObjectPath) + StringTable.bzt(638467628) + ((EllaVanLib.DataBase.AD.ADChangeDetails)details).strPropName + StringTable.bzt(638467641) + (detail.strOldVal.Length == 0 || StringTable.bzt(638467672) == detail.strOldVal ? StringTable.bzt(638467584) : StringTable.bzt(638467592) + detail.strOldVal + StringTable.bzt(638467592)) + StringTable.bzt(638456865) + status + StringTable.bzt(638455115);
+                message = AD_Utils.UnescapeString(((EllaVanLib.DataBase.AD.ADChangeElem)change).strObjectPath) + StringTable.bzt(638467628) + detail.strPropName + StringTable.bzt(638467641) + (detail.strOldVal.Length == 0 || StringTable.bzt(638467672) == detail.strOldVal ? StringTable.bzt(638467584) : StringTable.bzt(638467592) + detail.strOldVal + StringTable.bzt(638467592)) + StringTable.bzt(638456865) + status + StringTable.bzt(638455115);
                 this.resultMessages.Add(message);
                 this.IncrementProgress();
                 this.AppendDetails(message);
@@ -277,7 +277,7 @@ public sealed class SavingChangesPage : BackgroundJobPage, AuditSession
             if (!string.IsNullOrEmpty(detail.strNewVal) &&
                 detail.strNewVal != StringTable.bzt(638467672))
             {
-                message = AD_Utils.UnescapeString(((EllaVanLib.DataBase.AD.ADChangeElem)change).strObjectPath) + StringTable.bzt(638467606) + ((EllaVanLib.DataBase.AD.ADChangeDetails)details).strPropName + StringTable.bzt(638468093) + (detail.strNewVal.Length == 0 || StringTable.bzt(638467672) == detail.strNewVal ? StringTable.bzt(638467584) : StringTable.bzt(638467592) + detail.strNewVal + StringTable.bzt(638467592)) + StringTable.bzt(638456865) + status + StringTable.bzt(638455115);
+                message = AD_Utils.UnescapeString(((EllaVanLib.DataBase.AD.ADChangeElem)change).strObjectPath) + StringTable.bzt(638467606) + detail.strPropName + StringTable.bzt(638468093) + (detail.strNewVal.Length == 0 || StringTable.bzt(638467672) == detail.strNewVal ? StringTable.bzt(638467584) : StringTable.bzt(638467592) + detail.strNewVal + StringTable.bzt(638467592)) + StringTable.bzt(638456865) + status + StringTable.bzt(638455115);
 
                 this.resultMessages.Add(message);
                 this.IncrementProgress();
@@ -288,7 +288,7 @@ public sealed class SavingChangesPage : BackgroundJobPage, AuditSession
         {
             // A single-valued detail gives one line with both values. Here a null strNewVal or
             // strOldVal throws at Length.
-            message = AD_Utils.UnescapeString(((EllaVanLib.DataBase.AD.ADChangeElem)change).strObjectPath) + StringTable.bzt(638468046) + ((EllaVanLib.DataBase.AD.ADChangeDetails)details).strPropName + StringTable.bzt(638468056) +
+            message = AD_Utils.UnescapeString(((EllaVanLib.DataBase.AD.ADChangeElem)change).strObjectPath) + StringTable.bzt(638468046) + detail.strPropName + StringTable.bzt(638468056) +
                     (detail.strNewVal.Length == 0 || StringTable.bzt(638467672) == detail.strNewVal ? StringTable.bzt(638467584) : StringTable.bzt(638467592) + detail.strNewVal + StringTable.bzt(638467592)) + StringTable.bzt(638455379) +
                     (detail.strOldVal.Length == 0 || StringTable.bzt(638467672) == detail.strOldVal ? StringTable.bzt(638467584) : StringTable.bzt(638467592) + detail.strOldVal + StringTable.bzt(638467592)) + StringTable.bzt(638456865) + status + StringTable.bzt(638455115);
 
