@@ -25,12 +25,12 @@ public sealed class ADChangeProcessor
     /// Replaces each "member" or members pseudo-attribute detail with one detail per value. Indexes
     /// run backwards, so details appended at the end are never visited again.
     /// </summary>
-    public static void ExpandMultiValueDetails(ArrayList changes2)
+    public static void ExpandMultiValueDetails(ArrayList changes)
     {
-        int i = changes2.Count - 1;
+        int i = changes.Count - 1;
         while (i >= 0)
         {
-            var ch = (ADChangeElem) changes2[i];
+            var ch = (ADChangeElem) changes[i];
             int j = ch.arrDetails.Count - 1;
             while (j >= 0)
             {
@@ -59,7 +59,7 @@ public sealed class ADChangeProcessor
         if (chDet != null)
         {
             // A value that equals only the separator is treated as empty, so it yields no details.
-            FormatCommonComputerPassword(chDet);
+            ClearSeparatorOnlyValues(chDet);
             if (!string.IsNullOrEmpty(chDet.strNewVal))
             {
                 if (chDet.strNewVal.Contains(EllaVanCommon.Common.C_STR_NWValSep))
@@ -110,7 +110,7 @@ public sealed class ADChangeProcessor
         return newADCD;
     }
 
-    static void FormatCommonComputerPassword(ADChangeDetails chDet)
+    static void ClearSeparatorOnlyValues(ADChangeDetails chDet)
     {
         if (string.Compare(chDet.strNewVal, EllaVanCommon.Common.C_STR_NWValSep, true) == 0)
             chDet.strNewVal = string.Empty;
