@@ -497,9 +497,7 @@ public sealed class ADChangesForm : BaseForm
 				nodes = newNode.Nodes;
 			}
 		}
-		TreeNode result;
-		result = lastNode;
-		return result;
+		return lastNode;
 	}
 	/// <summary>
 	/// Expands along the chain only while each level has a single node, and stops at the first
