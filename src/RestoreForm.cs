@@ -322,8 +322,8 @@ public sealed class RestoreForm : BaseForm
 			List<DateTime> dt = ADSnapshot.GetAvailableSnapshots(taskInfo_.strSavePath,
 				domainToShow);
 
-			// Keeps only snapshots with deadline <= date <= modified date, with both ends
-			// inclusive. For example, with deadline 10:00, modified date 12:00 and snapshots at
+			// Keeps only snapshots with from time <= date <= to time, with both ends
+			// inclusive. For example, with from time 10:00, to time 12:00 and snapshots at
 			// 9:00, 10:00 and 12:00, the 10:00 and 12:00 snapshots stay.
 			dt = GetDatesInRange(dt, GetWizard().GetFromTime(),
 				GetWizard().GetToTime(), true, true);
@@ -377,8 +377,8 @@ public sealed class RestoreForm : BaseForm
 		GetWizard().SetFromSnapshotPath(filePathFrom + StringTable.Get(638457612) +
 			ADSnapshot.ConstructFileName(GetWizard().GetFromTime()));
 
-		// In auto-run the description path is left as already set, and only the task name path is
-		// rebuilt from the deadline.
+		// Up to now the to-snapshot path is left as already set, and only the from-snapshot path
+		// is rebuilt from the from time.
 		bool IsRestoreFromFilled = GetWizard().GetIsUpToNow();
 		if (!IsRestoreFromFilled)
 			GetWizard().SetToSnapshotPath(filePathFrom + StringTable.Get(638457612) +
@@ -407,8 +407,8 @@ public sealed class RestoreForm : BaseForm
 		restoreToFactDateServerTime_ = restoreFromFactDateServerTime_ = DateTime.MinValue;
 		int i = 0;
 		// The list is sorted, so the last index that matches wins. restoreTo becomes the latest
-		// snapshot <= deadline, and restoreFrom becomes the earliest snapshot >= deadline. For
-		// example, with snapshots at 1, 3 and 5 and a deadline of 4, restoreTo is 3 and
+		// snapshot <= from time, and restoreFrom becomes the earliest snapshot >= from time. For
+		// example, with snapshots at 1, 3 and 5 and a from time of 4, restoreTo is 3 and
 		// restoreFrom is 5. A field stays MinValue when no snapshot matches.
 		for (i = 0; i < snapshotDates.Count; i++)
 		{
@@ -423,7 +423,7 @@ public sealed class RestoreForm : BaseForm
 
 		if (!GetWizard().GetIsUpToNow())
 		{
-			// The modified date is used only outside auto-run; in auto-run it is not recalculated
+			// The to time is used only outside up-to-now periods; for those it is not recalculated
 			// here.
 			for (i = 0; i < snapshotDates.Count; i++)
 			{
@@ -437,8 +437,8 @@ public sealed class RestoreForm : BaseForm
 			}
 
 		}
-		// When no snapshot exists at or after the modified date, the modified date falls back to
-		// today's local midnight in UTC and the wizard is paused.
+		// When no snapshot exists at or after the to time, the to time falls back to
+		// today's local midnight in UTC and the to snapshot is marked missing.
 		if (restoreFromFactDateServerTime_ == DateTime.MinValue && !GetWizard().GetIsUpToNow())
 		{
 			GetWizard().SetToTime(DateTime.Now.Date.ToUniversalTime());
@@ -560,8 +560,8 @@ public sealed class RestoreForm : BaseForm
 		dt = GetDatesInRange(dt, chosenSnapshot, false);
 		dt.Sort();
 		Trace.TraceInformation("Found {0} snaps before current snapshot", dt.Count);
-		// When there is no later snapshot, the modified date becomes today's local midnight in UTC
-		// and the wizard is paused, as in CheckTimes.
+		// When there is no later snapshot, the to time becomes today's local midnight in UTC
+		// and the to snapshot is marked missing, as in CheckTimes.
 		if (dt.Count == 0)
 		{
 			DateTime time = DateTime.Now;
@@ -612,7 +612,7 @@ public sealed class RestoreForm : BaseForm
 		{
 			// With a specific snapshot chosen, its date is taken as is. Otherwise the dates are
 			// checked against the available snapshots and may ask the user to confirm a shifted
-			// deadline.
+			// from time.
 			if (checkBox.Checked)
 				CorrectTimes();
 			else
@@ -703,7 +703,7 @@ public sealed class RestoreForm : BaseForm
 		// the controls.
 		firstOpen_ = true;
 		SynchronizeSnapshotTables();
-		// Clears any pause left by an earlier pass through CheckTimes or CorrectTimes.
+		// Clears any missing-snapshot mark left by an earlier pass through CheckTimes or CorrectTimes.
 		GetWizard().SetIsToSnapshotMissing(false);
 	}
 

@@ -124,7 +124,7 @@ public sealed class RestoreProgressPanel: BaseForm
 		timerProgress = new System.Threading.Timer(new TimerCallback(InvokeProgress), null, 0, 1000);
 
 		this.labelWizardWelcome.Text = AppInfo.GetRestoreProgressText();
-		// Only the two listed sources create a thread; any other navigation state leaves the field
+		// Only the two listed sources create a thread; any other restore source leaves the field
 		// null and the Start call below throws.
 		switch (GetWizard().GetRestoreSource())
 		{
@@ -144,8 +144,8 @@ public sealed class RestoreProgressPanel: BaseForm
 
 							try
 							{
-								// Files alone are used only for an interactive run that is not
-								// paused; an auto-run or a paused run takes a fresh snapshot from
+								// Files alone are used only for a period that does not run up to now
+								// and has its to snapshot; any other takes a fresh snapshot from
 								// the domain controller first.
 								bool fAccessFilesOnly = !GetWizard().GetIsUpToNow() && !GetWizard().GetIsToSnapshotMissing();
 
