@@ -4,7 +4,7 @@ using System; using System.Drawing; using System.Reflection; using System.Resour
 //   mono WizardResources.gen.exe . Blank.ico 4qhj 4pyr   (the image lists' hidden resource names as keys)
 // Images and icon are blank placeholders (the check states as plain squares).
 // Mono's ImageListStreamer made from an ImageList forgets its images and size, so they are set here.
-class G {
+class WizardResourcesGenerator {
  // Blank images; the check-state list is white, grey and black (unchecked, partly, checked).
  // Mono's streamer keeps only fully opaque images, and only in a list of more than one row (four
  // images a row): the state list gets two unused white images to have a second row.
